@@ -1,0 +1,6 @@
+using Parse;
+using Newtonsoft.Json.Linq;
+
+public class DebugGUI : UnityEngine.MonoBehaviour {
+
+}

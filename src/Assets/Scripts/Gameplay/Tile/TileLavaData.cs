@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TileLavaData : TileData
+{
+    public int	m_dmgPercent;
+}
