@@ -1,6 +1,7 @@
 // Stand-in for 2D Toolkit (tk2d) cameras: tk2dCamera's extents, the UI camera's raycast mask and camera anchors; they keep their values and move nothing.
 using UnityEngine;
 
+[RequireComponent(typeof(Camera))]
 public class tk2dCamera : MonoBehaviour
 {
     public int nativeResolutionWidth = 720;
@@ -11,6 +12,7 @@ public class tk2dCamera : MonoBehaviour
     public Rect ScreenExtents { get { return NativeScreenExtents; } }
 }
 
+[RequireComponent(typeof(Camera))]
 public class tk2dUICamera : MonoBehaviour
 {
     [SerializeField] LayerMask m_raycastLayerMask = -1;

@@ -36,10 +36,14 @@ public class tk2dUIItem : MonoBehaviour
     public string SendMessageOnClickMethodName = "";
     public string SendMessageOnReleaseMethodName = "";
 
-    // A touch that goes down on the item and up on it: down, up, click, release. False when the item can't be touched.
+    // A touch that goes down on the item and up on it: down, up, click, release. False when the item can't be touched:
+    // inactive or disabled, UI input off, or its colliders all disabled (an item with none is taken as scene-wired).
     public bool SimulateClick()
     {
         if (!isActiveAndEnabled || !tk2dUIManager.AcceptsInput) return false;
+        Collider2D[] c2 = GetComponents<Collider2D>();
+        Collider[] c3 = GetComponents<Collider>();
+        if (c2.Length + c3.Length > 0 && !Array.Exists(c2, c => c.enabled) && !Array.Exists(c3, c => c.enabled)) return false;
         Fire(OnDown, OnDownUIItem, SendMessageOnDownMethodName);
         Fire(OnUp, OnUpUIItem, SendMessageOnUpMethodName);
         Fire(OnClick, OnClickUIItem, SendMessageOnClickMethodName);
@@ -63,7 +67,8 @@ public class tk2dUITextInput : MonoBehaviour
 
     public string emptyDisplayText = "";
 
-    public bool IsFocus { get; private set; }
+    // No on-screen keyboard here: text comes in whole through Text.
+    public bool IsFocus { get { return false; } }
 
     // Shows the text, or emptyDisplayText while there is none.
     public tk2dTextMesh inputLabel
