@@ -7,24 +7,30 @@ public class tk2dSpriteDefinition
     public string name;
 }
 
-// A collection knows the sprites that were set from it: with no atlas here, a name is taken as the collection's next sprite the first time it is set.
+// A collection holds the sprites that were set from it: with no atlas here, a name joins the collection the first time it is set from it.
+// Sprite ids are shared by all collections, so that an id read from one sprite sets the same sprite on another whatever their collections.
 public class tk2dSpriteCollectionData : MonoBehaviour
 {
-    internal List<tk2dSpriteDefinition> spriteDefinitions = new List<tk2dSpriteDefinition>();
+    static readonly List<tk2dSpriteDefinition> s_definitions = new List<tk2dSpriteDefinition>();
+    readonly List<int> m_ids = new List<int>();
 
     public int GetSpriteIdByName(string name, int defaultValue)
     {
-        int i = spriteDefinitions.FindIndex(d => d.name == name);
-        return i == -1 ? defaultValue : i;
+        int id = s_definitions.FindIndex(d => d.name == name);
+        return m_ids.Contains(id) ? id : defaultValue;
     }
 
-    internal static int Learn(List<tk2dSpriteDefinition> defs, string name)
+    internal void Hold(int id) { if (!m_ids.Contains(id)) m_ids.Add(id); }
+
+    internal static int Id(string name)
     {
-        int i = defs.FindIndex(d => d.name == name);
-        if (i != -1) return i;
-        defs.Add(new tk2dSpriteDefinition { name = name });
-        return defs.Count - 1;
+        int id = s_definitions.FindIndex(d => d.name == name);
+        if (id != -1) return id;
+        s_definitions.Add(new tk2dSpriteDefinition { name = name });
+        return s_definitions.Count - 1;
     }
+
+    internal static tk2dSpriteDefinition Definition(int id) { return id >= 0 && id < s_definitions.Count ? s_definitions[id] : null; }
 }
 
 [RequireComponent(typeof(MeshRenderer))]
@@ -32,30 +38,26 @@ public class tk2dBaseSprite : MonoBehaviour
 {
     public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
 
-    // The sprites set with no collection share this one's list of names.
-    static readonly List<tk2dSpriteDefinition> s_loose = new List<tk2dSpriteDefinition>();
-
     [SerializeField] tk2dSpriteCollectionData m_collection;
     [SerializeField] int m_spriteId = -1;
     [SerializeField] Color m_color = Color.white;
     [SerializeField] Vector3 m_scale = Vector3.one;
 
-    List<tk2dSpriteDefinition> Names { get { return m_collection != null ? m_collection.spriteDefinitions : s_loose; } }
-
     public tk2dSpriteCollectionData Collection { get { return m_collection; } set { m_collection = value; } }
     // A sprite that no scene gave a sprite shows one named after its object until one is set.
     public int spriteId
     {
-        get { if (m_spriteId < 0 || m_spriteId >= Names.Count) m_spriteId = tk2dSpriteCollectionData.Learn(Names, gameObject.name); return m_spriteId; }
+        get { if (m_spriteId < 0) SetSprite(gameObject.name); return m_spriteId; }
         set { SetSprite(value); }
     }
-    public tk2dSpriteDefinition CurrentSprite { get { return Names[spriteId]; } }
+    public tk2dSpriteDefinition CurrentSprite { get { return tk2dSpriteCollectionData.Definition(spriteId); } }
 
-    public bool SetSprite(string spriteName) { m_spriteId = tk2dSpriteCollectionData.Learn(Names, spriteName); return true; }
+    public bool SetSprite(string spriteName) { SetSprite(tk2dSpriteCollectionData.Id(spriteName)); return true; }
     public void SetSprite(int newSpriteId)
     {
-        if (newSpriteId < 0 || newSpriteId >= Names.Count) { Debug.LogError("SetSprite - Sprite not found in collection: " + newSpriteId); return; }
+        if (tk2dSpriteCollectionData.Definition(newSpriteId) == null) { Debug.LogError("SetSprite - Sprite not found in collection: " + newSpriteId); return; }
         m_spriteId = newSpriteId;
+        if (m_collection != null) m_collection.Hold(newSpriteId);
     }
     public bool SetSprite(tk2dSpriteCollectionData newCollection, string spriteName) { m_collection = newCollection; return SetSprite(spriteName); }
     public void SetSprite(tk2dSpriteCollectionData newCollection, int newSpriteId) { m_collection = newCollection; SetSprite(newSpriteId); }
