@@ -257,7 +257,7 @@ public class PromotionUI : UIBase
         }
         else if (bundle.m_iapType == IAP_ITEM_TYPE.UNIQUE_ITEM)
         {
-            if (bundle.m_uniqueItemType == UNIQUE_ITEM_TYPE.ALIEN_POWER_SUT)
+            if (bundle.m_uniqueItemType == UNIQUE_ITEM_TYPE.ALIEN_POWER_SUIT)
             {
                 if (ParseManager.Instance.GetHasAlienPowerSuit())
                 {

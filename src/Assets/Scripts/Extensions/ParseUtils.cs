@@ -89,7 +89,7 @@ public static class ParseUtils {
                 LEVEL_STATUS status1 = LEVEL_STATUS.NEW;
 
                 //Unlock first level and first stage
-                if (z == ZONE_TYPE.ZONE1 && d == ZONE_DIFFICULTY_TYPE.NORMAL) {
+                if (z == ZONE_TYPE.ZONE_0 && d == ZONE_DIFFICULTY_TYPE.NORMAL) {
                     status1 = LEVEL_STATUS.NEW_UNLOCKED;
                 }
 
@@ -99,7 +99,7 @@ public static class ParseUtils {
 
                 dataDict.Add(key, status);
 
-                if(z == ZONE_TYPE.ZONE1){
+                if(z == ZONE_TYPE.ZONE_0){
                     break;
                 }
             }
