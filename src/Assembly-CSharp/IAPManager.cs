@@ -414,7 +414,7 @@ public class IAPManager : MonoBehaviour
         }
         bool hasAlienSuit = false;
 
-        if (data.m_iapType == SHOP_IAP_TYPE.IAP)
+        if (data.m_iapType == IAP_ITEM_TYPE.REGULAR)
         {
             if (data.IsSubscription())
             {
@@ -438,7 +438,7 @@ public class IAPManager : MonoBehaviour
         }
         else
         {
-            if (data.m_uniqueItemType == SHOP_UNIQUE_ITEM_TYPE.ALIEN)
+            if (data.m_uniqueItemType == UNIQUE_ITEM_TYPE.ALIEN_SUIT)
             {
                 hasAlienSuit = true;
             }
