@@ -45,6 +45,7 @@ public class tk2dSpriteAnimator : MonoBehaviour
     bool m_playing;
     float m_time;
     int m_frame = -1;
+    int m_plays;
 
     public Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip> AnimationCompleted;
     public Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip, int> AnimationEventTriggered;
@@ -77,26 +78,27 @@ public class tk2dSpriteAnimator : MonoBehaviour
         m_time = 0f;
         m_frame = -1;
         m_playing = true;
+        m_plays++;
         Advance();
     }
 
-    public void Stop() { m_playing = false; }
-    public void StopAndResetFrame() { m_playing = false; m_time = 0f; m_frame = -1; }
+    public void Stop() { m_playing = false; m_plays++; }
+    public void StopAndResetFrame() { Stop(); m_time = 0f; m_frame = -1; }
 
     void Update() { if (m_playing) { m_time += Time.deltaTime; Advance(); } }
 
-    // Fires the events of the frames reached, then ends the clip once its length has passed.
+    // Fires the events of the frames reached, then ends the clip once its length has passed; a handler's Play or Stop ends this pass.
     void Advance()
     {
         tk2dSpriteAnimationClip clip = m_clip;
-        int n = clip.frames.Length;
+        int n = clip.frames.Length, play = m_plays;
         int reached = Mathf.Min(n - 1, (int)(m_time * clip.fps));
-        while (m_playing && m_clip == clip && m_frame < reached)
+        while (m_plays == play && m_frame < reached)
         {
             m_frame++;
             if (clip.frames[m_frame].triggerEvent && AnimationEventTriggered != null) AnimationEventTriggered(this, clip, m_frame);
         }
-        if (!m_playing || m_clip != clip || clip.fps <= 0f || m_time < n / clip.fps) return;
+        if (m_plays != play || clip.fps <= 0f || m_time < n / clip.fps) return;
         m_playing = false;
         if (AnimationCompleted != null) AnimationCompleted(this, clip);
     }
