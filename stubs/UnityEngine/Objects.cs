@@ -1,5 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): objects, components, transforms and behaviours.
-// First surface only: the engine helper gives these their behaviour (DESIGN.md, "The engine stand-in").
+// Stand-in for Unity's engine (UnityEngine): objects, game objects, components, transforms and behaviours.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,31 +7,42 @@ namespace UnityEngine
 {
     public class Object
     {
+        static int s_nextId;
         internal bool m_destroyed;
+        internal bool m_pendingDestroy;
+        readonly int m_id = ++s_nextId;
         public string name { get; set; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return GetHashCode(); }
-        public override string ToString() { return name; }
+        public int GetInstanceID() { return m_id; }
+        public override string ToString() { return name + " (" + GetType().Name + ")"; }
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
         public static bool operator ==(Object a, Object b) { bool an = IsNull(a), bn = IsNull(b); if (an || bn) return an && bn; return ReferenceEquals(a, b); }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return !IsNull(o); }
-        public override bool Equals(object o) { return this == (o as Object); }
-        public override int GetHashCode() { return base.GetHashCode(); }
-        public static void Destroy(Object o) { Destroy(o, 0f); }
-        public static void Destroy(Object o, float t) { if (!ReferenceEquals(o, null)) o.m_destroyed = true; }
-        public static void DestroyImmediate(Object o) { Destroy(o); }
-        public static void DontDestroyOnLoad(Object o) { }
-        public static T Instantiate<T>(T original) where T : Object { throw new NotImplementedException(); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { throw new NotImplementedException(); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { throw new NotImplementedException(); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { throw new NotImplementedException(); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { throw new NotImplementedException(); }
-        public static Object Instantiate(Object original) { throw new NotImplementedException(); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { throw new NotImplementedException(); }
-        public static T FindObjectOfType<T>() where T : Object { throw new NotImplementedException(); }
-        public static Object FindObjectOfType(Type t) { throw new NotImplementedException(); }
-        public static T[] FindObjectsOfType<T>() where T : Object { throw new NotImplementedException(); }
+        public override bool Equals(object o) { return o is Object ? this == (Object)o : o == null && m_destroyed; }
+        public override int GetHashCode() { return m_id; }
+        public static void Destroy(Object o) { EngineLoop.Destroy(o, 0f); }
+        public static void Destroy(Object o, float t) { EngineLoop.Destroy(o, t); }
+        public static void DestroyImmediate(Object o) { EngineLoop.DestroyNow(o); }
+        public static void DestroyImmediate(Object o, bool allowDestroyingAssets) { EngineLoop.DestroyNow(o); }
+        public static void DontDestroyOnLoad(Object o)
+        {
+            GameObject go = o as GameObject ?? (o is Component ? ((Component)o).gameObject : null);
+            if (go != null) go.transform.root.gameObject.m_scene = -1;
+        }
+        public static T Instantiate<T>(T original) where T : Object { return (T)EngineLoop.Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)EngineLoop.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)EngineLoop.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)EngineLoop.Instantiate(original, null, true, position, rotation); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)EngineLoop.Instantiate(original, parent, true, position, rotation); }
+        public static Object Instantiate(Object original) { return EngineLoop.Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
+        public static Object Instantiate(Object original, Transform parent) { return EngineLoop.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return EngineLoop.Instantiate(original, null, true, position, rotation); }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return EngineLoop.Instantiate(original, parent, true, position, rotation); }
+        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+        public static Object FindObjectOfType(Type t) { foreach (Object o in EngineLoop.FindAll(t)) return o; return null; }
+        public static T[] FindObjectsOfType<T>() where T : Object { List<T> l = new List<T>(); foreach (Object o in EngineLoop.FindAll(typeof(T))) l.Add((T)o); return l.ToArray(); }
+        public static Object[] FindObjectsOfType(Type t) { return new List<Object>(EngineLoop.FindAll(t)).ToArray(); }
     }
 
     [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
@@ -41,33 +51,140 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
+        internal readonly List<Component> m_components = new List<Component>();
+        internal bool m_activeSelf = true;
+        internal bool m_blank;
+        internal bool m_asset;
+        internal int m_scene;
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) { this.name = name; }
-        public GameObject(string name, params Type[] components) { this.name = name; }
-        public Transform transform { get; internal set; }
+        public GameObject(string name) : this(name, (GameObject)null) { }
+        public GameObject(string name, params Type[] components) : this(name, (GameObject)null)
+        {
+            foreach (Type t in components) AddComponent(t);
+        }
+        internal GameObject(string name, GameObject parent, bool asset = false)
+        {
+            this.name = name;
+            m_asset = asset || parent != null && parent.m_asset;
+            m_scene = EngineLoop.NewObjectScene;
+            Transform tr = new Transform();
+            tr.gameObject = this;
+            m_components.Add(tr);
+            if (parent != null) tr.SetParentRaw(parent.transform);
+            if (!m_asset) EngineLoop.Register(this);
+        }
+        public Transform transform { get { return (Transform)m_components[0]; } }
         public GameObject gameObject { get { return this; } }
-        public bool activeSelf { get; internal set; }
-        public bool activeInHierarchy { get { return activeSelf; } }
+        public bool activeSelf { get { return m_activeSelf; } }
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (m_asset || m_destroyed) return false;
+                for (Transform t = transform; t != null; t = t.parent) if (!t.gameObject.m_activeSelf) return false;
+                return true;
+            }
+        }
+        public bool isStatic { get; set; }
         public string tag { get; set; }
         public int layer { get; set; }
-        public void SetActive(bool value) { activeSelf = value; }
-        public T AddComponent<T>() where T : Component { throw new NotImplementedException(); }
-        public Component AddComponent(Type t) { throw new NotImplementedException(); }
-        public T GetComponent<T>() { throw new NotImplementedException(); }
-        public Component GetComponent(Type t) { throw new NotImplementedException(); }
-        public Component GetComponent(string t) { throw new NotImplementedException(); }
-        public T[] GetComponents<T>() { throw new NotImplementedException(); }
-        public T GetComponentInChildren<T>() { throw new NotImplementedException(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { throw new NotImplementedException(); }
-        public T[] GetComponentsInChildren<T>() { throw new NotImplementedException(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { throw new NotImplementedException(); }
-        public T GetComponentInParent<T>() { throw new NotImplementedException(); }
-        public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { }
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { }
-        public static GameObject Find(string name) { throw new NotImplementedException(); }
-        public static GameObject FindWithTag(string tag) { throw new NotImplementedException(); }
-        public static GameObject FindGameObjectWithTag(string tag) { throw new NotImplementedException(); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { throw new NotImplementedException(); }
+        public UnityEngine.SceneManagement.Scene scene { get { return new UnityEngine.SceneManagement.Scene(transform.root.gameObject.m_scene); } }
+        public void SetActive(bool value)
+        {
+            if (m_activeSelf == value) return;
+            m_activeSelf = value;
+            EngineLoop.Refresh(this);
+        }
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public Component AddComponent(Type t) { return EngineLoop.AddComponent(this, t, EngineLoop.Loading); }
+
+        internal T Blank<T>(T found)
+        {
+            if (found != null || !m_blank) return found;
+            Type t = typeof(T);
+            if (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(Transform)) return found;
+            return (T)(object)EngineLoop.AddComponent(this, t, true);
+        }
+        public T GetComponent<T>() { foreach (Component c in m_components) if (c is T) return (T)(object)c; return Blank(default(T)); }
+        public Component GetComponent(Type t) { foreach (Component c in m_components) if (t.IsInstanceOfType(c)) return c; return null; }
+        public Component GetComponent(string t) { foreach (Component c in m_components) if (c.GetType().Name == t) return c; return null; }
+        public T[] GetComponents<T>() { List<T> l = new List<T>(); foreach (Component c in m_components) if (c is T) l.Add((T)(object)c); return l.ToArray(); }
+        public Component[] GetComponents(Type t) { List<Component> l = new List<Component>(); foreach (Component c in m_components) if (t.IsInstanceOfType(c)) l.Add(c); return l.ToArray(); }
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            foreach (T c in InChildren<T>(includeInactive)) return c;
+            return Blank(default(T));
+        }
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return new List<T>(InChildren<T>(includeInactive)).ToArray(); }
+        internal IEnumerable<T> InChildren<T>(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy && !m_asset) yield break;
+            foreach (Component c in m_components.ToArray()) if (c is T) yield return (T)(object)c;
+            foreach (Transform ch in transform.m_children.ToArray())
+                foreach (T c in ch.gameObject.InChildren<T>(includeInactive)) yield return c;
+        }
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                foreach (Component c in t.gameObject.m_components) if (c is T) return (T)(object)c;
+            return Blank(default(T));
+        }
+        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
+        public T[] GetComponentsInParent<T>(bool includeInactive)
+        {
+            List<T> l = new List<T>();
+            for (Transform t = transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy) l.AddRange(t.gameObject.GetComponents<T>());
+            return l.ToArray();
+        }
+        public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string method, SendMessageOptions options) { SendMessage(method, null, options); }
+        public void SendMessage(string method, object value, SendMessageOptions options)
+        {
+            bool any = false;
+            foreach (Component c in m_components.ToArray()) if (c is MonoBehaviour) any |= EngineLoop.CallByName(c, method, value);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
+        }
+        public void BroadcastMessage(string method) { BroadcastMessage(method, null, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string method, object value) { BroadcastMessage(method, value, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string method, object value, SendMessageOptions options)
+        {
+            foreach (MonoBehaviour c in InChildren<MonoBehaviour>(false)) EngineLoop.CallByName(c, method, value);
+        }
+        public void SendMessageUpwards(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
+        }
+        public static GameObject Find(string name)
+        {
+            foreach (GameObject go in EngineLoop.LiveObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                if (name.Contains("/"))
+                {
+                    string p = name.TrimStart('/');
+                    if (go.transform.parent == null && p.StartsWith(go.name + "/"))
+                    {
+                        Transform t = go.transform.Find(p.Substring(go.name.Length + 1));
+                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                    }
+                }
+                else if (go.name == name) return go;
+            }
+            return null;
+        }
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag) { GameObject[] a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            List<GameObject> l = new List<GameObject>();
+            foreach (GameObject go in EngineLoop.LiveObjects()) if (go.tag == tag && go.activeInHierarchy) l.Add(go);
+            return l.ToArray();
+        }
         public bool CompareTag(string t) { return tag == t; }
     }
 
@@ -78,150 +195,234 @@ namespace UnityEngine
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
+        public Component GetComponent(string t) { return gameObject.GetComponent(t); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
+        public Component[] GetComponents(Type t) { return gameObject.GetComponents(t); }
+        public void GetComponents<T>(List<T> results) { gameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-        public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessage(method, value, options); }
+        public T[] GetComponentsInParent<T>() { return gameObject.GetComponentsInParent<T>(); }
+        public T[] GetComponentsInParent<T>(bool includeInactive) { return gameObject.GetComponentsInParent<T>(includeInactive); }
+        public void SendMessage(string method) { gameObject.SendMessage(method); }
+        public void SendMessage(string method, object value) { gameObject.SendMessage(method, value); }
+        public void SendMessage(string method, object value, SendMessageOptions options) { gameObject.SendMessage(method, value, options); }
+        public void BroadcastMessage(string method) { gameObject.BroadcastMessage(method); }
+        public void BroadcastMessage(string method, object value) { gameObject.BroadcastMessage(method, value); }
+        public void BroadcastMessage(string method, object value, SendMessageOptions options) { gameObject.BroadcastMessage(method, value, options); }
         public bool CompareTag(string t) { return gameObject.CompareTag(t); }
     }
 
     public class Transform : Component, IEnumerable
     {
-        public Transform parent { get; set; }
-        public void SetParent(Transform p) { parent = p; }
-        public void SetParent(Transform p, bool worldPositionStays) { parent = p; }
-        public Vector3 position { get; set; }
-        public Vector3 localPosition { get; set; }
-        public Quaternion rotation { get; set; }
-        public Quaternion localRotation { get; set; }
-        public Vector3 eulerAngles { get; set; }
-        public Vector3 localEulerAngles { get; set; }
-        public Vector3 localScale { get; set; }
-        public Vector3 lossyScale { get { return localScale; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
+        internal readonly List<Transform> m_children = new List<Transform>();
+        Transform m_parent;
+        Vector3 m_localPosition;
+        Quaternion m_localRotation = Quaternion.identity;
+        Vector3 m_localScale = Vector3.one;
+
+        public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
+        public void SetParent(Transform p) { SetParent(p, true); }
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (ReferenceEquals(p, m_parent)) return;
+            for (Transform t = p; t != null; t = t.m_parent) if (t == this) { Debug.LogError("Cannot parent a transform to its own child"); return; }
+            Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
+            int scene = root.gameObject.m_scene;
+            SetParentRaw(p);
+            if (p == null) gameObject.m_scene = scene;
+            if (worldPositionStays)
+            {
+                position = pos; rotation = rot;
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                m_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            if (wasActive != gameObject.activeInHierarchy) EngineLoop.Refresh(gameObject);
+        }
+        internal void SetParentRaw(Transform p)
+        {
+            if (m_parent != null) m_parent.m_children.Remove(this);
+            m_parent = p;
+            if (p != null) p.m_children.Add(this);
+        }
+        static float Div(float a, float b) { return b == 0 ? a : a / b; }
+
+        public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
+        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
+        public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
+        public Vector3 position
+        {
+            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+            set { m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+        }
+        public Quaternion rotation
+        {
+            get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
+            set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+        }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
+        public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public int childCount { get { throw new NotImplementedException(); } }
-        public Transform root { get { throw new NotImplementedException(); } }
-        public Transform GetChild(int i) { throw new NotImplementedException(); }
-        public Transform Find(string n) { throw new NotImplementedException(); }
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 s = lossyScale; Vector3 v = Quaternion.Inverse(rotation) * (p - position);
+            return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
+        }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+        public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
+
+        public int childCount { get { return m_children.Count; } }
+        public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
+        public Transform GetChild(int i) { return m_children[i]; }
+        public Transform Find(string n)
+        {
+            Transform t = this;
+            foreach (string part in n.Split('/'))
+            {
+                Transform next = null;
+                foreach (Transform c in t.m_children) if (c.gameObject.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
         public Transform FindChild(string n) { return Find(n); }
-        public int GetSiblingIndex() { throw new NotImplementedException(); }
-        public void SetSiblingIndex(int i) { }
-        public void SetAsFirstSibling() { }
-        public void SetAsLastSibling() { }
-        public void DetachChildren() { }
-        public bool IsChildOf(Transform p) { throw new NotImplementedException(); }
-        public void Translate(Vector3 t) { position += t; }
-        public void Translate(Vector3 t, Space s) { position += t; }
-        public void Translate(float x, float y, float z) { position += new Vector3(x, y, z); }
-        public void Rotate(Vector3 e) { }
-        public void Rotate(float x, float y, float z) { }
-        public void Rotate(Vector3 e, Space s) { }
-        public void LookAt(Transform t) { }
-        public void LookAt(Vector3 t) { }
-        public Vector3 TransformPoint(Vector3 p) { throw new NotImplementedException(); }
-        public Vector3 InverseTransformPoint(Vector3 p) { throw new NotImplementedException(); }
-        public IEnumerator GetEnumerator() { throw new NotImplementedException(); }
+        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
+        public void SetSiblingIndex(int i)
+        {
+            if (m_parent == null) return;
+            List<Transform> l = m_parent.m_children; l.Remove(this); l.Insert(Mathf.Clamp(i, 0, l.Count), this);
+        }
+        public void SetAsFirstSibling() { SetSiblingIndex(0); }
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+        public void DetachChildren() { foreach (Transform c in m_children.ToArray()) c.SetParent(null); }
+        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
+        public void Translate(Vector3 t) { Translate(t, Space.Self); }
+        public void Translate(Vector3 t, Space s) { position += s == Space.World ? t : TransformDirection(t); }
+        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+        public void Translate(float x, float y, float z, Space s) { Translate(new Vector3(x, y, z), s); }
+        public void Rotate(Vector3 e) { Rotate(e, Space.Self); }
+        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Rotate(Vector3 e, Space s) { if (s == Space.Self) localRotation = localRotation * Quaternion.Euler(e); else rotation = Quaternion.Euler(e) * rotation; }
+        public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+        public void LookAt(Transform t) { LookAt(t.position); }
+        public void LookAt(Vector3 t) { Vector3 d = t - position; if (d.sqrMagnitude > 0) rotation = Quaternion.FromToRotation(Vector3.forward, d); }
+        public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; }
-        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
-    }
-
-    public class YieldInstruction { }
-    public class CustomYieldInstruction : IEnumerator
-    {
-        public virtual bool keepWaiting { get { return false; } }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
-    public sealed class Coroutine : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { public float m_seconds; public WaitForSeconds(float seconds) { m_seconds = seconds; } }
-    public sealed class WaitForSecondsRealtime : YieldInstruction { public float m_seconds; public WaitForSecondsRealtime(float seconds) { m_seconds = seconds; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; }
-        public int priority { get; set; }
+        internal bool m_enabled = true;
+        public bool enabled { get { return m_enabled; } set { if (m_enabled == value) return; m_enabled = value; if (gameObject != null) EngineLoop.Refresh(gameObject); } }
+        public bool isActiveAndEnabled { get { return m_enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine) { throw new NotImplementedException(); }
-        public Coroutine StartCoroutine(string methodName) { throw new NotImplementedException(); }
-        public Coroutine StartCoroutine(string methodName, object value) { throw new NotImplementedException(); }
-        public void StopCoroutine(IEnumerator routine) { }
-        public void StopCoroutine(Coroutine routine) { }
-        public void StopCoroutine(string methodName) { }
-        public void StopAllCoroutines() { }
-        public void Invoke(string methodName, float time) { }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { }
-        public void CancelInvoke() { }
-        public void CancelInvoke(string methodName) { }
-        public bool IsInvoking(string methodName) { return false; }
+        internal bool m_awoken, m_on, m_started;
+        public bool useGUILayout { get; set; }
+        public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine, null); }
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            IEnumerator e = EngineLoop.CallForResult(this, methodName, value) as IEnumerator;
+            if (e == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            return EngineLoop.StartCoroutine(this, e, methodName);
+        }
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
+        public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.m_root == routine); }
+        public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
+        public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, c => c.m_name == methodName); }
+        public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
+        public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time, -1f); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.Invoke(this, methodName, time, repeatRate); }
+        public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
+        public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
+        public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
+        public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
         public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+        public static ScriptableObject CreateInstance(Type t) { ScriptableObject o = (ScriptableObject)Activator.CreateInstance(t, true); o.name = ""; return o; }
     }
+
+    public class YieldInstruction { }
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return keepWaiting; }
+        public virtual void Reset() { }
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_predicate;
+        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
+        public override bool keepWaiting { get { return !m_predicate(); } }
+    }
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> m_predicate;
+        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
+        public override bool keepWaiting { get { return m_predicate(); } }
+    }
+    public sealed class WaitForSeconds : YieldInstruction { internal readonly float m_seconds; public WaitForSeconds(float seconds) { m_seconds = seconds; } }
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float m_until;
+        public WaitForSecondsRealtime(float seconds) { m_until = Time.realtimeSinceStartup + seconds; }
+        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_until; } }
+    }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public class AsyncOperation : YieldInstruction
+    {
+        internal Action m_run;
+        internal int m_frame;
+        public bool isDone { get; internal set; }
+        public float progress { get; internal set; }
+        public bool allowSceneActivation { get; set; }
+        public int priority { get; set; }
+        public event Action<AsyncOperation> completed;
+        internal void Finish() { isDone = true; progress = 1f; if (completed != null) completed(this); }
+        public AsyncOperation() { allowSceneActivation = true; }
+    }
+    public class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class NonSerializedAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
+    [AttributeUsage(AttributeTargets.Field)] public abstract class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
     [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public abstract class PropertyAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } public RequireComponent(Type t, Type t2) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public readonly Type m_Type0, m_Type1;
+        public RequireComponent(Type t) { m_Type0 = t; }
+        public RequireComponent(Type t, Type t2) { m_Type0 = t; m_Type1 = t2; }
+    }
     [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } public AddComponentMenu(string menu, int order) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
     [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
     [AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
-
-    public static class Debug
-    {
-        public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void Break() { }
-        public static bool isDebugBuild { get { return false; } }
-    }
-
-    public static class Time
-    {
-        public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad { get; internal set; }
-        public static float fixedDeltaTime { get; set; }
-        public static float timeScale { get; set; }
-        public static int frameCount { get; internal set; }
-    }
 }
