@@ -1,5 +1,6 @@
-// The start: a console program that plays Unity's part (DESIGN.md, "The start"). First shell; the engine helper completes it.
+// The start: a console program that plays Unity's part (DESIGN.md, "The start"): registers the scenes, loads build index 0 and runs typed commands.
 using System;
+using System.IO;
 
 namespace Player
 {
@@ -7,7 +8,21 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("Player: no scenes are registered yet.");
+            string file = null, data = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else file = args[i];
+            }
+            Game game = new Game(data ?? Path.Combine(Path.GetTempPath(), "AlienInvasionPlayer"));
+            game.Start();
+            TextReader input = file == null ? Console.In : new StreamReader(file);
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                if (!game.Execute(line)) break;
+            }
+            game.Quit();
             return 0;
         }
     }

@@ -71,6 +71,13 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Step();
         }
 
+        // The application ends: OnApplicationQuit on every behaviour, and the prefs are saved.
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in s_behaviours.ToArray()) if (!b.m_destroyed) Call(b, "OnApplicationQuit");
+            PlayerPrefs.Save();
+        }
+
         static IEnumerable<MonoBehaviour> Behaviours()
         {
             foreach (MonoBehaviour b in s_behaviours.ToArray())
@@ -127,7 +134,6 @@ namespace UnityEngine
                     if (r != null && go.GetComponent(r) == null && !r.IsAbstract) AddComponent(go, r, fill);
             Component c = (Component)Activator.CreateInstance(t, true);
             c.gameObject = go;
-            c.name = go.name;
             go.m_components.Add(c);
             if (c is MonoBehaviour && !go.m_asset) s_behaviours.Add((MonoBehaviour)c);
             if (fill)
@@ -489,7 +495,7 @@ namespace UnityEngine
             {
                 if (c is Transform || c.m_destroyed) continue;
                 Component n = (Component)Activator.CreateInstance(c.GetType(), true);
-                n.gameObject = go; n.name = go.name;
+                n.gameObject = go;
                 if (n is Behaviour) ((Behaviour)n).m_enabled = ((Behaviour)c).m_enabled;
                 go.m_components.Add(n);
                 if (n is MonoBehaviour) s_behaviours.Add((MonoBehaviour)n);

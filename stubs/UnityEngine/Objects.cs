@@ -11,7 +11,12 @@ namespace UnityEngine
         internal bool m_destroyed;
         internal bool m_pendingDestroy;
         readonly int m_id = ++s_nextId;
-        public string name { get; set; }
+        string m_name;
+        public string name
+        {
+            get { Component c = this as Component; return c != null && !ReferenceEquals(c.gameObject, null) ? c.gameObject.name : m_name; }
+            set { Component c = this as Component; if (c != null && !ReferenceEquals(c.gameObject, null)) c.gameObject.name = value; else m_name = value; }
+        }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return m_id; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }

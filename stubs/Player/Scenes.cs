@@ -1,0 +1,21 @@
+// The game's scenes for the Player: build index (SCENE_TYPE) -> the code that builds that scene's root objects.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        // One SceneManager.Register line per scene, e.g.
+        //   SceneManager.Register((int)SCENE_TYPE.INTRO_SCENE, "Intro", () => { Root<IntroMenuController>(); Root<AudioManager>(); });
+        public static void Register()
+        {
+        }
+
+        // A root object named after T holding a T (its serialized fields are filled as an empty scene would).
+        public static T Root<T>() where T : Component
+        {
+            return new GameObject(typeof(T).Name).AddComponent<T>();
+        }
+    }
+}
