@@ -82,7 +82,7 @@ namespace Player
         {
             List<string> lines = new List<string>();
             foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
-                if (t.parent == null) Collect(t, t.name, lines);
+                if (t.parent == null && t == t.gameObject.transform) Collect(t, t.name, lines);
             return lines;
         }
 

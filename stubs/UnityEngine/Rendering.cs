@@ -22,6 +22,8 @@ namespace UnityEngine
         public void SetColor(string n, Color v) { m_props[n] = v; }
         public Color GetColor(string n) { object v; return m_props.TryGetValue(n, out v) ? (Color)v : Color.white; }
         public void SetTexture(string n, Texture v) { m_props[n] = v; }
+        public void SetTextureOffset(string n, Vector2 v) { m_props[n + "_ST"] = v; }
+        public Vector2 GetTextureOffset(string n) { object v; return m_props.TryGetValue(n + "_ST", out v) ? (Vector2)v : Vector2.zero; }
         public bool HasProperty(string n) { return true; }
     }
     public class Texture : Object { public int width { get; set; } public int height { get; set; } public FilterMode filterMode { get; set; } public TextureWrapMode wrapMode { get; set; } }
@@ -237,6 +239,8 @@ namespace UnityEngine
         public bool ignoreListenerPause { get; set; }
         public bool ignoreListenerVolume { get; set; }
         public float spatialBlend { get; set; }
+        public float panStereo { get; set; }
+        public float reverbZoneMix { get; set; }
         public int priority { get; set; }
         public AudioRolloffMode rolloffMode { get; set; }
         public float time { get { return m_playing ? Time.unscaledTime - m_start : 0f; } set { m_start = Time.unscaledTime - value; } }

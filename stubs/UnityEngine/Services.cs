@@ -344,6 +344,7 @@ namespace UnityEngine
         public string url { get; private set; }
         public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
+        public int bytesDownloaded { get { return 0; } }
         public string error { get { return "Cannot connect to destination host"; } }
         public string text { get { return ""; } }
         public byte[] bytes { get { return new byte[0]; } }

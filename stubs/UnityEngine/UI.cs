@@ -42,6 +42,7 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; }
         public bool raycastTarget { get; set; }
+        public RectTransform rectTransform { get { return GetComponent<RectTransform>() ?? gameObject.AddComponent<RectTransform>(); } }
         public Material material { get; set; }
         public Graphic() { color = Color.white; raycastTarget = true; }
         public void SetAllDirty() { }
