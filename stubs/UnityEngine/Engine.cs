@@ -78,6 +78,12 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
+        // The application goes to the background (true) or comes back (false): OnApplicationPause on every active behaviour.
+        public static void SendApplicationPause(bool paused)
+        {
+            foreach (MonoBehaviour b in Behaviours()) CallByName(b, "OnApplicationPause", paused);
+        }
+
         static IEnumerable<MonoBehaviour> Behaviours()
         {
             foreach (MonoBehaviour b in s_behaviours.ToArray())
