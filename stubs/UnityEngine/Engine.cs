@@ -453,7 +453,7 @@ namespace UnityEngine
             GameObject srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
             if (srcGo == null)
             {
-                Object copy = (Object)typeof(object).GetMethod("MemberwiseClone", All).Invoke(original, null);
+                Object copy = (Object)s_memberwiseClone.Invoke(original, null);
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -518,11 +518,23 @@ namespace UnityEngine
             for (Type x = src.GetType(); x != null && x != typeof(MonoBehaviour) && x != typeof(Behaviour) && x != typeof(Component); x = x.BaseType)
                 foreach (FieldInfo f in x.GetFields(All | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsStatic || f.IsLiteral || x.Assembly == engine && f.IsInitOnly) continue;
+                    if (f.IsStatic || f.IsLiteral || f.IsInitOnly || !Copyable(f.FieldType)) continue;
                     if (x.Assembly != engine && !Serialized(f)) continue;
                     f.SetValue(dst, Remap(f.GetValue(src), map));
                 }
         }
+
+        // What Unity serializes, and so copies: plain values, strings, engine objects, arrays, lists and [Serializable] classes.
+        static bool Copyable(Type t)
+        {
+            if (t.IsArray) return t.GetArrayRank() == 1 && Copyable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Copyable(t.GetGenericArguments()[0]);
+            if (t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            return t.IsClass && !typeof(Delegate).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", All);
+        static int s_copyDepth;
 
         static object Remap(object v, Dictionary<Object, Object> map)
         {
@@ -540,6 +552,18 @@ namespace UnityEngine
             {
                 IList n = (IList)Activator.CreateInstance(v.GetType());
                 foreach (object e in l) n.Add(Remap(e, map));
+                return n;
+            }
+            if (v != null && v.GetType().IsClass && v.GetType() != typeof(string) && v.GetType().IsDefined(typeof(SerializableAttribute), false) && s_copyDepth < 7)
+            {
+                object n = s_memberwiseClone.Invoke(v, null);
+                s_copyDepth++;
+                try
+                {
+                    foreach (FieldInfo f in n.GetType().GetFields(All))
+                        if (!f.IsStatic && !f.IsInitOnly && Copyable(f.FieldType)) f.SetValue(n, Remap(f.GetValue(v), map));
+                }
+                finally { s_copyDepth--; }
                 return n;
             }
             return v;
