@@ -147,7 +147,7 @@ namespace UnityEngine
                 if (s_loading > 0) s_fillQueue.Add(c);
                 else Fill(c);
             }
-            if (s_loading == 0) Refresh(go);
+            if (s_loading == 0 && c is MonoBehaviour && !go.m_asset) RefreshOne((MonoBehaviour)c);
             return c;
         }
 
@@ -155,22 +155,27 @@ namespace UnityEngine
         internal static void Refresh(GameObject go)
         {
             if (s_loading > 0 || go.m_asset || go.m_destroyed) return;
-            bool active = go.activeInHierarchy;
             foreach (Component c in go.m_components.ToArray())
-            {
-                MonoBehaviour b = c as MonoBehaviour;
-                if (b == null || b.m_destroyed) continue;
-                if (active && !b.m_awoken)
-                {
-                    b.m_awoken = true;
-                    Call(b, "Awake");
-                }
-                bool on = active && b.m_enabled && !b.m_destroyed;
-                if (on && !b.m_on) { b.m_on = true; Call(b, "OnEnable"); }
-                else if (!on && b.m_on) { b.m_on = false; Call(b, "OnDisable"); }
-                if (!active) StopCoroutines(b, x => true);
-            }
+                if (c is MonoBehaviour) RefreshOne((MonoBehaviour)c);
             foreach (Transform ch in go.transform.m_children.ToArray()) Refresh(ch.gameObject);
+        }
+
+        internal static void Enabled(MonoBehaviour b) { if (s_loading == 0 && !b.gameObject.m_asset) RefreshOne(b); }
+
+        static void RefreshOne(MonoBehaviour b)
+        {
+            if (b.m_destroyed) return;
+            GameObject go = b.gameObject;
+            if (go.activeInHierarchy && !b.m_awoken)
+            {
+                b.m_awoken = true;
+                Call(b, "Awake");
+            }
+            bool active = go.activeInHierarchy;
+            bool on = active && b.m_enabled && !b.m_destroyed;
+            if (on && !b.m_on) { b.m_on = true; Call(b, "OnEnable"); }
+            else if (!on && b.m_on) { b.m_on = false; Call(b, "OnDisable"); }
+            if (!active && b.m_awoken) StopCoroutines(b, x => true);
         }
 
         public static void BeginLoad(int scene) { s_loading++; s_loadingScene = scene; }

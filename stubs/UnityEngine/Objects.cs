@@ -328,7 +328,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool m_enabled = true;
-        public bool enabled { get { return m_enabled; } set { if (m_enabled == value) return; m_enabled = value; if (gameObject != null) EngineLoop.Refresh(gameObject); } }
+        public bool enabled { get { return m_enabled; } set { if (m_enabled == value) return; m_enabled = value; if (this is MonoBehaviour && gameObject != null) EngineLoop.Enabled((MonoBehaviour)this); } }
         public bool isActiveAndEnabled { get { return m_enabled && gameObject.activeInHierarchy; } }
     }
 
