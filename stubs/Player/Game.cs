@@ -17,6 +17,7 @@ namespace Player
 
         public Game(string dataPath)
         {
+            EngineLoop.Reset();
             if (dataPath != null) { Directory.CreateDirectory(dataPath); Application.persistentDataPath = dataPath; }
             try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }
             Scenes.Register();

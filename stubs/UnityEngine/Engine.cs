@@ -63,12 +63,24 @@ namespace UnityEngine
             Resume(2);
             RunDestroys();
             Input.EndFrame();
+            PlayerPrefs.Flush();
         }
 
         public static void RunSeconds(float seconds)
         {
             int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
             for (int i = 0; i < frames; i++) Step();
+        }
+
+        // Back to an empty world (a new start in the same process): every object destroyed, nothing pending, the clock at zero.
+        public static void Reset()
+        {
+            foreach (GameObject go in s_objects.ToArray()) if (!go.m_destroyed && go.transform.parent == null) DestroyNow(go);
+            s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear(); s_fillQueue.Clear();
+            s_loading = 0; s_activeScene = 0;
+            SceneManagement.SceneManager.Reset();
+            Time.Reset();
+            Input.EndFrame();
         }
 
         // The application ends: OnApplicationQuit on every behaviour, and the prefs are saved.

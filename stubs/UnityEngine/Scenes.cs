@@ -32,7 +32,7 @@ namespace UnityEngine.SceneManagement
 
         // The Player registers, for each build index, the code that builds that scene's root objects.
         public static void Register(int buildIndex, string name, Action buildRoots) { s_scenes[buildIndex] = new Entry { name = name, build = buildRoots }; }
-        public static void ClearRegistry() { s_scenes.Clear(); }
+        internal static void Reset() { s_pending.Clear(); s_loaded.Clear(); }
 
         internal static string NameOf(int index) { Entry e; return s_scenes.TryGetValue(index, out e) ? e.name : ""; }
         internal static bool IsLoaded(int index) { return s_loaded.Contains(index); }

@@ -32,6 +32,7 @@ namespace UnityEngine
             time += deltaTime;
         }
         internal static void LevelLoaded() { s_levelStart = time; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = s_levelStart = 0f; frameCount = 0; timeScale = 1f; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -208,7 +209,7 @@ namespace UnityEngine
 
     public static class Handheld { public static void Vibrate() { } }
 
-    // Kept in PlayerPrefs.json in Application.persistentDataPath, written on every change.
+    // Kept in PlayerPrefs.json in Application.persistentDataPath, written at the end of each frame that changed it and on Save.
     public static class PlayerPrefs
     {
         class Store { public Dictionary<string, int> ints = new Dictionary<string, int>(); public Dictionary<string, float> floats = new Dictionary<string, float>(); public Dictionary<string, string> strings = new Dictionary<string, string>(); }
@@ -227,11 +228,13 @@ namespace UnityEngine
                 return s_store;
             }
         }
-        public static void Save() { File.WriteAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), JsonConvert.SerializeObject(Data)); }
+        static bool s_dirty;
+        public static void Save() { File.WriteAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), JsonConvert.SerializeObject(Data)); s_dirty = false; }
+        internal static void Flush() { if (s_dirty) Save(); }
         static void Remove(Store d, string key) { d.ints.Remove(key); d.floats.Remove(key); d.strings.Remove(key); }
-        public static void SetInt(string key, int v) { Store d = Data; Remove(d, key); d.ints[key] = v; Save(); }
-        public static void SetFloat(string key, float v) { Store d = Data; Remove(d, key); d.floats[key] = v; Save(); }
-        public static void SetString(string key, string v) { Store d = Data; Remove(d, key); d.strings[key] = v ?? ""; Save(); }
+        public static void SetInt(string key, int v) { Store d = Data; Remove(d, key); d.ints[key] = v; s_dirty = true; }
+        public static void SetFloat(string key, float v) { Store d = Data; Remove(d, key); d.floats[key] = v; s_dirty = true; }
+        public static void SetString(string key, string v) { Store d = Data; Remove(d, key); d.strings[key] = v ?? ""; s_dirty = true; }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int def) { int v; return Data.ints.TryGetValue(key, out v) ? v : def; }
         public static float GetFloat(string key) { return GetFloat(key, 0f); }
@@ -239,8 +242,8 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string def) { string v; return Data.strings.TryGetValue(key, out v) ? v : def; }
         public static bool HasKey(string key) { Store d = Data; return d.ints.ContainsKey(key) || d.floats.ContainsKey(key) || d.strings.ContainsKey(key); }
-        public static void DeleteKey(string key) { Remove(Data, key); Save(); }
-        public static void DeleteAll() { s_store = new Store(); Save(); }
+        public static void DeleteKey(string key) { Remove(Data, key); s_dirty = true; }
+        public static void DeleteAll() { s_store = new Store(); s_dirty = true; }
     }
 
     public class TextAsset : Object
