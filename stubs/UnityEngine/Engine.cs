@@ -80,6 +80,7 @@ namespace UnityEngine
             s_loading = 0; s_activeScene = 0;
             SceneManagement.SceneManager.Reset();
             Time.Reset();
+            Application.isQuitRequested = false;
             Input.EndFrame();
         }
 

@@ -188,7 +188,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get; set; }
-        public static bool isQuitRequested { get; private set; }
+        public static bool isQuitRequested { get; internal set; }
         static Application() { internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
         public static void OpenURL(string url) { }
         public static void Quit() { isQuitRequested = true; if (quitting != null) quitting(); }
