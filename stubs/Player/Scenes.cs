@@ -6,8 +6,9 @@ namespace Player
 {
     public static class Scenes
     {
-        // One SceneManager.Register line per scene, e.g.
-        //   SceneManager.Register((int)SCENE_TYPE.INTRO_SCENE, "Intro", () => { Root<IntroMenuController>(); Root<AudioManager>(); });
+        // One SceneManager.Register line per scene. Roots wake (Awake, OnEnable) in the order they are built, so build
+        // the managers before the controller that looks them up; fields set here are kept, the rest get placeholders. E.g.
+        //   SceneManager.Register((int)SCENE_TYPE.INTRO_SCENE, "Intro", () => { Root<AudioManager>(); Root<IntroMenuController>(); });
         public static void Register()
         {
         }
