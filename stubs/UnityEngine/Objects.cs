@@ -37,7 +37,12 @@ namespace UnityEngine
         }
         public static T Instantiate<T>(T original) where T : Object { return (T)EngineLoop.Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)EngineLoop.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)EngineLoop.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            Transform t = original is GameObject ? ((GameObject)(Object)original).transform : original is Component ? ((Component)(Object)original).transform : null;
+            if (!worldPositionStays || t == null) return Instantiate(original, parent);
+            return (T)EngineLoop.Instantiate(original, parent, true, t.position, t.rotation);
+        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)EngineLoop.Instantiate(original, null, true, position, rotation); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)EngineLoop.Instantiate(original, parent, true, position, rotation); }
         public static Object Instantiate(Object original) { return EngineLoop.Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
