@@ -415,6 +415,7 @@ namespace UnityEngine
             if (c.m_destroyed) return;
             s_fillDepth++;
             try { FillObject(c, c.GetType(), c.gameObject, 0); }
+            catch (Exception e) { Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e); }
             finally { s_fillDepth--; }
         }
 
