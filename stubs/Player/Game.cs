@@ -214,7 +214,7 @@ namespace Player
             if (item == null) throw new Failure(name + " holds no tk2dUIItem");
             MethodInfo m = item.GetType().GetMethod("SimulateClick", All, null, Type.EmptyTypes, null);
             if (m == null) throw new Failure("tk2dUIItem has no SimulateClick");
-            m.Invoke(item, null);
+            if (false.Equals(m.Invoke(item, null))) throw new Failure(name + " can't be touched now (inactive, disabled or UI input off)");
         }
 
         void TypeText(string target, string text)
