@@ -351,7 +351,7 @@ namespace UnityEngine
                     switch (c.m_wait)
                     {
                         case 0: go = c.m_frame < Time.frameCount; break;
-                        case 1: go = Time.time + 1e-4f >= c.m_until; break;
+                        case 1: go = c.m_frame < Time.frameCount && Time.time + 1e-4f >= c.m_until; break;
                         case 4:
                             Coroutine w = c.m_waitFor as Coroutine;
                             AsyncOperation op = c.m_waitFor as AsyncOperation;
