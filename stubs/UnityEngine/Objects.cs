@@ -33,7 +33,9 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object o)
         {
             GameObject go = o as GameObject ?? (o is Component ? ((Component)o).gameObject : null);
-            if (go != null) go.transform.root.gameObject.m_scene = -1;
+            if (go == null) return;
+            if (go.transform.parent != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+            else go.m_scene = -1;
         }
         public static T Instantiate<T>(T original) where T : Object { return (T)EngineLoop.Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)EngineLoop.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
