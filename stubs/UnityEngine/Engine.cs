@@ -305,7 +305,6 @@ namespace UnityEngine
             s_invokes.Add(new Invocation { owner = b, method = method, time = Time.time + time, repeat = repeat });
         }
         internal static void CancelInvoke(MonoBehaviour b, string method) { s_invokes.RemoveAll(i => i.owner == (object)b && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour b, string method) { return s_invokes.Exists(i => i.owner == (object)b && (method == null || i.method == method)); }
         static void RunInvokes()
         {
             foreach (Invocation i in s_invokes.ToArray())

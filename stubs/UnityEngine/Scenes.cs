@@ -12,13 +12,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int index) { m_index = index; }
         public int buildIndex { get { return m_index; } }
         public string name { get { return SceneManager.NameOf(m_index); } }
-        public bool isLoaded { get { return SceneManager.IsLoaded(m_index); } }
-        public bool IsValid() { return m_index >= 0; }
-        public GameObject[] GetRootGameObjects() { return new List<GameObject>(EngineLoop.Roots(m_index)).ToArray(); }
-        public static bool operator ==(Scene a, Scene b) { return a.m_index == b.m_index; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_index != b.m_index; }
-        public override bool Equals(object o) { return o is Scene && (Scene)o == this; }
-        public override int GetHashCode() { return m_index; }
     }
 
     public static class SceneManager
@@ -26,48 +19,25 @@ namespace UnityEngine.SceneManagement
         class Entry { public string name; public Action build; }
         static readonly Dictionary<int, Entry> s_scenes = new Dictionary<int, Entry>();
         static readonly List<AsyncOperation> s_pending = new List<AsyncOperation>();
-        static readonly HashSet<int> s_loaded = new HashSet<int>();
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
 
         // The Player registers, for each build index, the code that builds that scene's root objects.
         public static void Register(int buildIndex, string name, Action buildRoots) { s_scenes[buildIndex] = new Entry { name = name, build = buildRoots }; }
-        internal static void Reset() { s_pending.Clear(); s_loaded.Clear(); }
 
         internal static string NameOf(int index) { Entry e; return s_scenes.TryGetValue(index, out e) ? e.name : ""; }
-        internal static bool IsLoaded(int index) { return s_loaded.Contains(index); }
-        static int IndexOf(string name)
-        {
-            foreach (KeyValuePair<int, Entry> kv in s_scenes) if (kv.Value.name == name) return kv.Key;
-            return -1;
-        }
+        internal static void Reset() { s_pending.Clear(); }
 
-        public static int sceneCount { get { return s_loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_scenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(EngineLoop.s_activeScene); }
-        public static Scene GetSceneByBuildIndex(int index) { return new Scene(index); }
-        public static Scene GetSceneByName(string name) { return new Scene(IndexOf(name)); }
-        public static bool SetActiveScene(Scene s) { if (!s_loaded.Contains(s.buildIndex)) return false; EngineLoop.s_activeScene = s.buildIndex; return true; }
-
         public static void LoadScene(int index) { LoadScene(index, LoadSceneMode.Single); }
-        public static void LoadScene(string name) { LoadScene(IndexOf(name), LoadSceneMode.Single); }
-        public static void LoadScene(string name, LoadSceneMode mode) { LoadScene(IndexOf(name), mode); }
         public static void LoadScene(int index, LoadSceneMode mode) { Queue(index, mode, false); }
         public static AsyncOperation LoadSceneAsync(int index) { return LoadSceneAsync(index, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string name) { return LoadSceneAsync(IndexOf(name), LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode) { return LoadSceneAsync(IndexOf(name), mode); }
         public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode) { return Queue(index, mode, true); }
         public static AsyncOperation UnloadSceneAsync(int index)
         {
             AsyncOperation op = new AsyncOperation();
             EngineLoop.DestroyScene(index);
-            s_loaded.Remove(index);
-            if (sceneUnloaded != null) sceneUnloaded(new Scene(index));
             op.Finish();
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string name) { return UnloadSceneAsync(IndexOf(name)); }
-        public static AsyncOperation UnloadSceneAsync(Scene s) { return UnloadSceneAsync(s.buildIndex); }
 
         static AsyncOperation Queue(int index, LoadSceneMode mode, bool async)
         {
@@ -104,17 +74,14 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 EngineLoop.DestroyScene(-2);
-                s_loaded.Clear();
                 EngineLoop.s_activeScene = index;
                 Time.LevelLoaded();
             }
-            s_loaded.Add(index);
             int count = EngineLoop.ObjectCount;
             EngineLoop.BeginLoad(index);
             try { e.build(); }
             catch (Exception ex) { Debug.LogException(ex); }
             finally { EngineLoop.EndLoad(count); }
-            if (sceneLoaded != null) sceneLoaded(new Scene(index), mode);
         }
     }
 }
