@@ -58,7 +58,7 @@ namespace Parse
                     foreach (string file in Directory.GetFiles(zoneDir))
                     {
                         string text = File.ReadAllText(file);
-                        Dictionary<string, object> level = Parse(text) as Dictionary<string, object>;
+                        Dictionary<string, object> level = ParseJson(text) as Dictionary<string, object>;
                         if (zone == "COLOR")
                         {
                             Add("ZONE_COLOR", "Data", text);
@@ -80,7 +80,7 @@ namespace Parse
                     foreach (string file in files)
                     {
                         string text = File.ReadAllText(file);
-                        Dictionary<string, object> level = Parse(text) as Dictionary<string, object>;
+                        Dictionary<string, object> level = ParseJson(text) as Dictionary<string, object>;
                         Add(zone, "DifficultyIndex", (long)d, "LevelIndex", Value(level, "m_levelIndex"), "Data", text);
                     }
                 }
@@ -92,7 +92,7 @@ namespace Parse
         internal static object ReadJson(string name)
         {
             string text = ReadText(name);
-            return text != null ? Parse(text) : null;
+            return text != null ? ParseJson(text) : null;
         }
 
         private static string ReadText(string name)
@@ -112,7 +112,7 @@ namespace Parse
             return null;
         }
 
-        private static object Parse(string text)
+        internal static object ParseJson(string text)
         {
             try
             {
