@@ -9,7 +9,6 @@ namespace Parse
     {
         public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
         {
-            ParseServer.Rows("_Cloud");
             Func<IDictionary<string, object>, object> function;
             if (!CloudCode.Functions.TryGetValue(name, out function))
             {
@@ -23,6 +22,11 @@ namespace Parse
             catch (ParseException e)
             {
                 return ParseServer.Fail<T>(e.Code, e.Message);
+            }
+            catch (Exception e)
+            {
+                Exception inner = e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                return ParseServer.Fail<T>(ParseException.ErrorCode.ScriptFailed, inner.Message);
             }
         }
     }

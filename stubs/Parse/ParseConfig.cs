@@ -19,7 +19,7 @@ namespace Parse
 
         public static Task<ParseConfig> GetAsync()
         {
-            ParseServer.Rows("_GlobalConfig");
+            ParseServer.EnsureSeeded();
             CurrentConfig = new ParseConfig((Dictionary<string, object>)ParseServer.Decode(ServerValues, false));
             return ParseServer.Done(CurrentConfig);
         }

@@ -15,7 +15,6 @@ namespace Parse
             UsernameMissing = 200,
             PasswordMissing = 201,
             UsernameTaken = 202,
-            EmailNotFound = 205,
             AccountAlreadyLinked = 208,
             InvalidSessionToken = 209,
             UnsupportedService = 252

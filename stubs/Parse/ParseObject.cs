@@ -90,7 +90,7 @@ namespace Parse
         public bool TryGetValue<T>(string key, out T result)
         {
             object v;
-            if (m_data.TryGetValue(key, out v))
+            if (m_data.TryGetValue(key, out v) && (v != null || !typeof(T).IsValueType))
             {
                 try
                 {

@@ -46,25 +46,25 @@ namespace Parse
 
         public ParseQuery<T> WhereEqualTo(string key, object value)
         {
-            object wanted = ParseServer.Encode(value);
+            object wanted = ParseServer.Encode(value, false);
             return Where(key, v => ParseServer.ValueEquals(v, wanted));
         }
 
         public ParseQuery<T> WhereNotEqualTo(string key, object value)
         {
-            object wanted = ParseServer.Encode(value);
+            object wanted = ParseServer.Encode(value, false);
             return Where(key, v => !ParseServer.ValueEquals(v, wanted), true);
         }
 
         public ParseQuery<T> WhereContainedIn<TIn>(string key, IEnumerable<TIn> values)
         {
-            List<object> wanted = (List<object>)ParseServer.Encode(values ?? new List<TIn>());
+            List<object> wanted = (List<object>)ParseServer.Encode(values ?? new List<TIn>(), false);
             return Where(key, v => wanted.Exists(w => ParseServer.ValueEquals(v, w)));
         }
 
         public ParseQuery<T> WhereNotContainedIn<TIn>(string key, IEnumerable<TIn> values)
         {
-            List<object> wanted = (List<object>)ParseServer.Encode(values ?? new List<TIn>());
+            List<object> wanted = (List<object>)ParseServer.Encode(values ?? new List<TIn>(), false);
             return Where(key, v => !wanted.Exists(w => ParseServer.ValueEquals(v, w)), true);
         }
 
@@ -90,7 +90,7 @@ namespace Parse
 
         private ParseQuery<T> WhereCompare(string key, object value, Func<int, bool> test)
         {
-            object wanted = ParseServer.Encode(value);
+            object wanted = ParseServer.Encode(value, false);
             return Where(key, v =>
             {
                 int? c = ParseServer.Compare(v, wanted);

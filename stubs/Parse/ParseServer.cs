@@ -22,13 +22,18 @@ namespace Parse
 
         internal static readonly List<string> PasswordResetRequests = new List<string>();
 
-        internal static Dictionary<string, Dictionary<string, object>> Rows(string className)
+        internal static void EnsureSeeded()
         {
             if (!s_seeded)
             {
                 s_seeded = true;
                 ParseSeed.Seed();
             }
+        }
+
+        internal static Dictionary<string, Dictionary<string, object>> Rows(string className)
+        {
+            EnsureSeeded();
             Dictionary<string, Dictionary<string, object>> rows;
             if (!s_classes.TryGetValue(className, out rows))
             {
@@ -90,7 +95,7 @@ namespace Parse
         }
 
         // A client value in the form the server keeps: numbers as long/double, lists and maps as List<object>/Dictionary<string, object>, objects as pointers.
-        internal static object Encode(object v)
+        internal static object Encode(object v, bool saveNew = true)
         {
             if (v == null || v is string || v is bool || v is DateTime || v is ParsePointer)
             {
@@ -111,7 +116,7 @@ namespace Parse
             ParseObject obj = v as ParseObject;
             if (obj != null)
             {
-                if (obj.ObjectId == null)
+                if (obj.ObjectId == null && saveNew)
                 {
                     obj.SaveNow();
                 }
@@ -123,7 +128,7 @@ namespace Parse
                 Dictionary<string, object> d = new Dictionary<string, object>();
                 foreach (DictionaryEntry e in dict)
                 {
-                    d[Convert.ToString(e.Key)] = Encode(e.Value);
+                    d[Convert.ToString(e.Key)] = Encode(e.Value, saveNew);
                 }
                 return d;
             }
@@ -133,7 +138,7 @@ namespace Parse
                 List<object> l = new List<object>();
                 foreach (object o in list)
                 {
-                    l.Add(Encode(o));
+                    l.Add(Encode(o, saveNew));
                 }
                 return l;
             }

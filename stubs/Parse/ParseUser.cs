@@ -97,10 +97,6 @@ namespace Parse
 
         public static Task RequestPasswordResetAsync(string email)
         {
-            if (FindRow("email", email) == null)
-            {
-                return ParseServer.Fail<bool>(ParseException.ErrorCode.EmailNotFound, "No user found with email " + email + ".");
-            }
             ParseServer.PasswordResetRequests.Add(email);
             return ParseServer.Done(true);
         }
