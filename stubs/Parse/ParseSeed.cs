@@ -45,23 +45,39 @@ namespace Parse
                 }
             }
 
+            object eventId;
+            ParseConfig.ServerValues.TryGetValue("EventId", out eventId);
+            string eventText = ReadText("GameData/Event/event_data");
+            if (eventText != null && eventId != null)
+            {
+                Add("EventData", "EventId", eventId, "Data", eventText);
+            }
+
             string levelRoot = Path.Combine(Root, "LevelData");
             if (!Directory.Exists(levelRoot))
             {
                 return;
             }
-            foreach (string zoneDir in Directory.GetDirectories(levelRoot))
+            foreach (string zoneDir in Sorted(Directory.GetDirectories(levelRoot)))
             {
                 string zone = Path.GetFileName(zoneDir);
-                if (zone == "DAILY" || zone == "COLOR")
+                if (zone == "ZONE_TEST")
                 {
-                    foreach (string file in Directory.GetFiles(zoneDir))
+                    continue;
+                }
+                if (zone == "DAILY" || zone == "COLOR" || zone == "EVENT")
+                {
+                    foreach (string file in Sorted(Directory.GetFiles(zoneDir)))
                     {
                         string text = File.ReadAllText(file);
                         Dictionary<string, object> level = ParseJson(text) as Dictionary<string, object>;
                         if (zone == "COLOR")
                         {
                             Add("ZONE_COLOR", "Data", text);
+                        }
+                        else if (zone == "EVENT")
+                        {
+                            Add("ZONE_EVENT", "EventId", eventId, "LevelIndex", Value(level, "m_levelIndex"), "Data", text);
                         }
                         else if (level != null)
                         {
@@ -75,7 +91,7 @@ namespace Parse
                 for (int d = 0; d < s_difficulties.Length; d++)
                 {
                     string diffDir = Path.Combine(zoneDir, s_difficulties[d]);
-                    string[] files = Directory.Exists(diffDir) ? Directory.GetFiles(diffDir) : new string[0];
+                    string[] files = Directory.Exists(diffDir) ? Sorted(Directory.GetFiles(diffDir)) : new string[0];
                     zoneRow[s_difficulties[d]] = (long)files.Length;
                     foreach (string file in files)
                     {
@@ -149,6 +165,12 @@ namespace Parse
                 return l;
             }
             return ParseServer.Encode(((JValue)token).Value);
+        }
+
+        private static string[] Sorted(string[] paths)
+        {
+            Array.Sort(paths, StringComparer.Ordinal);
+            return paths;
         }
 
         private static object Value(Dictionary<string, object> dict, string key)
