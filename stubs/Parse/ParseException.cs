@@ -8,9 +8,7 @@ namespace Parse
         public enum ErrorCode
         {
             OtherCause = -1,
-            InternalServerError = 1,
             ObjectNotFound = 101,
-            InvalidQuery = 102,
             ScriptFailed = 141,
             UsernameMissing = 200,
             PasswordMissing = 201,

@@ -14,24 +14,16 @@ namespace Parse
         public string ObjectId { get; internal set; }
         public DateTime? CreatedAt { get; private set; }
         public DateTime? UpdatedAt { get; private set; }
-        public bool IsDataAvailable { get; private set; }
 
         public ParseObject(string className)
         {
             ClassName = className;
-            IsDataAvailable = true;
         }
 
-        public static ParseObject Create(string className)
-        {
-            return New(className);
-        }
-
-        public static ParseObject CreateWithoutData(string className, string objectId)
+        internal static ParseObject CreateWithoutData(string className, string objectId)
         {
             ParseObject obj = New(className);
             obj.ObjectId = objectId;
-            obj.IsDataAvailable = false;
             return obj;
         }
 
@@ -55,11 +47,6 @@ namespace Parse
             {
                 Set(key, value);
             }
-        }
-
-        public IEnumerable<string> Keys
-        {
-            get { return m_data.Keys; }
         }
 
         public bool ContainsKey(string key)
@@ -113,13 +100,6 @@ namespace Parse
             Set(key, list);
         }
 
-        public void Increment(string key, long amount)
-        {
-            object v;
-            long current = m_data.TryGetValue(key, out v) && v != null ? Convert.ToInt64(v) : 0;
-            Set(key, current + amount);
-        }
-
         public void Revert()
         {
             Dictionary<string, object> row = ParseServer.Find(ClassName, ObjectId);
@@ -162,11 +142,6 @@ namespace Parse
             m_data.Clear();
             Load(row, null);
             return ParseServer.Done(this);
-        }
-
-        public Task<ParseObject> FetchIfNeededAsync()
-        {
-            return IsDataAvailable ? ParseServer.Done(this) : FetchAsync();
         }
 
         public Task DeleteAsync()
@@ -238,7 +213,6 @@ namespace Parse
             ObjectId = (string)row["objectId"];
             CreatedAt = (DateTime)row["createdAt"];
             UpdatedAt = (DateTime)row["updatedAt"];
-            IsDataAvailable = true;
         }
 
         internal void Set(string key, object value)
@@ -292,7 +266,6 @@ namespace Parse
             m_dirty.Clear();
             CreatedAt = (DateTime)row["createdAt"];
             UpdatedAt = (DateTime)row["updatedAt"];
-            IsDataAvailable = true;
         }
     }
 }

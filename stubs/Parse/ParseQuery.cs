@@ -15,7 +15,6 @@ namespace Parse
         private readonly List<string> m_includes = new List<string>();
         private List<string> m_selected;
         private int m_limit = 100;
-        private int m_skip;
 
         public ParseQuery(string className)
         {
@@ -30,7 +29,6 @@ namespace Parse
             m_includes.AddRange(from.m_includes);
             m_selected = from.m_selected != null ? new List<string>(from.m_selected) : null;
             m_limit = from.m_limit;
-            m_skip = from.m_skip;
         }
 
         private ParseQuery<T> Where(string key, Func<object, bool> test, bool matchMissing = false)
@@ -76,11 +74,6 @@ namespace Parse
         public ParseQuery<T> WhereGreaterThanOrEqualTo(string key, object value)
         {
             return WhereCompare(key, value, c => c >= 0);
-        }
-
-        public ParseQuery<T> WhereLessThan(string key, object value)
-        {
-            return WhereCompare(key, value, c => c < 0);
         }
 
         public ParseQuery<T> WhereLessThanOrEqualTo(string key, object value)
@@ -141,13 +134,6 @@ namespace Parse
             return q;
         }
 
-        public ParseQuery<T> Skip(int count)
-        {
-            ParseQuery<T> q = new ParseQuery<T>(this);
-            q.m_skip = count;
-            return q;
-        }
-
         public ParseQuery<T> Include(string key)
         {
             ParseQuery<T> q = new ParseQuery<T>(this);
@@ -175,22 +161,6 @@ namespace Parse
         {
             List<T> found = Run(1);
             return ParseServer.Done(found.Count > 0 ? found[0] : null);
-        }
-
-        public Task<T> FirstAsync()
-        {
-            List<T> found = Run(1);
-            return found.Count > 0 ? ParseServer.Done(found[0]) : ParseServer.Fail<T>(ParseException.ErrorCode.ObjectNotFound, "No results matched the query.");
-        }
-
-        public Task<T> GetAsync(string objectId)
-        {
-            return WhereEqualTo("objectId", objectId).FirstAsync();
-        }
-
-        public Task<int> CountAsync()
-        {
-            return ParseServer.Done(Run(int.MaxValue).Count);
         }
 
         private bool Matches(Dictionary<string, object> row)
@@ -232,7 +202,7 @@ namespace Parse
                 rows = sorted;
             }
             List<T> result = new List<T>();
-            for (int i = m_skip; i < rows.Count && result.Count < limit; i++)
+            for (int i = 0; i < rows.Count && result.Count < limit; i++)
             {
                 Dictionary<string, object> row = rows[i];
                 if (m_selected != null)

@@ -25,12 +25,6 @@ namespace Parse
             set { Set("username", value); }
         }
 
-        public string Email
-        {
-            get { return GetOrNull("email") as string; }
-            set { Set("email", value); }
-        }
-
         public string Password
         {
             set { m_password = value; }
@@ -180,11 +174,6 @@ namespace Parse
         public static ParseQuery<ParseSession> Query
         {
             get { return new ParseQuery<ParseSession>("_Session"); }
-        }
-
-        public string SessionToken
-        {
-            get { return GetOrNull("sessionToken") as string; }
         }
 
         public static Task<ParseSession> GetCurrentSessionAsync()
