@@ -275,7 +275,12 @@ namespace Parse
 
         private static object JoinGuild(IDictionary<string, object> p)
         {
-            AddMember(GuildById(p["GuildId"]), UserId());
+            Dictionary<string, object> guild = GuildById(p["GuildId"]);
+            if (Convert.ToInt64(guild["GuildType"]) != GameEnum("GUILD_TYPE", "PUBLIC"))
+            {
+                throw Error("ERR_BLOCK_JOIN");
+            }
+            AddMember(guild, UserId());
             return "joined";
         }
 
