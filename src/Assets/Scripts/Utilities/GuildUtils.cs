@@ -3,50 +3,50 @@ using System.Collections.Generic;
 using Parse;
 
 public static class GuildUtils {
-	public static bool GetUserHasAlienPowerSuit(ParseObject obj){
+	public static bool GetUserHasAlienPowerSuit(this ParseObject obj){
 		if (obj.ContainsKey ("PowerSuit"))
 			return Convert.ToBoolean (obj ["PowerSuit"]);
 		return false;
 	}
 
-	public static string GetUserName(ParseObject obj){
+	public static string GetUserName(this ParseObject obj){
 		return Convert.ToString(obj["PlayerName"]);
 	}
 
-	public static int GetUserLevel(ParseObject obj){
+	public static int GetUserLevel(this ParseObject obj){
 		return Convert.ToInt32 (obj ["PlayerLevel"]);
 	}
 
-	public static DateTime GetUserJoinDate(ParseObject obj){
+	public static DateTime GetUserJoinDate(this ParseObject obj){
 		return Convert.ToDateTime (obj ["JoinDate"]);
 	}
 
-	public static DateTime GetUserLastActiveDate(ParseObject obj){
+	public static DateTime GetUserLastActiveDate(this ParseObject obj){
 		return Convert.ToDateTime (obj ["LastActiveDate"]);
 	}
 
-	public static int GetUserKillRewardCount(ParseObject obj){
+	public static int GetUserKillRewardCount(this ParseObject obj){
 		return Convert.ToInt32 (obj ["KillRewardCount"]);
 	}
 
-	public static int GetUserCoinRewardCount(ParseObject obj){
+	public static int GetUserCoinRewardCount(this ParseObject obj){
 		return Convert.ToInt32 (obj ["CoinRewardCount"]);
 	}
 
-	public static string GetUserAlienSpriteName(ParseObject obj){
+	public static string GetUserAlienSpriteName(this ParseObject obj){
 		string alienId = Convert.ToString(obj["EquippedAlien"]);
 		return Global.AlienCollectionData.GetBigAlienSpriteName (alienId);
 	}
 
-	public static string GetUserGuildId(ParseObject obj){
+	public static string GetUserGuildId(this ParseObject obj){
 		return Convert.ToString(obj["GuildId"]);
 	}
 
-	public static string GetUserId(ParseObject obj){
+	public static string GetUserId(this ParseObject obj){
 		return Convert.ToString(obj["UserId"]);
 	}
 
-	public static PowerCardData GetUserGuildCardData(ParseObject obj){
+	public static PowerCardData GetUserGuildCardData(this ParseObject obj){
 		string data = Convert.ToString (obj ["GuildCard"]);
 		if (!string.IsNullOrEmpty (data)) {
 			PowerCardData ret = new PowerCardData (data);
@@ -55,11 +55,11 @@ public static class GuildUtils {
 		return null;
 	}
 
-	public static void SetUserGuildCardData(ParseObject user, string cardDataString){
+	public static void SetUserGuildCardData(this ParseObject user, string cardDataString){
 		user ["GuildCard"] = cardDataString;
 	}
 
-	public static int GetGuildTierExp(ParseObject obj){
+	public static int GetGuildTierExp(this ParseObject obj){
 		int exp = 0;
 		for (int i = GetGuildTier (obj) + 1; i <= GuildManager.Instance.GetDefaultTier(); i++) {
 			exp += GuildManager.Instance.GetTierRequirement (i);
@@ -67,7 +67,7 @@ public static class GuildUtils {
 		return GetTotalMissionCompleted(obj) - exp;
 	}
 
-	public static int GetTotalMissionCompleted(ParseObject obj){
+	public static int GetTotalMissionCompleted(this ParseObject obj){
 		return GetGuildCoinRewardCount (obj) + GetGuildKillRewardCount (obj);
 	}
 
@@ -107,116 +107,116 @@ public static class GuildUtils {
 		return Language.Get("ui_member", "Common");
 	}
 
-	public static DateTime GetGuildLastActiveDate(ParseObject obj){
+	public static DateTime GetGuildLastActiveDate(this ParseObject obj){
 		return Convert.ToDateTime(obj["LastActiveDate"]);
 	}
 
-	public static DateTime GetGuildCreatedDate(ParseObject obj){
+	public static DateTime GetGuildCreatedDate(this ParseObject obj){
 		if(!obj.ContainsKey("CreatedDate")) {
 			return (DateTime) obj.CreatedAt;
 		}
 		return Convert.ToDateTime(obj["CreatedDate"]);
 	}
 
-	public static string GetGuildLeaderId(ParseObject obj){
+	public static string GetGuildLeaderId(this ParseObject obj){
 		return Convert.ToString(obj["LeaderId"]);
 	}
 
-	public static string GetGuildId(ParseObject obj){
+	public static string GetGuildId(this ParseObject obj){
 		if(!obj.ContainsKey("GuildId")) {
 			return obj.ObjectId;
 		}
 		return Convert.ToString(obj["GuildId"]);
 	}
 
-	public static string GetGuildName(ParseObject obj){
+	public static string GetGuildName(this ParseObject obj){
 		return Convert.ToString(obj["GuildName"]);
 	}
 
-	public static string GetGuildScoreWeekId(ParseObject obj){
+	public static string GetGuildScoreWeekId(this ParseObject obj){
 		return Convert.ToString(obj["WeekId"]);
 	}
 
-	public static string GetGuildDescription(ParseObject obj){
+	public static string GetGuildDescription(this ParseObject obj){
 		return Convert.ToString(obj["GuildDesc"]);
 	}
 
-	public static int GetGuildTotalScore(ParseObject obj){
+	public static int GetGuildTotalScore(this ParseObject obj){
 		return Convert.ToInt32(obj["TotalScore"]);
 	}
 
-	public static int GetGuildTier(ParseObject obj){
+	public static int GetGuildTier(this ParseObject obj){
 		return Convert.ToInt32(obj["Tier"]);
 	}
 
-	public static int GetGuildWeeklyPenaltyScore(ParseObject obj){
+	public static int GetGuildWeeklyPenaltyScore(this ParseObject obj){
 		return Convert.ToInt32(obj["WeeklyPenalty"]);
 	}
 
-	public static int GetGuildWeeklyKillRewardCount(ParseObject obj){
+	public static int GetGuildWeeklyKillRewardCount(this ParseObject obj){
 		return Convert.ToInt32(obj["WeeklyKillRewardCount"]);
 	}
 
-	public static int GetGuildWeeklyKillContributors(ParseObject obj){
+	public static int GetGuildWeeklyKillContributors(this ParseObject obj){
 		return Convert.ToInt32(obj["WeeklyKillContributors"]);
 	}
 
-	public static int GetGuildKillRewardCount(ParseObject obj){
+	public static int GetGuildKillRewardCount(this ParseObject obj){
 		return Convert.ToInt32(obj["KillRewardCount"]);
 	}
 
-	public static int GetGuildWeeklyCoinRewardCount(ParseObject obj){
+	public static int GetGuildWeeklyCoinRewardCount(this ParseObject obj){
 		return Convert.ToInt32(obj["WeeklyCoinRewardCount"]);
 	}
 
-	public static int GetGuildWeeklyCoinContributors(ParseObject obj){
+	public static int GetGuildWeeklyCoinContributors(this ParseObject obj){
 		return Convert.ToInt32(obj["WeeklyCoinContributors"]);
 	}
 
-	public static int GetGuildCoinRewardCount(ParseObject obj){
+	public static int GetGuildCoinRewardCount(this ParseObject obj){
 		return Convert.ToInt32(obj["CoinRewardCount"]);
 	}
 
-	public static int GetGuildWeeklyCompletedGames(ParseObject obj){
+	public static int GetGuildWeeklyCompletedGames(this ParseObject obj){
 		return Convert.ToInt32(obj["WeeklyCompletedGames"]);
 	}
 
-	public static int GetGuildWeeklyStamina(ParseObject obj){
+	public static int GetGuildWeeklyStamina(this ParseObject obj){
 		if(obj.ContainsKey("WeeklyStamina"))
 			return Convert.ToInt32(obj["WeeklyStamina"]);
 		else
 			return 0;
 	}
 
-	public static int GetGuildTotalKillCount(ParseObject obj){
+	public static int GetGuildTotalKillCount(this ParseObject obj){
 		return Convert.ToInt32(obj["TotalKillCount"]);
 	}
 
-	public static int GetGuildTotalCoinCount(ParseObject obj){
+	public static int GetGuildTotalCoinCount(this ParseObject obj){
 		return Convert.ToInt32(obj["TotalCoinCount"]);
 	}
 
-	public static int GetGuildRank(ParseObject obj){
+	public static int GetGuildRank(this ParseObject obj){
 		if(obj.ContainsKey("Rank"))
 			return Convert.ToInt32(obj["Rank"]);
 		else
 			return -1;
 	}
 
-	public static GUILD_TYPE GetGuildType(ParseObject obj){
+	public static GUILD_TYPE GetGuildType(this ParseObject obj){
 		return (GUILD_TYPE)Convert.ToInt32(obj["GuildType"]);
 	}
 
-	public static string GetGuildTypeLabel(ParseObject obj){
+	public static string GetGuildTypeLabel(this ParseObject obj){
 		int guildType = (int)GetGuildType (obj);
 		return Language.Get("ui_guild_type_" + guildType, "Common");
 	}
 
-	public static Dictionary<string, object> GetGuildAvatar(ParseObject obj){
+	public static Dictionary<string, object> GetGuildAvatar(this ParseObject obj){
 		return obj.Get<Dictionary<string, object>> ("Avatar");
 	}
 
-	public static bool IsUserInGuild(ParseObject user, ParseObject guild){
+	public static bool IsUserInGuild(this ParseObject user, ParseObject guild){
 		if (user != null) {
 			string userId = GetUserId (user);
 			return IsUserInGuild (userId, guild);
@@ -237,22 +237,22 @@ public static class GuildUtils {
 		return false;
 	}
 
-	public static bool IsUserGuild(ParseObject user, ParseObject guild){
+	public static bool IsUserGuild(this ParseObject user, ParseObject guild){
 		if (user != null) {
 			return GetUserGuildId (user) == GetGuildId (guild);
 		}
 		return false;
 	}
 
-	public static int GetGuildMemberCount(ParseObject obj){
+	public static int GetGuildMemberCount(this ParseObject obj){
 		return GetGuildMemberList (obj).Count;
 	}
 
-	public static List<object> GetGuildMemberList(ParseObject obj){
+	public static List<object> GetGuildMemberList(this ParseObject obj){
 		return obj.Get<List<object>>("Members");
 	}
 
-	public static List<object> GetGuildMemberIdList(ParseObject obj){
+	public static List<object> GetGuildMemberIdList(this ParseObject obj){
 		List<object> memberList = GetGuildMemberList (obj);
 		List<object> member_id_list = new List<object> (memberList.Count);
 		for (int i = 0; i < memberList.Count; i++) {
@@ -262,15 +262,15 @@ public static class GuildUtils {
 		return member_id_list;
 	}
 
-	public static List<object> GetWarriorIdList(ParseObject obj){
+	public static List<object> GetWarriorIdList(this ParseObject obj){
 		return obj.Get<List<object>>("WarriorIds");
 	}
 
-	public static List<object> GetSubLeadIdList(ParseObject obj){
+	public static List<object> GetSubLeadIdList(this ParseObject obj){
 		return obj.Get<List<object>>("SubLeadIds");
 	}
 
-	public static int GetGuildUserCoinContribution(ParseObject guild, ParseObject guildUser) {
+	public static int GetGuildUserCoinContribution(this ParseObject guild, ParseObject guildUser) {
 		List<object> memberList = GetGuildMemberList (guild);
 
 		for (int i = 0; i < memberList.Count; i++) {
@@ -283,7 +283,7 @@ public static class GuildUtils {
 		return 0;
 	}
 
-	public static int GetGuildUserKillContribution(ParseObject guild, ParseObject guildUser) {
+	public static int GetGuildUserKillContribution(this ParseObject guild, ParseObject guildUser) {
 		List<object> memberList = GetGuildMemberList (guild);
 
 		for (int i = 0; i < memberList.Count; i++) {
@@ -296,7 +296,7 @@ public static class GuildUtils {
 		return 0;
 	}
 
-	public static int GetGuildUserTotalCoinContribution(ParseObject guild, ParseObject guildUser) {
+	public static int GetGuildUserTotalCoinContribution(this ParseObject guild, ParseObject guildUser) {
 		List<object> memberList = GetGuildMemberList (guild);
 
 		for (int i = 0; i < memberList.Count; i++) {
@@ -309,7 +309,7 @@ public static class GuildUtils {
 		return 0;
 	}
 
-	public static int GetGuildUserTotalKillContribution(ParseObject guild, ParseObject guildUser) {
+	public static int GetGuildUserTotalKillContribution(this ParseObject guild, ParseObject guildUser) {
 		List<object> memberList = GetGuildMemberList (guild);
 
 		for (int i = 0; i < memberList.Count; i++) {
@@ -322,7 +322,7 @@ public static class GuildUtils {
 		return 0;
 	}
 
-	public static ParseObject ConvertToGuildObject(Dictionary<string, object> dict){
+	public static ParseObject ConvertToGuildObject(this Dictionary<string, object> dict){
 		ParseObject obj = ParseUtils.ConvertToParseObject (dict, "Guild");
 
 		Dictionary<string, object> lastActiveDate = (Dictionary<string, object>) dict ["LastActiveDate"];
@@ -336,31 +336,31 @@ public static class GuildUtils {
 		return obj;
 	}
 
-	public static REQUEST_STATE GetGuildRequestState(ParseObject obj){
+	public static REQUEST_STATE GetGuildRequestState(this ParseObject obj){
 		return (REQUEST_STATE) Convert.ToInt32(obj["RequestState"]);
 	}
 
-	public static string GetGuildRequestGuildId(ParseObject obj){
+	public static string GetGuildRequestGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static string GetGuildRequestUserId(ParseObject obj){
+	public static string GetGuildRequestUserId(this ParseObject obj){
 		return Convert.ToString (obj ["UserId"]);
 	}
 
-	public static ParseObject GetGuildRequestGuildUser(ParseObject obj) {
+	public static ParseObject GetGuildRequestGuildUser(this ParseObject obj) {
 		return (ParseObject) obj ["GuildUser"];
 	}
 
-	public static string GetGuildInviteSenderId(ParseObject obj){
+	public static string GetGuildInviteSenderId(this ParseObject obj){
 		return Convert.ToString (obj ["SenderId"]);
 	}
 
-	public static string GetGuildInviteReceiverId(ParseObject obj){
+	public static string GetGuildInviteReceiverId(this ParseObject obj){
 		return Convert.ToString (obj ["ReceiverId"]);
 	}
 
-	public static string GetGuildInviteGuildId(ParseObject obj){
+	public static string GetGuildInviteGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
@@ -375,79 +375,79 @@ public static class GuildUtils {
 		return obj;
 	}
 
-	public static GUILD_NOTICE_TYPE GetGuildNoticeType(ParseObject obj){
+	public static GUILD_NOTICE_TYPE GetGuildNoticeType(this ParseObject obj){
 		return (GUILD_NOTICE_TYPE) Convert.ToInt32(obj["NoticeType"]);
 	}
 
-	public static string GetGuildNoticeGuildId(ParseObject obj){
+	public static string GetGuildNoticeGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static string GetGuildNoticeUserId(ParseObject obj){
+	public static string GetGuildNoticeUserId(this ParseObject obj){
 		return Convert.ToString (obj ["UserId"]);
 	}
 
-	public static int GetGuildNoticeTag(ParseObject obj){
+	public static int GetGuildNoticeTag(this ParseObject obj){
 		return Convert.ToInt32 (obj ["Tag"]);
 	}
 
-	public static string GetGuildNoticeContent(ParseObject obj){
+	public static string GetGuildNoticeContent(this ParseObject obj){
 		return  Convert.ToString (obj ["Content"]);
 	}
 
-	public static GUILD_REWARD_TYPE GetGuildRewardType(ParseObject obj){
+	public static GUILD_REWARD_TYPE GetGuildRewardType(this ParseObject obj){
 		return (GUILD_REWARD_TYPE) Convert.ToInt32(obj["RewardType"]);
 	}
 
-	public static int GetGuildRewardValue(ParseObject obj){
+	public static int GetGuildRewardValue(this ParseObject obj){
 		return Convert.ToInt32 (obj ["Value"]);
 	}
 
-	public static int GetGuildRewardExtraValue(ParseObject obj){
+	public static int GetGuildRewardExtraValue(this ParseObject obj){
 		return Convert.ToInt32 (obj ["ExtraValue"]);
 	}
 
-	public static List<object> GetGuildRewardContributedList(ParseObject obj){
+	public static List<object> GetGuildRewardContributedList(this ParseObject obj){
 		return obj.Get<List<object>> ("ContributedList");
 	}
 
-	public static List<object> GetGuildRewardClaimedList(ParseObject obj){
+	public static List<object> GetGuildRewardClaimedList(this ParseObject obj){
 		return obj.Get<List<object>> ("ClaimedList");
 	}
 
-	public static string GetGuildRewardGuildId(ParseObject obj){
+	public static string GetGuildRewardGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static DateTime GetGuildRewardExpiryDate(ParseObject obj){
+	public static DateTime GetGuildRewardExpiryDate(this ParseObject obj){
 		return Convert.ToDateTime (obj ["ExpiryDate"]);
 	}
 
-	public static string GetGuildRewardIAPId(ParseObject obj){
+	public static string GetGuildRewardIAPId(this ParseObject obj){
 		return Convert.ToString (obj ["IAPId"]);
 	}
 
-	public static string GetGuildRewardPlayerName(ParseObject obj){
+	public static string GetGuildRewardPlayerName(this ParseObject obj){
 		return Convert.ToString (obj ["PlayerName"]);
 	}
 
-	public static string GetGameTicketUserId(ParseObject obj){
+	public static string GetGameTicketUserId(this ParseObject obj){
 		return Convert.ToString (obj ["UserId"]);
 	}
 
-	public static string GetGameTicketGuildId(ParseObject obj){
+	public static string GetGameTicketGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static int GetGameTicketIndex(ParseObject obj){
+	public static int GetGameTicketIndex(this ParseObject obj){
 		return Convert.ToInt32 (obj ["TicketIndex"]);
 	}
 
-	public static int GetGameTicketValue(ParseObject obj){
+	public static int GetGameTicketValue(this ParseObject obj){
 		return Convert.ToInt32 (obj ["Value"]);
 	}
 
-	public static GUILD_REWARD_TYPE GetGameTicketRewardType(ParseObject obj){
+	public static GUILD_REWARD_TYPE GetGameTicketRewardType(this ParseObject obj){
 		return (GUILD_REWARD_TYPE)Convert.ToInt32(obj["RewardType"]);
 	}
 
@@ -470,43 +470,43 @@ public static class GuildUtils {
 		return guildChatColorCode;
 	}
 
-	public static string GetGuildChatGuildId(ParseObject obj){
+	public static string GetGuildChatGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static string GetGuildChatUserId(ParseObject obj){
+	public static string GetGuildChatUserId(this ParseObject obj){
 		return Convert.ToString (obj ["UserId"]);
 	}
 
-	public static string GetGuildChatMessage(ParseObject obj){
+	public static string GetGuildChatMessage(this ParseObject obj){
 		return Convert.ToString (obj ["Message"]);
 	}
 
-	public static string GetGuildChatPlayerName(ParseObject obj){
+	public static string GetGuildChatPlayerName(this ParseObject obj){
 		return Convert.ToString (obj ["PlayerName"]);
 	}
 
-	public static GUILD_NOTICE_TYPE GetGuildChatNoticeType (ParseObject obj){
+	public static GUILD_NOTICE_TYPE GetGuildChatNoticeType (this ParseObject obj){
 		return (GUILD_NOTICE_TYPE) Convert.ToInt32(obj ["NoticeType"]);
 	}
 
-	public static string GetGuildChestGuildId(ParseObject obj){
+	public static string GetGuildChestGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static string GetGuildChestUserId(ParseObject obj){
+	public static string GetGuildChestUserId(this ParseObject obj){
 		return Convert.ToString (obj ["UserId"]);
 	}
 
-	public static int GetGuildChestPoint(ParseObject obj){
+	public static int GetGuildChestPoint(this ParseObject obj){
 		return Convert.ToInt32 (obj ["Point"]);
 	}
 
-	public static string GetGuildChestWeekId(ParseObject obj){
+	public static string GetGuildChestWeekId(this ParseObject obj){
 		return Convert.ToString (obj ["WeekId"]);
 	}
 
-	public static string GetGuildChestPlayerName(ParseObject obj){
+	public static string GetGuildChestPlayerName(this ParseObject obj){
 		return Convert.ToString (obj ["PlayerName"]);
 	}
 }
