@@ -191,8 +191,8 @@ namespace UnityEngine
             if (!active && b.m_awoken) StopCoroutines(b, x => true);
         }
 
-        public static void BeginLoad(int scene) { s_loading++; s_loadingScene = scene; }
-        public static void EndLoad(int count)
+        internal static void BeginLoad(int scene) { s_loading++; s_loadingScene = scene; }
+        internal static void EndLoad(int count)
         {
             if (--s_loading > 0) return;
             for (int i = 0; i < s_fillQueue.Count; i++) Fill(s_fillQueue[i]);
@@ -288,7 +288,7 @@ namespace UnityEngine
         }
 
         // Destroys every root that belongs to the scene (or, with -2, every root not kept by DontDestroyOnLoad).
-        public static void DestroyScene(int scene)
+        internal static void DestroyScene(int scene)
         {
             foreach (GameObject go in s_objects.ToArray())
                 if (!go.m_destroyed && go.transform.parent == null && (scene == -2 ? go.m_scene != -1 : go.m_scene == scene)) DestroyNow(go);
