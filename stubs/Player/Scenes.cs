@@ -9,6 +9,7 @@ namespace Player
         // One SceneManager.Register line per scene. Roots wake (Awake, OnEnable) in the order they are built, so build
         // the managers before the controller that looks them up; fields set here are kept, the rest get placeholders. E.g.
         //   SceneManager.Register((int)SCENE_TYPE.INTRO_SCENE, "Intro", () => { Root<AudioManager>(); Root<IntroMenuController>(); });
+        // Camera.main is the first active camera (one tagged MainCamera first): a scene whose code reads it needs one built early.
         public static void Register()
         {
         }
