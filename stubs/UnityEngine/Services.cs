@@ -177,14 +177,25 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
         static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
+        // Paths match whatever the case, as on a device.
+        static string Dir(string path)
+        {
+            string dir = Root;
+            foreach (string part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (!Directory.Exists(dir)) return null;
+                dir = Array.Find(Directory.GetDirectories(dir), d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            return Directory.Exists(dir) ? dir : null;
+        }
+
         static string FindFile(string path)
         {
-            string full = Path.Combine(Root, path);
-            string dir = Path.GetDirectoryName(full);
-            if (!Directory.Exists(dir)) return null;
-            foreach (string f in Directory.GetFiles(dir, Path.GetFileName(full) + ".*"))
-                if (!f.EndsWith(".meta") && Path.GetFileNameWithoutExtension(f) == Path.GetFileName(full)) return f;
-            return null;
+            int slash = path.LastIndexOf('/');
+            string dir = Dir(slash < 0 ? "" : path.Substring(0, slash)), leaf = path.Substring(slash + 1);
+            if (dir == null) return null;
+            return Array.Find(Directory.GetFiles(dir), f => !f.EndsWith(".meta") && string.Equals(Path.GetFileNameWithoutExtension(f), leaf, StringComparison.OrdinalIgnoreCase));
         }
 
         static TextAsset Text(string file) { return new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file)); }
@@ -216,8 +227,8 @@ namespace UnityEngine
         public static Object[] LoadAll(string path, Type t)
         {
             List<Object> l = new List<Object>();
-            string dir = Path.Combine(Root, path);
-            if (t.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir))
+            string dir = Dir(path);
+            if (t.IsAssignableFrom(typeof(TextAsset)) && dir != null)
             {
                 string[] files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
                 Array.Sort(files, StringComparer.Ordinal);
