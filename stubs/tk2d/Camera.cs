@@ -7,9 +7,10 @@ public class tk2dCamera : MonoBehaviour
     public int nativeResolutionWidth = 720;
     public int nativeResolutionHeight = 1280;
 
-    // In world units, one a pixel, centred on the camera; the screen is taken to be the native resolution.
-    public Rect NativeScreenExtents { get { return new Rect(-nativeResolutionWidth * 0.5f, -nativeResolutionHeight * 0.5f, nativeResolutionWidth, nativeResolutionHeight); } }
-    public Rect ScreenExtents { get { return NativeScreenExtents; } }
+    // In world units, one a pixel, centred on the camera: the native resolution's area and the screen's.
+    public Rect NativeScreenExtents { get { return Centred(nativeResolutionWidth, nativeResolutionHeight); } }
+    public Rect ScreenExtents { get { return Centred(Screen.width, Screen.height); } }
+    static Rect Centred(float w, float h) { return new Rect(-w * 0.5f, -h * 0.5f, w, h); }
 }
 
 [RequireComponent(typeof(Camera))]
