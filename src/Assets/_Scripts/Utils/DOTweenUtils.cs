@@ -89,7 +89,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a Text Mesh fade in from 0 to 1
     /// </summary>
-    public static Tweener FadeIn(tk2dTextMesh sprite, float duration = 0.30f)
+    public static Tweener FadeIn(this tk2dTextMesh sprite, float duration = 0.30f)
     {
         Color toColor = sprite.color;
         toColor.a = 0.0f;
@@ -104,7 +104,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a COSprite fade in from 0 to 1
     /// </summary>
-    public static Tweener FadeIn(tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float opacity = 1.0f)
+    public static Tweener FadeIn(this tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float opacity = 1.0f)
     {
         Tweener tween = null;
 
@@ -211,7 +211,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a COSprite fade out from 1 to 0
     /// </summary>
-    public static Tweener FadeOut(tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float delay = 0.0f, Ease ease = Ease.OutQuad)
+    public static Tweener FadeOut(this tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float delay = 0.0f, Ease ease = Ease.OutQuad)
     {
         Tweener tween = null;
 
@@ -278,7 +278,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a COSprite change color from one color to another
     /// </summary>
-    public static Tweener FadeColor(tk2dBaseSprite sprite, Color fromColor, Color toColor, float duration = 0.30f)
+    public static Tweener FadeColor(this tk2dBaseSprite sprite, Color fromColor, Color toColor, float duration = 0.30f)
     {
         Tweener tween = null;
         
@@ -352,7 +352,7 @@ public static class DOTweenUtils
         return tween;
     }
     
-    public static Tweener ScaleTo(tk2dBaseSprite sprite, float targetScale, float duration = .3f)
+    public static Tweener ScaleTo(this tk2dBaseSprite sprite, float targetScale, float duration = .3f)
     {
         Vector3 targetScaleVector = new Vector3(targetScale, targetScale, targetScale);
         Tweener tween = DOTween.To(() => sprite.scale, x => sprite.scale = x, targetScaleVector, duration);

@@ -142,7 +142,7 @@ public static class UIUtils
         renderer.color = color;
     }
 
-    public static void SetSpriteOpacity(tk2dBaseSprite sprite, float value)
+    public static void SetSpriteOpacity(this tk2dBaseSprite sprite, float value)
     {
         Color color = sprite.color;
         color.a = value;
@@ -227,7 +227,7 @@ public static class UIUtils
         }
     }
 
-    public static void AlignSpritesHorizontally(tk2dBaseSprite[] sprites, int visibleCount, float xGap)
+    public static void AlignSpritesHorizontally(this tk2dBaseSprite[] sprites, int visibleCount, float xGap)
     {
         Transform[] transforms = new Transform[sprites.Length];
 

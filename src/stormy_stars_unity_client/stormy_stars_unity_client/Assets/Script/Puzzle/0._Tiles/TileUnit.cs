@@ -361,7 +361,7 @@ public abstract class TileUnit : Tile
 		{
 			if(m_frozenSprite != null)
 			{
-				EffectManager.Instance.FadeOutSprite(m_frozenSprite);
+				EffectManager.Instance.FadeOutSprite(m_frozenSprite, true);
 				m_frozenSprite = null;
 			}
 		}
