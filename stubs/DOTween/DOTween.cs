@@ -26,7 +26,7 @@ namespace DG.Tweening
         {
             foreach (Tween t in s_tweens.ToArray())
             {
-                if (!t.m_active || !t.m_playing) continue;
+                if (!t.m_active || !t.m_playing || t.m_complete) continue;
                 UnityEngine.Object target = t.m_target as UnityEngine.Object;
                 if (!ReferenceEquals(target, null) && target == null) { t.Kill(false); continue; }
                 try { t.Advance((t.m_independentUpdate ? Time.unscaledDeltaTime : Time.deltaTime) * t.timeScale); }
@@ -102,7 +102,7 @@ namespace DG.Tweening
         public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
         {
             foreach (Tween t in s_tweens)
-                if (t.m_active && Matches(t, targetOrId) && !t.m_complete && (!alsoCheckIfIsPlaying || t.m_playing)) return true;
+                if (t.m_active && Matches(t, targetOrId) && (!alsoCheckIfIsPlaying || t.IsPlaying())) return true;
             return false;
         }
     }

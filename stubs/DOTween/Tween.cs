@@ -57,6 +57,7 @@ namespace DG.Tweening
             Render(to, m_duration <= 0f ? 0f : pos - to * m_duration);
             if (!m_active) return;
             Fire(m_onUpdate);
+            if (!m_active) return;
             if (pos >= full && !m_complete)
             {
                 m_complete = true;
@@ -130,7 +131,7 @@ namespace DG.Tweening
             int i = m_items.Count;
             while (i > 0 && m_items[i - 1].at > at) i--;
             m_items.Insert(i, new Item { at = at, tween = t, callback = cb });
-            m_lastStart = at;
+            if (t != null) m_lastStart = at;
             m_duration = Math.Max(m_duration, at + (t == null ? 0f : t.SpanInSequence()));
         }
 
