@@ -354,7 +354,7 @@ public class PopupTutorialControlUI : PopupUIBase {
 	}
 
 	private Vector3 GetWallPosition( DIRECTION dir, int wallIndex ) {
-		Wall wall = m_gameManager.m_boardManager.GetWall( dir, wallIndex );
+		WallBase wall = m_gameManager.m_boardManager.GetWall( dir, wallIndex );
 		return wall.transform.position;
 	}
 

@@ -261,7 +261,7 @@ public class PopupGuildUserInfoUI : PopupUIBase {
 			m_highestDamageLabel.text = UIUtils.ConvertToValueLabel(ParseUtils.GetUserTopMeleeDamage(m_user));
 			m_alienHatchedLabel.text = UIUtils.ConvertToValueLabel(ParseUtils.GetUserTotalAlienHatched(m_user));
 
-			BundleData bundle = Global.ShopCollectionData.GetBundleDataByIdentifier("com.evmevan.alienpath.powersuit");
+			ShopBundleData bundle = Global.ShopCollectionData.GetBundleDataByIdentifier("com.evmevan.alienpath.powersuit");
 			bool hasAncientWing = ParseUtils.GetUserIsUniqueIAPPurchased(m_user, bundle.m_bundleId);
 			m_ancientWingLabel.text = UIUtils.ConvertBoolToText(hasAncientWing);
 
