@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using Newtonsoft.Json;
 using Parse;
-using AssemblyCSharp;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class LoginMenuController : UIBaseController {
