@@ -18,6 +18,7 @@ public static class Language
 
 	private static LanguageCode m_currentLanguage = LanguageCode.EN;
 	private static Dictionary<string, Dictionary<string, string>> m_sheets;
+	private static HashSet<string> m_missingKeys = new HashSet<string>();
 
 	public static LanguageCode CurrentLanguage()
 	{
@@ -35,6 +36,10 @@ public static class Language
 
 	public static string Get(string key)
 	{
+		if (string.IsNullOrEmpty(key))
+		{
+			return string.Empty;
+		}
 		LoadIfNeeded();
 		string value;
 		if (TryGet(DEFAULT_SHEET, key, out value))
@@ -48,7 +53,10 @@ public static class Language
 				return value;
 			}
 		}
-		Debug.LogWarning("Language: missing key " + key);
+		if (m_missingKeys.Add(key))
+		{
+			Debug.LogWarning("Language: missing key " + key);
+		}
 		return key;
 	}
 
@@ -67,7 +75,7 @@ public static class Language
 	{
 		Dictionary<string, string> sheet;
 		value = null;
-		return key != null && m_sheets.TryGetValue(sheetName, out sheet) && sheet.TryGetValue(key, out value);
+		return key != null && sheetName != null && m_sheets.TryGetValue(sheetName, out sheet) && sheet.TryGetValue(key, out value);
 	}
 
 	private static void LoadIfNeeded()
