@@ -49,7 +49,6 @@ public class TimeManager : MonoBehaviour
 		if (m_instance == null || m_instance == this)
 		{
 			m_instance = this;
-			SyncTime(DateTime.UtcNow);
 
 			m_nextDayTimer = gameObject.AddComponent<CountdownTimer>();
 			m_nextDayTimer.CountdownTimerCallback += OnNextDayTimer;
@@ -57,6 +56,7 @@ public class TimeManager : MonoBehaviour
 			m_colorMapTimer.CountdownTimerCallback += OnColorMapTimer;
 			m_guildDeckTimer = gameObject.AddComponent<CountdownTimer>();
 			m_guildDeckTimer.CountdownTimerCallback += OnGuildDeckTimer;
+			SyncTime(DateTime.UtcNow);
 
 			DontDestroyOnLoad(gameObject);
 			Debug.Log("TimeManager initialized");
@@ -97,10 +97,7 @@ public class TimeManager : MonoBehaviour
 		m_tickTime = 0f;
 		m_currentDay = GetCurrentDate().Date;
 		m_lastActiveDate = GetCurrentDate();
-		if (m_nextDayTimer != null)
-		{
-			m_nextDayTimer.InitTimer(GetCurrentDate(), CreateNextDate(1));
-		}
+		m_nextDayTimer.InitTimer(GetCurrentDate(), CreateNextDate(1));
 	}
 
 	void Update()
