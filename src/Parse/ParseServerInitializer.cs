@@ -1,17 +1,13 @@
-using System;
 using System.Collections;
+using System.Threading.Tasks;
 using UnityEngine;
 using Parse;
 
 public class ParseServerInitializer : MonoBehaviour
 {
-	private const string PRODUCTION_APP_ID = "PARSE_APP_ID_PLACEHOLDER";
-	private const string PRODUCTION_DOTNET_KEY = "PARSE_DOTNET_KEY_PLACEHOLDER";
 	private const string PRODUCTION_SERVER = "https://parse.evmevan.example/alienpath/";
 	private const string PRODUCTION_STATUS_URL = "https://status.evmevan.example/alienpath/status.json";
 
-	private const string INTERNAL_APP_ID = "PARSE_INTERNAL_APP_ID_PLACEHOLDER";
-	private const string INTERNAL_DOTNET_KEY = "PARSE_INTERNAL_DOTNET_KEY_PLACEHOLDER";
 	private const string INTERNAL_SERVER = "https://parse-dev.evmevan.example/alienpath/";
 	private const string INTERNAL_STATUS_URL = "https://status.evmevan.example/alienpath/status_dev.json";
 
@@ -53,26 +49,28 @@ public class ParseServerInitializer : MonoBehaviour
 		}
 	}
 
+	// The Parse client needs no keys here; the server is ready once it answers a config fetch.
 	private IEnumerator InitServer()
 	{
 		m_status = SERVER_INIT_STATUS.INITIALIZING;
-		bool useProduction = m_isProductionServer && !m_isForcedToInternal;
-		try
+		Debug.Log("Parse server: " + (GetIsProductionServer() ? PRODUCTION_SERVER : INTERNAL_SERVER));
+
+		Task<ParseConfig> t = ParseConfig.GetAsync();
+		while (!t.IsCompleted)
 		{
-			ParseClient.Initialize(new ParseClient.Configuration {
-				ApplicationId = useProduction ? PRODUCTION_APP_ID : INTERNAL_APP_ID,
-				WindowsKey = useProduction ? PRODUCTION_DOTNET_KEY : INTERNAL_DOTNET_KEY,
-				Server = useProduction ? PRODUCTION_SERVER : INTERNAL_SERVER
-			});
-			m_status = SERVER_INIT_STATUS.SUCCESS;
-			Debug.Log("Parse initialized: " + (useProduction ? "production" : "internal"));
+			yield return null;
 		}
-		catch (Exception e)
+
+		if (t.IsFaulted)
 		{
 			m_status = SERVER_INIT_STATUS.ERROR;
-			Debug.LogError("Parse init failed: " + e.Message);
+			Debug.LogError("Parse server init failed: " + t.Exception.InnerException.Message);
 		}
-		yield break;
+		else
+		{
+			m_status = SERVER_INIT_STATUS.SUCCESS;
+			Debug.Log("Parse server initialized");
+		}
 	}
 
 	public SERVER_INIT_STATUS GetServerInitStatus()
