@@ -1,10 +1,15 @@
 using System;
 using UnityEngine;
-using Evmevan.Android;
 
+// The game's Android plug-in, reached through Unity's Java bridge; it answers through UnitySendMessage.
 public class PluginAgent : MonoBehaviour
 {
+	private const string PLUGIN_CLASS = "com.evmevan.plugin.PluginAgent";
+
 	protected static PluginAgent m_instance;
+
+	private AndroidJavaClass m_plugin;
+	private Action<bool> m_dialogCallback;
 
 	public static PluginAgent Instance
 	{
@@ -18,40 +23,58 @@ public class PluginAgent : MonoBehaviour
 					go = new GameObject("Plugins");
 				}
 				m_instance = go.AddComponent<PluginAgent>();
-				DontDestroyOnLoad(go);
+				m_instance.init();
 			}
 			return m_instance;
 		}
 	}
 
+	private void init()
+	{
+		DontDestroyOnLoad(gameObject);
+		m_plugin = new AndroidJavaClass(PLUGIN_CLASS);
+	}
+
 	public string getAPKKeyHash()
 	{
-		string hash = NativePlugin.GetAPKKeyHash();
+		string hash = m_plugin.CallStatic<string>("getAPKKeyHash");
 		return hash != null ? hash : string.Empty;
 	}
 
 	public void callDialogBox(string title, string message, string yes, string no, Action<bool> callback, bool cancelable)
 	{
-		NativePlugin.ShowDialog(title, message, yes, no, cancelable, callback);
+		m_dialogCallback = callback;
+		m_plugin.CallStatic("callDialogBox", title, message, yes, no, cancelable, gameObject.name);
+	}
+
+	// UnitySendMessage from the dialog: "1" for yes.
+	public void OnDialogBoxResult(string result)
+	{
+		Action<bool> callback = m_dialogCallback;
+		m_dialogCallback = null;
+		if (callback != null)
+		{
+			callback(result == "1");
+		}
 	}
 
 	public void callToast(string message)
 	{
-		NativePlugin.ShowToast(message);
+		m_plugin.CallStatic("callToast", message);
 	}
 
 	public void callShareDialog(string title, string body, string chooserTitle)
 	{
-		NativePlugin.ShareText(title, body, chooserTitle);
+		m_plugin.CallStatic("callShareDialog", title, body, chooserTitle);
 	}
 
 	public void registerNotification(bool enabled)
 	{
-		NativePlugin.SetNotificationsEnabled(enabled);
+		m_plugin.CallStatic("registerNotification", enabled);
 	}
 
 	public void clearNotification(bool all)
 	{
-		NativePlugin.ClearNotifications();
+		m_plugin.CallStatic("clearNotification", all);
 	}
 }
