@@ -74,12 +74,12 @@ public static class PowerFactory
         return powerList;
     }
 
-    public static string GetPowerName (int index)
+    public static string GetPowerName (int index = -1)
     {
         return Language.Get ("pow_P" + (index+1), "PowerCard");
     }
     
-    public static string GetPowerDescription (int index)
+    public static string GetPowerDescription (int index = -1)
     {
         return Language.Get ("pow_desc_P" + (index+1), "PowerCard");
     }

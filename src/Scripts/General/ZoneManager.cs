@@ -93,7 +93,7 @@ public class ZoneManager : MonoBehaviour
 
     // Zone Start Init
 
-    public IEnumerator InitZoneManager(ParseQueryResults r)
+    public IEnumerator InitZoneManager(ParseQueryResults r = null)
     {
         if (ParseManager.Instance.GetIsOnline()) {
             StartCoroutine(ParseManager.Instance.QueryZoneData(r));

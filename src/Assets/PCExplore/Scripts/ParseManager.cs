@@ -2933,7 +2933,7 @@ public class ParseManager : MonoBehaviour
 		}
 	}
 	
-	public void SetEquippedAlien(AlienData alien, bool update)
+	public void SetEquippedAlien(AlienData alien, bool update = true)
 	{
 		SetEquippedAlienName(alien.m_alienId);
 		

@@ -297,7 +297,7 @@ public class EffectManager : MonoBehaviour
         StartCoroutine( ShowFXCoroutine( fx, fromPos, targetPos, moveDuration, delay, isTileRoot ) );
     }
 
-    public ParticleSystem GetFXObject( FX fx, bool isTileRoot )
+    public ParticleSystem GetFXObject( FX fx, bool isTileRoot = true )
     {
         GameObject prefab = GetFXPrefab( fx );
         if( prefab != null )
@@ -1651,7 +1651,7 @@ public class EffectManager : MonoBehaviour
     {
         StartCoroutine( FadeInSpriteCoroutine( sprite, destroy, delay, duration ) );
     }
-    public void FadeOutSprite( tk2dSprite sprite, bool destroy, float delay = 0f, float duration = 0.2f )
+    public void FadeOutSprite( tk2dSprite sprite, bool destroy = true, float delay = 0f, float duration = 0.2f )
     {
         StartCoroutine( FadeOutSpriteCoroutine( sprite, destroy, delay, duration ) );
     }

@@ -55,7 +55,7 @@ public enum POWER_TIER { TIER_1, TIER_2, TIER_3 }
 
 public enum POWER_INDEX { WEAPON, TOTAL }
 
-public enum POWER_CARD_INDEX { VOID }
+public enum POWER_CARD_INDEX { VOID = -1 }
 
 public enum USER_TYPE { MONSTER, USER }
 

@@ -17,11 +17,11 @@ public static class GuildUtils {
 		return Convert.ToInt32 (obj ["PlayerLevel"]);
 	}
 
-	public static DateTime GetUserJoinDate(ParseObject obj){
+	public static DateTime GetUserJoinDate(this ParseObject obj){
 		return Convert.ToDateTime (obj ["JoinDate"]);
 	}
 
-	public static DateTime GetUserLastActiveDate(ParseObject obj){
+	public static DateTime GetUserLastActiveDate(this ParseObject obj){
 		return Convert.ToDateTime (obj ["LastActiveDate"]);
 	}
 
@@ -38,15 +38,15 @@ public static class GuildUtils {
 		return Global.AlienCollectionData.GetBigAlienSpriteName (alienId);
 	}
 
-	public static string GetUserGuildId(ParseObject obj){
+	public static string GetUserGuildId(this ParseObject obj){
 		return Convert.ToString(obj["GuildId"]);
 	}
 
-	public static string GetUserId(ParseObject obj){
+	public static string GetUserId(this ParseObject obj){
 		return Convert.ToString(obj["UserId"]);
 	}
 
-	public static PowerCardData GetUserGuildCardData(ParseObject obj){
+	public static PowerCardData GetUserGuildCardData(this ParseObject obj){
 		string data = Convert.ToString (obj ["GuildCard"]);
 		if (!string.IsNullOrEmpty (data)) {
 			PowerCardData ret = new PowerCardData (data);
@@ -55,7 +55,7 @@ public static class GuildUtils {
 		return null;
 	}
 
-	public static void SetUserGuildCardData(ParseObject user, string cardDataString){
+	public static void SetUserGuildCardData(this ParseObject user, string cardDataString){
 		user ["GuildCard"] = cardDataString;
 	}
 
@@ -118,11 +118,11 @@ public static class GuildUtils {
 		return Convert.ToDateTime(obj["CreatedDate"]);
 	}
 
-	public static string GetGuildLeaderId(ParseObject obj){
+	public static string GetGuildLeaderId(this ParseObject obj){
 		return Convert.ToString(obj["LeaderId"]);
 	}
 
-	public static string GetGuildId(ParseObject obj){
+	public static string GetGuildId(this ParseObject obj){
 		if(!obj.ContainsKey("GuildId")) {
 			return obj.ObjectId;
 		}
@@ -133,7 +133,7 @@ public static class GuildUtils {
 		return Convert.ToString(obj["GuildName"]);
 	}
 
-	public static string GetGuildScoreWeekId(ParseObject obj){
+	public static string GetGuildScoreWeekId(this ParseObject obj){
 		return Convert.ToString(obj["WeekId"]);
 	}
 
@@ -141,7 +141,7 @@ public static class GuildUtils {
 		return Convert.ToString(obj["GuildDesc"]);
 	}
 
-	public static int GetGuildTotalScore(ParseObject obj){
+	public static int GetGuildTotalScore(this ParseObject obj){
 		return Convert.ToInt32(obj["TotalScore"]);
 	}
 
@@ -262,11 +262,11 @@ public static class GuildUtils {
 		return member_id_list;
 	}
 
-	public static List<object> GetWarriorIdList(ParseObject obj){
+	public static List<object> GetWarriorIdList(this ParseObject obj){
 		return obj.Get<List<object>>("WarriorIds");
 	}
 
-	public static List<object> GetSubLeadIdList(ParseObject obj){
+	public static List<object> GetSubLeadIdList(this ParseObject obj){
 		return obj.Get<List<object>>("SubLeadIds");
 	}
 
@@ -322,7 +322,7 @@ public static class GuildUtils {
 		return 0;
 	}
 
-	public static ParseObject ConvertToGuildObject(Dictionary<string, object> dict){
+	public static ParseObject ConvertToGuildObject(this Dictionary<string, object> dict){
 		ParseObject obj = ParseUtils.ConvertToParseObject (dict, "Guild");
 
 		Dictionary<string, object> lastActiveDate = (Dictionary<string, object>) dict ["LastActiveDate"];
@@ -340,7 +340,7 @@ public static class GuildUtils {
 		return (REQUEST_STATE) Convert.ToInt32(obj["RequestState"]);
 	}
 
-	public static string GetGuildRequestGuildId(ParseObject obj){
+	public static string GetGuildRequestGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
@@ -356,11 +356,11 @@ public static class GuildUtils {
 		return Convert.ToString (obj ["SenderId"]);
 	}
 
-	public static string GetGuildInviteReceiverId(ParseObject obj){
+	public static string GetGuildInviteReceiverId(this ParseObject obj){
 		return Convert.ToString (obj ["ReceiverId"]);
 	}
 
-	public static string GetGuildInviteGuildId(ParseObject obj){
+	public static string GetGuildInviteGuildId(this ParseObject obj){
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
@@ -395,7 +395,7 @@ public static class GuildUtils {
 		return  Convert.ToString (obj ["Content"]);
 	}
 
-	public static GUILD_REWARD_TYPE GetGuildRewardType(ParseObject obj){
+	public static GUILD_REWARD_TYPE GetGuildRewardType(this ParseObject obj){
 		return (GUILD_REWARD_TYPE) Convert.ToInt32(obj["RewardType"]);
 	}
 
@@ -407,11 +407,11 @@ public static class GuildUtils {
 		return Convert.ToInt32 (obj ["ExtraValue"]);
 	}
 
-	public static List<object> GetGuildRewardContributedList(ParseObject obj){
+	public static List<object> GetGuildRewardContributedList(this ParseObject obj){
 		return obj.Get<List<object>> ("ContributedList");
 	}
 
-	public static List<object> GetGuildRewardClaimedList(ParseObject obj){
+	public static List<object> GetGuildRewardClaimedList(this ParseObject obj){
 		return obj.Get<List<object>> ("ClaimedList");
 	}
 
@@ -423,7 +423,7 @@ public static class GuildUtils {
 		return Convert.ToDateTime (obj ["ExpiryDate"]);
 	}
 
-	public static string GetGuildRewardIAPId(ParseObject obj){
+	public static string GetGuildRewardIAPId(this ParseObject obj){
 		return Convert.ToString (obj ["IAPId"]);
 	}
 
@@ -494,11 +494,11 @@ public static class GuildUtils {
 		return Convert.ToString (obj ["GuildId"]);
 	}
 
-	public static string GetGuildChestUserId(ParseObject obj){
+	public static string GetGuildChestUserId(this ParseObject obj){
 		return Convert.ToString (obj ["UserId"]);
 	}
 
-	public static int GetGuildChestPoint(ParseObject obj){
+	public static int GetGuildChestPoint(this ParseObject obj){
 		return Convert.ToInt32 (obj ["Point"]);
 	}
 
@@ -506,7 +506,7 @@ public static class GuildUtils {
 		return Convert.ToString (obj ["WeekId"]);
 	}
 
-	public static string GetGuildChestPlayerName(ParseObject obj){
+	public static string GetGuildChestPlayerName(this ParseObject obj){
 		return Convert.ToString (obj ["PlayerName"]);
 	}
 }

@@ -74,7 +74,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a SpriteRenderer fade in from 0 to 1
     /// </summary>
-    public static Tweener FadeIn(SpriteRenderer sprite, float duration = 0.30f)
+    public static Tweener FadeIn(this SpriteRenderer sprite, float duration = 0.30f)
     {
         Color toColor = sprite.color;
         toColor.a = 0.0f;
@@ -89,7 +89,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a Text Mesh fade in from 0 to 1
     /// </summary>
-    public static Tweener FadeIn(tk2dTextMesh sprite, float duration = 0.30f)
+    public static Tweener FadeIn(this tk2dTextMesh sprite, float duration = 0.30f)
     {
         Color toColor = sprite.color;
         toColor.a = 0.0f;
@@ -104,7 +104,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a COSprite fade in from 0 to 1
     /// </summary>
-    public static Tweener FadeIn(tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float opacity = 1.0f)
+    public static Tweener FadeIn(this tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float opacity = 1.0f)
     {
         Tweener tween = null;
 
@@ -151,7 +151,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a GameObject fades in from 0 to 1
     /// </summary>
-    public static Tweener FadeInAll(GameObject obj, float duration, float delay = 0.0f)
+    public static Tweener FadeInAll(this GameObject obj, float duration, float delay = 0.0f)
     {
         Tweener tween = null;
 
@@ -185,7 +185,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a SpriteRenderer fade out from 1 to 0
     /// </summary>
-    public static Tweener FadeOut(SpriteRenderer sprite, float duration = 0.30f)
+    public static Tweener FadeOut(this SpriteRenderer sprite, float duration = 0.30f)
     {
         Color toColor = sprite.color;
         toColor.a = 0.0f;
@@ -198,7 +198,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a Text Mesh fade from 1 to 0
     /// </summary>
-    public static Tweener FadeOut(tk2dTextMesh sprite, float duration = 0.30f)
+    public static Tweener FadeOut(this tk2dTextMesh sprite, float duration = 0.30f)
     {
         Color toColor = sprite.color;
         toColor.a = 0.0f;
@@ -211,7 +211,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a COSprite fade out from 1 to 0
     /// </summary>
-    public static Tweener FadeOut(tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float delay = 0.0f, Ease ease = Ease.OutQuad)
+    public static Tweener FadeOut(this tk2dBaseSprite sprite, float duration = 0.30f, bool includeChildren = false, float delay = 0.0f, Ease ease = Ease.OutQuad)
     {
         Tweener tween = null;
 
@@ -250,7 +250,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a GameObject fade out from 1 to 0
     /// </summary>
-    public static Tweener FadeOutAll(GameObject obj, float duration, float delay = 0.0f)
+    public static Tweener FadeOutAll(this GameObject obj, float duration, float delay = 0.0f)
     {
         Tweener tween = null;
 
@@ -278,7 +278,7 @@ public static class DOTweenUtils
     /// <summary>
     /// Make a COSprite change color from one color to another
     /// </summary>
-    public static Tweener FadeColor(tk2dBaseSprite sprite, Color fromColor, Color toColor, float duration = 0.30f)
+    public static Tweener FadeColor(this tk2dBaseSprite sprite, Color fromColor, Color toColor, float duration = 0.30f)
     {
         Tweener tween = null;
         
@@ -295,7 +295,7 @@ public static class DOTweenUtils
     /// <param name="transform">Transform of target object</param>
     /// <param name="offset">How far the object moves</param>
     /// <param name="duration">Duration of the total animation</param>
-    public static Tweener MoveBackForth(Transform transform, Vector2 offset, float duration)
+    public static Tweener MoveBackForth(this Transform transform, Vector2 offset, float duration)
     {
         Vector3 currPos = transform.localPosition;
         Vector3 toPos = currPos + (Vector3)offset;
@@ -352,14 +352,14 @@ public static class DOTweenUtils
         return tween;
     }
     
-    public static Tweener ScaleTo(tk2dBaseSprite sprite, float targetScale, float duration = .3f)
+    public static Tweener ScaleTo(this tk2dBaseSprite sprite, float targetScale, float duration = .3f)
     {
         Vector3 targetScaleVector = new Vector3(targetScale, targetScale, targetScale);
         Tweener tween = DOTween.To(() => sprite.scale, x => sprite.scale = x, targetScaleVector, duration);
         return tween;
     }
 
-    public static Tweener ScaleTo(tk2dTextMesh label, float targetScale, float duration = .3f)
+    public static Tweener ScaleTo(this tk2dTextMesh label, float targetScale, float duration = .3f)
     {
         Vector3 targetScaleVector = new Vector3(targetScale, targetScale, targetScale);
         Tweener tween = DOTween.To(() => label.scale, x => label.scale = x, targetScaleVector, duration);

@@ -59,7 +59,7 @@ public static class UIUtils
         return (color1.r == color2.r) && (color1.g == color2.g) && (color1.b == color2.b);
     }
 
-    public static Sprite CreateSpriteFromTex2D(Texture2D tex)
+    public static Sprite CreateSpriteFromTex2D(this Texture2D tex)
     {
         if (tex != null)
         {
@@ -142,7 +142,7 @@ public static class UIUtils
         renderer.color = color;
     }
 
-    public static void SetSpriteOpacity(tk2dBaseSprite sprite, float value)
+    public static void SetSpriteOpacity(this tk2dBaseSprite sprite, float value)
     {
         Color color = sprite.color;
         color.a = value;
@@ -227,7 +227,7 @@ public static class UIUtils
         }
     }
 
-    public static void AlignSpritesHorizontally(tk2dBaseSprite[] sprites, int visibleCount, float xGap)
+    public static void AlignSpritesHorizontally(this tk2dBaseSprite[] sprites, int visibleCount, float xGap)
     {
         Transform[] transforms = new Transform[sprites.Length];
 
@@ -239,7 +239,7 @@ public static class UIUtils
         AlignSpritesHorizontally(transforms, visibleCount, xGap);
     }
 
-    public static void AlignSpritesHorizontally(Transform[] transforms, int visibleCount, float xGap)
+    public static void AlignSpritesHorizontally(this Transform[] transforms, int visibleCount, float xGap)
     {
         float offset = (visibleCount / 2) * -xGap;
 
@@ -713,7 +713,7 @@ public static class UIUtils
         return "ui_icon60_achieve_gp";
     }
 
-    public static string ConvertToValueLabel(int value)
+    public static string ConvertToValueLabel(this int value)
     {
 
         return value.ToString("#,##0");

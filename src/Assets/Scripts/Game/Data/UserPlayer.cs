@@ -59,7 +59,7 @@ public class UserPlayer : Singleton<UserPlayer>
 		}
 	}
 
-	public void SetAlienData( AlienData alien, bool update )
+	public void SetAlienData( AlienData alien, bool update = true )
 	{
 		m_alienData = alien;
 
@@ -521,7 +521,7 @@ public class UserPlayer : Singleton<UserPlayer>
 				return false;
 			}
 
-			if( powers[i].m_powerIndex != POWER_CARD_INDEX.VOID )
+			if( powers[i].m_powerIndex != (int)POWER_CARD_INDEX.VOID )
 			{
 				return false;
 			}

@@ -78,6 +78,13 @@ public class AlienSlot : MonoBehaviour, System.IComparable<AlienSlot>
 		}
 	}
 	
+	public void SetAlienData(AlienData alienData, int level, ALIEN_SLOT_ELEMENT element)
+	{
+		// a slot outside the evolve menu is given the level only: its star comes from the player's aliens
+		int[] levelInfo = ParseManager.Instance.GetAlienLevelInfo(alienData.m_alienId);
+		SetAlienData(alienData, level, levelInfo[1]);
+	}
+	
 	public void SetIsSelected(bool value)
 	{
 		m_selectedSprite.gameObject.SetActive(value);

@@ -1243,8 +1243,8 @@ public class EvolveMenuController : UIBaseController
             
             for (int i = 0; i < Global.AlienCollectionData.m_alienList.Count; i++)
             {
-                int[] levelInfo = ParseManager.Instance.GetAlienLevelInfo(Global.AlienCollectionData.m_alienList[i].m_alienId);
-                if (levelInfo[1] < Global.AlienCollectionData.GetMaxAlienStars())
+                int[] alienLevelInfo = ParseManager.Instance.GetAlienLevelInfo(Global.AlienCollectionData.m_alienList[i].m_alienId);
+                if (alienLevelInfo[1] < Global.AlienCollectionData.GetMaxAlienStars())
                 {
                     availableUpgradeList.Add(Global.AlienCollectionData.m_alienList[i]);
                 }
