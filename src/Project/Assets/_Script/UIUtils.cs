@@ -59,7 +59,7 @@ public static class UIUtils
         return (color1.r == color2.r) && (color1.g == color2.g) && (color1.b == color2.b);
     }
 
-    public static Sprite CreateSpriteFromTex2D(Texture2D tex)
+    public static Sprite CreateSpriteFromTex2D(this Texture2D tex)
     {
         if (tex != null)
         {
@@ -239,7 +239,7 @@ public static class UIUtils
         AlignSpritesHorizontally(transforms, visibleCount, xGap);
     }
 
-    public static void AlignSpritesHorizontally(Transform[] transforms, int visibleCount, float xGap)
+    public static void AlignSpritesHorizontally(this Transform[] transforms, int visibleCount, float xGap)
     {
         float offset = (visibleCount / 2) * -xGap;
 
@@ -713,7 +713,7 @@ public static class UIUtils
         return "ui_icon60_achieve_gp";
     }
 
-    public static string ConvertToValueLabel(int value)
+    public static string ConvertToValueLabel(this int value)
     {
 
         return value.ToString("#,##0");
