@@ -398,9 +398,9 @@ public partial class BoardManager : MonoBehaviour
 
 				if (m_lastActivatedTile == null || m_tiles[x,y] != m_lastActivatedTile)
 				{
-					if (m_alien.IsManaEnough())
+					if (m_alien.IsManaEnough(ROTATE_ARROW_MANA_COST))
 					{
-						m_alien.ConsumeMana();
+						m_alien.ConsumeMana(ROTATE_ARROW_MANA_COST);
 						
 						m_highlight.transform.localPosition = GameUtils.GetTilePosition(x, y);
 						m_highlight.gameObject.SetActive(true);

@@ -163,7 +163,7 @@ public abstract class TileBase : MonoBehaviour
 		}
 	}
 
-	public void SetGrid(Vector2 grid, bool updatePosition)
+	public void SetGrid(Vector2 grid, bool updatePosition = true)
 	{
 		SetGrid((int)grid.x, (int)grid.y, updatePosition);
 	}

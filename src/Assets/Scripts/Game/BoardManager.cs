@@ -7,7 +7,6 @@ using Parse;
 
 public partial class BoardManager: MonoBehaviour
 {
-	public PowerManager m_powerManager;
 	
 	public delegate void CommonBoardManagerDelegate();
 	public delegate void GameOverDelegate(bool win);	
@@ -269,7 +268,7 @@ public partial class BoardManager: MonoBehaviour
 				monster.SetEquipmentSprite(null);
 			}
 			
-			monster.SetDashTrail(false);
+			monster.SetDashTrail(false, DIRECTION.TOTAL);
 			
 			// Give loot drops
 			if (Singleton<GameSession>.Instance.GetHasRewards())

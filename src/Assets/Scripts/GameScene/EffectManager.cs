@@ -297,7 +297,7 @@ public class EffectManager : MonoBehaviour
         StartCoroutine( ShowFXCoroutine( fx, fromPos, targetPos, moveDuration, delay, isTileRoot ) );
     }
 
-    public ParticleSystem GetFXObject( FX fx, bool isTileRoot )
+    public ParticleSystem GetFXObject( FX fx, bool isTileRoot = true )
     {
         GameObject prefab = GetFXPrefab( fx );
         if( prefab != null )

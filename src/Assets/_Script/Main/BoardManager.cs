@@ -784,7 +784,7 @@ public partial class BoardManager : MonoBehaviour
         tile.SetGrid(newX, newY, updatePosition);
     }
 
-    private void DestroyTileObject(Tile tile, DESTROYED_EFFECT_TYPE type)
+    private void DestroyTileObject(Tile tile, DESTROYED_EFFECT_TYPE type = DESTROYED_EFFECT_TYPE.DESTROY)
     {
         // Remove portal pair
         if (tile.TileType == TILE_TYPE.PORTAL)
@@ -875,7 +875,7 @@ public partial class BoardManager : MonoBehaviour
         DestroyTile(tile, type);
     }
 
-    public void DestroyTile(Tile tile, DESTROYED_EFFECT_TYPE type)
+    public void DestroyTile(Tile tile, DESTROYED_EFFECT_TYPE type = DESTROYED_EFFECT_TYPE.DESTROY)
     {
         if (tile == null)
         {
@@ -924,7 +924,7 @@ public partial class BoardManager : MonoBehaviour
         }
     }
 
-    private void DestroyTile(int startX, int startY, Vector2 size, Tile ignoredTile, DESTROYED_EFFECT_TYPE type)
+    private void DestroyTile(int startX, int startY, Vector2 size, Tile ignoredTile, DESTROYED_EFFECT_TYPE type = DESTROYED_EFFECT_TYPE.DESTROY)
     {
         for (int i = startY; i < startY + (int)size.y; i++)
         {
