@@ -371,7 +371,7 @@ public partial class BoardManager : MonoBehaviour
 	// Collisions of the moving tiles that are not the alien's plain move: a dashing robot smashes the tiles on its way
 	private bool ResolveSpecialMovementCollision(ref MovingTile obj, Tile tile)
 	{
-		if (obj.m_status != MOVING_OBJECT_STATUS.DASH)
+		if (obj.m_status != MOVING_OBJECT_STATUS.DASH || obj.TargetTile.TileType != TILE_TYPE.MONSTER)
 		{
 			return ResolveTileCollision(obj, tile);
 		}
