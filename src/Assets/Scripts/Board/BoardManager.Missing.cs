@@ -323,6 +323,7 @@ public partial class BoardManager : MonoBehaviour
 		obj.m_moveY *= -1;
 		obj.m_dontStop = true;
 		obj.UpdateMovingObjectFacing();
+		LeaveGrid(obj.TargetTile);
 	}
 
 	// The alien goes in a portal tile and comes out of its linked one, on the same way; both portals are used up
