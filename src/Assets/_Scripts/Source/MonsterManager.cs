@@ -1133,7 +1133,7 @@ public class MonsterManager : MonoBehaviour
         return ResolveMonsterBeingAttacked(monster, damage, alien, type, eftType, triggerPower, delay);
     }
 
-    public bool ResolveMonsterBeingAttacked(TileMonster monster, int damage, TileUnit attacker, DAMAGE_TYPE type, DAMAGE_EFFECT_TYPE eftType, bool triggerPower = true, float delay = 0.0f)
+    public bool ResolveMonsterBeingAttacked(TileMonster monster, int damage, TileUnit attacker, DAMAGE_TYPE type, DAMAGE_EFFECT_TYPE eftType = DAMAGE_EFFECT_TYPE.MELEE, bool triggerPower = true, float delay = 0.0f)
     {
         if (!monster.IsLifeCore)
         {
