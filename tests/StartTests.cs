@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using Player;
+using Xunit;
+
+public class StartTests
+{
+    [Fact(Skip = "The start chain (IntroMenuController, LoginMenuController, PopupManager, ParseManager...) is not in main's build yet")]
+    public void StartEndsAtTheApkCheck()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            Game game = new Game(data);
+            game.Start();
+            game.RunSeconds(5);
+            Assert.Contains(game.Screen(), line => line.EndsWith(": Please use the original version!"));
+            game.Quit();
+        }
+        finally
+        {
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+        }
+    }
+}
