@@ -61,7 +61,6 @@ namespace DG.Tweening
             t.GotoPosition(to);
             t.m_playing = andPlay && t.m_active;
         }
-        public static bool IsActive(this Tween t) { return t.m_active; }
         public static bool IsPlaying(this Tween t) { return t.m_active && t.m_playing && !t.m_complete; }
         public static float Duration(this Tween t, bool includeLoops = true) { return includeLoops ? t.FullDuration() : t.m_duration; }
         public static float ElapsedPercentage(this Tween t, bool includeLoops = true)
