@@ -6,10 +6,10 @@ using Parse;
 public class ParseServerInitializer : MonoBehaviour
 {
 	private const string PRODUCTION_SERVER = "https://parse.evmevan.example/alienpath/";
-	private const string PRODUCTION_STATUS_URL = "https://status.evmevan.example/alienpath/status.json";
+	private const string PRODUCTION_STATUS_FILE = "status.json";
 
 	private const string INTERNAL_SERVER = "https://parse-dev.evmevan.example/alienpath/";
-	private const string INTERNAL_STATUS_URL = "https://status.evmevan.example/alienpath/status_dev.json";
+	private const string INTERNAL_STATUS_FILE = "status_dev.json";
 
 	private const string VERSION_NAME = "";
 
@@ -90,7 +90,8 @@ public class ParseServerInitializer : MonoBehaviour
 
 	public string _GetStatusURL()
 	{
-		return GetIsProductionServer() ? PRODUCTION_STATUS_URL : INTERNAL_STATUS_URL;
+		// The status file is served from this machine's streaming assets.
+		return "file://" + Application.streamingAssetsPath + "/" + (GetIsProductionServer() ? PRODUCTION_STATUS_FILE : INTERNAL_STATUS_FILE);
 	}
 
 	// Empty for a release build; a tag such as "DEV" otherwise.

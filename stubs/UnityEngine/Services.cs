@@ -249,16 +249,24 @@ namespace UnityEngine
     // There is no network here: every request is done at once with an error.
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        public WWW(string url) { this.url = url; }
+        // No network here: a request ends in an error. A file:// URL reads the local file, as Unity's WWW does.
+        public WWW(string url)
+        {
+            this.url = url;
+            string path = url.StartsWith("file://") ? url.Substring(7).Split('?')[0] : null;
+            if (path != null && File.Exists(path)) m_bytes = File.ReadAllBytes(path);
+            else error = path != null ? "Couldn't open file " + path : "Cannot connect to destination host";
+        }
         public WWW(string url, byte[] postData) : this(url) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url) { }
+        byte[] m_bytes = new byte[0];
         public string url { get; private set; }
         public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
-        public int bytesDownloaded { get { return 0; } }
-        public string error { get { return "Cannot connect to destination host"; } }
-        public string text { get { return ""; } }
-        public byte[] bytes { get { return new byte[0]; } }
+        public int bytesDownloaded { get { return m_bytes.Length; } }
+        public string error { get; private set; }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(m_bytes); } }
+        public byte[] bytes { get { return m_bytes; } }
         public Dictionary<string, string> responseHeaders { get { return new Dictionary<string, string>(); } }
         public Texture2D texture { get { return new Texture2D(8, 8) { name = url }; } }
         public AudioClip GetAudioClip(bool threeD, bool stream) { return new AudioClip { name = url }; }
