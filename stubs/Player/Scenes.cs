@@ -1,6 +1,8 @@
 // The game's scenes for the Player: build index (SCENE_TYPE) -> the root objects that scene holds, with the data a scene would set.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -39,7 +41,12 @@ namespace Player
             });
             Scene(1, "Loading", () => { MainCamera(); Root("LoadingMenuController"); });
             Scene(2, "Login", () => { Menu(); Root("LoginMenuController"); });
-            Scene(3, "MainMenu", () => { Menu(); Root("MainMenuController"); });
+            Scene(3, "MainMenu", () =>
+            {
+                Menu();
+                Planets(Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
+                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false));
+            });
             Scene(4, "Game", () =>
             {
                 Menu();
@@ -52,13 +59,28 @@ namespace Player
                 Root("PowerManager");
                 Root("LevelManager");
                 Root("BoardManager");
-                Root("HUDManager");
+                object slots = Total("POWER_INDEX");
+                Root("HUDManager", "m_powerSlotList", slots, "m_powerHLs", slots);
                 Root("TutorialManager");
                 Root("GameManager");
             });
-            Scene(5, "Hive", () => { Menu(); Root("HiveMenuController"); });
-            Scene(6, "Evolve", () => { Menu(); Root("EvolveMenuController"); });
-            Scene(7, "CardMenu", () => { Menu(); Root("CardShopMenuController"); });
+            Scene(5, "Hive", () => { Menu(); Root("HiveMenuController", "m_powerSlots", Total("POWER_INDEX")); });
+            Scene(6, "Evolve", () =>
+            {
+                Menu();
+                object dna = Total("ALIEN_DNA");
+                Root("EvolveMenuController", "m_evolveMenus", 2, "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
+            });
+            Scene(7, "CardMenu", () =>
+            {
+                Menu();
+                Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
+                    "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
+                List<string> packs = PackIds();
+                object n = packs == null ? null : (object)packs.Count;
+                Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
+                    "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
+            });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
         }
 
@@ -82,6 +104,7 @@ namespace Player
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
         }
 
+        // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
         static void MainCamera()
         {
             GameObject go = new GameObject("Main Camera");
@@ -95,7 +118,7 @@ namespace Player
         }
 
         // A root object named after the type, holding it, with the given field values; a type not in the build is skipped.
-        public static Component Root(string typeName, params object[] fields)
+        static Component Root(string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
             if (t == null) return null;
@@ -115,8 +138,44 @@ namespace Player
         static void Set(Component c, string name, object value)
         {
             FieldInfo f = Field(c.GetType(), name);
+            if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
+            if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
             if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
             f.SetValue(c, value);
+        }
+
+        // For an array or List field given a count: that many objects under a child named after it, each holding its element
+        // type (slots, icons, labels...).
+        static IList Children(Component c, string name, Type listType, int n)
+        {
+            Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
+            IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
+            Transform holder = new GameObject(name).transform;
+            holder.SetParent(c.transform, false);
+            for (int i = 0; i < n; i++)
+            {
+                GameObject go = Blank(name + i, holder);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                if (listType.IsArray) list[i] = o; else list.Add(o);
+            }
+            return list;
+        }
+
+        // For a component field given false: a child holding it that the scene keeps inactive until the code shows it.
+        static Component Hidden(Component c, string name, Type t)
+        {
+            GameObject go = Blank(name, c.transform);
+            go.SetActive(false);
+            return go.AddComponent(t);
+        }
+
+        // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
+        static GameObject Blank(string name, Transform parent)
+        {
+            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            go.name = name;
+            go.transform.SetParent(parent, false);
+            return go;
         }
 
         static FieldInfo Field(Type t, string name)
@@ -154,6 +213,41 @@ namespace Player
         {
             Type t = GameType(enumName);
             return t == null ? null : Enum.GetValues(t);
+        }
+
+        static object Total(string enumName)
+        {
+            Type t = GameType(enumName);
+            return t == null ? null : (object)Convert.ToInt32(Enum.Parse(t, "TOTAL"));
+        }
+
+        // The zone map: each zone's planet holds its zone at NORMAL, with a planet for each harder difficulty beside it.
+        static void Planets(Component menu)
+        {
+            Type zone = GameType("ZONE_TYPE"), difficulty = GameType("ZONE_DIFFICULTY_TYPE");
+            if (menu == null || zone == null || difficulty == null) return;
+            int harder = Convert.ToInt32(Total("ZONE_DIFFICULTY_TYPE")) - 1;
+            IList planets = (IList)Field(menu.GetType(), "m_planets").GetValue(menu);
+            for (int i = 0; planets != null && i < planets.Count; i++)
+            {
+                Component planet = (Component)planets[i];
+                Set(planet, "m_zone", Enum.ToObject(zone, i));
+                Set(planet, "m_nextPlanetList", harder);
+                Set(planet, "m_planetAuraList", harder);
+                IList next = (IList)Field(planet.GetType(), "m_nextPlanetList").GetValue(planet);
+                for (int j = 0; j < next.Count; j++)
+                {
+                    Set((Component)next[j], "m_zone", Enum.ToObject(zone, i));
+                    Set((Component)next[j], "m_difficulty", Enum.ToObject(difficulty, j + 1));
+                }
+            }
+        }
+
+        // The card packs on sale, one a CARD_PLATE_TYPE: social_pack, small_pack... as in card_pack_balance.
+        static List<string> PackIds()
+        {
+            string[] names = Names("CARD_PLATE_TYPE");
+            return names == null ? null : Array.ConvertAll(names, x => x.ToLowerInvariant()).Where(x => x != "none").ToList();
         }
 
         static string[] Paths(string enumName, string format)
