@@ -5,7 +5,7 @@ using Xunit;
 
 public class StartTests
 {
-    [Fact(Skip = "The start chain (IntroMenuController, LoginMenuController, PopupManager, ParseManager...) is not in main's build yet")]
+    [Fact]
     public void StartEndsAtTheApkCheck()
     {
         string data = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
