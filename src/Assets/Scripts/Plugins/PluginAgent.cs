@@ -44,6 +44,7 @@ public class PluginAgent : MonoBehaviour
 	public void callDialogBox(string title, string message, string yes, string no, Action<bool> callback, bool cancelable)
 	{
 		m_dialogCallback = callback;
+		Debug.Log("Dialog: " + message + " [" + yes + " / " + no + "]");
 		m_plugin.CallStatic("callDialogBox", title, message, yes, no, cancelable, gameObject.name);
 	}
 
@@ -60,6 +61,7 @@ public class PluginAgent : MonoBehaviour
 
 	public void callToast(string message)
 	{
+		Debug.Log("Toast: " + message);
 		m_plugin.CallStatic("callToast", message);
 	}
 
