@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class LoginTests
@@ -72,6 +75,34 @@ public class LoginTests
             Shows(b, "Google Play login failed.");
             Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Equal(LOGIN_MENU_STATE.LOGIN_OPTION, Behind.Get(login, "m_state"));
+        }
+    }
+
+    [Fact]
+    public void BackKeyClosesAPopupLeavesASubMenuAndAsksToQuit()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            MainMenuController menu = Behind.Find<MainMenuController>();
+            b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "back", "wait 1");
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("SETTINGS"));
+            b.Exec("tap MainMenuController.ExtraButtonClicked", "wait 1", "back", "wait 1");
+            Assert.Null(Behind.Get(menu, "m_currentButtons"));
+            b.Exec("tap MainMenuController.HiveMenuButtonClicked", "wait 5", "back", "wait 5");
+            Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            b.Exec("back", "wait 1");
+            Console.SetOut(console);
+            Assert.Contains("Dialog: Are you sure you want to quit? [Yes / No]", log.ToString());
+            PluginAgent.Instance.OnDialogBoxResult("0");
+            b.Exec("wait 1");
+            Assert.False(Application.isQuitRequested);
+            b.Exec("back");
+            PluginAgent.Instance.OnDialogBoxResult("1");
+            Assert.True(Application.isQuitRequested);
         }
     }
 }

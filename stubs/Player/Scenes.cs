@@ -45,7 +45,8 @@ namespace Player
             {
                 Menu();
                 Planets(Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
-                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false));
+                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false,
+                    "m_levelBackButton", false, "m_colorLevelBackButton", false, "m_eventLevelBackButton", false));
             });
             Scene(4, "Game", () =>
             {
@@ -166,7 +167,7 @@ namespace Player
         {
             GameObject go = Blank(name, c.transform);
             go.SetActive(false);
-            return go.AddComponent(t);
+            return t == typeof(Transform) ? go.transform : go.AddComponent(t);
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
