@@ -1,11 +1,62 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class LoginTests
 {
     static void Shows(Behind b, string text) { Assert.Contains(b.Game.Screen(), l => l.EndsWith(": " + text)); }
+
+    [Fact]
+    public void LoginChecksLoadTheGameData()
+    {
+        using (Behind b = new Behind())
+        {
+            LoginMenuController login = b.PassLoginChecks();
+            Shows(b, "Game data updated.");
+            Assert.True(((GameObject)Behind.Get(login, "m_touchToStart")).activeSelf);
+            Assert.NotEmpty(Global.MonsterDataList);
+            Assert.NotNull(Global.GameData);
+            Assert.True(GuildManager.Instance.GetMemberInactiveDays() > 0);
+            Assert.Equal(DateTime.UtcNow.Date, TimeManager.Instance.GetCurrentDate().ToUniversalTime().Date);
+            Assert.Equal("event_1", EventLevelManager.Instance.GetEventId());
+            Assert.True(EventLevelManager.Instance.GetIsEventRunning());
+        }
+    }
+
+    [Fact]
+    public void MaintenanceOrANewerVersionStopsTheLogin()
+    {
+        string status = Path.Combine(Application.streamingAssetsPath, "status.json");
+        string saved = File.ReadAllText(status);
+        using (Behind b = new Behind())
+        {
+            LoginMenuController login = Behind.Find<LoginMenuController>();
+            IDictionary<string, object> config = (IDictionary<string, object>)typeof(Parse.ParseConfig)
+                .GetField("ServerValues", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            object version = config["Version"];
+            try
+            {
+                File.WriteAllText(status, saved.Replace("\"maintenance\": false", "\"maintenance\": true"));
+                ParseMaintenanceResult rm = new ParseMaintenanceResult();
+                b.Call(login, "SyncMaintenanceStatus", rm);
+                Assert.True(rm.IsMaintenance);
+                Assert.False(rm.Success);
+                config["Version"] = "9.0.0";
+                ParseConfigResult rc = new ParseConfigResult();
+                b.Call(login, "SyncGameConfig", rc);
+                Assert.True(rc.Success);
+                Assert.False(ParseManager.IsNewerVersionOrEqualsTo(rc.Version));
+            }
+            finally
+            {
+                File.WriteAllText(status, saved);
+                config["Version"] = version;
+            }
+        }
+    }
 
     [Fact]
     public void NewGuestReachesTheMainMenu()
