@@ -156,4 +156,36 @@ public class LoginTests
             Assert.True(Application.isQuitRequested);
         }
     }
+
+    [Fact]
+    public void SettingsFromTheMainMenu()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "tap PopupSettingUI.SoundButtonClicked");
+            Assert.False(AudioManager.Instance.m_sfxOnOff);
+            Assert.Contains("PopupManager/SETTINGS(Clone)/m_soundLabel: Off", b.Game.Screen());
+            b.Exec("tap PopupSettingUI.FacebookButtonClicked", "wait 2");
+            Shows(b, "Facebook login failed.");
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1", "tap PopupSettingUI.ChangeNameButtonClicked", "wait 1",
+                "type PopupChangeNameUI.m_input Tester", "tap PopupChangeNameUI.ConfirmButtonClicked");
+            Shows(b, "This name is already taken.");
+            b.Exec("type PopupChangeNameUI.m_input Neo", "tap PopupChangeNameUI.ConfirmButtonClicked", "wait 2", "back", "wait 1");
+            Assert.Equal("Neo", ParseManager.Instance.GetPlayerName());
+            b.Exec("tap PopupSettingUI.CreditButtonClicked", "wait 1", "back", "wait 1", "back", "wait 1",
+                "tap MainMenuController.HelpButtonClicked", "wait 1", "tap PopupHelpUI.NextPageButtonClicked");
+            Shows(b, "+Attack 5%");
+            b.Exec("back", "wait 1", "tap MainMenuController.FollowUsButtonClicked", "wait 1", "tap PopupFollowUsUI.TwitterFollowButtonClicked");
+            int gems = ParseManager.Instance.GetGem();
+            b.Call(Behind.Find<PopupFollowUsUI>(), "OnApplicationPause", false);
+            b.Exec("wait 2");
+            Assert.Equal(gems + Global.GameData.FOLLOW_TWITTER_REWARD, ParseManager.Instance.GetGem());
+            b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "back", "wait 1", "tap MainMenuController.SettingButtonClicked", "wait 1",
+                "tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.JPButtonClicked", "wait 3");
+            Assert.Equal(LanguageCode.JA, Language.CurrentLanguage());
+            Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            Language.SwitchLanguage(LanguageCode.EN);
+        }
+    }
 }
