@@ -102,6 +102,26 @@ namespace Player
         {
             MainCamera();
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
+            Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
+        }
+
+        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with a list of
+        // that many child objects (its rows...), made once as the prefab would hold them.
+        static void Prefab(string name, string typeName, string field, int n)
+        {
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
+            Type t = GameType(typeName);
+            if (t == null || prefab.GetComponent(t) != null) return;
+            FieldInfo f = Field(t, field);
+            Type e = f.FieldType.GetElementType();
+            Array list = Array.CreateInstance(e, n);
+            for (int i = 0; i < n; i++)
+            {
+                GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + field + i);
+                go.transform.SetParent(prefab.transform, false);
+                list.SetValue(e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e), i);
+            }
+            f.SetValue(prefab.AddComponent(t), list);
         }
 
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
