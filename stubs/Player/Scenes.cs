@@ -103,6 +103,7 @@ namespace Player
             MainCamera();
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
             Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
+            Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
         }
 
         // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with a list of
