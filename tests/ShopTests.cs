@@ -1,4 +1,5 @@
 using System.Linq;
+using Parse;
 using UnityEngine;
 using Xunit;
 
@@ -39,6 +40,58 @@ public class ShopTests
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
             Assert.Equal(gem, ParseManager.Instance.GetGem());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));
+        }
+    }
+}
+
+public class AchievementTests
+{
+    [Fact]
+    public void DailyMissionRewardClaimed()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            for (int i = 0; i < 3; i++) Singleton<SessionManager>.Instance.SetTotalLevelComplete(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL);
+            Singleton<AchievementManager>.Instance.CheckAllAchievements();
+            int gold = ParseManager.Instance.GetGold();
+            b.Exec("tap MainMenuController.AchievementButtonClicked", "wait 1");
+            AchievementContentUI mission = Object.FindObjectsOfType<AchievementContentUI>().First(c => c.AchievementData != null && c.AchievementData.m_id == "d_level_complete");
+            Assert.Equal(Language.Get("ui_claim", "Common"), mission.m_buttonLabel.text);
+            b.Call(mission, "ClaimButtonClicked", new GameObject("ClaimButton").AddComponent<tk2dUIItem>());
+            b.Exec("wait 2");
+            Assert.Equal(gold + 500, ParseManager.Instance.GetGold());
+            Assert.Equal(ACHIEVEMENT_STATUS.CLAIMED, ParseManager.Instance.GetDailyMissionStatus("d_level_complete"));
+            Assert.Equal(Language.Get("ui_claimed", "Common"), mission.m_buttonLabel.text);
+        }
+    }
+}
+
+public class MailboxTests
+{
+    [Fact]
+    public void GiftMailReadAndClaimed()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            // The game's server leaves the player a gift mail.
+            ParseUtils.CreateGMGiftRequest(ParseUser.CurrentUser.ObjectId, "Gift", "A gift for you", "Thanks for playing!",
+                new ShopItem(SHOP_ITEM_TYPE.GEM, 50)).SaveAsync().Wait();
+            int gem = ParseManager.Instance.GetGem();
+            b.Exec("tap MainMenuController.MailButtonClicked", "wait 1");
+            PopupMailboxUI box = Behind.Find<PopupMailboxUI>();
+            box.m_tabGroup.SelectedIndex = (int)MAILBOX_MENU_VIEW_TYPE.NOTICE;
+            b.Call(box, "OnFriendTabButtonsToggle", box.m_tabGroup);
+            b.Exec("wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_contentLabel2: A gift for you"));
+            b.Call(Behind.Find<MailboxContentUI>(), "OpenButtonClicked", new GameObject("OpenButton").AddComponent<tk2dUIItem>());
+            b.Exec("wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_description: Thanks for playing!"));
+            b.Exec("tap PopupNoticeBox.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(gem + 50, ParseManager.Instance.GetGem());
+            Assert.Empty(FriendManager.Instance.NoticeList);
+            Assert.True(ParseObject.GetQuery("GMGiftRequest").FindAsync().Result.Single().Get<bool>("IsClaimed"));
         }
     }
 }
