@@ -1,6 +1,7 @@
 using System.Linq;
 using Parse;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 public class ShopTests
@@ -40,6 +41,39 @@ public class ShopTests
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
             Assert.Equal(gem, ParseManager.Instance.GetGem());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));
+        }
+    }
+    [Fact]
+    public void PaidSubscriptionMakesVip()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            int gem = ParseManager.Instance.GetGem();
+            PopupManager popups = Behind.Find<PopupManager>();
+            popups.ShowPopup(popups.GetPopup(POPUP_TYPE.SHOP_SUBSCRIBE), true, true);
+            StandardPurchasingModule.TestPurchasesSucceed = true;
+            try { b.Exec("tap PopupShopSubscribe.ConfirmButtonClicked", "wait 3"); }
+            finally { StandardPurchasingModule.TestPurchasesSucceed = false; }
+            Assert.Equal(1, ParseManager.Instance.GetVIPLevel());
+            Assert.True(ParseManager.Instance.GetGem() > gem);
+            Assert.True(Behind.Find<PopupShopNoticeUI>().gameObject.activeInHierarchy);
+        }
+    }
+
+    [Fact]
+    public void SparkMadeFromSpirit()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            int spirit = ParseManager.Instance.GetSpirit(), gold = ParseManager.Instance.GetGold();
+            b.Exec("tap MainMenuController.SparkButtonClicked", "wait 1", "tap PopupSparkUI.SpiritButtonClicked", "wait 1",
+                "tap PopupConvertSparkUI.ConfirmButtonClicked", "wait 3");
+            Assert.Equal(spirit - Global.GameData.CONVERT_SPIRIT_TO_SPARKS, ParseManager.Instance.GetSpirit());
+            Assert.Equal(gold - Global.GameData.CONVERT_SPIRIT_TO_SPARKS_PRICE, ParseManager.Instance.GetGold());
+            Assert.Equal(1, ParseManager.Instance.GetSmallColorSparks().Sum());
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_spiritLabel: " + ParseManager.Instance.GetSpirit()));
         }
     }
 }

@@ -104,25 +104,36 @@ namespace Player
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
             Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
             Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
+            object colors = Total("POWER_CARD_COLOR");
+            Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
+                "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
+            Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
         }
 
-        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with a list of
-        // that many child objects (its rows...), made once as the prefab would hold them.
-        static void Prefab(string name, string typeName, string field, int n)
+        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
+        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
+        static void Prefab(string name, string typeName, params object[] fields)
         {
             GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
             Type t = GameType(typeName);
             if (t == null || prefab.GetComponent(t) != null) return;
-            FieldInfo f = Field(t, field);
-            Type e = f.FieldType.GetElementType();
-            Array list = Array.CreateInstance(e, n);
-            for (int i = 0; i < n; i++)
+            Component c = prefab.AddComponent(t);
+            for (int k = 0; k + 1 < fields.Length; k += 2)
             {
-                GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + field + i);
-                go.transform.SetParent(prefab.transform, false);
-                list.SetValue(e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e), i);
+                FieldInfo f = Field(t, (string)fields[k]);
+                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
+                int n = (int)fields[k + 1];
+                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
+                for (int i = 0; i < n; i++)
+                {
+                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
+                    go.transform.SetParent(prefab.transform, false);
+                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
+                }
+                f.SetValue(c, list);
             }
-            f.SetValue(prefab.AddComponent(t), list);
         }
 
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.

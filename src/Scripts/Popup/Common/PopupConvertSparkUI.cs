@@ -162,9 +162,9 @@ public class PopupConvertSparkUI : PopupUIBase
                     result = new ParseResult();
 
                     m_convertedBigSpark = m_sparkColor;
-                    ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_SMALL_TO_BIG_PRICE);
-                    ParseManager.Instance.SetSmallColorSparks(-(int)Global.GameData.CONVERT_TO_BIG_SPARKS, m_sparkColor);
-                    ParseManager.Instance.SetBigColorSparks(1, m_sparkColor);
+                    ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_SMALL_TO_BIG_PRICE, true);
+                    ParseManager.Instance.SetSmallColorSparks(-(int)Global.GameData.CONVERT_TO_BIG_SPARKS, m_sparkColor, true);
+                    ParseManager.Instance.SetBigColorSparks(1, m_sparkColor, true);
 
                     StartCoroutine(ParseManager.Instance.SaveUser(result));
                 }
@@ -189,9 +189,9 @@ public class PopupConvertSparkUI : PopupUIBase
                     result = new ParseResult();
 
                     m_convertedSupreme = (SUPREME_SPARK_TYPE)UnityEngine.Random.Range(0, 7);
-                    ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_BIG_TO_SUPREME_PRICE);
-                    ParseManager.Instance.SetBigColorSparks(-(int)Global.GameData.CONVERT_TO_SUPREME, m_sparkColor);
-                    ParseManager.Instance.SetSupremeSparks(1, m_convertedSupreme);
+                    ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_BIG_TO_SUPREME_PRICE, true);
+                    ParseManager.Instance.SetBigColorSparks(-(int)Global.GameData.CONVERT_TO_SUPREME, m_sparkColor, true);
+                    ParseManager.Instance.SetSupremeSparks(1, m_convertedSupreme, true);
 
                     StartCoroutine(ParseManager.Instance.SaveUser(result));
                 }
@@ -217,9 +217,9 @@ public class PopupConvertSparkUI : PopupUIBase
                     result = new ParseResult();
 
                     m_convertedSmallSpark = (POWER_CARD_COLOR)UnityEngine.Random.Range(0, 5);
-                    ParseManager.Instance.SetSmallColorSparks(1, m_convertedSmallSpark);
-                    ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_SPIRIT_TO_SPARKS_PRICE);
-                    ParseManager.Instance.SetSpirit(-(int)Global.GameData.CONVERT_SPIRIT_TO_SPARKS);
+                    ParseManager.Instance.SetSmallColorSparks(1, m_convertedSmallSpark, true);
+                    ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_SPIRIT_TO_SPARKS_PRICE, true);
+                    ParseManager.Instance.SetSpirit(-(int)Global.GameData.CONVERT_SPIRIT_TO_SPARKS, true);
 
                     StartCoroutine(ParseManager.Instance.SaveUser(result));
                 }
