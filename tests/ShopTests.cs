@@ -43,6 +43,7 @@ public class ShopTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));
         }
     }
+
     [Fact]
     public void PaidSubscriptionMakesVip()
     {
