@@ -20,7 +20,7 @@ public class LoginTests
             Assert.NotEmpty(Global.MonsterDataList);
             Assert.NotNull(Global.GameData);
             Assert.True(GuildManager.Instance.GetMemberInactiveDays() > 0);
-            Assert.Equal(DateTime.UtcNow.Date, TimeManager.Instance.GetCurrentDate().ToUniversalTime().Date);
+            Assert.InRange((DateTime.Now - TimeManager.Instance.GetCurrentDate()).TotalMinutes, -1, 1);
             Assert.Equal("event_1", EventLevelManager.Instance.GetEventId());
             Assert.True(EventLevelManager.Instance.GetIsEventRunning());
         }
@@ -175,12 +175,13 @@ public class LoginTests
             Assert.Equal("Neo", ParseManager.Instance.GetPlayerName());
             b.Exec("tap PopupSettingUI.CreditButtonClicked", "wait 1", "back", "wait 1", "back", "wait 1",
                 "tap MainMenuController.HelpButtonClicked", "wait 1", "tap PopupHelpUI.NextPageButtonClicked");
-            Shows(b, "+Attack 5%");
+            Shows(b, "2/6");
             b.Exec("back", "wait 1", "tap MainMenuController.FollowUsButtonClicked", "wait 1", "tap PopupFollowUsUI.TwitterFollowButtonClicked");
             int gems = ParseManager.Instance.GetGem();
             b.Call(Behind.Find<PopupFollowUsUI>(), "OnApplicationPause", false);
             b.Exec("wait 2");
             Assert.Equal(gems + Global.GameData.FOLLOW_TWITTER_REWARD, ParseManager.Instance.GetGem());
+            Shows(b, "x" + Global.GameData.FOLLOW_TWITTER_REWARD);
             b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "back", "wait 1", "tap MainMenuController.SettingButtonClicked", "wait 1",
                 "tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.JPButtonClicked", "wait 3");
             Assert.Equal(LanguageCode.JA, Language.CurrentLanguage());

@@ -105,6 +105,7 @@ namespace Player
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
             Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
             Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
+            Prefab("HELP", "PopupHelpUI", "m_pageObjs", 6);
             object colors = Total("POWER_CARD_COLOR");
             Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
                 "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
