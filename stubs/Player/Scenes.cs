@@ -82,6 +82,19 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
+            FriendPopup();
+        }
+
+        // The friend popup's prefab: its top label sits in a bar of its own, which the invite tab hides.
+        static void FriendPopup()
+        {
+            Type t = GameType("PopupFriendUI");
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/FRIEND");
+            if (t == null || prefab.GetComponent(t) != null) return;
+            Transform bar = Resources.Load<GameObject>("m_contentLabelBar").transform, label = Resources.Load<GameObject>("m_contentLabelLeft").transform;
+            bar.SetParent(prefab.transform, false);
+            label.SetParent(bar, false);
+            Set(prefab.AddComponent(t), "m_contentLabelLeft", label.gameObject.AddComponent<tk2dTextMesh>());
         }
 
         // A scene's roots are built, then each one's empty fields of a component type that another root holds are
