@@ -39,4 +39,23 @@ public class SocialTests
             Assert.Contains(bob, ParseManager.Instance.GetGiftSentIdList());
         }
     }
+
+    // A player with gems creates a guild from the main menu and sees it as their own, with them in it.
+    [Fact]
+    public void GuildCreateFromMainMenu()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Alice");
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_GUILD);
+            int gems = ParseManager.Instance.GetGem();
+            b.Exec("tap MainMenuController.GuildButtonClicked", "wait 3", "tap PopupGuildUI.CreateGuildButtonClicked", "wait 2",
+                "type PopupGuildEditUI.m_nameInput Aliens", "type PopupGuildEditUI.m_descInput We fight",
+                "tap PopupGuildEditUI.CreateGuildButtonClicked", "wait 3");
+            Assert.Contains("PopupManager/GUILD(Clone)/m_nameLabel: Aliens", b.Game.Screen());
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Alice"));
+            Assert.Equal(gems - (int)Global.GameData.GUILD_CREATE_COST, ParseManager.Instance.GetGem());
+            Assert.True(GuildManager.Instance.GetHasGuild());
+        }
+    }
 }

@@ -32,7 +32,7 @@ namespace Player
                 Root("IAPManager");
                 Root("FBManager");
                 Root("AdSupplyManager");
-                Root("GuildManager");
+                Root("GuildManager", "m_guildBgColors", Palette(), "m_guildIconColors", Palette());
                 Root("FriendManager");
                 Root("EventLevelManager");
                 Root("ZoneManager");
@@ -82,19 +82,25 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
-            FriendPopup();
+            InBar("Prefabs/FRIEND", "PopupFriendUI", "m_contentLabelLeft");
+            Component guild = InBar("Prefabs/GUILD", "PopupGuildUI", "m_rewardCountLabel");
+            if (guild != null) Set(guild, "m_guildContentPrefab", InBar("Prefabs/GuildContent", "GuildContentUI", "m_friendCountLabel").gameObject);
         }
 
-        // The friend popup's prefab: its top label sits in a bar of its own, which the invite tab hides.
-        static void FriendPopup()
+        static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
+
+        // A prefab whose component's field (a label) sits in a bar of its own, which the code shows and hides as the label's parent.
+        static Component InBar(string prefab, string type, string field)
         {
-            Type t = GameType("PopupFriendUI");
-            GameObject prefab = Resources.Load<GameObject>("Prefabs/FRIEND");
-            if (t == null || prefab.GetComponent(t) != null) return;
-            Transform bar = Resources.Load<GameObject>("m_contentLabelBar").transform, label = Resources.Load<GameObject>("m_contentLabelLeft").transform;
-            bar.SetParent(prefab.transform, false);
+            Type t = GameType(type);
+            GameObject go = Resources.Load<GameObject>(prefab);
+            if (t == null || go.GetComponent(t) != null) return t == null ? null : go.GetComponent(t);
+            Transform bar = Resources.Load<GameObject>(prefab + "/" + field + "Bar").transform, label = Resources.Load<GameObject>(prefab + "/" + field).transform;
+            bar.SetParent(go.transform, false);
             label.SetParent(bar, false);
-            Set(prefab.AddComponent(t), "m_contentLabelLeft", label.gameObject.AddComponent<tk2dTextMesh>());
+            Component c = go.AddComponent(t);
+            Set(c, field, label.gameObject.AddComponent(Field(t, field).FieldType));
+            return c;
         }
 
         // A scene's roots are built, then each one's empty fields of a component type that another root holds are
