@@ -6,9 +6,7 @@ public class SocialTests
 {
     static void FriendTab(Behind b, FRIEND_MENU_VIEW_TYPE tab)
     {
-        PopupFriendUI popup = Behind.Find<PopupFriendUI>();
-        popup.m_friendTabGroup.SelectedIndex = (int)tab;
-        b.Call(popup, "OnFriendTabButtonsToggle", popup.m_friendTabGroup);
+        Behind.Find<PopupFriendUI>().m_friendTabGroup.SelectedIndex = (int)tab;
         b.Exec("wait 2");
     }
 
@@ -61,9 +59,7 @@ public class SocialTests
 
     static void GuildTab(Behind b, GUILD_MENU_VIEW_TYPE tab)
     {
-        PopupGuildUI popup = Behind.Find<PopupGuildUI>();
-        popup.m_guildTabGroup.SelectedIndex = (int)tab;
-        b.Call(popup, "OnGuildTabButtonsToggle", popup.m_guildTabGroup);
+        Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)tab;
         b.Exec("wait 2");
     }
 
@@ -71,7 +67,6 @@ public class SocialTests
     {
         ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_GUILD);
         b.Exec("tap MainMenuController.GuildButtonClicked", "wait 3");
-        GuildTab(b, GUILD_MENU_VIEW_TYPE.GUILD);
     }
 
     // Alice's guild takes members by approval: Bob finds it and asks to join, she accepts him and greets him in the

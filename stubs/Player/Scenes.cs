@@ -82,9 +82,21 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
-            InBar("Prefabs/FRIEND", "PopupFriendUI", "m_contentLabelLeft");
+            Tabs(InBar("Prefabs/FRIEND", "PopupFriendUI", "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
             Component guild = InBar("Prefabs/GUILD", "PopupGuildUI", "m_rewardCountLabel");
             if (guild != null) Set(guild, "m_guildContentPrefab", InBar("Prefabs/GuildContent", "GuildContentUI", "m_friendCountLabel").gameObject);
+            Tabs(guild, "m_guildTabGroup", "OnGuildTabButtonsToggle");
+        }
+
+        // A prefab's tab group, wired to call the popup's handler when the selected tab changes.
+        static void Tabs(Component popup, string field, string method)
+        {
+            if (popup == null || Field(popup.GetType(), field).GetValue(popup) != null) return;
+            tk2dUIToggleButtonGroup group = Resources.Load<GameObject>("Prefabs/" + popup.name + "/" + field).AddComponent<tk2dUIToggleButtonGroup>();
+            group.transform.SetParent(popup.transform, false);
+            group.sendMessageTarget = popup.gameObject;
+            group.SendMessageOnChangeMethodName = method;
+            Set(popup, field, group);
         }
 
         static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }

@@ -139,6 +139,10 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 
     public event Action<tk2dUIToggleButtonGroup> OnChange;
 
+    // The scene may name a method to call on each of sendMessageTarget's components, with this group, when the selection changes.
+    public GameObject sendMessageTarget;
+    public string SendMessageOnChangeMethodName = "";
+
     public tk2dUIToggleButton[] ToggleBtns { get { return m_buttons; } }
 
     public void AddNewToggleButtons(tk2dUIToggleButton[] buttons)
@@ -158,6 +162,8 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
             m_selectedIndex = value;
             ShowSelected();
             if (OnChange != null) OnChange(this);
+            if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnChangeMethodName))
+                sendMessageTarget.SendMessage(SendMessageOnChangeMethodName, this, SendMessageOptions.RequireReceiver);
         }
     }
 
