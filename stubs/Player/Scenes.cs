@@ -82,10 +82,23 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
+            // What the popups' prefabs hold that their code relies on: label bars, tab groups wired to their handlers,
+            // the avatar picker's grids (12 frames, 18 totems), the guild deck's slots (a leader, 3 deputies, 6 warriors)
+            // and the chest rewards' icons (guild coins, gold, gems, DNA).
             Tabs(InBar("Prefabs/FRIEND", "PopupFriendUI", "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
             Component guild = InBar("Prefabs/GUILD", "PopupGuildUI", "m_rewardCountLabel");
             if (guild != null) Set(guild, "m_guildContentPrefab", InBar("Prefabs/GuildContent", "GuildContentUI", "m_friendCountLabel").gameObject);
             Tabs(guild, "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            if (guild != null) Parts(guild, "Prefabs/GUILD", "m_deckSlots", 10);
+            foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
+                if (guild != null && Field(guild.GetType(), f).GetValue(guild) == null)
+                {
+                    Component chest = Part(guild, "Prefabs/GUILD/" + f, Field(guild.GetType(), f).FieldType);
+                    Parts(chest, "Prefabs/GUILD/" + f, "m_rewardIcons", 4);
+                    Set(guild, f, chest);
+                }
+            Component avatar = Prefab("Prefabs/GUILD_AVATAR", "PopupGuildAvatarUI");
+            if (avatar != null) { Set(avatar, "m_frameGrid", new Vector2(6, 2)); Set(avatar, "m_iconGrid", new Vector2(6, 3)); }
         }
 
         // A prefab's tab group, wired to call the popup's handler when the selected tab changes.
@@ -101,17 +114,42 @@ namespace Player
 
         static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
 
+        // A prefab's component of the type, added to the blank prefab the first time.
+        static Component Prefab(string path, string type)
+        {
+            Type t = GameType(type);
+            if (t == null) return null;
+            GameObject go = Resources.Load<GameObject>(path);
+            return go.GetComponent(t) ?? go.AddComponent(t);
+        }
+
+        // A blank object of a prefab, under its component, holding a component of the type.
+        static Component Part(Component parent, string path, Type t)
+        {
+            GameObject go = Resources.Load<GameObject>(path);
+            go.transform.SetParent(parent.transform, false);
+            return go.GetComponent(t) ?? go.AddComponent(t);
+        }
+
+        // A prefab component's array field given n parts (slots, icons) under it.
+        static void Parts(Component c, string path, string field, int n)
+        {
+            FieldInfo f = Field(c.GetType(), field);
+            if (f.GetValue(c) != null) return;
+            Array parts = Array.CreateInstance(f.FieldType.GetElementType(), n);
+            for (int i = 0; i < n; i++) parts.SetValue(Part(c, path + "/" + field + i, f.FieldType.GetElementType()), i);
+            f.SetValue(c, parts);
+        }
+
         // A prefab whose component's field (a label) sits in a bar of its own, which the code shows and hides as the label's parent.
         static Component InBar(string prefab, string type, string field)
         {
-            Type t = GameType(type);
-            GameObject go = Resources.Load<GameObject>(prefab);
-            if (t == null || go.GetComponent(t) != null) return t == null ? null : go.GetComponent(t);
+            Component c = Prefab(prefab, type);
+            if (c == null || Field(c.GetType(), field).GetValue(c) != null) return c;
             Transform bar = Resources.Load<GameObject>(prefab + "/" + field + "Bar").transform, label = Resources.Load<GameObject>(prefab + "/" + field).transform;
-            bar.SetParent(go.transform, false);
+            bar.SetParent(c.transform, false);
             label.SetParent(bar, false);
-            Component c = go.AddComponent(t);
-            Set(c, field, label.gameObject.AddComponent(Field(t, field).FieldType));
+            Set(c, field, label.gameObject.AddComponent(Field(c.GetType(), field).FieldType));
             return c;
         }
 
