@@ -4,13 +4,34 @@ using Xunit;
 
 public class SocialTests
 {
+    // Another account on this device, through ParseManager (_RegisterParseUser, LoginParseUser, SignInAnonymousUser);
+    // the guild state starts again, as the game's restart after a login has it.
+    static void Account(Behind b, string method, params object[] args)
+    {
+        ParseResult r = new ParseResult();
+        object[] all = new object[args.Length + 1];
+        args.CopyTo(all, 0);
+        all[args.Length] = r;
+        b.Call(ParseManager.Instance, method, all);
+        Assert.True(r.Success, method);
+        GuildManager.Instance.Reset();
+    }
+
+    // A second player, Bob, registered on this device with the data a new player gets; he stays signed in.
+    static ParseUser NewBob(Behind b, string username)
+    {
+        Account(b, "_RegisterParseUser", username, "bob-pw");
+        b.Call(ParseManager.Instance, "InitFirstTimePlayerData", "Bob", new ParseResult());
+        return ParseUser.CurrentUser;
+    }
+
     static void FriendTab(Behind b, FRIEND_MENU_VIEW_TYPE tab)
     {
         Behind.Find<PopupFriendUI>().m_friendTabGroup.SelectedIndex = (int)tab;
         b.Exec("wait 2");
     }
 
-    // Bob, a second player, finds Alice by her id and asks her; she accepts him and sends him spirits.
+    // Bob finds Alice by her id and asks her; she accepts him and sends him spirits.
     [Fact]
     public void FriendsSearchAddAcceptGift()
     {
@@ -18,15 +39,12 @@ public class SocialTests
         {
             b.NewGuest("Alice");
             string aliceId = ParseManager.Instance.GetUserId(), aliceSession = PlayerPrefs.GetString("SessionToken");
-            ParseResult r = new ParseResult();
-            b.Call(ParseManager.Instance, "_RegisterParseUser", "bob-friend", "bob-pw", r);
-            b.Call(ParseManager.Instance, "InitFirstTimePlayerData", "Bob", r = new ParseResult());
-            string bob = ParseUser.CurrentUser.ObjectId;
+            string bob = NewBob(b, "bob-friend").ObjectId;
             b.Exec("tap MainMenuController.FriendButtonClicked", "wait 2");
             FriendTab(b, FRIEND_MENU_VIEW_TYPE.INVITE);
             b.Exec("type UserInfoUI.m_textInput " + aliceId, "tap UserInfoUI.InviteButtonClicked", "wait 2");
 
-            b.Call(ParseManager.Instance, "SignInAnonymousUser", aliceSession, r = new ParseResult());
+            Account(b, "SignInAnonymousUser", aliceSession);
             FriendTab(b, FRIEND_MENU_VIEW_TYPE.RECEIVED);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_contentLabel1: Bob"));
             b.Exec("tap FriendContentUI.AcceptButtonClicked", "wait 2");
@@ -38,6 +56,24 @@ public class SocialTests
         }
     }
 
+    static void OpenGuild(Behind b)
+    {
+        ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_GUILD);
+        b.Exec("tap MainMenuController.GuildButtonClicked", "wait 3");
+    }
+
+    static void CreateGuild(Behind b, string name, bool byApproval)
+    {
+        b.Exec("tap PopupGuildUI.CreateGuildButtonClicked", "wait 2", "type PopupGuildEditUI.m_nameInput " + name);
+        if (byApproval) b.Exec("tap PopupGuildEditUI.NextGuildTypeButtonClicked");
+        b.Exec("tap PopupGuildEditUI.CreateGuildButtonClicked", "wait 3", "back", "wait 1");
+    }
+
+    static void Click<T>(System.Predicate<T> which) where T : Component
+    {
+        Assert.True(System.Array.Find(Object.FindObjectsOfType<T>(), which).GetComponent<tk2dUIItem>().SimulateClick());
+    }
+
     // A player with gems creates a guild from the main menu and sees it as their own, with them in it.
     [Fact]
     public void GuildCreateFromMainMenu()
@@ -45,28 +81,14 @@ public class SocialTests
         using (Behind b = new Behind())
         {
             b.NewGuest("Alice");
-            ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_GUILD);
             int gems = ParseManager.Instance.GetGem();
-            b.Exec("tap MainMenuController.GuildButtonClicked", "wait 3", "tap PopupGuildUI.CreateGuildButtonClicked", "wait 2",
-                "type PopupGuildEditUI.m_nameInput Aliens", "type PopupGuildEditUI.m_descInput We fight",
-                "tap PopupGuildEditUI.CreateGuildButtonClicked", "wait 3");
+            OpenGuild(b);
+            CreateGuild(b, "Aliens", false);
             Assert.Contains("PopupManager/GUILD(Clone)/m_nameLabel: Aliens", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Alice"));
             Assert.Equal(gems - (int)Global.GameData.GUILD_CREATE_COST, ParseManager.Instance.GetGem());
             Assert.True(GuildManager.Instance.GetHasGuild());
         }
-    }
-
-    static void GuildTab(Behind b, GUILD_MENU_VIEW_TYPE tab)
-    {
-        Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)tab;
-        b.Exec("wait 2");
-    }
-
-    static void OpenGuild(Behind b)
-    {
-        ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_GUILD);
-        b.Exec("tap MainMenuController.GuildButtonClicked", "wait 3");
     }
 
     // Alice's guild takes members by approval: Bob finds it and asks to join, she accepts him and greets him in the
@@ -79,18 +101,16 @@ public class SocialTests
             b.NewGuest("Alice");
             string aliceSession = PlayerPrefs.GetString("SessionToken");
             OpenGuild(b);
-            b.Exec("tap PopupGuildUI.CreateGuildButtonClicked", "wait 2", "type PopupGuildEditUI.m_nameInput Swarm",
-                "tap PopupGuildEditUI.NextGuildTypeButtonClicked", "tap PopupGuildEditUI.CreateGuildButtonClicked", "wait 3", "back", "wait 1", "back", "wait 1");
-            ParseResult r = new ParseResult();
-            b.Call(ParseManager.Instance, "_RegisterParseUser", "bob-guild", "bob-pw", r);
-            b.Call(ParseManager.Instance, "InitFirstTimePlayerData", "Bob", r = new ParseResult());
+            CreateGuild(b, "Swarm", true);
+            b.Exec("back", "wait 1");
+            NewBob(b, "bob-guild");
             OpenGuild(b);
-            GuildTab(b, GUILD_MENU_VIEW_TYPE.SEARCH);
-            b.Exec("type PopupGuildUI.m_searchInput Swarm", "tap PopupGuildUI.SearchButtonClicked", "wait 2");
-            Assert.True(Behind.Find<GuildContentUI>().GetComponent<tk2dUIItem>().SimulateClick());
+            Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.SEARCH;
+            b.Exec("wait 2", "type PopupGuildUI.m_searchInput Swarm", "tap PopupGuildUI.SearchButtonClicked", "wait 2");
+            Click<GuildContentUI>(g => g.gameObject.activeInHierarchy && g.m_nameLabel.text == "Swarm");
             b.Exec("wait 2", "tap PopupGuildInfoUI.ConfirmButtonClicked", "wait 2", "back", "wait 1", "back", "wait 1", "back", "wait 1");
 
-            b.Call(ParseManager.Instance, "SignInAnonymousUser", aliceSession, r = new ParseResult());
+            Account(b, "SignInAnonymousUser", aliceSession);
             OpenGuild(b);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildRequestPrefab(Clone)/m_nameLabel: Bob"));
             b.Exec("tap GuildRequestContentUI.AcceptButtonClicked", "wait 3");
@@ -100,12 +120,38 @@ public class SocialTests
             Assert.Contains(b.Game.Screen(), l => l.Contains("m_msgPrefab(Clone)") && l.EndsWith("Alice</color>: Hello Bob"));
             b.Exec("back", "wait 1", "back", "wait 1");
 
-            b.Call(ParseManager.Instance, "LoginParseUser", "bob-guild", "bob-pw", r = new ParseResult());
+            Account(b, "LoginParseUser", "bob-guild", "bob-pw");
             OpenGuild(b);
-            GuildUserContentUI alice = System.Array.Find(Object.FindObjectsOfType<GuildUserContentUI>(), u => u.m_nameLabel.text == "Alice");
-            Assert.True(alice.GetComponent<tk2dUIItem>().SimulateClick());
+            Click<GuildUserContentUI>(u => u.m_nameLabel.text == "Alice");
             b.Exec("wait 2");
             Assert.False(Behind.Find<PopupGuildUserInfoUI>().m_kickButton.gameObject.activeInHierarchy);
+        }
+    }
+
+    // Alice invites her friend Bob into her guild; he finds the invitation and joins.
+    [Fact]
+    public void GuildInviteFriendJoins()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Alice");
+            string aliceSession = PlayerPrefs.GetString("SessionToken");
+            ParseUser bob = NewBob(b, "bob-invite");
+            Account(b, "SignInAnonymousUser", aliceSession);
+            ParseManager.Instance.AddFriend(bob);
+            OpenGuild(b);
+            CreateGuild(b, "Comets", false);
+            b.Exec("tap PopupGuildUI.InviteButtonClicked", "wait 3", "tap GuildFriendContentUI.InviteButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_friendContentPrefab(Clone)/m_inviteLabel: Invited"));
+            b.Exec("back", "wait 1", "back", "wait 1");
+
+            Account(b, "LoginParseUser", "bob-invite", "bob-pw");
+            OpenGuild(b);
+            b.Exec("tap PopupGuildUI.InviteButtonClicked", "wait 3");
+            Click<GuildContentUI>(g => g.gameObject.activeInHierarchy && g.m_nameLabel.text == "Comets" && g.GetComponentInParent<PopupGuildInviteUI>() != null);
+            b.Exec("wait 2", "tap PopupGuildInfoUI.ConfirmButtonClicked", "wait 3");
+            Assert.True(GuildManager.Instance.GetHasGuild());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_memberLabel: 2/20", b.Game.Screen());
         }
     }
 }

@@ -87,8 +87,11 @@ namespace Player
             // and the chest rewards' icons (guild coins, gold, gems, DNA).
             Tabs(InBar("Prefabs/FRIEND", "PopupFriendUI", "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
             Component guild = InBar("Prefabs/GUILD", "PopupGuildUI", "m_rewardCountLabel");
-            if (guild != null) Set(guild, "m_guildContentPrefab", InBar("Prefabs/GuildContent", "GuildContentUI", "m_friendCountLabel").gameObject);
+            Component guildRow = InBar("Prefabs/GuildContent", "GuildContentUI", "m_friendCountLabel"), invite = Prefab("Prefabs/GUILD_INVITE", "PopupGuildInviteUI");
+            if (guild != null) Set(guild, "m_guildContentPrefab", guildRow.gameObject);
+            if (invite != null) Set(invite, "m_guildContentPrefab", guildRow.gameObject);
             Tabs(guild, "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
             if (guild != null) Parts(guild, "Prefabs/GUILD", "m_deckSlots", 10);
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 if (guild != null && Field(guild.GetType(), f).GetValue(guild) == null)
