@@ -27,7 +27,7 @@ namespace Player
                     "m_musicIds", Values("Music"), "m_musicPaths", Paths("Music", "Music/{0}.ogg"),
                     "m_loopAudioIds", Values("LoopAudio"), "m_loopAudioPaths", Paths("LoopAudio", "Sounds/{0}.wav"));
                 Root("AudioManager", "m_isStreamingAssets", true);
-                Root("LoadingManager");
+                Prefab(Root("LoadingManager"), "m_storyPrefab", "StoryController", "m_spriteList", 4);
                 Root("ParseManager");
                 Root("IAPManager");
                 Root("FBManager");
@@ -44,8 +44,12 @@ namespace Player
             Scene(3, "MainMenu", () =>
             {
                 Menu();
-                Planets(Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
-                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false));
+                Component menu = Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
+                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
+                Planets(menu);
+                Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
+                Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
+                Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
             });
             Scene(4, "Game", () =>
             {
@@ -167,6 +171,60 @@ namespace Player
             GameObject go = Blank(name, c.transform);
             go.SetActive(false);
             return go.AddComponent(t);
+        }
+
+        // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
+        static void Prefab(Component owner, string field, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return;
+            GameObject go = Blank(typeName, owner.transform);
+            go.SetActive(false);
+            Component c = go.AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Set(owner, field, go);
+        }
+
+        // A popup prefab as the PopupManager loads it (Resources "Prefabs/<POPUP_TYPE>"), holding its popup type.
+        static Component Popup(string popup, string typeName)
+        {
+            Type t = GameType(typeName);
+            if (t == null) return null;
+            return (Component)typeof(GameObject).GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(Resources.Load<GameObject>("Prefabs/" + popup), null);
+        }
+
+        // A prefab's array or list field given a count, while still empty (prefabs are loaded once and kept): that many blank
+        // children of the prefab holding the element type (or the given one), or plain values; gives the field's component.
+        static Component Counted(Component c, string field, object count, Type element = null)
+        {
+            FieldInfo f = c == null || count == null ? null : Field(c.GetType(), field);
+            if (f == null) return null;
+            IList old = f.GetValue(c) as IList;
+            if (old != null && old.Count > 0) return c;
+            Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+            int n = (int)count;
+            IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                object o = e.IsValueType ? Activator.CreateInstance(e) : Resources.Load(c.name + "/" + field + i, element ?? e);
+                if (o is Component) ((Component)o).transform.SetParent(c.transform, false);
+                if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
+            }
+            f.SetValue(c, list);
+            return c;
+        }
+
+        // A prefab's component field, made a blank child now if still empty (a prefab loaded in a scene's build is filled after it).
+        static Component Get(Component c, string field)
+        {
+            FieldInfo f = c == null ? null : Field(c.GetType(), field);
+            if (f == null) return null;
+            Component v = f.GetValue(c) as Component;
+            if (v != null) return v;
+            v = (Component)Resources.Load(c.name + "/" + field, f.FieldType);
+            v.transform.SetParent(c.transform, false);
+            f.SetValue(c, v);
+            return v;
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.

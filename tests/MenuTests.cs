@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class MenuTests
+{
+    // A new guest on the main menu, past the opening story (a tap a page).
+    static MainMenuController MainMenu(Behind b)
+    {
+        b.NewGuest("Tester");
+        for (int i = 0; i < 4; i++) b.Exec("wait 1.5", "tap StoryController.NextPage");
+        b.Game.RunSeconds(1);
+        Assert.Null(Behind.Find<StoryController>());
+        return Behind.Find<MainMenuController>();
+    }
+
+    static void Sees(Behind b, string text) { Assert.Contains(b.Game.Screen(), l => l.EndsWith(text)); }
+
+    [Fact]
+    public void MainMenuOpensAZoneAndALevelsInfo()
+    {
+        using (Behind b = new Behind())
+        {
+            MainMenuController menu = MainMenu(b);
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[1].GetButton());
+            Sees(b, "m_description: Complete the previous planet to unlock this one.");
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            b.Game.RunSeconds(1);
+            Sees(b, "m_planetLabel: MERCURY OUTPOST");
+            List<LevelButtonUI> levels = (List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList");
+            Assert.Equal(new[] { LEVEL_STATUS.UNLOCKED, LEVEL_STATUS.LOCKED }, levels.FindAll(l => l.gameObject.activeSelf).ConvertAll(l => l.LevelStatus));
+
+            b.Call(menu, "StartButtonClicked", levels[0].GetComponent<tk2dUIItem>());
+            b.Game.RunSeconds(1);
+            Sees(b, "LEVEL_INFO(Clone)/m_levelLabel: Stage 1");
+            Sees(b, "LEVEL_INFO(Clone)/m_staminaLabel: 5");
+        }
+    }
+
+    [Fact]
+    public void ALevelWithoutStaminaAsksForARefillInGems()
+    {
+        using (Behind b = new Behind())
+        {
+            MainMenuController menu = MainMenu(b);
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            b.Call(menu, "StartButtonClicked", ((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>());
+            ParseManager.Instance.SetStamina(2 - ParseManager.Instance.GetStamina(), true);
+            b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 1");
+            Sees(b, "STAMINA_REFILL(Clone)/m_priceLabel: 10");
+
+            b.Exec("tap PopupStaminaUI.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(30, ParseManager.Instance.GetStamina());
+            Assert.Equal(40, ParseManager.Instance.GetGem());
+            b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(25, ParseManager.Instance.GetStamina());
+        }
+    }
+}
