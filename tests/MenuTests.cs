@@ -58,4 +58,48 @@ public class MenuTests
             Assert.Equal(25, ParseManager.Instance.GetStamina());
         }
     }
+
+    static void CardShop(Behind b)
+    {
+        MainMenu(b);
+        b.Exec("tap MainMenuController.CardButtonClicked", "wait 4");
+        Assert.Equal(SCENE_TYPE.CARD_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        Sees(b, "m_packPrices1: 20");
+    }
+
+    [Fact]
+    public void CardShopSellsAPackForGems()
+    {
+        using (Behind b = new Behind())
+        {
+            CardShop(b);
+            b.Exec("tap CardShopMenuController.SmallPackButtonClicked", "tap CardShopMenuController.SmallPackButtonClicked", "wait 3");
+            Assert.Equal(30, ParseManager.Instance.GetGem());
+            Assert.Equal(3, ParseManager.Instance.GetTotalCards());
+
+            // Drag the plate down to open it; the three cards show, and are swiped away one by one.
+            CardPlate plate = Behind.Find<CardPlate>();
+            b.Call(plate, "OnCardPlateDown", new object[] { null });
+            for (int i = 0; i < 60; i++) { UnityEngine.Input.mousePosition = new UnityEngine.Vector3(360, 600 - i * 20); b.Game.Step(); }
+            b.Call(plate, "OnCardPlateReleased", new object[] { null });
+            b.Game.RunSeconds(4);
+            for (int i = 0; i < 3; i++) Sees(b, "m_cards" + i + "/m_levelLabel: 1");
+            for (int i = 0; i < 3; i++) b.Exec("tap CardPlate.NextCardClicked", "wait 1");
+            b.Game.RunSeconds(1);
+            Assert.True(Behind.Find<CardShopMenuController>().m_shopItems.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void CardShopRefusesAPackThePlayerCantAfford()
+    {
+        using (Behind b = new Behind())
+        {
+            CardShop(b);
+            b.Exec("tap CardShopMenuController.MediumPackButtonClicked", "tap CardShopMenuController.MediumPackButtonClicked", "wait 2");
+            Assert.IsType<PopupShopMini>(Behind.Find<PopupManager>().GetTopPopup());
+            Assert.Equal(50, ParseManager.Instance.GetGem());
+            Assert.Equal(0, ParseManager.Instance.GetTotalCards());
+        }
+    }
 }

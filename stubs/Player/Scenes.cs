@@ -78,8 +78,11 @@ namespace Player
             Scene(7, "CardMenu", () =>
             {
                 Menu();
-                Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
+                Component plate = Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
                     "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
+                if (plate != null) plate.gameObject.AddComponent<BoxCollider2D>();
+                Prefab(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
+                foreach (Component card in plate == null ? new Component[0] : (IList)Field(plate.GetType(), "m_cards").GetValue(plate)) CardDetail(card);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
                 Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
@@ -225,6 +228,17 @@ namespace Player
             v.transform.SetParent(c.transform, false);
             f.SetValue(c, v);
             return v;
+        }
+
+        // A power card's face (PowerCardDetail): its three rune icons, a line for each of its stats (one, and one a bonus stage),
+        // and its special power's label in a panel of its own.
+        static void CardDetail(Component card)
+        {
+            Type sprite = GameType("tk2dSprite");
+            if (sprite != null) Field(card.GetType(), "m_runeIcons").SetValue(card, Children(card, "m_runeIcons", sprite.MakeArrayType(), 3));
+            Set(card, "m_statList", 4);
+            Type text = GameType("tk2dTextMesh");
+            if (text != null) Field(card.GetType(), "m_specialLabel").SetValue(card, Blank("m_specialLabel", Blank("m_special", card.transform).transform).AddComponent(text));
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
