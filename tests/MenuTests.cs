@@ -102,4 +102,26 @@ public class MenuTests
             Assert.Equal(0, ParseManager.Instance.GetTotalCards());
         }
     }
+
+    [Fact]
+    public void GalleryShowsTheCardsFoundAndPreviewsOne()
+    {
+        using (Behind b = new Behind())
+        {
+            CardShop(b);
+            b.Exec("tap CardShopMenuController.SmallPackButtonClicked", "tap CardShopMenuController.SmallPackButtonClicked", "wait 3",
+                "tap CardShopMenuController.BackButtonClicked", "wait 4", "tap MainMenuController.GalleryButtonClicked", "wait 4");
+            Assert.Equal(SCENE_TYPE.GALLERY_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            int found = new HashSet<int>(ParseManager.Instance.GetInventoryCardList().ConvertAll(c => (int)c.m_powerIndex)).Count;
+            GallerySlot[] open = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<GallerySlot>(), s => s.m_collider.enabled);
+            Assert.Equal(found, open.Length);
+            Sees(b, "m_cardCountLabel: " + found + "/16");
+
+            b.Call(open[0], "OnClicked", open[0].m_button);
+            b.Game.RunSeconds(1);
+            Sees(b, "m_cardPreview/m_title: " + PowerFactory.GetPowerName(open[0].GetPowerIndex()));
+            b.Exec("back", "wait 1");
+            Assert.False(Behind.Find<GalleryCardPreview>().IsPreviewActive());
+        }
+    }
 }
