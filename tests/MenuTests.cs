@@ -38,24 +38,42 @@ public class MenuTests
         }
     }
 
+    // Level 1's info with 2 stamina left, and its start button tapped: the stamina refill shows.
+    static void OutOfStamina(Behind b)
+    {
+        MainMenuController menu = MainMenu(b);
+        b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+        b.Call(menu, "StartButtonClicked", ((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>());
+        ParseManager.Instance.SetStamina(2 - ParseManager.Instance.GetStamina(), true);
+        b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 1");
+        Sees(b, "STAMINA_REFILL(Clone)/m_priceLabel: 10");
+    }
+
     [Fact]
     public void ALevelWithoutStaminaAsksForARefillInGems()
     {
         using (Behind b = new Behind())
         {
-            MainMenuController menu = MainMenu(b);
-            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
-            b.Call(menu, "StartButtonClicked", ((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>());
-            ParseManager.Instance.SetStamina(2 - ParseManager.Instance.GetStamina(), true);
-            b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 1");
-            Sees(b, "STAMINA_REFILL(Clone)/m_priceLabel: 10");
-
+            OutOfStamina(b);
             b.Exec("tap PopupStaminaUI.ConfirmButtonClicked", "wait 2");
             Assert.Equal(30, ParseManager.Instance.GetStamina());
             Assert.Equal(40, ParseManager.Instance.GetGem());
             b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 2");
             Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Equal(25, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void AVideoForStaminaFindsNoneAndGivesNothing()
+    {
+        using (Behind b = new Behind())
+        {
+            OutOfStamina(b);
+            b.Exec("tap PopupStaminaUI.WatchAdsButtonClicked", "wait 1");
+            Sees(b, "m_description: No video is available right now. Please try again later.");
+            Assert.Equal(2, ParseManager.Instance.GetStamina());
+            Assert.Equal(50, ParseManager.Instance.GetGem());
         }
     }
 
@@ -120,6 +138,7 @@ public class MenuTests
             b.Call(open[0], "OnClicked", open[0].m_button);
             b.Game.RunSeconds(1);
             Sees(b, "m_cardPreview/m_title: " + PowerFactory.GetPowerName(open[0].GetPowerIndex()));
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_title: pow_"));
             b.Exec("back", "wait 1");
             Assert.False(Behind.Find<GalleryCardPreview>().IsPreviewActive());
         }
