@@ -14,6 +14,7 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
+        static int s_assets;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
         // Roots wake in the order they are built: the managers before the controller that looks them up.
@@ -241,7 +242,7 @@ namespace Player
             IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
             for (int i = 0; i < n; i++)
             {
-                object o = e.IsValueType ? Activator.CreateInstance(e) : Resources.Load(c.name + "/" + field + i, element ?? e);
+                object o = e.IsValueType ? Activator.CreateInstance(e) : Resources.Load("Scenes/" + (++s_assets) + "/" + field + i, element ?? e);
                 if (o is Component) ((Component)o).transform.SetParent(c.transform, false);
                 if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
             }
@@ -256,7 +257,7 @@ namespace Player
             if (f == null) return null;
             Component v = f.GetValue(c) as Component;
             if (v != null) return v;
-            v = (Component)Resources.Load(c.name + "/" + field, f.FieldType);
+            v = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, f.FieldType);
             v.transform.SetParent(c.transform, false);
             f.SetValue(c, v);
             return v;
