@@ -77,6 +77,19 @@ public class MenuTests
         }
     }
 
+    [Fact]
+    public void NoSupplyShipOffersAVideoWhenThereIsNone()
+    {
+        using (Behind b = new Behind())
+        {
+            MainMenu(b);
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_AFTER_ALIEN_UPGRADE);
+            b.Exec("tap MainMenuController.GalleryButtonClicked", "wait 4", "tap GalleryMenuController.BackButtonClicked", "wait 4");
+            Assert.False(AdSupplyManager.Instance.IsPlanetSupplyReady || AdSupplyManager.Instance.IsMapSupplyReady);
+            Assert.False(Behind.Find<MainMenuController>().m_spaceshipPlanet.gameObject.activeSelf);
+        }
+    }
+
     static void CardShop(Behind b)
     {
         MainMenu(b);
