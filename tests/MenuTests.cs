@@ -1,0 +1,159 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class MenuTests
+{
+    // A new guest on the main menu, past the opening story (a tap a page).
+    static MainMenuController MainMenu(Behind b)
+    {
+        b.NewGuest("Tester");
+        for (int i = 0; i < 4; i++) b.Exec("wait 1.5", "tap StoryController.NextPage");
+        b.Game.RunSeconds(1);
+        Assert.Null(Behind.Find<StoryController>());
+        return Behind.Find<MainMenuController>();
+    }
+
+    static void Sees(Behind b, string text) { Assert.Contains(b.Game.Screen(), l => l.EndsWith(text)); }
+
+    [Fact]
+    public void MainMenuOpensAZoneAndALevelsInfo()
+    {
+        using (Behind b = new Behind())
+        {
+            MainMenuController menu = MainMenu(b);
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[1].GetButton());
+            Sees(b, "m_description: Complete the previous planet to unlock this one.");
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            b.Game.RunSeconds(1);
+            Sees(b, "m_planetLabel: MERCURY OUTPOST");
+            List<LevelButtonUI> levels = (List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList");
+            Assert.Equal(new[] { LEVEL_STATUS.UNLOCKED, LEVEL_STATUS.LOCKED }, levels.FindAll(l => l.gameObject.activeSelf).ConvertAll(l => l.LevelStatus));
+
+            b.Call(menu, "StartButtonClicked", levels[0].GetComponent<tk2dUIItem>());
+            b.Game.RunSeconds(1);
+            Sees(b, "LEVEL_INFO(Clone)/m_levelLabel: Stage 1");
+            Sees(b, "LEVEL_INFO(Clone)/m_staminaLabel: 5");
+        }
+    }
+
+    // Level 1's info with 2 stamina left, and its start button tapped: the stamina refill shows.
+    static void OutOfStamina(Behind b)
+    {
+        MainMenuController menu = MainMenu(b);
+        b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+        b.Call(menu, "StartButtonClicked", ((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>());
+        ParseManager.Instance.SetStamina(2 - ParseManager.Instance.GetStamina(), true);
+        b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 1");
+        Sees(b, "STAMINA_REFILL(Clone)/m_priceLabel: 10");
+    }
+
+    [Fact]
+    public void ALevelWithoutStaminaAsksForARefillInGems()
+    {
+        using (Behind b = new Behind())
+        {
+            OutOfStamina(b);
+            b.Exec("tap PopupStaminaUI.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(30, ParseManager.Instance.GetStamina());
+            Assert.Equal(40, ParseManager.Instance.GetGem());
+            b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(25, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void AVideoForStaminaFindsNoneAndGivesNothing()
+    {
+        using (Behind b = new Behind())
+        {
+            OutOfStamina(b);
+            b.Exec("tap PopupStaminaUI.WatchAdsButtonClicked", "wait 1");
+            Sees(b, "m_description: No video is available right now. Please try again later.");
+            Assert.Equal(2, ParseManager.Instance.GetStamina());
+            Assert.Equal(50, ParseManager.Instance.GetGem());
+        }
+    }
+
+    [Fact]
+    public void NoSupplyShipOffersAVideoWhenThereIsNone()
+    {
+        using (Behind b = new Behind())
+        {
+            MainMenu(b);
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_AFTER_ALIEN_UPGRADE);
+            b.Exec("tap MainMenuController.GalleryButtonClicked", "wait 4", "tap GalleryMenuController.BackButtonClicked", "wait 4");
+            Assert.False(AdSupplyManager.Instance.IsPlanetSupplyReady || AdSupplyManager.Instance.IsMapSupplyReady);
+            Assert.False(Behind.Find<MainMenuController>().m_spaceshipPlanet.gameObject.activeSelf);
+        }
+    }
+
+    static void CardShop(Behind b)
+    {
+        MainMenu(b);
+        b.Exec("tap MainMenuController.CardButtonClicked", "wait 4");
+        Assert.Equal(SCENE_TYPE.CARD_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        Sees(b, "m_packPrices1: 20");
+    }
+
+    [Fact]
+    public void CardShopSellsAPackForGems()
+    {
+        using (Behind b = new Behind())
+        {
+            CardShop(b);
+            b.Exec("tap CardShopMenuController.SmallPackButtonClicked", "tap CardShopMenuController.SmallPackButtonClicked", "wait 3");
+            Assert.Equal(30, ParseManager.Instance.GetGem());
+            Assert.Equal(3, ParseManager.Instance.GetTotalCards());
+
+            // Drag the plate down to open it; the three cards show, and are swiped away one by one.
+            CardPlate plate = Behind.Find<CardPlate>();
+            b.Call(plate, "OnCardPlateDown", new object[] { null });
+            for (int i = 0; i < 60; i++) { UnityEngine.Input.mousePosition = new UnityEngine.Vector3(360, 600 - i * 20); b.Game.Step(); }
+            b.Call(plate, "OnCardPlateReleased", new object[] { null });
+            b.Game.RunSeconds(4);
+            for (int i = 0; i < 3; i++) Sees(b, "m_cards" + i + "/m_levelLabel: 1");
+            for (int i = 0; i < 3; i++) b.Exec("tap CardPlate.NextCardClicked", "wait 1");
+            b.Game.RunSeconds(1);
+            Assert.True(Behind.Find<CardShopMenuController>().m_shopItems.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void CardShopRefusesAPackThePlayerCantAfford()
+    {
+        using (Behind b = new Behind())
+        {
+            CardShop(b);
+            b.Exec("tap CardShopMenuController.MediumPackButtonClicked", "tap CardShopMenuController.MediumPackButtonClicked", "wait 2");
+            Assert.IsType<PopupShopMini>(Behind.Find<PopupManager>().GetTopPopup());
+            Assert.Equal(50, ParseManager.Instance.GetGem());
+            Assert.Equal(0, ParseManager.Instance.GetTotalCards());
+        }
+    }
+
+    [Fact]
+    public void GalleryShowsTheCardsFoundAndPreviewsOne()
+    {
+        using (Behind b = new Behind())
+        {
+            CardShop(b);
+            b.Exec("tap CardShopMenuController.SmallPackButtonClicked", "tap CardShopMenuController.SmallPackButtonClicked", "wait 3",
+                "tap CardShopMenuController.BackButtonClicked", "wait 4", "tap MainMenuController.GalleryButtonClicked", "wait 4");
+            Assert.Equal(SCENE_TYPE.GALLERY_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            int found = new HashSet<int>(ParseManager.Instance.GetInventoryCardList().ConvertAll(c => (int)c.m_powerIndex)).Count;
+            GallerySlot[] open = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<GallerySlot>(), s => s.m_collider.enabled);
+            Assert.Equal(found, open.Length);
+            Sees(b, "m_cardCountLabel: " + found + "/16");
+
+            b.Call(open[0], "OnClicked", open[0].m_button);
+            b.Game.RunSeconds(1);
+            Sees(b, "m_cardPreview/m_title: " + PowerFactory.GetPowerName(open[0].GetPowerIndex()));
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_title: pow_"));
+            b.Exec("back", "wait 1");
+            Assert.False(Behind.Find<GalleryCardPreview>().IsPreviewActive());
+        }
+    }
+}
