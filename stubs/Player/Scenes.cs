@@ -90,79 +90,48 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
-            // What the popups' prefabs hold that their code relies on: label bars, tab groups wired to their handlers,
-            // the avatar picker's grids (12 frames, 18 totems), the guild deck's slots (a leader, 3 deputies, 6 warriors)
-            // and the chest rewards' icons (guild coins, gold, gems, DNA).
-            Tabs(InBar("Prefabs/FRIEND", "PopupFriendUI", "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
-            Component guild = InBar("Prefabs/GUILD", "PopupGuildUI", "m_rewardCountLabel");
-            Component guildRow = InBar("Prefabs/GuildContent", "GuildContentUI", "m_friendCountLabel"), invite = Prefab("Prefabs/GUILD_INVITE", "PopupGuildInviteUI");
-            if (guild != null) Set(guild, "m_guildContentPrefab", guildRow.gameObject);
-            if (invite != null) Set(invite, "m_guildContentPrefab", guildRow.gameObject);
-            Tabs(guild, "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            SocialPopups();
+        }
+
+        // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
+        // own bars, tab groups wired to their handlers, the guild row, the deck's slots (a leader, 3 deputies, 6 warriors),
+        // the chest rewards' icons (guild coins, gold, gems, DNA) and the avatar picker's grids (12 frames, 18 totems).
+        static void SocialPopups()
+        {
+            Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
+            if (guild == null || invite == null) return;
+            Tabs(InBar(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
+            Tabs(InBar(guild, "m_rewardCountLabel"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
             Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
-            if (guild != null) Parts(guild, "Prefabs/GUILD", "m_deckSlots", 10);
+            GameObject row = InBar(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel").gameObject;
+            Set(guild, "m_guildContentPrefab", row);
+            Set(invite, "m_guildContentPrefab", row);
+            Counted(guild, "m_deckSlots", 10);
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
-                if (guild != null && Field(guild.GetType(), f).GetValue(guild) == null)
-                {
-                    Component chest = Part(guild, "Prefabs/GUILD/" + f, Field(guild.GetType(), f).FieldType);
-                    Parts(chest, "Prefabs/GUILD/" + f, "m_rewardIcons", 4);
-                    Set(guild, f, chest);
-                }
-            Component avatar = Prefab("Prefabs/GUILD_AVATAR", "PopupGuildAvatarUI");
-            if (avatar != null) { Set(avatar, "m_frameGrid", new Vector2(6, 2)); Set(avatar, "m_iconGrid", new Vector2(6, 3)); }
+                Counted(Get(guild, f), "m_rewardIcons", 4);
+            Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
         }
 
         // A prefab's tab group, wired to call the popup's handler when the selected tab changes.
         static void Tabs(Component popup, string field, string method)
         {
-            if (popup == null || Field(popup.GetType(), field).GetValue(popup) != null) return;
-            tk2dUIToggleButtonGroup group = Resources.Load<GameObject>("Prefabs/" + popup.name + "/" + field).AddComponent<tk2dUIToggleButtonGroup>();
-            group.transform.SetParent(popup.transform, false);
+            tk2dUIToggleButtonGroup group = (tk2dUIToggleButtonGroup)Get(popup, field);
             group.sendMessageTarget = popup.gameObject;
             group.SendMessageOnChangeMethodName = method;
-            Set(popup, field, group);
+        }
+
+        // A prefab component's label that its code shows and hides through the label's parent, put in a bar of its own.
+        static Component InBar(Component c, string field)
+        {
+            Transform label = Get(c, field).transform;
+            if (label.parent != c.transform) return c;
+            Transform bar = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field + "Bar").transform;
+            bar.SetParent(c.transform, false);
+            label.SetParent(bar, false);
+            return c;
         }
 
         static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
-
-        // A prefab's component of the type, added to the blank prefab the first time.
-        static Component Prefab(string path, string type)
-        {
-            Type t = GameType(type);
-            if (t == null) return null;
-            GameObject go = Resources.Load<GameObject>(path);
-            return go.GetComponent(t) ?? go.AddComponent(t);
-        }
-
-        // A blank object of a prefab, under its component, holding a component of the type.
-        static Component Part(Component parent, string path, Type t)
-        {
-            GameObject go = Resources.Load<GameObject>(path);
-            go.transform.SetParent(parent.transform, false);
-            return go.GetComponent(t) ?? go.AddComponent(t);
-        }
-
-        // A prefab component's array field given n parts (slots, icons) under it.
-        static void Parts(Component c, string path, string field, int n)
-        {
-            FieldInfo f = Field(c.GetType(), field);
-            if (f.GetValue(c) != null) return;
-            Array parts = Array.CreateInstance(f.FieldType.GetElementType(), n);
-            for (int i = 0; i < n; i++) parts.SetValue(Part(c, path + "/" + field + i, f.FieldType.GetElementType()), i);
-            f.SetValue(c, parts);
-        }
-
-        // A prefab whose component's field (a label) sits in a bar of its own, which the code shows and hides as the label's parent.
-        static Component InBar(string prefab, string type, string field)
-        {
-            Component c = Prefab(prefab, type);
-            if (c == null || Field(c.GetType(), field).GetValue(c) != null) return c;
-            Transform bar = Resources.Load<GameObject>(prefab + "/" + field + "Bar").transform, label = Resources.Load<GameObject>(prefab + "/" + field).transform;
-            bar.SetParent(c.transform, false);
-            label.SetParent(bar, false);
-            Set(c, field, label.gameObject.AddComponent(Field(c.GetType(), field).FieldType));
-            return c;
-        }
 
         // A scene's roots are built, then each one's empty fields of a component type that another root holds are
         // wired to it (a controller's PopupManager, the game's managers, the camera), as the scene would have them.
