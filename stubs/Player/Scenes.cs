@@ -44,8 +44,12 @@ namespace Player
             Scene(3, "MainMenu", () =>
             {
                 Menu();
-                Planets(Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
-                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false));
+                Component menu = Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
+                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
+                Planets(menu);
+                Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
+                Part(Prefab("LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
+                    "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5]);
             });
             Scene(4, "Game", () =>
             {
@@ -126,6 +130,28 @@ namespace Player
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             s_roots.Add(c);
             return c;
+        }
+
+        // A popup's prefab (Resources "Prefabs/<POPUP_TYPE>") given its component, with the given field values, the first time.
+        static Component Prefab(string popup, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            GameObject go = Resources.Load<GameObject>("Prefabs/" + popup);
+            if (t == null || go.GetComponent(t) != null) return null;
+            Component c = go.AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            return c;
+        }
+
+        // A part of a scene object or prefab: a child holding the type, with the given field values, set in the owner's field.
+        static void Part(Component owner, string field, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return;
+            Component c = new GameObject(field).AddComponent(t);
+            c.transform.SetParent(owner.transform, false);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Set(owner, field, c);
         }
 
         static Type GameType(string name)

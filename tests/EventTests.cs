@@ -1,0 +1,81 @@
+using System.Linq;
+using Xunit;
+
+public class EventTests
+{
+    // A player past the tutorials that unlock the given places comes back to the main menu.
+    static void Unlock(Behind b, params string[] keys)
+    {
+        foreach (string k in keys) ParseManager.Instance.AddCompletedTutorial(k);
+        LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
+        b.Game.RunSeconds(6);
+    }
+
+    static string Screen(Behind b) { return string.Join("\n", b.Game.Screen()); }
+
+    static void OpenEventLevel(Behind b)
+    {
+        b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
+        EventMapContentUI ship = Behind.Find<EventMapContentUI>();
+        b.Call(ship, "PlayButtonClicked", ship.GetComponent<tk2dUIItem>());
+        b.Game.RunSeconds(2);
+    }
+
+    [Fact]
+    public void EventMapOpensALevelThatCostsStamina()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
+            string map = Screen(b);
+            Assert.Contains("m_titleLabel: ROBOT SHIP 1", map);
+            Assert.Contains("m_titleLabel: ROBOT SHIP 2", map);
+            Assert.Contains("m_rewardProgressLabel: 0/2", map);
+            EventMapContentUI[] ships = UnityEngine.Object.FindObjectsOfType<EventMapContentUI>();
+            Assert.Equal(new[] { false, true }, ships.Select(s => s.m_lockedRoot.activeSelf));
+            OpenEventLevel(b);
+            Assert.Contains("LEVEL_INFO(Clone)/m_staminaLabel: 5", Screen(b));
+            b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 6");
+            Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(25, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void EventLevelWantsStaminaTheToolbarLacks()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            ParseManager.Instance.SetStamina(-27, true);
+            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            OpenEventLevel(b);
+            b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 2");
+            Assert.NotNull(Behind.Find<PopupStaminaUI>());
+            Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(3, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void DailyPlanetOpensOnceUnlockedAndColorMapByColor()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Unlock(b, Global.KEY_LEVEL_1);
+            b.Exec("tap MainMenuController.DailyPlanetButtonClicked", "wait 2");
+            Assert.Contains("Complete more levels to unlock the Daily Planet.", Screen(b));
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
+            Unlock(b, Global.KEY_UNLOCK_SHOP);
+            b.Exec("tap MainMenuController.DailyPlanetButtonClicked", "wait 3");
+            Assert.Equal(LEVEL_TYPE.DAILY, Singleton<GameSession>.Instance.GetLevelData().m_levelType);
+            b.Exec("tap PopupLevelUI.CancelButtonClicked", "wait 2", "tap MainMenuController.ColorPlanetButtonClicked", "wait 2",
+                "tap ColorMapUI.RedColorPlanetButtonClicked", "wait 3");
+            Assert.Contains("m_msgLabel: Only Red tiles can be collected on this planet.", Screen(b));
+            Assert.Equal(LEVEL_TYPE.COLOR, Singleton<GameSession>.Instance.GetLevelData().m_levelType);
+        }
+    }
+}
