@@ -78,4 +78,31 @@ public class EventTests
             Assert.Equal(LEVEL_TYPE.COLOR, Singleton<GameSession>.Instance.GetLevelData().m_levelType);
         }
     }
+
+    [Fact]
+    public void ExpeditionSendsAnAlienThatIsNotInUse()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            ParseManager.Instance.SetAlienLevelInfo("alien_2", 1, 1);
+            Unlock(b, Global.KEY_LEVEL_1);
+            b.Exec("tap MainMenuController.ExpeditionButtonClicked", "wait 2");
+            Assert.Contains("m_contentList0/m_buttonLabel: Preparing Short Expedition", Screen(b));
+            b.Exec("tap CraftContentUI.ConfirmButtonClicked", "wait 2", "tap PopupExpeditionCraftUI.ChooseAlienButtonClicked", "wait 2");
+            foreach (string alien in new[] { "alien_1", "alien_2" })
+            {
+                UnityEngine.Object.FindObjectsOfType<AlienSlot>().First(s => s.AlienData != null && s.AlienData.m_alienId == alien)
+                    .GetComponent<tk2dUIItem>().SimulateClick();
+                b.Game.RunSeconds(1);
+                Assert.Contains("m_selectedAlienLabel: " + (alien == "alien_1" ? "0 / 1" : "1 / 1"), Screen(b));
+            }
+            b.Exec("tap PopupExpeditionAssignUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains("EXPEDITION_CRAFT(Clone)/m_totalLevelLabel: Total Alien Level : 1", Screen(b));
+            b.Exec("tap PopupExpeditionCraftUI.ConfirmButtonClicked", "wait 3");
+            Assert.Contains("m_contentList0/m_buttonLabel: Returning in 00:29:5", Screen(b));
+            Assert.Equal(EXPEDITION_STATE.LAUNCHED, ParseManager.Instance.GetExpeditionState("expe_1"));
+            Assert.True(ParseManager.Instance.GetExpeditionAlienDict("expe_1").ContainsKey("alien_2"));
+        }
+    }
 }

@@ -50,6 +50,9 @@ namespace Player
                 Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
                 Part(Prefab("LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
                     "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5]);
+                Prefab("EXPEDITION", "PopupExpeditionUI", "m_contentList", 3);
+                Prefab("EXPEDITION_CRAFT", "PopupExpeditionCraftUI", "m_alienList", 3, "m_bonusAliens", 3);
+                Prefab("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI", "m_bonusAliens", 3);
             });
             Scene(4, "Game", () =>
             {
@@ -148,8 +151,8 @@ namespace Player
         {
             Type t = GameType(typeName);
             if (owner == null || t == null) return;
-            Component c = new GameObject(field).AddComponent(t);
-            c.transform.SetParent(owner.transform, false);
+            GameObject go = Blank(field, owner.transform);
+            Component c = go.GetComponent(t) ?? go.AddComponent(t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             Set(owner, field, c);
         }
@@ -171,17 +174,18 @@ namespace Player
         }
 
         // For an array or List field given a count: that many objects under a child named after it, each holding its element
-        // type (slots, icons, labels...).
+        // type, or the first concrete one of an abstract type (slots, icons, labels...).
         static IList Children(Component c, string name, Type listType, int n)
         {
             Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
             IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
-            Transform holder = new GameObject(name).transform;
+            Transform holder = Asset(c.transform) ? Blank(name, c.transform).transform : new GameObject(name).transform;
             holder.SetParent(c.transform, false);
             for (int i = 0; i < n; i++)
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                Type made = e.IsAbstract ? e.Assembly.GetTypes().First(x => e.IsAssignableFrom(x) && !x.IsAbstract) : e;
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(made);
                 if (listType.IsArray) list[i] = o; else list.Add(o);
             }
             return list;
@@ -196,13 +200,24 @@ namespace Player
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
+        // Under a prefab, a part of it: a blank prefab of its own (Resources "Parts/<path>").
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = Asset(parent) ? Resources.Load<GameObject>("Parts/" + PathOf(parent) + "/" + name)
+                : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
         }
+
+        // A prefab (an asset) is never active in the hierarchy though each of its objects is active itself.
+        static bool Asset(Transform t)
+        {
+            for (Transform x = t; x != null; x = x.parent) if (!x.gameObject.activeSelf) return false;
+            return !t.gameObject.activeInHierarchy;
+        }
+
+        static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
         static FieldInfo Field(Type t, string name)
         {
