@@ -105,4 +105,25 @@ public class EventTests
             Assert.True(ParseManager.Instance.GetExpeditionAlienDict("expe_1").ContainsKey("alien_2"));
         }
     }
+
+    [Fact]
+    public void FirstTutorialLeadsANewPlayerToTheFirstLevel()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Assert.Contains("TUTORIAL_CONTROL(Clone)/m_label: Welcome, commander!", Screen(b));
+            Assert.True(ParseManager.Instance.IsTutorialCompleted("tut_go_lvl_1"));
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1");
+            Assert.Contains("m_label: Tap the planet to see its levels.", Screen(b));
+            MainMenuController menu = Behind.Find<MainMenuController>();
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetComponent<tk2dUIItem>());
+            b.Game.RunSeconds(2);
+            Assert.Contains("m_label: Tap the first level.", Screen(b));
+            UnityEngine.GameObject.FindWithTag("LevelBtn0").GetComponent<tk2dUIItem>().SimulateClick();
+            b.Game.RunSeconds(3);
+            Assert.Contains("LEVEL_INFO(Clone)/m_levelLabel: Stage 1", Screen(b));
+            Assert.Contains("m_label: Tap Play to start the mission!", Screen(b));
+        }
+    }
 }

@@ -27,7 +27,8 @@ namespace Player
                     "m_musicIds", Values("Music"), "m_musicPaths", Paths("Music", "Music/{0}.ogg"),
                     "m_loopAudioIds", Values("LoopAudio"), "m_loopAudioPaths", Paths("LoopAudio", "Sounds/{0}.wav"));
                 Root("AudioManager", "m_isStreamingAssets", true);
-                Root("LoadingManager");
+                Component story = Prefab("Prefabs/Story", "StoryController", "m_spriteList", 4);
+                Root("LoadingManager", "m_storyPrefab", story == null ? null : story.gameObject);
                 Root("ParseManager");
                 Root("IAPManager");
                 Root("FBManager");
@@ -44,15 +45,19 @@ namespace Player
             Scene(3, "MainMenu", () =>
             {
                 Menu();
-                Component menu = Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
+                Component level = Prefab("Prefabs/LevelButton", "LevelButtonUI");
+                foreach (string sprite in new[] { "m_sprite", "m_bossIcon", "m_glowSprite", "m_rewardSprite" }) Part(level, sprite, "tk2dSprite");
+                Component menu = Root("MainMenuController", "m_levelButtonPrefab", level == null ? null : level.gameObject, "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
                 Planets(menu);
+                Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_popupManager", s_roots.Find(r => r.GetType().Name == "PopupManager"),
+                    "m_tutorialSets", FirstTutorial(menu));
                 Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
-                Part(Prefab("LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
+                Part(Prefab("Prefabs/LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
                     "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5]);
-                Prefab("EXPEDITION", "PopupExpeditionUI", "m_contentList", 3);
-                Prefab("EXPEDITION_CRAFT", "PopupExpeditionCraftUI", "m_alienList", 3, "m_bonusAliens", 3);
-                Prefab("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI", "m_bonusAliens", 3);
+                Prefab("Prefabs/EXPEDITION", "PopupExpeditionUI", "m_contentList", 3);
+                Prefab("Prefabs/EXPEDITION_CRAFT", "PopupExpeditionCraftUI", "m_alienList", 3, "m_bonusAliens", 3);
+                Prefab("Prefabs/EXPEDITION_ASSIGN", "PopupExpeditionAssignUI", "m_bonusAliens", 3);
             });
             Scene(4, "Game", () =>
             {
@@ -135,12 +140,13 @@ namespace Player
             return c;
         }
 
-        // A popup's prefab (Resources "Prefabs/<POPUP_TYPE>") given its component, with the given field values, the first time.
-        static Component Prefab(string popup, string typeName, params object[] fields)
+        // A prefab (a popup's is "Prefabs/<POPUP_TYPE>") holding its component, given the field values the first time.
+        static Component Prefab(string path, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            GameObject go = Resources.Load<GameObject>("Prefabs/" + popup);
-            if (t == null || go.GetComponent(t) != null) return null;
+            GameObject go = Resources.Load<GameObject>(path);
+            if (t == null) return null;
+            if (go.GetComponent(t) != null) return go.GetComponent(t);
             Component c = go.AddComponent(t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             return c;
@@ -150,11 +156,43 @@ namespace Player
         static void Part(Component owner, string field, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            if (owner == null || t == null) return;
+            if (owner == null || t == null || Field(owner.GetType(), field).GetValue(owner) as Component != null) return;
             GameObject go = Blank(field, owner.transform);
             Component c = go.GetComponent(t) ?? go.AddComponent(t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             Set(owner, field, c);
+        }
+
+        // A new player's first tutorial (tut_go_lvl_1): a welcome to tap through, then the first planet and its first level to tap.
+        static IList FirstTutorial(Component menu)
+        {
+            Type e = GameType("TutorialMenuEvent"), set = GameType("TutorialMenuSet"), script = GameType("TutorialMenuScript");
+            if (menu == null || e == null || set == null || script == null) return null;
+            IList events = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e));
+            GameObject planet = ((Component)((IList)Field(menu.GetType(), "m_planets").GetValue(menu))[0]).gameObject;
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_0"));
+            events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_1", "m_targetButton", planet));
+            events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MAP_MENU", "m_step", 2, "m_msg", "tut_go_lvl_1_2",
+                "m_buttonByTag", true, "m_targetButtonTag", "LevelBtn0"));
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_LEVEL_MENU", "m_step", 3, "m_msg", "tut_go_lvl_1_3"));
+            Component c = Blank("m_menuScript", menu.transform).AddComponent(script);
+            Field(script, "m_eventList").SetValue(c, events);
+            IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
+            sets.Add(New(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c));
+            return sets;
+        }
+
+        // A plain object of the game's with the given field values (an enum's by name).
+        static object New(Type t, params object[] fields)
+        {
+            object o = Activator.CreateInstance(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+            {
+                FieldInfo f = Field(t, (string)fields[i]);
+                object v = fields[i + 1];
+                f.SetValue(o, f.FieldType.IsEnum && v is string ? Enum.Parse(f.FieldType, (string)v) : v);
+            }
+            return o;
         }
 
         static Type GameType(string name)
