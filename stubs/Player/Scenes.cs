@@ -27,7 +27,7 @@ namespace Player
                     "m_musicIds", Values("Music"), "m_musicPaths", Paths("Music", "Music/{0}.ogg"),
                     "m_loopAudioIds", Values("LoopAudio"), "m_loopAudioPaths", Paths("LoopAudio", "Sounds/{0}.wav"));
                 Root("AudioManager", "m_isStreamingAssets", true);
-                Component story = Prefab("Prefabs/Story", "StoryController", "m_spriteList", 4);
+                Component story = Prefab("Story", "StoryController", "m_spriteList", 4);
                 Root("LoadingManager", "m_storyPrefab", story == null ? null : story.gameObject);
                 Root("ParseManager");
                 Root("IAPManager");
@@ -45,7 +45,7 @@ namespace Player
             Scene(3, "MainMenu", () =>
             {
                 Menu();
-                Component level = Prefab("Prefabs/LevelButton", "LevelButtonUI");
+                Component level = Prefab("LevelButton", "LevelButtonUI");
                 foreach (string sprite in new[] { "m_sprite", "m_bossIcon", "m_glowSprite", "m_rewardSprite" }) Part(level, sprite, "tk2dSprite");
                 Component menu = Root("MainMenuController", "m_levelButtonPrefab", level == null ? null : level.gameObject, "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
@@ -53,11 +53,11 @@ namespace Player
                 Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_popupManager", s_roots.Find(r => r.GetType().Name == "PopupManager"),
                     "m_tutorialSets", FirstTutorial(menu));
                 Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
-                Part(Prefab("Prefabs/LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
+                Part(Prefab("LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
                     "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5]);
-                Prefab("Prefabs/EXPEDITION", "PopupExpeditionUI", "m_contentList", 3);
-                Prefab("Prefabs/EXPEDITION_CRAFT", "PopupExpeditionCraftUI", "m_alienList", 3, "m_bonusAliens", 3);
-                Prefab("Prefabs/EXPEDITION_ASSIGN", "PopupExpeditionAssignUI", "m_bonusAliens", 3);
+                Prefab("EXPEDITION", "PopupExpeditionUI", "m_contentList", 3);
+                Prefab("EXPEDITION_CRAFT", "PopupExpeditionCraftUI", "m_alienList", 3, "m_bonusAliens", 3);
+                Prefab("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI", "m_bonusAliens", 3);
             });
             Scene(4, "Game", () =>
             {
@@ -122,32 +122,6 @@ namespace Player
             Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
         }
 
-        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
-        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
-        static void Prefab(string name, string typeName, params object[] fields)
-        {
-            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
-            Type t = GameType(typeName);
-            if (t == null || prefab.GetComponent(t) != null) return;
-            Component c = prefab.AddComponent(t);
-            for (int k = 0; k + 1 < fields.Length; k += 2)
-            {
-                FieldInfo f = Field(t, (string)fields[k]);
-                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
-                int n = (int)fields[k + 1];
-                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
-                for (int i = 0; i < n; i++)
-                {
-                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
-                    go.transform.SetParent(prefab.transform, false);
-                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
-                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
-                }
-                f.SetValue(c, list);
-            }
-        }
-
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
         static void MainCamera()
         {
@@ -172,11 +146,12 @@ namespace Player
             return c;
         }
 
-        // A prefab (a popup's is "Prefabs/<POPUP_TYPE>") holding its component, given the field values the first time.
-        static Component Prefab(string path, string typeName, params object[] fields)
+        // A prefab, Resources "Prefabs/<name>" (a popup's name is its POPUP_TYPE's, as PopupManager loads it), holding its
+        // component, given the field values the first time (for a list given a count, that many parts: rows, labels...).
+        static Component Prefab(string name, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            GameObject go = Resources.Load<GameObject>(path);
+            GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
             if (t == null) return null;
             if (go.GetComponent(t) != null) return go.GetComponent(t);
             Component c = go.AddComponent(t);
