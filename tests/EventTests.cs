@@ -28,6 +28,7 @@ public class EventTests
         {
             b.NewGuest("Tester");
             Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            Assert.True(Behind.Find<MainMenuController>().m_eventSpaceshipUI.gameObject.activeSelf);
             b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
             string map = Screen(b);
             Assert.Contains("m_titleLabel: ROBOT SHIP 1", map);
@@ -56,6 +57,25 @@ public class EventTests
             Assert.NotNull(Behind.Find<PopupStaminaUI>());
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Equal(3, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void WonTicketsFillTheEventBoxToClaim()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            ParseResult r = new ParseResult();
+            b.Run(EventLevelManager.Instance, EventLevelManager.Instance.SendEventWinTicket(r, false, 0, 2));
+            Assert.True(r.Success);
+            b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
+            Assert.Contains("m_rewardProgressLabel: 2/2", Screen(b));
+            Assert.True(Behind.Find<EventMapUI>().m_claimButton.gameObject.activeSelf);
+            b.Exec("tap EventMapUI.ClaimButtonClicked", "wait 5");
+            Assert.Equal(60, ParseManager.Instance.GetGem());
+            Assert.Equal(3000, ParseManager.Instance.GetGold());
         }
     }
 

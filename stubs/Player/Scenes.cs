@@ -50,8 +50,7 @@ namespace Player
                 Component menu = Root("MainMenuController", "m_levelButtonPrefab", level == null ? null : level.gameObject, "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
                 Planets(menu);
-                Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_popupManager", s_roots.Find(r => r.GetType().Name == "PopupManager"),
-                    "m_tutorialSets", FirstTutorial(menu));
+                Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_tutorialSets", FirstTutorial(menu));
                 Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
                 Part(Prefab("LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
                     "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5]);
@@ -96,7 +95,7 @@ namespace Player
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
         }
 
-        // A scene's roots are built, then each one's empty fields of a component type that another root holds are
+        // A scene's roots are built, then each one's (and its parts') empty fields of a component type that another root holds are
         // wired to it (a controller's PopupManager, the game's managers, the camera), as the scene would have them.
         static void Scene(int index, string name, Action build)
         {
@@ -104,7 +103,7 @@ namespace Player
             {
                 s_roots.Clear();
                 build();
-                foreach (Component c in s_roots) Link(c);
+                foreach (Component c in s_roots.ToArray()) foreach (Component k in c.GetComponentsInChildren<Component>(true)) Link(k);
                 s_roots.Clear();
             });
         }
