@@ -14,6 +14,7 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
+        static int s_assets;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
         // Roots wake in the order they are built: the managers before the controller that looks them up.
@@ -27,8 +28,7 @@ namespace Player
                     "m_musicIds", Values("Music"), "m_musicPaths", Paths("Music", "Music/{0}.ogg"),
                     "m_loopAudioIds", Values("LoopAudio"), "m_loopAudioPaths", Paths("LoopAudio", "Sounds/{0}.wav"));
                 Root("AudioManager", "m_isStreamingAssets", true);
-                Component story = Prefab("Story", "StoryController", "m_spriteList", 4);
-                Root("LoadingManager", "m_storyPrefab", story == null ? null : story.gameObject);
+                Prefab(Root("LoadingManager"), "m_storyPrefab", "StoryController", "m_spriteList", 4);
                 Root("ParseManager");
                 Root("IAPManager");
                 Root("FBManager");
@@ -45,18 +45,17 @@ namespace Player
             Scene(3, "MainMenu", () =>
             {
                 Menu();
-                Component level = Prefab("LevelButton", "LevelButtonUI");
-                foreach (string sprite in new[] { "m_sprite", "m_bossIcon", "m_glowSprite", "m_rewardSprite" }) Part(level, sprite, "tk2dSprite");
-                Component menu = Root("MainMenuController", "m_levelButtonPrefab", level == null ? null : level.gameObject, "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
+                Component menu = Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
                 Planets(menu);
+                Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
+                Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
+                Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
                 Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_tutorialSets", FirstTutorial(menu));
                 Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
-                Part(Prefab("LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator", "PageIndicator",
-                    "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5]);
-                Prefab("EXPEDITION", "PopupExpeditionUI", "m_contentList", 3);
-                Prefab("EXPEDITION_CRAFT", "PopupExpeditionCraftUI", "m_alienList", 3, "m_bonusAliens", 3);
-                Prefab("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI", "m_bonusAliens", 3);
+                Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3);
+                Counted(Counted(Popup("EXPEDITION_CRAFT", "PopupExpeditionCraftUI"), "m_alienList", 3), "m_bonusAliens", 3);
+                Counted(Popup("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI"), "m_bonusAliens", 3, GameType("tk2dSprite"));
             });
             Scene(4, "Game", () =>
             {
@@ -85,8 +84,11 @@ namespace Player
             Scene(7, "CardMenu", () =>
             {
                 Menu();
-                Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
+                Component plate = Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
                     "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
+                if (plate != null) plate.gameObject.AddComponent<BoxCollider2D>();
+                Prefab(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
+                foreach (Component card in plate == null ? new Component[0] : (IList)Field(plate.GetType(), "m_cards").GetValue(plate)) CardDetail(card);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
                 Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
@@ -121,6 +123,32 @@ namespace Player
             Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
         }
 
+        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
+        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
+        static void Prefab(string name, string typeName, params object[] fields)
+        {
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
+            Type t = GameType(typeName);
+            if (t == null || prefab.GetComponent(t) != null) return;
+            Component c = prefab.AddComponent(t);
+            for (int k = 0; k + 1 < fields.Length; k += 2)
+            {
+                FieldInfo f = Field(t, (string)fields[k]);
+                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
+                int n = (int)fields[k + 1];
+                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
+                for (int i = 0; i < n; i++)
+                {
+                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
+                    go.transform.SetParent(prefab.transform, false);
+                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
+                }
+                f.SetValue(c, list);
+            }
+        }
+
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
         static void MainCamera()
         {
@@ -145,26 +173,118 @@ namespace Player
             return c;
         }
 
-        // A prefab, Resources "Prefabs/<name>" (a popup's name is its POPUP_TYPE's, as PopupManager loads it), holding its
-        // component, given the field values the first time (for a list given a count, that many parts: rows, labels...).
-        static Component Prefab(string name, string typeName, params object[] fields)
+        static Type GameType(string name)
+        {
+            Type t = Game.FindType(name);
+            if (t == null && s_warned.Add(name)) Debug.LogWarning("Scenes: " + name + " is not in the build; its scenes go without it");
+            return t;
+        }
+
+        static void Set(Component c, string name, object value)
+        {
+            FieldInfo f = Field(c.GetType(), name);
+            if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
+            if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
+            if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
+            f.SetValue(c, value);
+        }
+
+        // For an array or List field given a count: that many objects under a child named after it, each holding its element
+        // type (slots, icons, labels...).
+        static IList Children(Component c, string name, Type listType, int n)
+        {
+            Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
+            IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
+            Transform holder = new GameObject(name).transform;
+            holder.SetParent(c.transform, false);
+            for (int i = 0; i < n; i++)
+            {
+                GameObject go = Blank(name + i, holder);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                if (listType.IsArray) list[i] = o; else list.Add(o);
+            }
+            return list;
+        }
+
+        // For a component field given false: a child holding it that the scene keeps inactive until the code shows it.
+        static Component Hidden(Component c, string name, Type t)
+        {
+            GameObject go = Blank(name, c.transform);
+            go.SetActive(false);
+            return go.AddComponent(t);
+        }
+
+        // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
+        static void Prefab(Component owner, string field, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
-            if (t == null) return null;
-            if (go.GetComponent(t) != null) return go.GetComponent(t);
+            if (owner == null || t == null) return;
+            GameObject go = Blank(typeName, owner.transform);
+            go.SetActive(false);
             Component c = go.AddComponent(t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Set(owner, field, go);
+        }
+
+        // A popup prefab as the PopupManager loads it (Resources "Prefabs/<POPUP_TYPE>"), holding its popup type.
+        static Component Popup(string popup, string typeName)
+        {
+            Type t = GameType(typeName);
+            if (t == null) return null;
+            return (Component)typeof(GameObject).GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(Resources.Load<GameObject>("Prefabs/" + popup), null);
+        }
+
+        // A prefab's array or list field given a count, while still empty (prefabs are loaded once and kept): that many blank
+        // children of the prefab holding the element type (or the given one), or plain values; gives the field's component.
+        static Component Counted(Component c, string field, object count, Type element = null)
+        {
+            FieldInfo f = c == null || count == null ? null : Field(c.GetType(), field);
+            if (f == null) return null;
+            IList old = f.GetValue(c) as IList;
+            if (old != null && old.Count > 0) return c;
+            Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+            int n = (int)count;
+            IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                object o = e.IsValueType ? Activator.CreateInstance(e) : Resources.Load("Scenes/" + (++s_assets) + "/" + field + i, element ?? e);
+                if (o is Component) ((Component)o).transform.SetParent(c.transform, false);
+                if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
+            }
+            f.SetValue(c, list);
             return c;
         }
 
-        // A part of a scene object or prefab: a child holding the type, with the given field values, set in the owner's field.
+        // A prefab's component field, made a blank child now if still empty (a prefab loaded in a scene's build is filled after it).
+        static Component Get(Component c, string field)
+        {
+            FieldInfo f = c == null ? null : Field(c.GetType(), field);
+            if (f == null) return null;
+            Component v = f.GetValue(c) as Component;
+            if (v != null) return v;
+            v = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, f.FieldType);
+            v.transform.SetParent(c.transform, false);
+            f.SetValue(c, v);
+            return v;
+        }
+
+        // A power card's face (PowerCardDetail): its three rune icons, a line for each of its stats (one, and one a bonus stage),
+        // and its special power's label in a panel of its own.
+        static void CardDetail(Component card)
+        {
+            Type sprite = GameType("tk2dSprite");
+            if (sprite != null) Field(card.GetType(), "m_runeIcons").SetValue(card, Children(card, "m_runeIcons", sprite.MakeArrayType(), 3));
+            Set(card, "m_statList", 4);
+            Type text = GameType("tk2dTextMesh");
+            if (text != null) Field(card.GetType(), "m_specialLabel").SetValue(card, Blank("m_specialLabel", Blank("m_special", card.transform).transform).AddComponent(text));
+        }
+
+        // A part of a scene object: a child holding the type, with the given field values, set in the owner's field.
         static void Part(Component owner, string field, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            if (owner == null || t == null || Field(owner.GetType(), field).GetValue(owner) as Component != null) return;
-            GameObject go = Blank(field, owner.transform);
-            Component c = go.GetComponent(t) ?? go.AddComponent(t);
+            if (owner == null || t == null) return;
+            Component c = Blank(field, owner.transform).AddComponent(t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             Set(owner, field, c);
         }
@@ -201,67 +321,14 @@ namespace Player
             return o;
         }
 
-        static Type GameType(string name)
-        {
-            Type t = Game.FindType(name);
-            if (t == null && s_warned.Add(name)) Debug.LogWarning("Scenes: " + name + " is not in the build; its scenes go without it");
-            return t;
-        }
-
-        static void Set(Component c, string name, object value)
-        {
-            FieldInfo f = Field(c.GetType(), name);
-            if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
-            if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
-            if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
-            f.SetValue(c, value);
-        }
-
-        // For an array or List field given a count: that many objects under a child named after it, each holding its element
-        // type, or the first concrete one of an abstract type (slots, icons, labels...).
-        static IList Children(Component c, string name, Type listType, int n)
-        {
-            Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
-            IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
-            Transform holder = Asset(c.transform) ? Blank(name, c.transform).transform : new GameObject(name).transform;
-            holder.SetParent(c.transform, false);
-            for (int i = 0; i < n; i++)
-            {
-                GameObject go = Blank(name + i, holder);
-                Type made = e.IsAbstract ? e.Assembly.GetTypes().First(x => e.IsAssignableFrom(x) && !x.IsAbstract) : e;
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(made);
-                if (listType.IsArray) list[i] = o; else list.Add(o);
-            }
-            return list;
-        }
-
-        // For a component field given false: a child holding it that the scene keeps inactive until the code shows it.
-        static Component Hidden(Component c, string name, Type t)
-        {
-            GameObject go = Blank(name, c.transform);
-            go.SetActive(false);
-            return go.AddComponent(t);
-        }
-
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
-        // Under a prefab, a part of it: a blank prefab of its own (Resources "Parts/<path>").
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = Asset(parent) ? Resources.Load<GameObject>("Parts/" + PathOf(parent) + "/" + name)
-                : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
         }
-
-        // A prefab (an asset) is never active in the hierarchy though each of its objects is active itself.
-        static bool Asset(Transform t)
-        {
-            for (Transform x = t; x != null; x = x.parent) if (!x.gameObject.activeSelf) return false;
-            return !t.gameObject.activeInHierarchy;
-        }
-
-        static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
         static FieldInfo Field(Type t, string name)
         {
