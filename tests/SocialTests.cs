@@ -58,6 +58,7 @@ public class SocialTests
 
     static void OpenGuild(Behind b)
     {
+        Behind.Find<TutorialMenuManager>().HideMenuTutorial();
         ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_GUILD);
         b.Exec("tap MainMenuController.GuildButtonClicked", "wait 3");
     }

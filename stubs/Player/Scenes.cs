@@ -51,6 +51,11 @@ namespace Player
                 Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
+                Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_tutorialSets", FirstTutorial(menu));
+                Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
+                Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3);
+                Counted(Counted(Popup("EXPEDITION_CRAFT", "PopupExpeditionCraftUI"), "m_alienList", 3), "m_bonusAliens", 3);
+                Counted(Popup("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI"), "m_bonusAliens", 3, GameType("tk2dSprite"));
             });
             Scene(4, "Game", () =>
             {
@@ -133,7 +138,7 @@ namespace Player
 
         static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
 
-        // A scene's roots are built, then each one's empty fields of a component type that another root holds are
+        // A scene's roots are built, then each one's (and its parts') empty fields of a component type that another root holds are
         // wired to it (a controller's PopupManager, the game's managers, the camera), as the scene would have them.
         static void Scene(int index, string name, Action build)
         {
@@ -141,7 +146,7 @@ namespace Player
             {
                 s_roots.Clear();
                 build();
-                foreach (Component c in s_roots) Link(c);
+                foreach (Component c in s_roots.ToArray()) foreach (Component k in c.GetComponentsInChildren<Component>(true)) Link(k);
                 s_roots.Clear();
             });
         }
@@ -313,6 +318,48 @@ namespace Player
             Set(card, "m_statList", 4);
             Type text = GameType("tk2dTextMesh");
             if (text != null) Field(card.GetType(), "m_specialLabel").SetValue(card, Blank("m_specialLabel", Blank("m_special", card.transform).transform).AddComponent(text));
+        }
+
+        // A part of a scene object: a child holding the type, with the given field values, set in the owner's field.
+        static void Part(Component owner, string field, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return;
+            Component c = Blank(field, owner.transform).AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Set(owner, field, c);
+        }
+
+        // A new player's first tutorial (tut_go_lvl_1): a welcome to tap through, then the first planet and its first level to tap.
+        static IList FirstTutorial(Component menu)
+        {
+            Type e = GameType("TutorialMenuEvent"), set = GameType("TutorialMenuSet"), script = GameType("TutorialMenuScript");
+            if (menu == null || e == null || set == null || script == null) return null;
+            IList events = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e));
+            GameObject planet = ((Component)((IList)Field(menu.GetType(), "m_planets").GetValue(menu))[0]).gameObject;
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_0"));
+            events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_1", "m_targetButton", planet));
+            events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MAP_MENU", "m_step", 2, "m_msg", "tut_go_lvl_1_2",
+                "m_buttonByTag", true, "m_targetButtonTag", "LevelBtn0"));
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_LEVEL_MENU", "m_step", 3, "m_msg", "tut_go_lvl_1_3"));
+            Component c = Blank("m_menuScript", menu.transform).AddComponent(script);
+            Field(script, "m_eventList").SetValue(c, events);
+            IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
+            sets.Add(New(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c));
+            return sets;
+        }
+
+        // A plain object of the game's with the given field values (an enum's by name).
+        static object New(Type t, params object[] fields)
+        {
+            object o = Activator.CreateInstance(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+            {
+                FieldInfo f = Field(t, (string)fields[i]);
+                object v = fields[i + 1];
+                f.SetValue(o, f.FieldType.IsEnum && v is string ? Enum.Parse(f.FieldType, (string)v) : v);
+            }
+            return o;
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
