@@ -14,6 +14,8 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
+        static string s_prefab;
+        static int s_parts;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
         // Roots wake in the order they are built: the managers before the controller that looks them up.
@@ -64,7 +66,16 @@ namespace Player
                 Root("TutorialManager");
                 Root("GameManager");
             });
-            Scene(5, "Hive", () => { Menu(); Root("HiveMenuController", "m_powerSlots", Total("POWER_INDEX")); });
+            Scene(5, "Hive", () =>
+            {
+                Menu();
+                object slots = Total("POWER_INDEX");
+                Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
+                    "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5] },
+                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("Prefabs/PowerCard"));
+                Prefab("Prefabs/CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
+                    "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
+            });
             Scene(6, "Evolve", () =>
             {
                 Menu();
@@ -140,6 +151,8 @@ namespace Player
             FieldInfo f = Field(c.GetType(), name);
             if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
             if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
+            if (f != null && value is string && f.FieldType != typeof(string)) value = Held(Blank(name, Blank((string)value, c.transform).transform), f.FieldType);
+            if (f != null && value is object[] && !f.FieldType.IsArray) value = Part(c, name, f.FieldType, (object[])value);
             if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
             f.SetValue(c, value);
         }
@@ -155,10 +168,19 @@ namespace Player
             for (int i = 0; i < n; i++)
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Held(go, e);
                 if (listType.IsArray) list[i] = o; else list.Add(o);
             }
             return list;
+        }
+
+        // For a component field given a string: a child holding it inside a panel of that name, which the code shows and hides.
+        // For one given field values: a child holding it with them (a card detail's rune icons...).
+        static Component Part(Component c, string name, Type t, object[] fields)
+        {
+            Component p = Held(Blank(name, c.transform), t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
+            return p;
         }
 
         // For a component field given false: a child holding it that the scene keeps inactive until the code shows it.
@@ -166,17 +188,38 @@ namespace Player
         {
             GameObject go = Blank(name, c.transform);
             go.SetActive(false);
-            return go.AddComponent(t);
+            return Held(go, t);
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
+        // While a prefab is given its data, its parts are assets kept with it instead.
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = s_prefab != null ? Resources.Load<GameObject>(s_prefab + "/" + s_parts++) : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
         }
+
+        static Component Held(GameObject go, Type t) { return go.GetComponent(t) ?? go.AddComponent(t); }
+
+        // A prefab as its file would hold it (a popup, a card): the asset loaded from that path, its component with the given field values.
+        static GameObject Prefab(string path, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            GameObject go = Resources.Load<GameObject>(path);
+            if (t == null) return go;
+            s_prefab = path;
+            s_parts = 0;
+            Component c = Held(go, t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            s_prefab = null;
+            return go;
+        }
+
+        // A power card as its prefab holds it: three rune icons and a line for each stat.
+        static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
+        static GameObject Card(string path) { return Prefab(path, "PowerCard", CardParts); }
 
         static FieldInfo Field(Type t, string name)
         {
