@@ -70,11 +70,14 @@ namespace Player
             {
                 Menu();
                 object slots = Total("POWER_INDEX");
-                Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
+                Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5] },
-                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("Prefabs/PowerCard"));
+                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("Prefabs/PowerCard"),
+                    "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
                 Prefab("Prefabs/CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
                     "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
+                object colors = Total("POWER_CARD_COLOR");
+                Prefab("Prefabs/CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
             });
             Scene(6, "Evolve", () =>
             {
@@ -215,6 +218,18 @@ namespace Player
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             s_prefab = null;
             return go;
+        }
+
+        // The power slots side by side, each with its touch box, for a card dragged onto one.
+        static void Slots(Component menu)
+        {
+            IList slots = menu == null ? null : (IList)Field(menu.GetType(), "m_powerSlots").GetValue(menu);
+            for (int i = 0; slots != null && i < slots.Count; i++)
+            {
+                Component slot = (Component)slots[i];
+                slot.transform.localPosition = new Vector3(i * 150, -500);
+                slot.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(120, 120);
+            }
         }
 
         // A power card as its prefab holds it: three rune icons and a line for each stat.
