@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class HiveTests
+{
+    // A new guest given one common red card (as a pack would), in the hive with the card's details open.
+    static HiveMenuController OpenCard(Behind b)
+    {
+        b.NewGuest("Tester");
+        PowerCardData card = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, -1, 0);
+        b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { card }, 0, false, new ParseResult()));
+        b.Exec("tap MainMenuController.HiveMenuButtonClicked", "wait 6");
+        Assert.Equal(SCENE_TYPE.HIVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardCountLabel: 1/20"));
+        Behind.Find<PowerCard>().GetComponent<tk2dUIItem>().SimulateClick();
+        b.Exec("wait 1");
+        return Behind.Find<HiveMenuController>();
+    }
+
+    static PowerCardData Card { get { return ParseManager.Instance.GetInventoryCardList()[0]; } }
+
+    [Fact]
+    public void OpenTheHiveSeeTheCardAndEquipIt()
+    {
+        using (Behind b = new Behind())
+        {
+            HiveMenuController hive = OpenCard(b);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardDetail/m_levelLabel: 1"));
+            b.Exec("tap HiveMenuController.CardDetailButtonDown");
+            Input.mousePosition = hive.m_camera.WorldToScreenPoint(hive.m_powerSlots[0].transform.position);
+            b.Exec("wait 0.2", "tap HiveMenuController.CardDetailButtonUp", "wait 2");
+            Assert.Equal(Card.m_collectedIndex, ParseManager.Instance.GetEquippedPowers()[0].m_collectedIndex);
+            Assert.Same(Card, hive.m_powerSlots[0].PowerCardData);
+        }
+    }
+
+    [Fact]
+    public void AnUpgradeNeedsSparksAndGoldThenSpendsThemAndRaisesTheLevel()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b);
+            b.Exec("tap HiveMenuController.UpgradeButtonClicked", "wait 2", "tap PopupUpgradeUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough small sparks."));
+            Assert.Equal(0, (int)Card.m_level);
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetSmallColorSparks(5, POWER_CARD_COLOR.RED);
+            ParseManager.Instance.SetGold(50);
+            b.Exec("tap PopupUpgradeUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GOLD_SHOP(Clone)/"));
+            Assert.Equal(0, (int)Card.m_level);
+            Assert.Equal(50, ParseManager.Instance.GetGold());
+
+            ParseManager.Instance.SetGold(2000);
+            b.Exec("tap PopupUpgradeUI.ConfirmButtonClicked", "wait 4");
+            Assert.Equal(1, (int)Card.m_level);
+            Assert.Equal(1900, ParseManager.Instance.GetGold());
+            Assert.Equal(3, ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardDetail/m_levelLabel: 2"));
+        }
+    }
+
+    [Fact]
+    public void DisenchantGivesSparksBackAndRemovesTheCard()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b);
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_SHOP);
+            b.Exec("tap HiveMenuController.DisenchantButtonClicked", "wait 2");
+            string refund = b.Game.Screen().Find(l => l.Contains("CARD_DISENCHANT(Clone)/m_sparkLabel: x "));
+            Assert.NotNull(refund);
+            b.Exec("tap PopupDisenchantUI.ConfirmButtonClicked", "wait 5");
+            Assert.Empty(ParseManager.Instance.GetInventoryCardList());
+            Assert.EndsWith(": x " + ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED), refund);
+            Assert.NotEqual(0, ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardCountLabel: 0/20"));
+        }
+    }
+}
