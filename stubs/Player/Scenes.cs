@@ -83,7 +83,9 @@ namespace Player
             {
                 Menu();
                 object dna = Total("ALIEN_DNA");
-                Root("EvolveMenuController", "m_evolveMenus", 2, "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
+                Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 } },
+                    "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
+                    "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
             });
             Scene(7, "CardMenu", () =>
             {
@@ -155,7 +157,9 @@ namespace Player
             if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
             if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
             if (f != null && value is string && f.FieldType != typeof(string)) value = Held(Blank(name, Blank((string)value, c.transform).transform), f.FieldType);
-            if (f != null && value is object[] && !f.FieldType.IsArray) value = Part(c, name, f.FieldType, (object[])value);
+            object[] parts = value != null && value.GetType() == typeof(object[]) ? (object[])value : null;
+            if (f != null && parts != null && parts.Length > 0 && parts[0] is int) value = Each(Children(c, name, f.FieldType, (int)parts[0]), parts);
+            else if (f != null && parts != null) value = Part(c, name, f.FieldType, parts);
             if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
             f.SetValue(c, value);
         }
@@ -184,6 +188,14 @@ namespace Player
             Component p = Held(Blank(name, c.transform), t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
             return p;
+        }
+
+        // For a list given a count and field values: that many children, each with them.
+        static IList Each(IList list, object[] parts)
+        {
+            foreach (Component e in list)
+                for (int i = 1; i + 1 < parts.Length; i += 2) Set(e, (string)parts[i], parts[i + 1]);
+            return list;
         }
 
         // For a component field given false: a child holding it that the scene keeps inactive until the code shows it.

@@ -1057,8 +1057,8 @@ public class EvolveMenuController : UIBaseController
     {
         ParseManager.Instance.IncreaseAlienLevelInfo(selectedSlot.AlienData.m_alienId, 1, 0);
 
-        ParseManager.Instance.SetGold(-m_goldCost);
-        ParseManager.Instance.SetSpirit(-m_sparkCost);
+        ParseManager.Instance.SetGold(-m_goldCost, true);
+        ParseManager.Instance.SetSpirit(-m_sparkCost, true);
         
         int[] levelInfo = ParseManager.Instance.GetAlienLevelInfo(selectedSlot.AlienData.m_alienId);
  
@@ -1291,11 +1291,11 @@ public class EvolveMenuController : UIBaseController
         
         SessionManager.Instance.AddAlienHatch();
         
-        ParseManager.Instance.SetDNA(Global.AlienCollectionData.GetHatchDNACostsDeduction());
+        ParseManager.Instance.SetDNA(Global.AlienCollectionData.GetHatchDNACostsDeduction(), true);
 
         if (!isFirstTime)
         {
-            ParseManager.Instance.SetGold(-Global.AlienCollectionData.GetHatchGoldCost());
+            ParseManager.Instance.SetGold(-Global.AlienCollectionData.GetHatchGoldCost(), true);
         }
         else
         {
