@@ -80,3 +80,61 @@ public class HiveTests
         }
     }
 }
+
+public class AlienTests
+{
+    static EvolveMenuController OpenEvolve(Behind b)
+    {
+        b.NewGuest("Tester");
+        b.Exec("tap MainMenuController.EvolveButtonClicked", "wait 6");
+        Assert.Equal(SCENE_TYPE.EVOLVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        return Behind.Find<EvolveMenuController>();
+    }
+
+    [Fact]
+    public void UpgradeTheAlienSpendingGoldAndSpirits()
+    {
+        using (Behind b = new Behind())
+        {
+            EvolveMenuController menu = OpenEvolve(b);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 1"));
+            b.Call(menu, "AlienSlotButtonClicked", Behind.Find<AlienSlot>().GetComponent<tk2dUIItem>());
+            b.Exec("wait 1", "tap EvolveMenuController.PlateUpgradeButtonClicked", "wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_nameLabel: Strike"));
+            int gold = ParseManager.Instance.GetGold(), spirits = ParseManager.Instance.GetSpirit();
+            b.Exec("tap EvolveMenuController.UpgradeButtonClicked", "wait 4");
+            Assert.Equal(2, ParseManager.Instance.GetAlienLevelInfo("alien_1")[0]);
+            Assert.True(ParseManager.Instance.GetGold() < gold && ParseManager.Instance.GetGold() >= 0);
+            Assert.True(ParseManager.Instance.GetSpirit() < spirits && ParseManager.Instance.GetSpirit() >= 0);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 2"));
+        }
+    }
+
+    [Fact]
+    public void HatchingNeedsDnaAndGoldThenSpendsThemForAnAlien()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenEvolve(b);
+            b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough DNA."));
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetDNA(new int[] { 100, 100, 100 });
+            ParseManager.Instance.SetGold(0);
+            b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GOLD_SHOP(Clone)/"));
+            Assert.Equal(100, ParseManager.Instance.GetDNA()[0]);
+
+            ParseManager.Instance.SetGold(5000);
+            b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 15");
+            int[] dna = ParseManager.Instance.GetDNA();
+            Assert.True(dna[0] < 100 && dna[1] < 100 && dna[2] < 100);
+            Assert.Equal(5000 - Global.AlienCollectionData.GetHatchGoldCost(), ParseManager.Instance.GetGold());
+            int hatched = 0;
+            foreach (AlienData a in Global.AlienCollectionData.m_alienList)
+                hatched += ParseManager.Instance.GetAlienLevelInfo(a.m_alienId)[1];
+            Assert.Equal(2, hatched);
+        }
+    }
+}
