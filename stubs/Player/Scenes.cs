@@ -72,12 +72,12 @@ namespace Player
                 object slots = Total("POWER_INDEX");
                 Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5] },
-                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("Prefabs/PowerCard"),
+                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("PowerCard"),
                     "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
-                Prefab("Prefabs/CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
+                Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
                     "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
                 object colors = Total("POWER_CARD_COLOR");
-                Prefab("Prefabs/CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
+                Prefab("CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
             });
             Scene(6, "Evolve", () =>
             {
@@ -124,32 +124,6 @@ namespace Player
             Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
                 "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
             Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
-        }
-
-        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
-        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
-        static void Prefab(string name, string typeName, params object[] fields)
-        {
-            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
-            Type t = GameType(typeName);
-            if (t == null || prefab.GetComponent(t) != null) return;
-            Component c = prefab.AddComponent(t);
-            for (int k = 0; k + 1 < fields.Length; k += 2)
-            {
-                FieldInfo f = Field(t, (string)fields[k]);
-                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
-                int n = (int)fields[k + 1];
-                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
-                for (int i = 0; i < n; i++)
-                {
-                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
-                    go.transform.SetParent(prefab.transform, false);
-                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
-                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
-                }
-                f.SetValue(c, list);
-            }
         }
 
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
@@ -250,13 +224,14 @@ namespace Player
 
         static Component Held(GameObject go, Type t) { return go.GetComponent(t) ?? go.AddComponent(t); }
 
-        // A prefab as its file would hold it (a popup, a card): the asset loaded from that path, its component with the given field values.
-        static GameObject Prefab(string path, string typeName, params object[] fields)
+        // A prefab as its file would hold it, which the code loads as Prefabs/<name> (a popup by its POPUP_TYPE name, a card):
+        // its component with the given field values, its parts (rows, labels...) kept with it as assets.
+        static GameObject Prefab(string name, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            GameObject go = Resources.Load<GameObject>(path);
+            GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
             if (t == null) return go;
-            s_prefab = path;
+            s_prefab = "Prefabs/" + name;
             s_parts = 0;
             Component c = Held(go, t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
@@ -278,7 +253,7 @@ namespace Player
 
         // A power card as its prefab holds it: three rune icons and a line for each stat.
         static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
-        static GameObject Card(string path) { return Prefab(path, "PowerCard", CardParts); }
+        static GameObject Card(string name) { return Prefab(name, "PowerCard", CardParts); }
 
         static FieldInfo Field(Type t, string name)
         {
