@@ -5,10 +5,11 @@ using Xunit;
 public class HiveTests
 {
     // A new guest given one common red card (as a pack would), in the hive with the card's details open.
-    static HiveMenuController OpenCard(Behind b)
+    static HiveMenuController OpenCard(Behind b, int level = 0)
     {
         b.NewGuest("Tester");
         PowerCardData card = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, -1, 0);
+        card.m_level = level;
         b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { card }, 0, false, new ParseResult()));
         b.Exec("tap MainMenuController.HiveMenuButtonClicked", "wait 6");
         Assert.Equal(SCENE_TYPE.HIVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
@@ -59,6 +60,31 @@ public class HiveTests
             Assert.Equal(1900, ParseManager.Instance.GetGold());
             Assert.Equal(3, ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED));
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardDetail/m_levelLabel: 2"));
+        }
+    }
+
+    [Fact]
+    public void ACardAtItsEvolveLevelEvolvesForBigSparksAndTakesARune()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b, Global.CardBalanceData.m_evolveLevel - 1);
+            b.Exec("tap HiveMenuController.UpgradeButtonClicked", "wait 2", "tap PopupCardEvolveUI.EvolveButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough big sparks."));
+            Assert.False(Card.GetIsCardEvolved());
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetBigColorSparks(new int[] { 50, 50, 50, 50, 50 });
+            ParseManager.Instance.SetBoltSpark(5);
+            b.Exec("tap PopupCardEvolveUI.EvolveButtonClicked", "wait 8");
+            Assert.True(Card.GetIsCardEvolved());
+            Assert.True(ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.RED) < 50 && ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.BLUE) < 50);
+            Assert.True(ParseManager.Instance.GetGold() < 2000 && ParseManager.Instance.GetBoltSpark() < 5);
+
+            PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
+            b.Call(popup, "RuneButtonDown", popup.m_runeContents[1].GetComponent<tk2dUIItem>());
+            b.Exec("tap PopupCardEvolveUI.ConfirmRuneButtonClicked", "wait 3");
+            Assert.Contains(popup.m_runeContents[1].RuneData, Card.Runes);
         }
     }
 

@@ -77,6 +77,12 @@ namespace Player
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
                     "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
                 object colors = Total("POWER_CARD_COLOR");
+                Prefab("CARD_ENCHANT", "PopupEnchantUI", "m_previewCard", CardParts,
+                    "m_enchantContents", new object[] { Total("SUPREME_SPARK_TYPE"), "m_supremeType", Values("SUPREME_SPARK_TYPE") });
+                Prefab("CARD_EVOLVE", "PopupCardEvolveUI", "m_previewCard", CardParts, "m_reqIcons", 6, "m_animReqIcons", 6, "m_runeContents", Runes);
+                Prefab("CARD_RUNE", "PopupCardRuneUI", "m_previewCard", CardParts, "m_runeContents", Runes, "m_rerollDefaultContent", RuneParts,
+                    "m_rerollRuneContents", Runes);
+                Prefab("CARD_RUNE_REPLACE", "PopupCardRuneReplaceUI", "m_defaultRuneContent", RuneParts, "m_newRuneContent", RuneParts);
                 Prefab("CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
             });
             Scene(6, "Evolve", () =>
@@ -196,11 +202,15 @@ namespace Player
             return p;
         }
 
-        // For a list given a count and field values: that many children, each with them.
+        // For a list given a count and field values: that many children, each with them; an enum's values give one to each.
         static IList Each(IList list, object[] parts)
         {
-            foreach (Component e in list)
-                for (int i = 1; i + 1 < parts.Length; i += 2) Set(e, (string)parts[i], parts[i + 1]);
+            for (int k = 0; k < list.Count; k++)
+                for (int i = 1; i + 1 < parts.Length; i += 2)
+                {
+                    Array each = parts[i + 1] as Array;
+                    Set((Component)list[k], (string)parts[i], each != null && each.GetType().GetElementType().IsEnum ? each.GetValue(k) : parts[i + 1]);
+                }
             return list;
         }
 
@@ -253,6 +263,8 @@ namespace Player
 
         // A power card as its prefab holds it: three rune icons and a line for each stat.
         static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
+        static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
+        static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
         static GameObject Card(string name) { return Prefab(name, "PowerCard", CardParts); }
 
         static FieldInfo Field(Type t, string name)
