@@ -89,6 +89,30 @@ public class HiveTests
     }
 
     [Fact]
+    public void AFullInventoryStopsPlayUntilItIsExpandedForGems()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            List<PowerCardData> cards = new List<PowerCardData>();
+            for (int i = 0; i <= ParseManager.Instance.GetInventoryCap(); i++) cards.Add(PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, -1, 0));
+            b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(cards, 0, false, new ParseResult()));
+            b.Exec("tap MainMenuController.StartButtonClicked", "wait 2");
+            Assert.NotNull(Behind.Find<PopupInventoryFullUI>());
+
+            ParseManager.Instance.SetGem(0);
+            b.Exec("tap PopupInventoryFullUI.ExpandButtonClicked", "wait 2", "tap PopupExpandUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GEM_SHOP(Clone)/"));
+            Assert.True(Singleton<UserPlayer>.Instance.IsInventoryExceedsLimit());
+
+            ParseManager.Instance.SetGem(50);
+            b.Exec("tap PopupExpandUI.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(50 - (int)Global.GameData.INVENTORY_CAP_PRICE, ParseManager.Instance.GetGem());
+            Assert.False(Singleton<UserPlayer>.Instance.IsInventoryExceedsLimit());
+        }
+    }
+
+    [Fact]
     public void DisenchantGivesSparksBackAndRemovesTheCard()
     {
         using (Behind b = new Behind())
