@@ -64,7 +64,7 @@ public class HiveTests
     }
 
     [Fact]
-    public void ACardAtItsEvolveLevelEvolvesForBigSparksAndTakesARune()
+    public void ACardAtItsEvolveLevelEvolvesForBigSparksAndTakesARuneThatGemsReroll()
     {
         using (Behind b = new Behind())
         {
@@ -85,6 +85,18 @@ public class HiveTests
             b.Call(popup, "RuneButtonDown", popup.m_runeContents[1].GetComponent<tk2dUIItem>());
             b.Exec("tap PopupCardEvolveUI.ConfirmRuneButtonClicked", "wait 3");
             Assert.Contains(popup.m_runeContents[1].RuneData, Card.Runes);
+
+            // The rune rerolled for gems and replaced by one of the new ones.
+            b.Exec("tap HiveMenuController.RuneButtonClicked", "wait 2");
+            PopupCardRuneUI runes = Behind.Find<PopupCardRuneUI>();
+            int slot = System.Array.FindIndex(Card.Runes, r => r != null);
+            b.Call(runes, "RuneContentButtonClicked", runes.m_runeContents[slot].GetComponent<tk2dUIItem>());
+            int gems = ParseManager.Instance.GetGem();
+            b.Exec("wait 1", "tap PopupCardRuneUI.RerollButtonClicked", "wait 3");
+            Assert.Equal(gems - Global.CardBalanceData.m_runeRerollCost, ParseManager.Instance.GetGem());
+            b.Call(runes, "RerollRuneContentButtonClicked", runes.m_rerollRuneContents[2].GetComponent<tk2dUIItem>());
+            b.Exec("wait 1", "tap PopupCardRuneReplaceUI.ConfirmButtonClicked", "wait 3");
+            Assert.Same(runes.m_rerollRuneContents[2].RuneData, Card.Runes[slot]);
         }
     }
 

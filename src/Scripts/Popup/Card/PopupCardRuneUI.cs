@@ -337,7 +337,7 @@ public class PopupCardRuneUI : PopupUIBase
     {
         m_manager.ShowProgressUI();
 
-        ParseManager.Instance.SetGem(-Global.CardBalanceData.m_runeRerollCost);
+        ParseManager.Instance.SetGem(-Global.CardBalanceData.m_runeRerollCost, true);
 
         ParseResult result = new ParseResult();
         StartCoroutine(ParseManager.Instance.SaveUser(result));
