@@ -101,6 +101,29 @@ public class HiveTests
     }
 
     [Fact]
+    public void AnEnchantNeedsASupremeSparkOfTheCardsStatThenSpendsItAndGold()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b);
+            b.Exec("tap HiveMenuController.EnchantButtonClicked", "wait 2");
+            PopupEnchantUI popup = Behind.Find<PopupEnchantUI>();
+            EnchantContentUI content = System.Array.Find(popup.m_enchantContents, c => Card.HasCardStatType(GameUtils.GetStatTypeBySupremeType(c.m_supremeType)));
+            b.Call(popup, "EnchantButtonClicked", content.GetComponent<tk2dUIItem>());
+            b.Exec("tap PopupEnchantUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough supreme sparks."));
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetSupremeSparks(1, content.m_supremeType);
+            b.Exec("tap PopupEnchantUI.ConfirmButtonClicked", "wait 4");
+            Assert.Equal(1, Card.GetImbueCount());
+            Assert.Equal(0, ParseManager.Instance.GetSupremeSparks(content.m_supremeType));
+            Assert.Equal(2000 - Global.CardBalanceData.GetImbueGold(), ParseManager.Instance.GetGold());
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_imbueCountLabel: 1 / 20"));
+        }
+    }
+
+    [Fact]
     public void AFullInventoryStopsPlayUntilItIsExpandedForGems()
     {
         using (Behind b = new Behind())
