@@ -76,7 +76,7 @@ namespace Player
                 Menu();
                 object slots = Total("POWER_INDEX");
                 Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
-                    "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 5, "m_selectedColors", new Color[5], "m_deselectedColors", new Color[5] },
+                    "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
                     "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("PowerCard"),
                     "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
