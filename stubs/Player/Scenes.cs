@@ -94,7 +94,8 @@ namespace Player
             {
                 Menu();
                 object dna = Total("ALIEN_DNA");
-                Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 } },
+                Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
+                    "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
                     "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
                     "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
             });
