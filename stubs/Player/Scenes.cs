@@ -35,7 +35,7 @@ namespace Player
                 Root("IAPManager");
                 Root("FBManager");
                 Root("AdSupplyManager");
-                Root("GuildManager");
+                Root("GuildManager", "m_guildBgColors", Palette(), "m_guildIconColors", Palette());
                 Root("FriendManager");
                 Root("EventLevelManager");
                 Root("ZoneManager");
@@ -113,7 +113,48 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
+            SocialPopups();
         }
+
+        // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
+        // own bars, tab groups wired to their handlers, the guild row, the deck's slots (a leader, 3 deputies, 6 warriors),
+        // the chest rewards' icons (guild coins, gold, gems, DNA) and the avatar picker's grids (12 frames, 18 totems).
+        static void SocialPopups()
+        {
+            Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
+            if (guild == null || invite == null) return;
+            Tabs(InBar(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
+            Tabs(InBar(guild, "m_rewardCountLabel"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
+            GameObject row = InBar(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel").gameObject;
+            Set(guild, "m_guildContentPrefab", row);
+            Set(invite, "m_guildContentPrefab", row);
+            Counted(guild, "m_deckSlots", 10);
+            foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
+                Counted(Get(guild, f), "m_rewardIcons", 4);
+            Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
+        }
+
+        // A prefab's tab group, wired to call the popup's handler when the selected tab changes.
+        static void Tabs(Component popup, string field, string method)
+        {
+            tk2dUIToggleButtonGroup group = (tk2dUIToggleButtonGroup)Get(popup, field);
+            group.sendMessageTarget = popup.gameObject;
+            group.SendMessageOnChangeMethodName = method;
+        }
+
+        // A prefab component's label that its code shows and hides through the label's parent, put in a bar of its own.
+        static Component InBar(Component c, string field)
+        {
+            Transform label = Get(c, field).transform;
+            if (label.parent != c.transform) return c;
+            Transform bar = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field + "Bar").transform;
+            bar.SetParent(c.transform, false);
+            label.SetParent(bar, false);
+            return c;
+        }
+
+        static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
 
         // A scene's roots are built, then each one's empty fields of a component type that another root holds are
         // wired to it (a controller's PopupManager, the game's managers, the camera), as the scene would have them.
