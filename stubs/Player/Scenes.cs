@@ -14,6 +14,8 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
+        static string s_prefab;
+        static int s_parts;
         static int s_assets;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
@@ -74,12 +76,33 @@ namespace Player
                 Root("TutorialManager");
                 Root("GameManager");
             });
-            Scene(5, "Hive", () => { Menu(); Root("HiveMenuController", "m_powerSlots", Total("POWER_INDEX")); });
+            Scene(5, "Hive", () =>
+            {
+                Menu();
+                object slots = Total("POWER_INDEX");
+                Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
+                    "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
+                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("PowerCard"),
+                    "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
+                Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
+                    "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
+                object colors = Total("POWER_CARD_COLOR");
+                Prefab("CARD_ENCHANT", "PopupEnchantUI", "m_previewCard", CardParts,
+                    "m_enchantContents", new object[] { Total("SUPREME_SPARK_TYPE"), "m_supremeType", Values("SUPREME_SPARK_TYPE") });
+                Prefab("CARD_EVOLVE", "PopupCardEvolveUI", "m_previewCard", CardParts, "m_reqIcons", 6, "m_animReqIcons", 6, "m_runeContents", Runes);
+                Prefab("CARD_RUNE", "PopupCardRuneUI", "m_previewCard", CardParts, "m_runeContents", Runes, "m_rerollDefaultContent", RuneParts,
+                    "m_rerollRuneContents", Runes);
+                Prefab("CARD_RUNE_REPLACE", "PopupCardRuneReplaceUI", "m_defaultRuneContent", RuneParts, "m_newRuneContent", RuneParts);
+                Prefab("CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
+            });
             Scene(6, "Evolve", () =>
             {
                 Menu();
                 object dna = Total("ALIEN_DNA");
-                Root("EvolveMenuController", "m_evolveMenus", 2, "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
+                Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
+                    "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
+                    "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
+                    "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
             });
             Scene(7, "CardMenu", () =>
             {
@@ -164,32 +187,6 @@ namespace Player
             Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
         }
 
-        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
-        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
-        static void Prefab(string name, string typeName, params object[] fields)
-        {
-            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
-            Type t = GameType(typeName);
-            if (t == null || prefab.GetComponent(t) != null) return;
-            Component c = prefab.AddComponent(t);
-            for (int k = 0; k + 1 < fields.Length; k += 2)
-            {
-                FieldInfo f = Field(t, (string)fields[k]);
-                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
-                int n = (int)fields[k + 1];
-                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
-                for (int i = 0; i < n; i++)
-                {
-                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
-                    go.transform.SetParent(prefab.transform, false);
-                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
-                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
-                }
-                f.SetValue(c, list);
-            }
-        }
-
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
         static void MainCamera()
         {
@@ -226,6 +223,10 @@ namespace Player
             FieldInfo f = Field(c.GetType(), name);
             if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
             if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
+            if (f != null && value is string && f.FieldType != typeof(string)) value = Held(Blank(name, Blank((string)value, c.transform).transform), f.FieldType);
+            object[] parts = value != null && value.GetType() == typeof(object[]) ? (object[])value : null;
+            if (f != null && parts != null && parts.Length > 0 && parts[0] is int) value = Each(Children(c, name, f.FieldType, (int)parts[0]), parts);
+            else if (f != null && parts != null) value = Part(c, name, f.FieldType, parts);
             if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
             f.SetValue(c, value);
         }
@@ -241,9 +242,30 @@ namespace Player
             for (int i = 0; i < n; i++)
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Held(go, e);
                 if (listType.IsArray) list[i] = o; else list.Add(o);
             }
+            return list;
+        }
+
+        // For a component field given a string: a child holding it inside a panel of that name, which the code shows and hides.
+        // For one given field values: a child holding it with them (a card detail's rune icons...).
+        static Component Part(Component c, string name, Type t, object[] fields)
+        {
+            Component p = Held(Blank(name, c.transform), t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
+            return p;
+        }
+
+        // For a list given a count and field values: that many children, each with them; an enum's values give one to each.
+        static IList Each(IList list, object[] parts)
+        {
+            for (int k = 0; k < list.Count; k++)
+                for (int i = 1; i + 1 < parts.Length; i += 2)
+                {
+                    Array each = parts[i + 1] as Array;
+                    Set((Component)list[k], (string)parts[i], each != null && each.GetType().GetElementType().IsEnum ? each.GetValue(k) : parts[i + 1]);
+                }
             return list;
         }
 
@@ -252,7 +274,7 @@ namespace Player
         {
             GameObject go = Blank(name, c.transform);
             go.SetActive(false);
-            return go.AddComponent(t);
+            return Held(go, t);
         }
 
         // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
@@ -363,13 +385,49 @@ namespace Player
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
+        // While a prefab is given its data, its parts are assets kept with it instead.
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = s_prefab != null ? Resources.Load<GameObject>(s_prefab + "/" + s_parts++) : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
         }
+
+        static Component Held(GameObject go, Type t) { return go.GetComponent(t) ?? go.AddComponent(t); }
+
+        // A prefab as its file would hold it, which the code loads as Prefabs/<name> (a popup by its POPUP_TYPE name, a card):
+        // its component with the given field values, its parts (rows, labels...) kept with it as assets.
+        static GameObject Prefab(string name, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
+            if (t == null) return go;
+            s_prefab = "Prefabs/" + name;
+            s_parts = 0;
+            Component c = Held(go, t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            s_prefab = null;
+            return go;
+        }
+
+        // The power slots side by side, each with its touch box, for a card dragged onto one.
+        static void Slots(Component menu)
+        {
+            IList slots = menu == null ? null : (IList)Field(menu.GetType(), "m_powerSlots").GetValue(menu);
+            for (int i = 0; slots != null && i < slots.Count; i++)
+            {
+                Component slot = (Component)slots[i];
+                slot.transform.localPosition = new Vector3(i * 150, -500);
+                slot.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(120, 120);
+            }
+        }
+
+        // A power card as its prefab holds it: three rune icons and a line for each stat.
+        static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
+        static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
+        static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
+        static GameObject Card(string name) { return Prefab(name, "PowerCard", CardParts); }
 
         static FieldInfo Field(Type t, string name)
         {
