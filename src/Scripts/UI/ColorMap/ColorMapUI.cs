@@ -249,7 +249,7 @@ public class ColorMapUI : UIBaseController
     private IEnumerator RefreshMapsCoroutine()
     {
         int cost = GetRefreshCost();
-        ParseManager.Instance.SetGem(-cost);
+        ParseManager.Instance.SetGem(-cost, true);
         ParseManager.Instance.ResetColorPlanetCompletion();
 
         ParseResult r = new ParseResult();

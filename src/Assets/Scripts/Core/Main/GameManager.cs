@@ -450,7 +450,7 @@ public class GameManager : UIBaseController
         {
             lvlUp = true;
             ParseManager.Instance.IncreasePlayerLevel();
-            ParseManager.Instance.SetExp(-maxExp);
+            ParseManager.Instance.SetExp(-maxExp, true);
 
             int maxStamina = ParseManager.Instance.GetMaxStamina();
             if (ParseManager.Instance.GetStamina() < maxStamina)
