@@ -129,25 +129,36 @@ public class LoginTests
         }
     }
 
+    // The log of the given commands: what the game asks of the native side (a toast, a dialog) shows there.
+    static string Log(Behind b, params string[] commands)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { b.Exec(commands); } finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     [Fact]
-    public void BackKeyClosesAPopupLeavesASubMenuAndAsksToQuit()
+    public void BackKeyClosesAPopupLeavesAMapOrMenuAndAsksToQuit()
     {
         using (Behind b = new Behind())
         {
             b.NewGuest("Tester");
+            Assert.Contains("Toast: Back button is temporary disabled", Log(b, "back", "wait 1"));
+            LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
+            b.Game.RunSeconds(6);
             MainMenuController menu = Behind.Find<MainMenuController>();
             b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "back", "wait 1");
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("SETTINGS"));
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            b.Exec("wait 1", "back", "wait 1");
+            Assert.False(menu.m_levelBackButton.gameObject.activeSelf);
             b.Exec("tap MainMenuController.ExtraButtonClicked", "wait 1", "back", "wait 1");
             Assert.Null(Behind.Get(menu, "m_currentButtons"));
             b.Exec("tap MainMenuController.HiveMenuButtonClicked", "wait 5", "back", "wait 5");
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            b.Exec("back", "wait 1");
-            Console.SetOut(console);
-            Assert.Contains("Dialog: Are you sure you want to quit? [Yes / No]", log.ToString());
+            Assert.Contains("Dialog: Are you sure you want to quit? [Yes / No]", Log(b, "back", "wait 1"));
             PluginAgent.Instance.OnDialogBoxResult("0");
             b.Exec("wait 1");
             Assert.False(Application.isQuitRequested);
@@ -171,18 +182,18 @@ public class LoginTests
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1", "tap PopupSettingUI.ChangeNameButtonClicked", "wait 1",
                 "type PopupChangeNameUI.m_input Tester", "tap PopupChangeNameUI.ConfirmButtonClicked");
             Shows(b, "This name is already taken.");
-            b.Exec("type PopupChangeNameUI.m_input Neo", "tap PopupChangeNameUI.ConfirmButtonClicked", "wait 2", "back", "wait 1");
+            b.Exec("type PopupChangeNameUI.m_input Neo", "tap PopupChangeNameUI.ConfirmButtonClicked", "wait 2", "tap PopupChangeNameUI.CancelButtonClicked", "wait 1");
             Assert.Equal("Neo", ParseManager.Instance.GetPlayerName());
-            b.Exec("tap PopupSettingUI.CreditButtonClicked", "wait 1", "back", "wait 1", "back", "wait 1",
+            b.Exec("tap PopupSettingUI.CreditButtonClicked", "wait 1", "tap PopupCreditUI.CancelButtonClicked", "wait 1", "tap PopupSettingUI.CancelButtonClicked", "wait 1",
                 "tap MainMenuController.HelpButtonClicked", "wait 1", "tap PopupHelpUI.NextPageButtonClicked");
             Shows(b, "2/6");
-            b.Exec("back", "wait 1", "tap MainMenuController.FollowUsButtonClicked", "wait 1", "tap PopupFollowUsUI.TwitterFollowButtonClicked");
+            b.Exec("tap PopupHelpUI.CancelButtonClicked", "wait 1", "tap MainMenuController.FollowUsButtonClicked", "wait 1", "tap PopupFollowUsUI.TwitterFollowButtonClicked");
             int gems = ParseManager.Instance.GetGem();
             b.Call(Behind.Find<PopupFollowUsUI>(), "OnApplicationPause", false);
             b.Exec("wait 2");
             Assert.Equal(gems + Global.GameData.FOLLOW_TWITTER_REWARD, ParseManager.Instance.GetGem());
             Shows(b, "x" + Global.GameData.FOLLOW_TWITTER_REWARD);
-            b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "back", "wait 1", "tap MainMenuController.SettingButtonClicked", "wait 1",
+            b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "tap PopupFollowUsUI.CancelButtonClicked", "wait 1", "tap MainMenuController.SettingButtonClicked", "wait 1",
                 "tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.JPButtonClicked", "wait 3");
             Assert.Equal(LanguageCode.JA, Language.CurrentLanguage());
             Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);

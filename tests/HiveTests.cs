@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class HiveTests
+{
+    // A new guest given one common red card (as a pack would), in the hive with the card's details open.
+    static HiveMenuController OpenCard(Behind b, int level = 0)
+    {
+        b.NewGuest("Tester");
+        PowerCardData card = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, -1, 0);
+        card.m_level = level;
+        b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { card }, 0, false, new ParseResult()));
+        b.Exec("tap MainMenuController.HiveMenuButtonClicked", "wait 6");
+        Assert.Equal(SCENE_TYPE.HIVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardCountLabel: 1/20"));
+        Behind.Find<PowerCard>().GetComponent<tk2dUIItem>().SimulateClick();
+        b.Exec("wait 1");
+        return Behind.Find<HiveMenuController>();
+    }
+
+    static PowerCardData Card { get { return ParseManager.Instance.GetInventoryCardList()[0]; } }
+
+    [Fact]
+    public void OpenTheHiveSeeTheCardAndEquipIt()
+    {
+        using (Behind b = new Behind())
+        {
+            HiveMenuController hive = OpenCard(b);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardDetail/m_levelLabel: 1"));
+            b.Exec("tap HiveMenuController.CardDetailButtonDown");
+            Input.mousePosition = hive.m_camera.WorldToScreenPoint(hive.m_powerSlots[0].transform.position);
+            b.Exec("wait 0.2", "tap HiveMenuController.CardDetailButtonUp", "wait 2");
+            Assert.Equal(Card.m_collectedIndex, ParseManager.Instance.GetEquippedPowers()[0].m_collectedIndex);
+            Assert.Same(Card, hive.m_powerSlots[0].PowerCardData);
+        }
+    }
+
+    [Fact]
+    public void AnUpgradeNeedsSparksAndGoldThenSpendsThemAndRaisesTheLevel()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b);
+            b.Exec("tap HiveMenuController.UpgradeButtonClicked", "wait 2", "tap PopupUpgradeUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough small sparks."));
+            Assert.Equal(0, (int)Card.m_level);
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetSmallColorSparks(5, POWER_CARD_COLOR.RED);
+            ParseManager.Instance.SetGold(50);
+            b.Exec("tap PopupUpgradeUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GOLD_SHOP(Clone)/"));
+            Assert.Equal(0, (int)Card.m_level);
+            Assert.Equal(50, ParseManager.Instance.GetGold());
+
+            ParseManager.Instance.SetGold(2000);
+            b.Exec("tap PopupUpgradeUI.ConfirmButtonClicked", "wait 4");
+            Assert.Equal(1, (int)Card.m_level);
+            Assert.Equal(1900, ParseManager.Instance.GetGold());
+            Assert.Equal(3, ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardDetail/m_levelLabel: 2"));
+        }
+    }
+
+    [Fact]
+    public void ACardAtItsEvolveLevelEvolvesForBigSparksAndTakesARuneThatGemsReroll()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b, Global.CardBalanceData.m_evolveLevel - 1);
+            b.Exec("tap HiveMenuController.UpgradeButtonClicked", "wait 2", "tap PopupCardEvolveUI.EvolveButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough big sparks."));
+            Assert.False(Card.GetIsCardEvolved());
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetBigColorSparks(new int[] { 50, 50, 50, 50, 50 });
+            ParseManager.Instance.SetBoltSpark(5);
+            b.Exec("tap PopupCardEvolveUI.EvolveButtonClicked", "wait 8");
+            Assert.True(Card.GetIsCardEvolved());
+            Assert.True(ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.RED) < 50 && ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.BLUE) < 50);
+            Assert.True(ParseManager.Instance.GetGold() < 2000 && ParseManager.Instance.GetBoltSpark() < 5);
+
+            PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
+            b.Call(popup, "RuneButtonDown", popup.m_runeContents[1].GetComponent<tk2dUIItem>());
+            b.Exec("tap PopupCardEvolveUI.ConfirmRuneButtonClicked", "wait 3");
+            Assert.Contains(popup.m_runeContents[1].RuneData, Card.Runes);
+
+            // The rune rerolled for gems and replaced by one of the new ones.
+            b.Exec("tap HiveMenuController.RuneButtonClicked", "wait 2");
+            PopupCardRuneUI runes = Behind.Find<PopupCardRuneUI>();
+            int slot = System.Array.FindIndex(Card.Runes, r => r != null);
+            b.Call(runes, "RuneContentButtonClicked", runes.m_runeContents[slot].GetComponent<tk2dUIItem>());
+            int gems = ParseManager.Instance.GetGem();
+            b.Exec("wait 1", "tap PopupCardRuneUI.RerollButtonClicked", "wait 3");
+            Assert.Equal(gems - Global.CardBalanceData.m_runeRerollCost, ParseManager.Instance.GetGem());
+            b.Call(runes, "RerollRuneContentButtonClicked", runes.m_rerollRuneContents[2].GetComponent<tk2dUIItem>());
+            b.Exec("wait 1", "tap PopupCardRuneReplaceUI.ConfirmButtonClicked", "wait 3");
+            Assert.Same(runes.m_rerollRuneContents[2].RuneData, Card.Runes[slot]);
+        }
+    }
+
+    [Fact]
+    public void AnEnchantNeedsASupremeSparkOfTheCardsStatThenSpendsItAndGold()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b);
+            b.Exec("tap HiveMenuController.EnchantButtonClicked", "wait 2");
+            PopupEnchantUI popup = Behind.Find<PopupEnchantUI>();
+            EnchantContentUI content = System.Array.Find(popup.m_enchantContents, c => Card.HasCardStatType(GameUtils.GetStatTypeBySupremeType(c.m_supremeType)));
+            b.Call(popup, "EnchantButtonClicked", content.GetComponent<tk2dUIItem>());
+            b.Exec("tap PopupEnchantUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough supreme sparks."));
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetSupremeSparks(1, content.m_supremeType);
+            b.Exec("tap PopupEnchantUI.ConfirmButtonClicked", "wait 4");
+            Assert.Equal(1, Card.GetImbueCount());
+            Assert.Equal(0, ParseManager.Instance.GetSupremeSparks(content.m_supremeType));
+            Assert.Equal(2000 - Global.CardBalanceData.GetImbueGold(), ParseManager.Instance.GetGold());
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_imbueCountLabel: 1 / 20"));
+        }
+    }
+
+    [Fact]
+    public void AFullInventoryStopsPlayUntilItIsExpandedForGems()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            List<PowerCardData> cards = new List<PowerCardData>();
+            for (int i = 0; i <= ParseManager.Instance.GetInventoryCap(); i++) cards.Add(PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, -1, 0));
+            b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(cards, 0, false, new ParseResult()));
+            b.Exec("tap MainMenuController.StartButtonClicked", "wait 2");
+            Assert.NotNull(Behind.Find<PopupInventoryFullUI>());
+
+            ParseManager.Instance.SetGem(0);
+            b.Exec("tap PopupInventoryFullUI.ExpandButtonClicked", "wait 2", "tap PopupExpandUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GEM_SHOP(Clone)/"));
+            Assert.True(Singleton<UserPlayer>.Instance.IsInventoryExceedsLimit());
+
+            ParseManager.Instance.SetGem(50);
+            b.Exec("tap PopupExpandUI.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(50 - (int)Global.GameData.INVENTORY_CAP_PRICE, ParseManager.Instance.GetGem());
+            Assert.False(Singleton<UserPlayer>.Instance.IsInventoryExceedsLimit());
+        }
+    }
+
+    [Fact]
+    public void DisenchantGivesSparksBackAndRemovesTheCard()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenCard(b);
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_SHOP);
+            b.Exec("tap HiveMenuController.DisenchantButtonClicked", "wait 2");
+            string refund = b.Game.Screen().Find(l => l.Contains("CARD_DISENCHANT(Clone)/m_sparkLabel: x "));
+            Assert.NotNull(refund);
+            b.Exec("tap PopupDisenchantUI.ConfirmButtonClicked", "wait 5");
+            Assert.Empty(ParseManager.Instance.GetInventoryCardList());
+            Assert.EndsWith(": x " + ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED), refund);
+            Assert.NotEqual(0, ParseManager.Instance.GetSmallColorSparks(POWER_CARD_COLOR.RED));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_cardCountLabel: 0/20"));
+        }
+    }
+}
+
+public class AlienTests
+{
+    static EvolveMenuController OpenEvolve(Behind b)
+    {
+        b.NewGuest("Tester");
+        b.Exec("tap MainMenuController.EvolveButtonClicked", "wait 6");
+        Assert.Equal(SCENE_TYPE.EVOLVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        return Behind.Find<EvolveMenuController>();
+    }
+
+    [Fact]
+    public void UpgradeTheAlienSpendingGoldAndSpirits()
+    {
+        using (Behind b = new Behind())
+        {
+            EvolveMenuController menu = OpenEvolve(b);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 1"));
+            b.Call(menu, "AlienSlotButtonClicked", Behind.Find<AlienSlot>().GetComponent<tk2dUIItem>());
+            b.Exec("wait 1", "tap EvolveMenuController.PlateUpgradeButtonClicked", "wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_nameLabel: Strike"));
+            int gold = ParseManager.Instance.GetGold(), spirits = ParseManager.Instance.GetSpirit();
+            b.Exec("tap EvolveMenuController.UpgradeButtonClicked", "wait 4");
+            Assert.Equal(2, ParseManager.Instance.GetAlienLevelInfo("alien_1")[0]);
+            Assert.True(ParseManager.Instance.GetGold() < gold && ParseManager.Instance.GetGold() >= 0);
+            Assert.True(ParseManager.Instance.GetSpirit() < spirits && ParseManager.Instance.GetSpirit() >= 0);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 2"));
+        }
+    }
+
+    [Fact]
+    public void HatchingNeedsDnaAndGoldThenSpendsThemForAnAlien()
+    {
+        using (Behind b = new Behind())
+        {
+            OpenEvolve(b);
+            b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough DNA."));
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            ParseManager.Instance.SetDNA(new int[] { 100, 100, 100 });
+            ParseManager.Instance.SetGold(0);
+            b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GOLD_SHOP(Clone)/"));
+            Assert.Equal(100, ParseManager.Instance.GetDNA()[0]);
+
+            ParseManager.Instance.SetGold(5000);
+            b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 15");
+            int[] dna = ParseManager.Instance.GetDNA();
+            Assert.True(dna[0] < 100 && dna[1] < 100 && dna[2] < 100);
+            Assert.Equal(5000 - Global.AlienCollectionData.GetHatchGoldCost(), ParseManager.Instance.GetGold());
+            int hatched = 0;
+            foreach (AlienData a in Global.AlienCollectionData.m_alienList)
+                hatched += ParseManager.Instance.GetAlienLevelInfo(a.m_alienId)[1];
+            Assert.Equal(2, hatched);
+        }
+    }
+}
