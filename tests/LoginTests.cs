@@ -103,9 +103,12 @@ public class LoginTests
         {
             b.PassLoginChecks();
             b.Exec("tap LoginMenuController.TouchToStartClicked", "tap LoginMenuController.ParseButtonClicked", "wait 1",
-                "tap PopupLoginUI.ForgotPasswordButtonClicked", "wait 1", "type PopupResetPasswordUI.m_emailInput ace@mail.com",
-                "tap PopupResetPasswordUI.ConfirmButtonClicked", "wait 2",
-                "type PopupLoginUI.m_emailInput ace@mail.com", "type PopupLoginUI.m_pwdInput wrong",
+                "tap PopupLoginUI.ForgotPasswordButtonClicked", "wait 1", "type PopupResetPasswordUI.m_emailInput ace",
+                "tap PopupResetPasswordUI.ConfirmButtonClicked");
+            Shows(b, "Invalid email address.");
+            b.Exec("type PopupResetPasswordUI.m_emailInput ace@mail.com", "tap PopupResetPasswordUI.ConfirmButtonClicked", "wait 2");
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("RESET_PASSWORD"));
+            b.Exec("type PopupLoginUI.m_emailInput ace@mail.com", "type PopupLoginUI.m_pwdInput wrong",
                 "tap PopupLoginUI.ConfirmButtonClicked", "wait 2");
             Shows(b, "Failed to login.");
             b.Exec("type PopupLoginUI.m_pwdInput secret", "tap PopupLoginUI.ConfirmButtonClicked", "wait 8");
