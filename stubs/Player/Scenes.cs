@@ -14,6 +14,8 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
+        static bool s_asset;
+        static int s_assets;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
         // Roots wake in the order they are built: the managers before the controller that looks them up.
@@ -27,7 +29,7 @@ namespace Player
                     "m_musicIds", Values("Music"), "m_musicPaths", Paths("Music", "Music/{0}.ogg"),
                     "m_loopAudioIds", Values("LoopAudio"), "m_loopAudioPaths", Paths("LoopAudio", "Sounds/{0}.wav"));
                 Root("AudioManager", "m_isStreamingAssets", true);
-                Root("LoadingManager");
+                Prefab(Root("LoadingManager"), "m_storyPrefab", "StoryController", "m_spriteList", 4);
                 Root("ParseManager");
                 Root("IAPManager");
                 Root("FBManager");
@@ -44,8 +46,10 @@ namespace Player
             Scene(3, "MainMenu", () =>
             {
                 Menu();
-                Planets(Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
-                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false));
+                Component menu = Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
+                    "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
+                Planets(menu);
+                Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
             });
             Scene(4, "Game", () =>
             {
@@ -102,7 +106,32 @@ namespace Player
         {
             MainCamera();
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
+            Asset("Prefabs/LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX"), "m_pageIndicator.m_pageIndicators", 6,
+                "m_pageIndicator.m_selectedColors", 6, "m_pageIndicator.m_deselectedColors", 6);
         }
+
+        // A prefab under Resources, as its asset holds it: the component, with the given fields set and, for counts, children of its own.
+        static void Asset(string path, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            GameObject go = Resources.Load<GameObject>(path);
+            if (t == null || go.GetComponent(t) != null) return;
+            s_asset = true;
+            try
+            {
+                Component c = Add(go, t);
+                for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            }
+            finally { s_asset = false; }
+        }
+
+        // What a blank prefab's GetComponent<T> does: adds T, its fields filled.
+        static Component Add(GameObject go, Type t)
+        {
+            return (Component)typeof(GameObject).GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(go, null);
+        }
+
+        static Component Part(GameObject go, Type t) { return s_asset ? Add(go, t) : go.AddComponent(t); }
 
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
         static void MainCamera()
@@ -135,8 +164,18 @@ namespace Player
             return t;
         }
 
+        // A dotted name sets a field of the part held in the first one, made as a child when the part is missing.
         static void Set(Component c, string name, object value)
         {
+            int dot = name.IndexOf('.');
+            FieldInfo pf = dot > 0 ? Field(c.GetType(), name.Substring(0, dot)) : null;
+            if (pf != null)
+            {
+                Component part = pf.GetValue(c) as Component;
+                if (part == null) { part = Part(Blank(pf.Name, c.transform), pf.FieldType); pf.SetValue(c, part); }
+                Set(part, name.Substring(dot + 1), value);
+                return;
+            }
             FieldInfo f = Field(c.GetType(), name);
             if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
             if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
@@ -150,12 +189,13 @@ namespace Player
         {
             Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
             IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
-            Transform holder = new GameObject(name).transform;
+            if (e.IsValueType && listType.IsArray) return list;
+            Transform holder = (s_asset ? Blank(name, c.transform) : new GameObject(name)).transform;
             holder.SetParent(c.transform, false);
             for (int i = 0; i < n; i++)
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Part(go, e);
                 if (listType.IsArray) list[i] = o; else list.Add(o);
             }
             return list;
@@ -169,10 +209,23 @@ namespace Player
             return go.AddComponent(t);
         }
 
-        // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
+        // For a GameObject field that holds a prefab: an inactive child holding that component, with parts of its own.
+        static Component Prefab(Component c, string name, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            if (c == null || t == null) return null;
+            GameObject go = Blank(name, c.transform);
+            go.SetActive(false);
+            Field(c.GetType(), name).SetValue(c, go);
+            Component p = go.AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
+            return p;
+        }
+
+        // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one. Within an asset, a blank asset.
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = s_asset ? Resources.Load<GameObject>("Scenes/" + ++s_assets) : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;

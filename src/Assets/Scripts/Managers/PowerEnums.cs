@@ -53,7 +53,7 @@ public enum WEAPON_TYPE { BASIC, NORMAL, POISON, CHAIN_LIGHTNING, SPLIT_ATTACK, 
 
 public enum POWER_TIER { TIER_1, TIER_2, TIER_3 }
 
-public enum POWER_INDEX { WEAPON, TOTAL }
+public enum POWER_INDEX { WEAPON = 2, TOTAL }
 
 public enum POWER_CARD_INDEX { VOID = -1 }
 
