@@ -61,7 +61,7 @@ namespace Player
                 Root("WallManager");
                 Root("WeaponManager");
                 Root("PowerManager");
-                Root("LevelManager");
+                Prefab(Root("LevelManager"), "m_monsterPrefab", "TileMonster", "m_iconSprites", 3);
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", slots, "m_powerHLs", slots);
@@ -106,15 +106,14 @@ namespace Player
         {
             MainCamera();
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
-            Asset("Prefabs/LEVEL_INFO", "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX"), "m_pageIndicator.m_pageIndicators", 6,
+            Asset(Resources.Load<GameObject>("Prefabs/LEVEL_INFO"), "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX"), "m_pageIndicator.m_pageIndicators", 6,
                 "m_pageIndicator.m_selectedColors", 6, "m_pageIndicator.m_deselectedColors", 6);
         }
 
-        // A prefab under Resources, as its asset holds it: the component, with the given fields set and, for counts, children of its own.
-        static void Asset(string path, string typeName, params object[] fields)
+        // A prefab asset (one under Resources, or a scene's), as it holds it: the component, with the given fields set and, for counts, children of its own.
+        static void Asset(GameObject go, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            GameObject go = Resources.Load<GameObject>(path);
             if (t == null || go.GetComponent(t) != null) return;
             s_asset = true;
             try
@@ -209,17 +208,14 @@ namespace Player
             return go.AddComponent(t);
         }
 
-        // For a GameObject field that holds a prefab: an inactive child holding that component, with parts of its own.
-        static Component Prefab(Component c, string name, string typeName, params object[] fields)
+        // For a GameObject field that holds a prefab: a prefab asset holding that component, with parts of its own.
+        static void Prefab(Component c, string name, string typeName, params object[] fields)
         {
-            Type t = GameType(typeName);
-            if (c == null || t == null) return null;
-            GameObject go = Blank(name, c.transform);
-            go.SetActive(false);
+            if (c == null) return;
+            GameObject go = Resources.Load<GameObject>("Scenes/" + ++s_assets);
+            go.name = name;
             Field(c.GetType(), name).SetValue(c, go);
-            Component p = go.AddComponent(t);
-            for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
-            return p;
+            Asset(go, typeName, fields);
         }
 
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one. Within an asset, a blank asset.
