@@ -14,7 +14,6 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
-        static bool s_asset;
         static int s_assets;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
@@ -50,6 +49,8 @@ namespace Player
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
                 Planets(menu);
                 Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
+                Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
+                Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
             });
             Scene(4, "Game", () =>
             {
@@ -61,7 +62,7 @@ namespace Player
                 Root("WallManager");
                 Root("WeaponManager");
                 Root("PowerManager");
-                Prefab(Root("LevelManager"), "m_monsterPrefab", "TileMonster", "m_iconSprites", 3);
+                Counted(Asset(Root("LevelManager"), "m_monsterPrefab", "TileMonster"), "m_iconSprites", 3);
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", slots, "m_powerHLs", slots);
@@ -78,8 +79,11 @@ namespace Player
             Scene(7, "CardMenu", () =>
             {
                 Menu();
-                Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
+                Component plate = Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
                     "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
+                if (plate != null) plate.gameObject.AddComponent<BoxCollider2D>();
+                Prefab(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
+                foreach (Component card in plate == null ? new Component[0] : (IList)Field(plate.GetType(), "m_cards").GetValue(plate)) CardDetail(card);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
                 Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
@@ -106,31 +110,39 @@ namespace Player
         {
             MainCamera();
             Root("PopupManager", "m_popupNames", Names("POPUP_TYPE"));
-            Asset(Resources.Load<GameObject>("Prefabs/LEVEL_INFO"), "PopupLevelUI", "m_powerSlots", Total("POWER_INDEX"), "m_pageIndicator.m_pageIndicators", 6,
-                "m_pageIndicator.m_selectedColors", 6, "m_pageIndicator.m_deselectedColors", 6);
+            Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
+            Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
+            object colors = Total("POWER_CARD_COLOR");
+            Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
+                "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
+            Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
         }
 
-        // A prefab asset (one under Resources, or a scene's), as it holds it: the component, with the given fields set and, for counts, children of its own.
-        static void Asset(GameObject go, string typeName, params object[] fields)
+        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
+        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
+        static void Prefab(string name, string typeName, params object[] fields)
         {
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
             Type t = GameType(typeName);
-            if (t == null || go.GetComponent(t) != null) return;
-            s_asset = true;
-            try
+            if (t == null || prefab.GetComponent(t) != null) return;
+            Component c = prefab.AddComponent(t);
+            for (int k = 0; k + 1 < fields.Length; k += 2)
             {
-                Component c = Add(go, t);
-                for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+                FieldInfo f = Field(t, (string)fields[k]);
+                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
+                int n = (int)fields[k + 1];
+                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
+                for (int i = 0; i < n; i++)
+                {
+                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
+                    go.transform.SetParent(prefab.transform, false);
+                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
+                }
+                f.SetValue(c, list);
             }
-            finally { s_asset = false; }
         }
-
-        // What a blank prefab's GetComponent<T> does: adds T, its fields filled.
-        static Component Add(GameObject go, Type t)
-        {
-            return (Component)typeof(GameObject).GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(go, null);
-        }
-
-        static Component Part(GameObject go, Type t) { return s_asset ? Add(go, t) : go.AddComponent(t); }
 
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
         static void MainCamera()
@@ -163,18 +175,8 @@ namespace Player
             return t;
         }
 
-        // A dotted name sets a field of the part held in the first one, made as a child when the part is missing.
         static void Set(Component c, string name, object value)
         {
-            int dot = name.IndexOf('.');
-            FieldInfo pf = dot > 0 ? Field(c.GetType(), name.Substring(0, dot)) : null;
-            if (pf != null)
-            {
-                Component part = pf.GetValue(c) as Component;
-                if (part == null) { part = Part(Blank(pf.Name, c.transform), pf.FieldType); pf.SetValue(c, part); }
-                Set(part, name.Substring(dot + 1), value);
-                return;
-            }
             FieldInfo f = Field(c.GetType(), name);
             if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
             if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
@@ -188,13 +190,12 @@ namespace Player
         {
             Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
             IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
-            if (e.IsValueType && listType.IsArray) return list;
-            Transform holder = (s_asset ? Blank(name, c.transform) : new GameObject(name)).transform;
+            Transform holder = new GameObject(name).transform;
             holder.SetParent(c.transform, false);
             for (int i = 0; i < n; i++)
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Part(go, e);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
                 if (listType.IsArray) list[i] = o; else list.Add(o);
             }
             return list;
@@ -208,20 +209,85 @@ namespace Player
             return go.AddComponent(t);
         }
 
-        // For a GameObject field that holds a prefab: a prefab asset holding that component, with parts of its own.
-        static void Prefab(Component c, string name, string typeName, params object[] fields)
+        // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
+        static void Prefab(Component owner, string field, string typeName, params object[] fields)
         {
-            if (c == null) return;
-            GameObject go = Resources.Load<GameObject>("Scenes/" + ++s_assets);
-            go.name = name;
-            Field(c.GetType(), name).SetValue(c, go);
-            Asset(go, typeName, fields);
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return;
+            GameObject go = Blank(typeName, owner.transform);
+            go.SetActive(false);
+            Component c = go.AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Set(owner, field, go);
         }
 
-        // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one. Within an asset, a blank asset.
+        // A prefab that a root holds in a field and instantiates as it is, active: a prefab asset holding the type.
+        static Component Asset(Component owner, string field, string typeName)
+        {
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return null;
+            Component c = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, t);
+            Set(owner, field, c.gameObject);
+            return c;
+        }
+
+        // A popup prefab as the PopupManager loads it (Resources "Prefabs/<POPUP_TYPE>"), holding its popup type.
+        static Component Popup(string popup, string typeName)
+        {
+            Type t = GameType(typeName);
+            if (t == null) return null;
+            return (Component)typeof(GameObject).GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(Resources.Load<GameObject>("Prefabs/" + popup), null);
+        }
+
+        // A prefab's array or list field given a count, while still empty (prefabs are loaded once and kept): that many blank
+        // children of the prefab holding the element type (or the given one), or plain values; gives the field's component.
+        static Component Counted(Component c, string field, object count, Type element = null)
+        {
+            FieldInfo f = c == null || count == null ? null : Field(c.GetType(), field);
+            if (f == null) return null;
+            IList old = f.GetValue(c) as IList;
+            if (old != null && old.Count > 0) return c;
+            Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+            int n = (int)count;
+            IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                object o = e.IsValueType ? Activator.CreateInstance(e) : Resources.Load("Scenes/" + (++s_assets) + "/" + field + i, element ?? e);
+                if (o is Component) ((Component)o).transform.SetParent(c.transform, false);
+                if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
+            }
+            f.SetValue(c, list);
+            return c;
+        }
+
+        // A prefab's component field, made a blank child now if still empty (a prefab loaded in a scene's build is filled after it).
+        static Component Get(Component c, string field)
+        {
+            FieldInfo f = c == null ? null : Field(c.GetType(), field);
+            if (f == null) return null;
+            Component v = f.GetValue(c) as Component;
+            if (v != null) return v;
+            v = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, f.FieldType);
+            v.transform.SetParent(c.transform, false);
+            f.SetValue(c, v);
+            return v;
+        }
+
+        // A power card's face (PowerCardDetail): its three rune icons, a line for each of its stats (one, and one a bonus stage),
+        // and its special power's label in a panel of its own.
+        static void CardDetail(Component card)
+        {
+            Type sprite = GameType("tk2dSprite");
+            if (sprite != null) Field(card.GetType(), "m_runeIcons").SetValue(card, Children(card, "m_runeIcons", sprite.MakeArrayType(), 3));
+            Set(card, "m_statList", 4);
+            Type text = GameType("tk2dTextMesh");
+            if (text != null) Field(card.GetType(), "m_specialLabel").SetValue(card, Blank("m_specialLabel", Blank("m_special", card.transform).transform).AddComponent(text));
+        }
+
+        // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = s_asset ? Resources.Load<GameObject>("Scenes/" + ++s_assets) : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;

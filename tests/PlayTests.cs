@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class PlayTests
+{
+    // From the main menu: zone 0's planet, its first level, the level popup's start; the game scene loads.
+    static BoardManager StartFirstLevel(Behind b)
+    {
+        b.NewGuest("Tester");
+        MainMenuController menu = Behind.Find<MainMenuController>();
+        b.Call(menu, "PlanetButtonClicked", ((PlanetUI[])Behind.Get(menu, "m_planets"))[0].GetButton());
+        b.Game.RunSeconds(1);
+        Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>().SimulateClick());
+        b.Exec("wait 1");
+        Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_levelLabel: Stage 1"));
+        b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 8");
+        Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
+        return Behind.Find<BoardManager>();
+    }
+
+    static bool Shown<T>() where T : Component
+    {
+        T popup = Behind.Find<T>();
+        return popup != null && popup.gameObject.activeInHierarchy;
+    }
+
+    // Closes the new-monster popup, then swipes the given way, or toward the nearest monster.
+    static void Swipe(Behind b, BoardManager board, string dir = null)
+    {
+        if (Shown<PopupNewMonsterUI>()) b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
+        b.Exec("swipe " + (dir ?? Toward(board)), "wait 3");
+    }
+
+    static string Toward(BoardManager board)
+    {
+        Alien a = board.m_alien;
+        TileMonster m = Object.FindObjectsOfType<TileMonster>().Where(x => x.gameObject.activeInHierarchy && x.transform.parent == (Transform)Behind.Get(board, "m_tileRoot"))
+            .OrderBy(x => Mathf.Abs(x.X - a.X) + Mathf.Abs(x.Y - a.Y)).FirstOrDefault();
+        if (m == null) return "UP";
+        int dx = m.X - a.X, dy = m.Y - a.Y;
+        if (dx != 0 && Mathf.Abs(dx) >= Mathf.Abs(dy)) return dx > 0 ? "RIGHT" : "LEFT";
+        return dy > 0 ? "UP" : "DOWN";
+    }
+
+    static string TurnAndPlace(BoardManager board)
+    {
+        return Behind.Find<HUDManager>().m_gameTurnUI.m_turnLabel.text + " " + board.m_alien.X + "," + board.m_alien.Y;
+    }
+
+    [Fact]
+    public void TheFirstLevelIsPlayedToAWinWithItsRewards()
+    {
+        using (Behind b = new Behind())
+        {
+            BoardManager board = StartFirstLevel(b);
+            int gold = ParseManager.Instance.GetGold();
+            for (int i = 0; i < 80 && !Shown<PopupEndGameUI>(); i++)
+            {
+                if (Shown<PopupReviveUI>()) b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
+                else Swipe(b, board);
+            }
+            b.Exec("wait 5");
+            string won = b.Game.Screen().Single(l => l.Contains("END_GAME(Clone)/m_goldLabel: "));
+            int reward = int.Parse(won.Substring(won.LastIndexOf(' ') + 1));
+            Assert.True(reward > 0);
+            Assert.Equal(gold + reward, ParseManager.Instance.GetGold());
+            Assert.NotEqual(LEVEL_STATUS.UNLOCKED, ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 0));
+            Assert.Equal(LEVEL_STATUS.UNLOCKED, ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 1));
+
+            b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
+            Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Contains("MainMenuController/m_playerToolbar/m_gold: " + (gold + reward).ToString("N0"), b.Game.Screen());
+        }
+    }
+
+    [Fact]
+    public void PauseStopsPlayAndResumeGoesOn()
+    {
+        using (Behind b = new Behind())
+        {
+            BoardManager board = StartFirstLevel(b);
+            Swipe(b, board);
+            b.Exec("tap HUDManager.PauseButtonClicked", "wait 1");
+            Assert.True(Shown<PopupPauseUI>());
+            string before = TurnAndPlace(board);
+            b.Exec("swipe " + Toward(board), "wait 3");
+            Assert.Equal(before, TurnAndPlace(board));
+
+            b.Exec("tap PopupPauseUI.CancelButtonClicked", "wait 1");
+            Assert.Equal(GAME_STATE.GAMEPLAY, Behind.Find<GameManager>().GetGameState());
+            b.Exec("swipe " + Toward(board), "wait 3");
+            Assert.NotEqual(before, TurnAndPlace(board));
+        }
+    }
+
+    [Fact]
+    public void LosingOffersARevive()
+    {
+        using (Behind b = new Behind())
+        {
+            BoardManager board = StartFirstLevel(b);
+            LEVEL_STATUS status = ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 0);
+            // The alien stays at the top edge and never strikes; the monsters wear it down.
+            for (int i = 0; i < 40 && !Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
+            Assert.True(Shown<PopupReviveUI>());
+            int gems = ParseManager.Instance.GetGem();
+            b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
+            Assert.Equal(gems - 2, ParseManager.Instance.GetGem());
+            Assert.Equal(GAME_STATE.GAMEPLAY, Behind.Find<GameManager>().GetGameState());
+            Assert.False(board.m_alien.IsDied);
+
+            for (int i = 0; i < 40 && !Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
+            b.Exec("tap PopupReviveUI.CancelButtonClicked", "wait 1", "tap PopupMessageBox.ConfirmButtonClicked", "wait 3");
+            Assert.False(Shown<PopupEndGameUI>());
+            Assert.True(Behind.Find<HUDManager>().m_gameOverInstruction.gameObject.activeInHierarchy);
+            b.Exec("swipe UP", "wait 8");
+            Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(status, ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 0));
+        }
+    }
+}
