@@ -9,12 +9,17 @@ public class PlayTests
     static BoardManager StartFirstLevel(Behind b)
     {
         b.NewGuest("Tester");
+        return StartLevel(b, 0);
+    }
+
+    static BoardManager StartLevel(Behind b, int level)
+    {
         MainMenuController menu = Behind.Find<MainMenuController>();
         b.Call(menu, "PlanetButtonClicked", ((PlanetUI[])Behind.Get(menu, "m_planets"))[0].GetButton());
         b.Game.RunSeconds(1);
-        Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>().SimulateClick());
+        Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[level].GetComponent<tk2dUIItem>().SimulateClick());
         b.Exec("wait 1");
-        Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_levelLabel: Stage 1"));
+        Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_levelLabel: Stage " + (level + 1)));
         b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 8");
         Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
         return Behind.Find<BoardManager>();
@@ -44,6 +49,18 @@ public class PlayTests
         return dy > 0 ? "UP" : "DOWN";
     }
 
+    // Swipes toward the monsters, reviving when the alien falls, until the end popup shows the win.
+    static void Win(Behind b, BoardManager board)
+    {
+        for (int i = 0; i < 200 && !Shown<PopupEndGameUI>(); i++)
+        {
+            if (Shown<PopupReviveUI>()) b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
+            else Swipe(b, board);
+        }
+        b.Exec("wait 1");
+        Assert.True(Shown<PopupEndGameUI>());
+    }
+
     static string TurnAndPlace(BoardManager board)
     {
         return Behind.Find<HUDManager>().m_gameTurnUI.m_turnLabel.text + " " + board.m_alien.X + "," + board.m_alien.Y;
@@ -56,12 +73,7 @@ public class PlayTests
         {
             BoardManager board = StartFirstLevel(b);
             int gold = ParseManager.Instance.GetGold();
-            for (int i = 0; i < 80 && !Shown<PopupEndGameUI>(); i++)
-            {
-                if (Shown<PopupReviveUI>()) b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
-                else Swipe(b, board);
-            }
-            b.Exec("wait 5");
+            Win(b, board);
             string won = b.Game.Screen().Single(l => l.Contains("END_GAME(Clone)/m_goldLabel: "));
             int reward = int.Parse(won.Substring(won.LastIndexOf(' ') + 1));
             Assert.True(reward > 0);
@@ -72,6 +84,25 @@ public class PlayTests
             b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Contains("MainMenuController/m_playerToolbar/m_gold: " + (gold + reward).ToString("N0"), b.Game.Screen());
+        }
+    }
+
+    [Fact]
+    public void AWinPastTheExpBarLevelsThePlayerUp()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            ParseManager.Instance.SetExp(15);
+            BoardManager board = StartLevel(b, 0);
+            int gold = ParseManager.Instance.GetGold();
+            Win(b, board);
+            for (int i = 0; i < 20 && !Shown<PopupLevelUpUI>(); i++) b.Exec("wait 0.5");
+            Assert.Contains("PopupManager/LEVEL_UP(Clone)/m_goldLabel: +" + Global.PlayerExpData.GetLevelUpGold(1), b.Game.Screen());
+            Assert.Contains("PopupManager/END_GAME(Clone)/m_levelLabel: Lv 2", b.Game.Screen());
+            Assert.Equal(1, ParseManager.Instance.GetPlayerLevelIndex());
+            Assert.Equal(5, ParseManager.Instance.GetExp());
+            Assert.Equal(gold + Singleton<GameSession>.Instance.GetGold() + Global.PlayerExpData.GetLevelUpGold(1), ParseManager.Instance.GetGold());
         }
     }
 

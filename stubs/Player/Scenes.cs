@@ -63,6 +63,8 @@ namespace Player
                 Root("WeaponManager");
                 Root("PowerManager");
                 Counted(Asset(Root("LevelManager"), "m_monsterPrefab", "TileMonster"), "m_iconSprites", 3);
+                Component levelUp = Popup("LEVEL_UP", "PopupLevelUpUI");
+                for (int i = 1; i <= 3; i++) Group(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites");
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", slots, "m_powerHLs", slots);
@@ -229,6 +231,16 @@ namespace Player
             Component c = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, t);
             Set(owner, field, c.gameObject);
             return c;
+        }
+
+        // A prefab's list field whose items share a parent of their own (a group the code shows or hides): that parent, named after it.
+        static void Group(Component c, string field)
+        {
+            IList list = c == null ? null : Field(c.GetType(), field).GetValue(c) as IList;
+            if (list == null || list.Count == 0 || ((Component)list[0]).transform.parent != c.transform) return;
+            GameObject g = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field);
+            g.transform.SetParent(c.transform, false);
+            foreach (Component e in list) e.transform.SetParent(g.transform, false);
         }
 
         // A popup prefab as the PopupManager loads it (Resources "Prefabs/<POPUP_TYPE>"), holding its popup type.

@@ -441,7 +441,7 @@ public class GameManager : UIBaseController
         }
 
 
-        ParseManager.Instance.SetExp(Singleton<GameSession>.Instance.GetExpEarned());
+        ParseManager.Instance.SetExp(Singleton<GameSession>.Instance.GetExpEarned(), true);
         playerExp = ParseManager.Instance.GetExp();
 
         int maxExp = Global.GetMaxExp();
@@ -450,7 +450,7 @@ public class GameManager : UIBaseController
         {
             lvlUp = true;
             ParseManager.Instance.IncreasePlayerLevel();
-            ParseManager.Instance.SetExp(-maxExp);
+            ParseManager.Instance.SetExp(-maxExp, true);
 
             int maxStamina = ParseManager.Instance.GetMaxStamina();
             if (ParseManager.Instance.GetStamina() < maxStamina)
