@@ -14,6 +14,8 @@ namespace Player
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly HashSet<string> s_warned = new HashSet<string>();
         static readonly List<Component> s_roots = new List<Component>();
+        static string s_prefab;
+        static int s_parts;
         static int s_assets;
 
         // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
@@ -33,7 +35,7 @@ namespace Player
                 Root("IAPManager");
                 Root("FBManager");
                 Root("AdSupplyManager");
-                Root("GuildManager");
+                Root("GuildManager", "m_guildBgColors", Palette(), "m_guildIconColors", Palette());
                 Root("FriendManager");
                 Root("EventLevelManager");
                 Root("ZoneManager");
@@ -51,6 +53,11 @@ namespace Player
                 Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
+                Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_tutorialSets", FirstTutorial(menu));
+                Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
+                Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3);
+                Counted(Counted(Popup("EXPEDITION_CRAFT", "PopupExpeditionCraftUI"), "m_alienList", 3), "m_bonusAliens", 3);
+                Counted(Popup("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI"), "m_bonusAliens", 3, GameType("tk2dSprite"));
             });
             Scene(4, "Game", () =>
             {
@@ -71,12 +78,33 @@ namespace Player
                 Root("TutorialManager");
                 Root("GameManager");
             });
-            Scene(5, "Hive", () => { Menu(); Root("HiveMenuController", "m_powerSlots", Total("POWER_INDEX")); });
+            Scene(5, "Hive", () =>
+            {
+                Menu();
+                object slots = Total("POWER_INDEX");
+                Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
+                    "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
+                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("PowerCard"),
+                    "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
+                Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
+                    "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
+                object colors = Total("POWER_CARD_COLOR");
+                Prefab("CARD_ENCHANT", "PopupEnchantUI", "m_previewCard", CardParts,
+                    "m_enchantContents", new object[] { Total("SUPREME_SPARK_TYPE"), "m_supremeType", Values("SUPREME_SPARK_TYPE") });
+                Prefab("CARD_EVOLVE", "PopupCardEvolveUI", "m_previewCard", CardParts, "m_reqIcons", 6, "m_animReqIcons", 6, "m_runeContents", Runes);
+                Prefab("CARD_RUNE", "PopupCardRuneUI", "m_previewCard", CardParts, "m_runeContents", Runes, "m_rerollDefaultContent", RuneParts,
+                    "m_rerollRuneContents", Runes);
+                Prefab("CARD_RUNE_REPLACE", "PopupCardRuneReplaceUI", "m_defaultRuneContent", RuneParts, "m_newRuneContent", RuneParts);
+                Prefab("CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
+            });
             Scene(6, "Evolve", () =>
             {
                 Menu();
                 object dna = Total("ALIEN_DNA");
-                Root("EvolveMenuController", "m_evolveMenus", 2, "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
+                Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
+                    "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
+                    "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
+                    "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
             });
             Scene(7, "CardMenu", () =>
             {
@@ -92,9 +120,50 @@ namespace Player
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
+            SocialPopups();
         }
 
-        // A scene's roots are built, then each one's empty fields of a component type that another root holds are
+        // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
+        // own bars, tab groups wired to their handlers, the guild row, the deck's slots (a leader, 3 deputies, 6 warriors),
+        // the chest rewards' icons (guild coins, gold, gems, DNA) and the avatar picker's grids (12 frames, 18 totems).
+        static void SocialPopups()
+        {
+            Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
+            if (guild == null || invite == null) return;
+            Tabs(InBar(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
+            Tabs(InBar(guild, "m_rewardCountLabel"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
+            GameObject row = InBar(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel").gameObject;
+            Set(guild, "m_guildContentPrefab", row);
+            Set(invite, "m_guildContentPrefab", row);
+            Counted(guild, "m_deckSlots", 10);
+            foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
+                Counted(Get(guild, f), "m_rewardIcons", 4);
+            Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
+        }
+
+        // A prefab's tab group, wired to call the popup's handler when the selected tab changes.
+        static void Tabs(Component popup, string field, string method)
+        {
+            tk2dUIToggleButtonGroup group = (tk2dUIToggleButtonGroup)Get(popup, field);
+            group.sendMessageTarget = popup.gameObject;
+            group.SendMessageOnChangeMethodName = method;
+        }
+
+        // A prefab component's label that its code shows and hides through the label's parent, put in a bar of its own.
+        static Component InBar(Component c, string field)
+        {
+            Transform label = Get(c, field).transform;
+            if (label.parent != c.transform) return c;
+            Transform bar = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field + "Bar").transform;
+            bar.SetParent(c.transform, false);
+            label.SetParent(bar, false);
+            return c;
+        }
+
+        static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
+
+        // A scene's roots are built, then each one's (and its parts') empty fields of a component type that another root holds are
         // wired to it (a controller's PopupManager, the game's managers, the camera), as the scene would have them.
         static void Scene(int index, string name, Action build)
         {
@@ -102,7 +171,7 @@ namespace Player
             {
                 s_roots.Clear();
                 build();
-                foreach (Component c in s_roots) Link(c);
+                foreach (Component c in s_roots.ToArray()) foreach (Component k in c.GetComponentsInChildren<Component>(true)) Link(k);
                 s_roots.Clear();
             });
         }
@@ -118,32 +187,6 @@ namespace Player
             Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
                 "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
             Prefab("GEM_SHOP", "PopupShopMini", "m_isGemShop", true);
-        }
-
-        // A popup's prefab, which PopupManager loads as Prefabs/<POPUP_TYPE name>, holding its component with the given field
-        // values and, for a list field given a count, that many child objects (its rows, labels...), made once as the prefab holds them.
-        static void Prefab(string name, string typeName, params object[] fields)
-        {
-            GameObject prefab = Resources.Load<GameObject>("Prefabs/" + name);
-            Type t = GameType(typeName);
-            if (t == null || prefab.GetComponent(t) != null) return;
-            Component c = prefab.AddComponent(t);
-            for (int k = 0; k + 1 < fields.Length; k += 2)
-            {
-                FieldInfo f = Field(t, (string)fields[k]);
-                if (!(fields[k + 1] is int) || f.FieldType == typeof(int)) { f.SetValue(c, fields[k + 1]); continue; }
-                int n = (int)fields[k + 1];
-                Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-                IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
-                for (int i = 0; i < n; i++)
-                {
-                    GameObject go = Resources.Load<GameObject>("Prefabs/" + name + "/" + f.Name + i);
-                    go.transform.SetParent(prefab.transform, false);
-                    object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
-                    if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
-                }
-                f.SetValue(c, list);
-            }
         }
 
         // The camera, tagged MainCamera for the code that reads Camera.main, with tk2d's camera and UI camera.
@@ -182,6 +225,10 @@ namespace Player
             FieldInfo f = Field(c.GetType(), name);
             if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
             if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
+            if (f != null && value is string && f.FieldType != typeof(string)) value = Held(Blank(name, Blank((string)value, c.transform).transform), f.FieldType);
+            object[] parts = value != null && value.GetType() == typeof(object[]) ? (object[])value : null;
+            if (f != null && parts != null && parts.Length > 0 && parts[0] is int) value = Each(Children(c, name, f.FieldType, (int)parts[0]), parts);
+            else if (f != null && parts != null) value = Part(c, name, f.FieldType, parts);
             if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
             f.SetValue(c, value);
         }
@@ -197,9 +244,30 @@ namespace Player
             for (int i = 0; i < n; i++)
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)go.AddComponent(e);
+                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Held(go, e);
                 if (listType.IsArray) list[i] = o; else list.Add(o);
             }
+            return list;
+        }
+
+        // For a component field given a string: a child holding it inside a panel of that name, which the code shows and hides.
+        // For one given field values: a child holding it with them (a card detail's rune icons...).
+        static Component Part(Component c, string name, Type t, object[] fields)
+        {
+            Component p = Held(Blank(name, c.transform), t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
+            return p;
+        }
+
+        // For a list given a count and field values: that many children, each with them; an enum's values give one to each.
+        static IList Each(IList list, object[] parts)
+        {
+            for (int k = 0; k < list.Count; k++)
+                for (int i = 1; i + 1 < parts.Length; i += 2)
+                {
+                    Array each = parts[i + 1] as Array;
+                    Set((Component)list[k], (string)parts[i], each != null && each.GetType().GetElementType().IsEnum ? each.GetValue(k) : parts[i + 1]);
+                }
             return list;
         }
 
@@ -208,7 +276,7 @@ namespace Player
         {
             GameObject go = Blank(name, c.transform);
             go.SetActive(false);
-            return go.AddComponent(t);
+            return Held(go, t);
         }
 
         // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
@@ -296,14 +364,92 @@ namespace Player
             if (text != null) Field(card.GetType(), "m_specialLabel").SetValue(card, Blank("m_specialLabel", Blank("m_special", card.transform).transform).AddComponent(text));
         }
 
+        // A part of a scene object: a child holding the type, with the given field values, set in the owner's field.
+        static void Part(Component owner, string field, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return;
+            Component c = Blank(field, owner.transform).AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Set(owner, field, c);
+        }
+
+        // A new player's first tutorial (tut_go_lvl_1): a welcome to tap through, then the first planet and its first level to tap.
+        static IList FirstTutorial(Component menu)
+        {
+            Type e = GameType("TutorialMenuEvent"), set = GameType("TutorialMenuSet"), script = GameType("TutorialMenuScript");
+            if (menu == null || e == null || set == null || script == null) return null;
+            IList events = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e));
+            GameObject planet = ((Component)((IList)Field(menu.GetType(), "m_planets").GetValue(menu))[0]).gameObject;
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_0"));
+            events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_1", "m_targetButton", planet));
+            events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MAP_MENU", "m_step", 2, "m_msg", "tut_go_lvl_1_2",
+                "m_buttonByTag", true, "m_targetButtonTag", "LevelBtn0"));
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_LEVEL_MENU", "m_step", 3, "m_msg", "tut_go_lvl_1_3"));
+            Component c = Blank("m_menuScript", menu.transform).AddComponent(script);
+            Field(script, "m_eventList").SetValue(c, events);
+            IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
+            sets.Add(New(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c));
+            return sets;
+        }
+
+        // A plain object of the game's with the given field values (an enum's by name).
+        static object New(Type t, params object[] fields)
+        {
+            object o = Activator.CreateInstance(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+            {
+                FieldInfo f = Field(t, (string)fields[i]);
+                object v = fields[i + 1];
+                f.SetValue(o, f.FieldType.IsEnum && v is string ? Enum.Parse(f.FieldType, (string)v) : v);
+            }
+            return o;
+        }
+
         // A blank prefab's copy, as the engine makes for placeholders: asking it for a component adds one.
+        // While a prefab is given its data, its parts are assets kept with it instead.
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = s_prefab != null ? Resources.Load<GameObject>(s_prefab + "/" + s_parts++) : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
         }
+
+        static Component Held(GameObject go, Type t) { return go.GetComponent(t) ?? go.AddComponent(t); }
+
+        // A prefab as its file would hold it, which the code loads as Prefabs/<name> (a popup by its POPUP_TYPE name, a card):
+        // its component with the given field values, its parts (rows, labels...) kept with it as assets.
+        static GameObject Prefab(string name, string typeName, params object[] fields)
+        {
+            Type t = GameType(typeName);
+            GameObject go = Resources.Load<GameObject>("Prefabs/" + name);
+            if (t == null) return go;
+            s_prefab = "Prefabs/" + name;
+            s_parts = 0;
+            Component c = Held(go, t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            s_prefab = null;
+            return go;
+        }
+
+        // The power slots side by side, each with its touch box, for a card dragged onto one.
+        static void Slots(Component menu)
+        {
+            IList slots = menu == null ? null : (IList)Field(menu.GetType(), "m_powerSlots").GetValue(menu);
+            for (int i = 0; slots != null && i < slots.Count; i++)
+            {
+                Component slot = (Component)slots[i];
+                slot.transform.localPosition = new Vector3(i * 150, -500);
+                slot.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(120, 120);
+            }
+        }
+
+        // A power card as its prefab holds it: three rune icons and a line for each stat.
+        static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
+        static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
+        static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
+        static GameObject Card(string name) { return Prefab(name, "PowerCard", CardParts); }
 
         static FieldInfo Field(Type t, string name)
         {

@@ -1,0 +1,149 @@
+using System.Linq;
+using Xunit;
+
+public class EventTests
+{
+    // A player past the tutorials that unlock the given places comes back to the main menu.
+    static void Unlock(Behind b, params string[] keys)
+    {
+        foreach (string k in keys) ParseManager.Instance.AddCompletedTutorial(k);
+        LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
+        b.Game.RunSeconds(6);
+    }
+
+    static string Screen(Behind b) { return string.Join("\n", b.Game.Screen()); }
+
+    static void OpenEventLevel(Behind b)
+    {
+        b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
+        EventMapContentUI ship = Behind.Find<EventMapContentUI>();
+        b.Call(ship, "PlayButtonClicked", ship.GetComponent<tk2dUIItem>());
+        b.Game.RunSeconds(2);
+    }
+
+    [Fact]
+    public void EventMapOpensALevelThatCostsStamina()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            Assert.True(Behind.Find<MainMenuController>().m_eventSpaceshipUI.gameObject.activeSelf);
+            b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
+            string map = Screen(b);
+            Assert.Contains("m_titleLabel: ROBOT SHIP 1", map);
+            Assert.Contains("m_titleLabel: ROBOT SHIP 2", map);
+            Assert.Contains("m_rewardProgressLabel: 0/2", map);
+            EventMapContentUI[] ships = UnityEngine.Object.FindObjectsOfType<EventMapContentUI>();
+            Assert.Equal(new[] { false, true }, ships.Select(s => s.m_lockedRoot.activeSelf));
+            OpenEventLevel(b);
+            Assert.Contains("LEVEL_INFO(Clone)/m_staminaLabel: 5", Screen(b));
+            b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 6");
+            Assert.Equal(SCENE_TYPE.GAME_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(25, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void EventLevelWantsStaminaTheToolbarLacks()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            ParseManager.Instance.SetStamina(-27, true);
+            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            OpenEventLevel(b);
+            b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 2");
+            Assert.NotNull(Behind.Find<PopupStaminaUI>());
+            Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Equal(3, ParseManager.Instance.GetStamina());
+        }
+    }
+
+    [Fact]
+    public void WonTicketsFillTheEventBoxToClaim()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            ParseResult r = new ParseResult();
+            b.Run(EventLevelManager.Instance, EventLevelManager.Instance.SendEventWinTicket(r, false, 0, 2));
+            Assert.True(r.Success);
+            b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
+            Assert.Contains("m_rewardProgressLabel: 2/2", Screen(b));
+            Assert.True(Behind.Find<EventMapUI>().m_claimButton.gameObject.activeSelf);
+            b.Exec("tap EventMapUI.ClaimButtonClicked", "wait 5");
+            Assert.Equal(60, ParseManager.Instance.GetGem());
+            Assert.Equal(3000, ParseManager.Instance.GetGold());
+        }
+    }
+
+    [Fact]
+    public void DailyPlanetOpensOnceUnlockedAndColorMapByColor()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Unlock(b, Global.KEY_LEVEL_1);
+            b.Exec("tap MainMenuController.DailyPlanetButtonClicked", "wait 2");
+            Assert.Contains("Complete more levels to unlock the Daily Planet.", Screen(b));
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
+            Unlock(b, Global.KEY_UNLOCK_SHOP);
+            b.Exec("tap MainMenuController.DailyPlanetButtonClicked", "wait 3");
+            Assert.Equal(LEVEL_TYPE.DAILY, Singleton<GameSession>.Instance.GetLevelData().m_levelType);
+            b.Exec("tap PopupLevelUI.CancelButtonClicked", "wait 2", "tap MainMenuController.ColorPlanetButtonClicked", "wait 2",
+                "tap ColorMapUI.RedColorPlanetButtonClicked", "wait 3");
+            Assert.Contains("m_msgLabel: Only Red tiles can be collected on this planet.", Screen(b));
+            Assert.Equal(LEVEL_TYPE.COLOR, Singleton<GameSession>.Instance.GetLevelData().m_levelType);
+        }
+    }
+
+    [Fact]
+    public void ExpeditionSendsAnAlienThatIsNotInUse()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            ParseManager.Instance.SetAlienLevelInfo("alien_2", 1, 1);
+            Unlock(b, Global.KEY_LEVEL_1);
+            b.Exec("tap MainMenuController.ExpeditionButtonClicked", "wait 2");
+            Assert.Contains("m_contentList0/m_buttonLabel: Preparing Short Expedition", Screen(b));
+            b.Exec("tap CraftContentUI.ConfirmButtonClicked", "wait 2", "tap PopupExpeditionCraftUI.ChooseAlienButtonClicked", "wait 2");
+            foreach (string alien in new[] { "alien_1", "alien_2" })
+            {
+                UnityEngine.Object.FindObjectsOfType<AlienSlot>().First(s => s.AlienData != null && s.AlienData.m_alienId == alien)
+                    .GetComponent<tk2dUIItem>().SimulateClick();
+                b.Game.RunSeconds(1);
+                Assert.Contains("m_selectedAlienLabel: " + (alien == "alien_1" ? "0 / 1" : "1 / 1"), Screen(b));
+            }
+            b.Exec("tap PopupExpeditionAssignUI.ConfirmButtonClicked", "wait 2");
+            Assert.Contains("EXPEDITION_CRAFT(Clone)/m_totalLevelLabel: Total Alien Level : 1", Screen(b));
+            b.Exec("tap PopupExpeditionCraftUI.ConfirmButtonClicked", "wait 3");
+            Assert.Contains("m_contentList0/m_buttonLabel: Returning in 00:29:5", Screen(b));
+            Assert.Equal(EXPEDITION_STATE.LAUNCHED, ParseManager.Instance.GetExpeditionState("expe_1"));
+            Assert.True(ParseManager.Instance.GetExpeditionAlienDict("expe_1").ContainsKey("alien_2"));
+        }
+    }
+
+    [Fact]
+    public void FirstTutorialLeadsANewPlayerToTheFirstLevel()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            Assert.Contains("TUTORIAL_CONTROL(Clone)/m_label: Welcome, commander!", Screen(b));
+            Assert.True(ParseManager.Instance.IsTutorialCompleted("tut_go_lvl_1"));
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1");
+            Assert.Contains("m_label: Tap the planet to see its levels.", Screen(b));
+            MainMenuController menu = Behind.Find<MainMenuController>();
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetComponent<tk2dUIItem>());
+            b.Game.RunSeconds(2);
+            Assert.Contains("m_label: Tap the first level.", Screen(b));
+            UnityEngine.GameObject.FindWithTag("LevelBtn0").GetComponent<tk2dUIItem>().SimulateClick();
+            b.Game.RunSeconds(3);
+            Assert.Contains("LEVEL_INFO(Clone)/m_levelLabel: Stage 1", Screen(b));
+            Assert.Contains("m_label: Tap Play to start the mission!", Screen(b));
+        }
+    }
+}
