@@ -107,6 +107,35 @@ public class PlayTests
     }
 
     [Fact]
+    public void APowerCardDraggedOntoARobotStrikesItForItsMana()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            PowerCardData meteor = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, 0, 0);
+            b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { meteor }, 0, false, new ParseResult()));
+            ParseManager.Instance.SetEquippedPowers(new[] { ParseManager.Instance.GetInventoryCardList()[0], null, null });
+            BoardManager board = StartLevel(b, 0);
+            b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
+            Assert.Contains("HUDManager/m_powerSlotList/m_powerSlotList0/m_manaLabel: 30", b.Game.Screen());
+
+            TileMonster robot = Object.FindObjectsOfType<TileMonster>().First(x => x.gameObject.activeInHierarchy && x.transform.parent == (Transform)Behind.Get(board, "m_tileRoot"));
+            int hp = ((MinMax)Behind.Get(robot, "m_hp")).m_min;
+            PowerSlot slot = Behind.Find<HUDManager>().m_powerSlotList[0];
+            tk2dUIItem item = slot.GetComponent<tk2dUIItem>();
+            b.Call(slot, "ButtonDown", item);
+            Vector3 target = ((Camera)Behind.Get(Behind.Find<GameManager>(), "m_camera")).WorldToScreenPoint(robot.transform.position);
+            Input.mousePosition = new Vector3(target.x, target.y - 41f, target.z);
+            b.Call(slot, "ButtonUp", item);
+            b.Game.RunSeconds(0.3f);
+            b.Call(slot, "ButtonRelease", item);
+            b.Exec("wait 4");
+            Assert.Contains("BoardManager/m_alien/m_manaLabel: 70 / 100", b.Game.Screen());
+            Assert.True(((MinMax)Behind.Get(robot, "m_hp")).m_min < hp);
+        }
+    }
+
+    [Fact]
     public void PauseStopsPlayAndResumeGoesOn()
     {
         using (Behind b = new Behind())

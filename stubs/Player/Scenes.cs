@@ -74,9 +74,9 @@ namespace Player
                 for (int i = 1; i <= 3; i++) Group(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites");
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
-                Root("HUDManager", "m_powerSlotList", slots, "m_powerHLs", slots);
+                Root("HUDManager", "m_powerSlotList", new object[] { slots, "m_showInfoDelay", 1f }, "m_powerHLs", slots);
                 Root("TutorialManager");
-                Root("GameManager");
+                Root("GameManager", "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } });
             });
             Scene(5, "Hive", () =>
             {
