@@ -136,6 +136,18 @@ public class PlayTests
     }
 
     [Fact]
+    public void ThePlanetGateWantsMoreSpeedRewards()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            b.Exec("tap MainMenuController.PlanetGateButtonClicked", "wait 1");
+            Assert.True(Shown<PopupSpeedRewardUI>());
+            Assert.Contains("PopupManager/SPEED_REWARD(Clone)/m_countLabel: 0 / " + Global.GameData.m_secondWorldUnlockCount, b.Game.Screen());
+        }
+    }
+
+    [Fact]
     public void PauseStopsPlayAndResumeGoesOn()
     {
         using (Behind b = new Behind())
