@@ -38,11 +38,15 @@ public class PlayTests
         b.Exec("swipe " + (dir ?? Toward(board)), "wait 3");
     }
 
+    static IEnumerable<TileMonster> Robots(BoardManager board)
+    {
+        return Object.FindObjectsOfType<TileMonster>().Where(x => x.gameObject.activeInHierarchy && x.transform.parent == (Transform)Behind.Get(board, "m_tileRoot"));
+    }
+
     static string Toward(BoardManager board)
     {
         Alien a = board.m_alien;
-        TileMonster m = Object.FindObjectsOfType<TileMonster>().Where(x => x.gameObject.activeInHierarchy && x.transform.parent == (Transform)Behind.Get(board, "m_tileRoot"))
-            .OrderBy(x => Mathf.Abs(x.X - a.X) + Mathf.Abs(x.Y - a.Y)).FirstOrDefault();
+        TileMonster m = Robots(board).OrderBy(x => Mathf.Abs(x.X - a.X) + Mathf.Abs(x.Y - a.Y)).FirstOrDefault();
         if (m == null) return "UP";
         int dx = m.X - a.X, dy = m.Y - a.Y;
         if (dx != 0 && Mathf.Abs(dx) >= Mathf.Abs(dy)) return dx > 0 ? "RIGHT" : "LEFT";
@@ -119,7 +123,7 @@ public class PlayTests
             b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
             Assert.Contains("HUDManager/m_powerSlotList/m_powerSlotList0/m_manaLabel: 30", b.Game.Screen());
 
-            TileMonster robot = Object.FindObjectsOfType<TileMonster>().First(x => x.gameObject.activeInHierarchy && x.transform.parent == (Transform)Behind.Get(board, "m_tileRoot"));
+            TileMonster robot = Robots(board).First();
             int hp = ((MinMax)Behind.Get(robot, "m_hp")).m_min;
             PowerSlot slot = Behind.Find<HUDManager>().m_powerSlotList[0];
             tk2dUIItem item = slot.GetComponent<tk2dUIItem>();
@@ -179,15 +183,16 @@ public class PlayTests
             Assert.True(Shown<PopupReviveUI>());
             int gems = ParseManager.Instance.GetGem();
             b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
-            Assert.Equal(gems - 2, ParseManager.Instance.GetGem());
+            Assert.Equal(gems - Global.GameData.REVIVE_PRICE, ParseManager.Instance.GetGem());
             Assert.Equal(GAME_STATE.GAMEPLAY, Behind.Find<GameManager>().GetGameState());
             Assert.False(board.m_alien.IsDied);
 
             for (int i = 0; i < 40 && !Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
+            Assert.True(Shown<PopupReviveUI>());
             b.Exec("tap PopupReviveUI.CancelButtonClicked", "wait 1", "tap PopupMessageBox.ConfirmButtonClicked", "wait 3");
             Assert.False(Shown<PopupEndGameUI>());
             Assert.True(Behind.Find<HUDManager>().m_gameOverInstruction.gameObject.activeInHierarchy);
-            b.Exec("swipe UP", "wait 8");
+            b.Exec("swipe UP", "wait 8"); // a touch leaves
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Equal(status, ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 0));
         }
