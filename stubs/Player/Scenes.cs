@@ -70,12 +70,14 @@ namespace Player
                 Root("WallManager");
                 Root("WeaponManager");
                 Root("PowerManager");
-                Root("LevelManager");
+                Counted(Asset(Root("LevelManager"), "m_monsterPrefab", "TileMonster"), "m_iconSprites", 3);
+                Component levelUp = Popup("LEVEL_UP", "PopupLevelUpUI");
+                for (int i = 1; i <= 3; i++) Group(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites");
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
-                Root("HUDManager", "m_powerSlotList", slots, "m_powerHLs", slots);
+                Root("HUDManager", "m_powerSlotList", new object[] { slots, "m_showInfoDelay", 1f }, "m_powerHLs", slots);
                 Root("TutorialManager");
-                Root("GameManager");
+                Root("GameManager", "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } });
             });
             Scene(5, "Hive", () =>
             {
@@ -289,6 +291,26 @@ namespace Player
             Component c = go.AddComponent(t);
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             Set(owner, field, go);
+        }
+
+        // A prefab that a root holds in a field and instantiates as it is, active: a prefab asset holding the type.
+        static Component Asset(Component owner, string field, string typeName)
+        {
+            Type t = GameType(typeName);
+            if (owner == null || t == null) return null;
+            Component c = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, t);
+            Set(owner, field, c.gameObject);
+            return c;
+        }
+
+        // A prefab's list field whose items share a parent of their own (a group the code shows or hides): that parent, named after it.
+        static void Group(Component c, string field)
+        {
+            IList list = c == null ? null : Field(c.GetType(), field).GetValue(c) as IList;
+            if (list == null || list.Count == 0 || ((Component)list[0]).transform.parent != c.transform) return;
+            GameObject g = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field);
+            g.transform.SetParent(c.transform, false);
+            foreach (Component e in list) e.transform.SetParent(g.transform, false);
         }
 
         // A popup prefab as the PopupManager loads it (Resources "Prefabs/<POPUP_TYPE>"), holding its popup type.

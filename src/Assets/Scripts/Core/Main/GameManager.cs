@@ -441,7 +441,7 @@ public class GameManager : UIBaseController
         }
 
 
-        ParseManager.Instance.SetExp(Singleton<GameSession>.Instance.GetExpEarned());
+        ParseManager.Instance.SetExp(Singleton<GameSession>.Instance.GetExpEarned(), true);
         playerExp = ParseManager.Instance.GetExp();
 
         int maxExp = Global.GetMaxExp();
