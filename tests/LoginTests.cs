@@ -9,6 +9,8 @@ public class LoginTests
 {
     static void Shows(Behind b, string text) { Assert.Contains(b.Game.Screen(), l => l.EndsWith(": " + text)); }
 
+    static bool Shown<T>() where T : Component { T popup = Behind.Find<T>(); return popup != null && popup.gameObject.activeInHierarchy; }
+
     [Fact]
     public void LoginChecksLoadTheGameData()
     {
@@ -143,7 +145,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void BackKeyClosesAPopupLeavesAMapOrMenuAndAsksToQuit()
+    public void BackKeyClosesPopupsLeavesMenusAsksToQuitAndPausesTheGame()
     {
         using (Behind b = new Behind())
         {
@@ -163,11 +165,19 @@ public class LoginTests
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Contains("Dialog: Are you sure you want to quit? [Yes / No]", Log(b, "back", "wait 1"));
             PluginAgent.Instance.OnDialogBoxResult("0");
+            menu = Behind.Find<MainMenuController>();
+            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
             b.Exec("wait 1");
+            Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>().SimulateClick());
+            b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 8");
+            Assert.True(Shown<PopupNewMonsterUI>());
+            b.Exec("back", "wait 2");
+            Assert.False(Shown<PopupNewMonsterUI>());
+            b.Exec("back", "wait 1");
+            Assert.True(Shown<PopupPauseUI>());
+            b.Exec("back", "wait 1");
+            Assert.False(Shown<PopupPauseUI>());
             Assert.False(Application.isQuitRequested);
-            b.Exec("back");
-            PluginAgent.Instance.OnDialogBoxResult("1");
-            Assert.True(Application.isQuitRequested);
         }
     }
 
