@@ -208,9 +208,10 @@ public class LoginTests
             Shows(b, "x" + Global.GameData.FOLLOW_TWITTER_REWARD);
             b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "tap PopupFollowUsUI.CancelButtonClicked", "wait 1", "tap MainMenuController.SettingButtonClicked", "wait 1",
                 "tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.JPButtonClicked", "wait 3");
-            Assert.Equal(LanguageCode.JA, Language.CurrentLanguage());
-            Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            LanguageCode chosen = Language.CurrentLanguage();
             Language.SwitchLanguage(LanguageCode.EN);
+            Assert.Equal(LanguageCode.JA, chosen);
+            Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
         }
     }
 }
