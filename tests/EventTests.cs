@@ -146,4 +146,27 @@ public class EventTests
             Assert.Contains("m_label: Tap Play to start the mission!", Screen(b));
         }
     }
+
+    [Fact]
+    public void FirstLevelTutorialGoesOnWithTheSwipeItAsksAndEndsWithTheWin()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            BoardManager board = PlayTests.StartLevel(b, 0, false);
+            b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
+            Assert.Contains("TUTORIAL_CONTROL(Clone)/m_label: Robots are attacking! Your alien fights them here.", Screen(b));
+            int y = board.m_alien.Y;
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1", "swipe DOWN", "wait 3");
+            Assert.Contains("m_label: Swipe up to move your alien.", Screen(b));
+            Assert.Equal(y, board.m_alien.Y);
+            b.Exec("swipe UP", "wait 3");
+            Assert.True(board.m_alien.Y > y);
+            Assert.Contains("m_label: Well done! Defeat every robot to win the level.", Screen(b));
+            Assert.False(ParseManager.Instance.IsTutorialCompleted(Global.KEY_LEVEL_1));
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1");
+            PlayTests.Win(b, board);
+            Assert.True(ParseManager.Instance.IsTutorialCompleted(Global.KEY_LEVEL_1));
+        }
+    }
 }

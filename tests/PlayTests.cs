@@ -12,8 +12,10 @@ public class PlayTests
         return StartLevel(b, 0);
     }
 
-    static BoardManager StartLevel(Behind b, int level)
+    // A player past the first level's tutorial (EventTests plays it), unless asked for it.
+    internal static BoardManager StartLevel(Behind b, int level, bool pastTutorial = true)
     {
+        if (pastTutorial) ParseManager.Instance.AddCompletedTutorial(Global.KEY_LEVEL_1);
         MainMenuController menu = Behind.Find<MainMenuController>();
         b.Call(menu, "PlanetButtonClicked", ((PlanetUI[])Behind.Get(menu, "m_planets"))[0].GetButton());
         b.Game.RunSeconds(1);
@@ -54,7 +56,7 @@ public class PlayTests
     }
 
     // Swipes toward the monsters, reviving when the alien falls, until the end popup shows the win.
-    static void Win(Behind b, BoardManager board)
+    internal static void Win(Behind b, BoardManager board)
     {
         for (int i = 0; i < 200 && !Shown<PopupEndGameUI>(); i++)
         {
@@ -120,6 +122,7 @@ public class PlayTests
             b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { meteor }, 0, false, new ParseResult()));
             ParseManager.Instance.SetEquippedPowers(new[] { ParseManager.Instance.GetInventoryCardList()[0], null, null });
             BoardManager board = StartLevel(b, 0);
+            Assert.Contains("PopupManager/NEW_MONSTER_INFO(Clone)/m_nameLabel: Freezer", b.Game.Screen());
             b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
             Assert.Contains("HUDManager/m_powerSlotList/m_powerSlotList0/m_manaLabel: 30", b.Game.Screen());
 

@@ -75,7 +75,9 @@ namespace Player
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", new object[] { slots, "m_showInfoDelay", 1f }, "m_powerHLs", slots);
-                Root("TutorialManager");
+                Component tutorial = Root("TutorialManager");
+                Prefab(Get(tutorial, "m_pathEffect"), "m_prefab", "tk2dTiledSprite");
+                Set(tutorial, "m_tutorialSets", LevelTutorial(tutorial));
                 Root("GameManager", "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } });
             });
             Scene(5, "Hive", () =>
@@ -390,6 +392,25 @@ namespace Player
             Field(script, "m_eventList").SetValue(c, events);
             IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
             sets.Add(New(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c));
+            return sets;
+        }
+
+        // A new player's first level (tut_lvl_1): a word to tap through, a swipe up to make, then a word on winning.
+        static IList LevelTutorial(Component manager)
+        {
+            Type e = GameType("TutorialEvent"), set = GameType("TutorialSet"), script = GameType("TutorialScript");
+            if (manager == null || e == null || set == null || script == null) return null;
+            IList events = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e));
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_step", 0, "m_msg", "tut_lvl_1_0", "m_highlightList", new List<Vector2>()));
+            events.Add(New(e, "m_type", "MOVE_ALIEN", "m_step", 0, "m_msg", "tut_lvl_1_1", "m_direction", "UP", "m_highlightList", new List<Vector2>()));
+            events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_step", 1, "m_msg", "tut_lvl_1_2", "m_highlightList", new List<Vector2>()));
+            GameObject prefab = Blank("m_scriptPrefab", manager.transform);
+            prefab.SetActive(false);
+            Component c = prefab.AddComponent(script);
+            Field(script, "m_playerEventList").SetValue(c, events);
+            foreach (string f in new[] { "m_monsterEventList", "m_tileRefillEventList" }) Field(script, f).SetValue(c, Activator.CreateInstance(events.GetType()));
+            IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
+            sets.Add(New(set, "m_tutorialKey", "tut_lvl_1", "m_worldType", "MAIN_WORLD", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 0, "m_scriptPrefab", prefab));
             return sets;
         }
 
