@@ -144,6 +144,7 @@ public class LoginTests
         return log.ToString();
     }
 
+    // Tutorials hold the back key; a player past the first ones comes back to the main menu.
     [Fact]
     public void BackKeyClosesPopupsLeavesMenusAsksToQuitAndPausesTheGame()
     {
@@ -151,6 +152,7 @@ public class LoginTests
         {
             b.NewGuest("Tester");
             Assert.Contains("Toast: Back button is temporary disabled", Log(b, "back", "wait 1"));
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_LEVEL_1);
             LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
             b.Game.RunSeconds(6);
             MainMenuController menu = Behind.Find<MainMenuController>();
