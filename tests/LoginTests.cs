@@ -194,6 +194,8 @@ public class LoginTests
             Assert.Contains("PopupManager/SETTINGS(Clone)/m_soundLabel: Off", b.Game.Screen());
             b.Exec("tap PopupSettingUI.FacebookButtonClicked", "wait 2");
             Shows(b, "Facebook login failed.");
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1", "tap PopupSettingUI.EmailButtonClicked", "wait 2");
+            Shows(b, "Google Play login failed.");
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1", "tap PopupSettingUI.ChangeNameButtonClicked", "wait 1",
                 "type PopupChangeNameUI.m_input Tester", "tap PopupChangeNameUI.ConfirmButtonClicked");
             Shows(b, "This name is already taken.");
