@@ -54,8 +54,8 @@ namespace Player
                 Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
-                Part(menu, "m_tutorialMenuManager", "TutorialMenuManager", "m_tutorialSets", FirstTutorial(menu));
-                Part(menu, "m_dailyPlanet", "DailyPlanet", "m_unlockKey", "tut_unlock_shop");
+                Set(menu, "m_tutorialMenuManager", new object[] { "m_tutorialSets", FirstTutorial(menu) });
+                Set(menu, "m_dailyPlanet", new object[] { "m_unlockKey", "tut_unlock_shop" });
                 Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3);
                 Counted(Counted(Popup("EXPEDITION_CRAFT", "PopupExpeditionCraftUI"), "m_alienList", 3), "m_bonusAliens", 3);
                 Counted(Popup("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI"), "m_bonusAliens", 3, GameType("tk2dSprite"));
@@ -87,7 +87,7 @@ namespace Player
                 object slots = Total("POWER_INDEX");
                 Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
-                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Card("PowerCard"),
+                    "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Prefab("PowerCard", "PowerCard", CardParts),
                     "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
                     "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
@@ -158,7 +158,7 @@ namespace Player
         {
             Transform label = Get(c, field).transform;
             if (label.parent != c.transform) return c;
-            Transform bar = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field + "Bar").transform;
+            Transform bar = ((GameObject)Fresh(field + "Bar", typeof(GameObject))).transform;
             bar.SetParent(c.transform, false);
             label.SetParent(bar, false);
             return c;
@@ -211,9 +211,14 @@ namespace Player
         {
             Type t = GameType(typeName);
             if (t == null) return null;
-            Component c = new GameObject(typeName).AddComponent(t);
-            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            Component c = With(new GameObject(typeName).AddComponent(t), fields);
             s_roots.Add(c);
+            return c;
+        }
+
+        static Component With(Component c, object[] fields)
+        {
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             return c;
         }
 
@@ -258,9 +263,7 @@ namespace Player
         // For one given field values: a child holding it with them (a card detail's rune icons...).
         static Component Part(Component c, string name, Type t, object[] fields)
         {
-            Component p = Held(Blank(name, c.transform), t);
-            for (int i = 0; i + 1 < fields.Length; i += 2) Set(p, (string)fields[i], fields[i + 1]);
-            return p;
+            return With(Held(Blank(name, c.transform), t), fields);
         }
 
         // For a list given a count and field values: that many children, each with them; an enum's values give one to each.
@@ -290,8 +293,7 @@ namespace Player
             if (owner == null || t == null) return;
             GameObject go = Blank(typeName, owner.transform);
             go.SetActive(false);
-            Component c = go.AddComponent(t);
-            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            With(go.AddComponent(t), fields);
             Set(owner, field, go);
         }
 
@@ -300,7 +302,7 @@ namespace Player
         {
             Type t = GameType(typeName);
             if (owner == null || t == null) return null;
-            Component c = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, t);
+            Component c = (Component)Fresh(field, t);
             Set(owner, field, c.gameObject);
             return c;
         }
@@ -310,7 +312,7 @@ namespace Player
         {
             IList list = c == null ? null : Field(c.GetType(), field).GetValue(c) as IList;
             if (list == null || list.Count == 0 || ((Component)list[0]).transform.parent != c.transform) return;
-            GameObject g = Resources.Load<GameObject>("Scenes/" + (++s_assets) + "/" + field);
+            GameObject g = (GameObject)Fresh(field, typeof(GameObject));
             g.transform.SetParent(c.transform, false);
             foreach (Component e in list) e.transform.SetParent(g.transform, false);
         }
@@ -336,7 +338,7 @@ namespace Player
             IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
             for (int i = 0; i < n; i++)
             {
-                object o = e.IsValueType ? Activator.CreateInstance(e) : Resources.Load("Scenes/" + (++s_assets) + "/" + field + i, element ?? e);
+                object o = e.IsValueType ? Activator.CreateInstance(e) : Fresh(field + i, element ?? e);
                 if (o is Component) ((Component)o).transform.SetParent(c.transform, false);
                 if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
             }
@@ -351,7 +353,7 @@ namespace Player
             if (f == null) return null;
             Component v = f.GetValue(c) as Component;
             if (v != null) return v;
-            v = (Component)Resources.Load("Scenes/" + (++s_assets) + "/" + field, f.FieldType);
+            v = (Component)Fresh(field, f.FieldType);
             v.transform.SetParent(c.transform, false);
             f.SetValue(c, v);
             return v;
@@ -364,18 +366,7 @@ namespace Player
             Type sprite = GameType("tk2dSprite");
             if (sprite != null) Field(card.GetType(), "m_runeIcons").SetValue(card, Children(card, "m_runeIcons", sprite.MakeArrayType(), 3));
             Set(card, "m_statList", 4);
-            Type text = GameType("tk2dTextMesh");
-            if (text != null) Field(card.GetType(), "m_specialLabel").SetValue(card, Blank("m_specialLabel", Blank("m_special", card.transform).transform).AddComponent(text));
-        }
-
-        // A part of a scene object: a child holding the type, with the given field values, set in the owner's field.
-        static void Part(Component owner, string field, string typeName, params object[] fields)
-        {
-            Type t = GameType(typeName);
-            if (owner == null || t == null) return;
-            Component c = Blank(field, owner.transform).AddComponent(t);
-            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
-            Set(owner, field, c);
+            Set(card, "m_specialLabel", "m_special");
         }
 
         // A new player's first tutorial (tut_go_lvl_1): a welcome to tap through, then the first planet and its first level to tap.
@@ -439,6 +430,9 @@ namespace Player
             return go;
         }
 
+        // A fresh blank asset of its own, for a prefab's part.
+        static UnityEngine.Object Fresh(string name, Type t) { return Resources.Load("Scenes/" + (++s_assets) + "/" + name, t); }
+
         static Component Held(GameObject go, Type t) { return go.GetComponent(t) ?? go.AddComponent(t); }
 
         // A prefab as its file would hold it, which the code loads as Prefabs/<name> (a popup by its POPUP_TYPE name, a card):
@@ -450,8 +444,7 @@ namespace Player
             if (t == null) return go;
             s_prefab = "Prefabs/" + name;
             s_parts = 0;
-            Component c = Held(go, t);
-            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            With(Held(go, t), fields);
             s_prefab = null;
             return go;
         }
@@ -472,7 +465,6 @@ namespace Player
         static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
         static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
         static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
-        static GameObject Card(string name) { return Prefab(name, "PowerCard", CardParts); }
 
         static FieldInfo Field(Type t, string name)
         {
