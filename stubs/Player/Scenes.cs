@@ -232,12 +232,13 @@ namespace Player
         static void Set(Component c, string name, object value)
         {
             FieldInfo f = Field(c.GetType(), name);
-            if (f != null && value is int && f.FieldType != typeof(int)) value = Children(c, name, f.FieldType, (int)value);
-            if (f != null && false.Equals(value) && f.FieldType != typeof(bool)) value = Hidden(c, name, f.FieldType);
-            if (f != null && value is string && f.FieldType != typeof(string)) value = Held(Blank(name, Blank((string)value, c.transform).transform), f.FieldType);
+            Type t = f == null ? null : f.FieldType;
+            if (t != null && value is int && t != typeof(int)) value = new object[] { value };
+            if (t != null && false.Equals(value) && t != typeof(bool)) value = Part(c.transform, name, t, false);
+            if (t != null && value is string && t != typeof(string)) value = Part(Blank((string)value, c.transform).transform, name, t, true);
             object[] parts = value != null && value.GetType() == typeof(object[]) ? (object[])value : null;
-            if (f != null && parts != null && parts.Length > 0 && parts[0] is int) value = Each(Children(c, name, f.FieldType, (int)parts[0]), parts);
-            else if (f != null && parts != null) value = Part(c, name, f.FieldType, parts);
+            if (t != null && parts != null && parts.Length > 0 && parts[0] is int) value = Each(Children(c, name, t, (int)parts[0]), parts);
+            else if (t != null && parts != null) value = Part(c.transform, name, t, true, parts);
             if (f == null || value == null) { Debug.LogWarning("Scenes: can't set " + c.GetType().Name + "." + name); return; }
             f.SetValue(c, value);
         }
@@ -259,11 +260,14 @@ namespace Player
             return list;
         }
 
-        // For a component field given a string: a child holding it inside a panel of that name, which the code shows and hides.
-        // For one given field values: a child holding it with them (a card detail's rune icons...).
-        static Component Part(Component c, string name, Type t, object[] fields)
+        // For a component field given field values: a child holding it with them (a card detail's rune icons...); given false,
+        // one the scene keeps inactive until the code shows it; given a string, one inside a panel of that name that the code
+        // shows and hides.
+        static Component Part(Transform parent, string name, Type t, bool active, params object[] fields)
         {
-            return With(Held(Blank(name, c.transform), t), fields);
+            GameObject go = Blank(name, parent);
+            if (!active) go.SetActive(false);
+            return With(Held(go, t), fields);
         }
 
         // For a list given a count and field values: that many children, each with them; an enum's values give one to each.
@@ -278,23 +282,11 @@ namespace Player
             return list;
         }
 
-        // For a component field given false: a child holding it that the scene keeps inactive until the code shows it.
-        static Component Hidden(Component c, string name, Type t)
-        {
-            GameObject go = Blank(name, c.transform);
-            go.SetActive(false);
-            return Held(go, t);
-        }
-
         // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
         static void Prefab(Component owner, string field, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
-            if (owner == null || t == null) return;
-            GameObject go = Blank(typeName, owner.transform);
-            go.SetActive(false);
-            With(go.AddComponent(t), fields);
-            Set(owner, field, go);
+            if (owner != null && t != null) Set(owner, field, Part(owner.transform, typeName, t, false, fields).gameObject);
         }
 
         // A prefab that a root holds in a field and instantiates as it is, active: a prefab asset holding the type.
