@@ -72,7 +72,7 @@ namespace Player
                 Root("PowerManager");
                 Counted(Asset(Root("LevelManager"), "m_monsterPrefab", "TileMonster"), "m_iconSprites", 3);
                 Component levelUp = Popup("LEVEL_UP", "PopupLevelUpUI");
-                for (int i = 1; i <= 3; i++) Group(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites");
+                foreach (int i in new[] { 1, 2, 3 }) Apart(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites", "m_digit" + i + "Sprites");
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", new object[] { slots, "m_showInfoDelay", 1f }, "m_powerHLs", slots);
@@ -133,10 +133,10 @@ namespace Player
         {
             Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
             if (guild == null || invite == null) return;
-            Tabs(InBar(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
-            Tabs(InBar(guild, "m_rewardCountLabel"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
+            Tabs(Apart(guild, "m_rewardCountLabel", "m_rewardCountLabelBar"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
             Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
-            GameObject row = InBar(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel").gameObject;
+            GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
             Set(guild, "m_guildContentPrefab", row);
             Set(invite, "m_guildContentPrefab", row);
             Counted(guild, "m_deckSlots", 10);
@@ -153,14 +153,14 @@ namespace Player
             group.SendMessageOnChangeMethodName = method;
         }
 
-        // A prefab component's label that its code shows and hides through the label's parent, put in a bar of its own.
-        static Component InBar(Component c, string field)
+        // A prefab's part that its code shows and hides through the part's parent (a label, a list's items), put in a parent of its own.
+        static Component Apart(Component c, string field, string parent)
         {
-            Transform label = Get(c, field).transform;
-            if (label.parent != c.transform) return c;
-            Transform bar = ((GameObject)Fresh(field + "Bar", typeof(GameObject))).transform;
-            bar.SetParent(c.transform, false);
-            label.SetParent(bar, false);
+            IList items = c == null ? null : Field(c.GetType(), field).GetValue(c) as IList ?? new[] { Get(c, field) };
+            if (items == null || items.Count == 0 || ((Component)items[0]).transform.parent != c.transform) return c;
+            Transform p = ((GameObject)Fresh(parent, typeof(GameObject))).transform;
+            p.SetParent(c.transform, false);
+            foreach (Component e in items) e.transform.SetParent(p, false);
             return c;
         }
 
@@ -247,16 +247,22 @@ namespace Player
         // type (slots, icons, labels...).
         static IList Children(Component c, string name, Type listType, int n)
         {
-            Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
-            IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
             Transform holder = new GameObject(name).transform;
             holder.SetParent(c.transform, false);
-            for (int i = 0; i < n; i++)
+            return Make(listType, n, (e, i) =>
             {
                 GameObject go = Blank(name + i, holder);
-                object o = e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Held(go, e);
-                if (listType.IsArray) list[i] = o; else list.Add(o);
-            }
+                return e == typeof(GameObject) ? go : e == typeof(Transform) ? go.transform : (object)Held(go, e);
+            });
+        }
+
+        // An array or List of the given type with n items, each made from its element type and index.
+        static IList Make(Type listType, int n, Func<Type, int, object> item)
+        {
+            Type e = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
+            IList list = listType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(listType);
+            for (int i = 0; i < n; i++)
+                if (listType.IsArray) list[i] = item(e, i); else list.Add(item(e, i));
             return list;
         }
 
@@ -299,16 +305,6 @@ namespace Player
             return c;
         }
 
-        // A prefab's list field whose items share a parent of their own (a group the code shows or hides): that parent, named after it.
-        static void Group(Component c, string field)
-        {
-            IList list = c == null ? null : Field(c.GetType(), field).GetValue(c) as IList;
-            if (list == null || list.Count == 0 || ((Component)list[0]).transform.parent != c.transform) return;
-            GameObject g = (GameObject)Fresh(field, typeof(GameObject));
-            g.transform.SetParent(c.transform, false);
-            foreach (Component e in list) e.transform.SetParent(g.transform, false);
-        }
-
         // A popup prefab as the PopupManager loads it (Resources "Prefabs/<POPUP_TYPE>"), holding its popup type.
         static Component Popup(string popup, string typeName)
         {
@@ -325,16 +321,12 @@ namespace Player
             if (f == null) return null;
             IList old = f.GetValue(c) as IList;
             if (old != null && old.Count > 0) return c;
-            Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-            int n = (int)count;
-            IList list = f.FieldType.IsArray ? Array.CreateInstance(e, n) : (IList)Activator.CreateInstance(f.FieldType);
-            for (int i = 0; i < n; i++)
+            f.SetValue(c, Make(f.FieldType, (int)count, (e, i) =>
             {
                 object o = e.IsValueType ? Activator.CreateInstance(e) : Fresh(field + i, element ?? e);
                 if (o is Component) ((Component)o).transform.SetParent(c.transform, false);
-                if (f.FieldType.IsArray) list[i] = o; else list.Add(o);
-            }
-            f.SetValue(c, list);
+                return o;
+            }));
             return c;
         }
 
