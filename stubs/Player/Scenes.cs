@@ -79,7 +79,7 @@ namespace Player
                 Component tutorial = Root("TutorialManager");
                 Prefab(Get(tutorial, "m_pathEffect"), "m_prefab", "tk2dTiledSprite");
                 Set(tutorial, "m_tutorialSets", LevelTutorial(tutorial));
-                Root("GameManager", "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } });
+                Root("GameManager", "m_lightningController", Lightning());
             });
             Scene(5, "Hive", () =>
             {
@@ -88,7 +88,7 @@ namespace Player
                 Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
                     "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Prefab("PowerCard", "PowerCard", CardParts),
-                    "m_lightningController", new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }));
+                    "m_lightningController", Lightning()));
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
                     "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
                 object colors = Total("POWER_CARD_COLOR");
@@ -116,7 +116,7 @@ namespace Player
                     "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
                 if (plate != null) plate.gameObject.AddComponent<BoxCollider2D>();
                 Prefab(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
-                foreach (Component card in plate == null ? new Component[0] : (IList)Field(plate.GetType(), "m_cards").GetValue(plate)) CardDetail(card);
+                foreach (Component card in plate == null ? new Component[0] : List(plate, "m_cards")) CardDetail(card);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
                 Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
@@ -156,7 +156,7 @@ namespace Player
         // A prefab's part that its code shows and hides through the part's parent (a label, a list's items), put in a parent of its own.
         static Component Apart(Component c, string field, string parent)
         {
-            IList items = c == null ? null : Field(c.GetType(), field).GetValue(c) as IList ?? new[] { Get(c, field) };
+            IList items = c == null ? null : List(c, field) ?? new[] { Get(c, field) };
             if (items == null || items.Count == 0 || ((Component)items[0]).transform.parent != c.transform) return c;
             Transform p = ((GameObject)Fresh(parent, typeof(GameObject))).transform;
             p.SetParent(c.transform, false);
@@ -216,6 +216,7 @@ namespace Player
             return c;
         }
 
+        // A component given its field values, set as Set makes them.
         static Component With(Component c, object[] fields)
         {
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
@@ -229,6 +230,8 @@ namespace Player
             return t;
         }
 
+        // A field's value from the scene data: a count for a list gives that many children, false an inactive part, a string a
+        // part inside a panel of that name, field values a part with them (after a count: that many parts, each with them).
         static void Set(Component c, string name, object value)
         {
             FieldInfo f = Field(c.GetType(), name);
@@ -266,9 +269,7 @@ namespace Player
             return list;
         }
 
-        // For a component field given field values: a child holding it with them (a card detail's rune icons...); given false,
-        // one the scene keeps inactive until the code shows it; given a string, one inside a panel of that name that the code
-        // shows and hides.
+        // A part: a child holding the type with the given field values, active or kept inactive until the code shows it.
         static Component Part(Transform parent, string name, Type t, bool active, params object[] fields)
         {
             GameObject go = Blank(name, parent);
@@ -358,8 +359,8 @@ namespace Player
         {
             Type e = GameType("TutorialMenuEvent"), set = GameType("TutorialMenuSet"), script = GameType("TutorialMenuScript");
             if (menu == null || e == null || set == null || script == null) return null;
-            IList events = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e));
-            GameObject planet = ((Component)((IList)Field(menu.GetType(), "m_planets").GetValue(menu))[0]).gameObject;
+            IList events = ListOf(e);
+            GameObject planet = ((Component)List(menu, "m_planets")[0]).gameObject;
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_0"));
             events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MENU", "m_step", 0, "m_msg", "tut_go_lvl_1_1", "m_targetButton", planet));
             events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MAP_MENU", "m_step", 2, "m_msg", "tut_go_lvl_1_2",
@@ -367,7 +368,7 @@ namespace Player
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_LEVEL_MENU", "m_step", 3, "m_msg", "tut_go_lvl_1_3"));
             Component c = Blank("m_menuScript", menu.transform).AddComponent(script);
             Field(script, "m_eventList").SetValue(c, events);
-            IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
+            IList sets = ListOf(set);
             sets.Add(New(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c));
             return sets;
         }
@@ -377,7 +378,7 @@ namespace Player
         {
             Type e = GameType("TutorialEvent"), set = GameType("TutorialSet"), script = GameType("TutorialScript");
             if (manager == null || e == null || set == null || script == null) return null;
-            IList events = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(e));
+            IList events = ListOf(e);
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_step", 0, "m_msg", "tut_lvl_1_0", "m_highlightList", new List<Vector2>()));
             events.Add(New(e, "m_type", "MOVE_ALIEN", "m_step", 0, "m_msg", "tut_lvl_1_1", "m_direction", "UP", "m_highlightList", new List<Vector2>()));
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_step", 1, "m_msg", "tut_lvl_1_2", "m_highlightList", new List<Vector2>()));
@@ -386,7 +387,7 @@ namespace Player
             Component c = prefab.AddComponent(script);
             Field(script, "m_playerEventList").SetValue(c, events);
             foreach (string f in new[] { "m_monsterEventList", "m_tileRefillEventList" }) Field(script, f).SetValue(c, Activator.CreateInstance(events.GetType()));
-            IList sets = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(set));
+            IList sets = ListOf(set);
             sets.Add(New(set, "m_tutorialKey", "tut_lvl_1", "m_worldType", "MAIN_WORLD", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 0, "m_scriptPrefab", prefab));
             return sets;
         }
@@ -436,7 +437,7 @@ namespace Player
         // The power slots side by side, each with its touch box, for a card dragged onto one.
         static void Slots(Component menu)
         {
-            IList slots = menu == null ? null : (IList)Field(menu.GetType(), "m_powerSlots").GetValue(menu);
+            IList slots = menu == null ? null : List(menu, "m_powerSlots");
             for (int i = 0; slots != null && i < slots.Count; i++)
             {
                 Component slot = (Component)slots[i];
@@ -449,6 +450,12 @@ namespace Player
         static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
         static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
         static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
+
+        static IList List(Component c, string field) { return Field(c.GetType(), field).GetValue(c) as IList; }
+        static IList ListOf(Type t) { return (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t)); }
+
+        // A lightning controller's data: where its bolt starts and how thick it is.
+        static object[] Lightning() { return new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }; }
 
         static FieldInfo Field(Type t, string name)
         {
@@ -474,7 +481,7 @@ namespace Player
                 }
         }
 
-        // An enum's names, its values, and a path for each value, for the scene data that lists them.
+        // An enum's names, its values, its count (TOTAL) and a path for each name, for the scene data that lists them.
         static string[] Names(string enumName)
         {
             Type t = GameType(enumName);
@@ -493,20 +500,26 @@ namespace Player
             return t == null ? null : (object)Convert.ToInt32(Enum.Parse(t, "TOTAL"));
         }
 
+        static string[] Paths(string enumName, string format)
+        {
+            string[] names = Names(enumName);
+            return names == null ? null : Array.ConvertAll(names, n => string.Format(format, n));
+        }
+
         // The zone map: each zone's planet holds its zone at NORMAL, with a planet for each harder difficulty beside it.
         static void Planets(Component menu)
         {
             Type zone = GameType("ZONE_TYPE"), difficulty = GameType("ZONE_DIFFICULTY_TYPE");
             if (menu == null || zone == null || difficulty == null) return;
             int harder = Convert.ToInt32(Total("ZONE_DIFFICULTY_TYPE")) - 1;
-            IList planets = (IList)Field(menu.GetType(), "m_planets").GetValue(menu);
+            IList planets = List(menu, "m_planets");
             for (int i = 0; planets != null && i < planets.Count; i++)
             {
                 Component planet = (Component)planets[i];
                 Set(planet, "m_zone", Enum.ToObject(zone, i));
                 Set(planet, "m_nextPlanetList", harder);
                 Set(planet, "m_planetAuraList", harder);
-                IList next = (IList)Field(planet.GetType(), "m_nextPlanetList").GetValue(planet);
+                IList next = List(planet, "m_nextPlanetList");
                 for (int j = 0; j < next.Count; j++)
                 {
                     Set((Component)next[j], "m_zone", Enum.ToObject(zone, i));
@@ -520,12 +533,6 @@ namespace Player
         {
             string[] names = Names("CARD_PLATE_TYPE");
             return names == null ? null : Array.ConvertAll(names, x => x.ToLowerInvariant()).Where(x => x != "none").ToList();
-        }
-
-        static string[] Paths(string enumName, string format)
-        {
-            string[] names = Names(enumName);
-            return names == null ? null : Array.ConvertAll(names, n => string.Format(format, n));
         }
     }
 }
