@@ -30,7 +30,7 @@ namespace Player
                     "m_musicIds", Values("Music"), "m_musicPaths", Paths("Music", "Music/{0}.ogg"),
                     "m_loopAudioIds", Values("LoopAudio"), "m_loopAudioPaths", Paths("LoopAudio", "Sounds/{0}.wav"));
                 Root("AudioManager", "m_isStreamingAssets", true);
-                Prefab(Root("LoadingManager"), "m_storyPrefab", "StoryController", "m_spriteList", 4);
+                Template(Root("LoadingManager"), "m_storyPrefab", "StoryController", "m_spriteList", 4);
                 Root("ParseManager");
                 Root("IAPManager");
                 Root("FBManager");
@@ -51,7 +51,7 @@ namespace Player
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
                 Planets(menu);
                 foreach (string back in new[] { "m_levelBackButton", "m_colorLevelBackButton", "m_eventLevelBackButton" }) Set(menu, back, false);
-                Prefab(menu, "m_levelButtonPrefab", "LevelButtonUI");
+                Template(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
                 Set(menu, "m_tutorialMenuManager", new object[] { "m_tutorialSets", FirstTutorial(menu) });
@@ -77,7 +77,7 @@ namespace Player
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", new object[] { slots, "m_showInfoDelay", 1f }, "m_powerHLs", slots);
                 Component tutorial = Root("TutorialManager");
-                Prefab(Get(tutorial, "m_pathEffect"), "m_prefab", "tk2dTiledSprite");
+                Template(Get(tutorial, "m_pathEffect"), "m_prefab", "tk2dTiledSprite");
                 Set(tutorial, "m_tutorialSets", LevelTutorial(tutorial));
                 Root("GameManager", "m_lightningController", Lightning());
             });
@@ -115,7 +115,7 @@ namespace Player
                 Component plate = Root("CardPlate", "m_cards", 6, "m_shadowSprites", 6, "m_shadowLocks", 6, "m_hoverEffects", 6,
                     "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
                 if (plate != null) plate.gameObject.AddComponent<BoxCollider2D>();
-                Prefab(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
+                Template(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
                 foreach (Component card in plate == null ? new Component[0] : List(plate, "m_cards")) CardDetail(card);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
@@ -289,8 +289,8 @@ namespace Player
             return list;
         }
 
-        // A prefab that a root holds in a field: an inactive blank object under it holding the type, with the given field values.
-        static void Prefab(Component owner, string field, string typeName, params object[] fields)
+        // A prefab that a scene object holds in a field to copy: an inactive part under it named after the type, with the given field values.
+        static void Template(Component owner, string field, string typeName, params object[] fields)
         {
             Type t = GameType(typeName);
             if (owner != null && t != null) Set(owner, field, Part(owner.transform, typeName, t, false, fields).gameObject);
@@ -446,7 +446,7 @@ namespace Player
             }
         }
 
-        // A power card as its prefab holds it: three rune icons and a line for each stat.
+        // A power card as its prefab holds it (three rune icons, a line for each stat), a rune's three stats, and three runes.
         static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
         static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
         static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
