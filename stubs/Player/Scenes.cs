@@ -366,11 +366,9 @@ namespace Player
             events.Add(New(e, "m_type", "CLICK_BUTTON", "m_triggerState", "MAIN_MAP_MENU", "m_step", 2, "m_msg", "tut_go_lvl_1_2",
                 "m_buttonByTag", true, "m_targetButtonTag", "LevelBtn0"));
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_triggerState", "MAIN_LEVEL_MENU", "m_step", 3, "m_msg", "tut_go_lvl_1_3"));
-            Component c = Blank("m_menuScript", menu.transform).AddComponent(script);
+            Component c = Part(menu.transform, "m_menuScript", script, true);
             Field(script, "m_eventList").SetValue(c, events);
-            IList sets = ListOf(set);
-            sets.Add(New(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c));
-            return sets;
+            return One(set, "m_tutorialKey", "tut_go_lvl_1", "m_matchKey", "", "m_menuScript", c);
         }
 
         // A new player's first level (tut_lvl_1): a word to tap through, a swipe up to make, then a word on winning.
@@ -382,14 +380,10 @@ namespace Player
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_step", 0, "m_msg", "tut_lvl_1_0", "m_highlightList", new List<Vector2>()));
             events.Add(New(e, "m_type", "MOVE_ALIEN", "m_step", 0, "m_msg", "tut_lvl_1_1", "m_direction", "UP", "m_highlightList", new List<Vector2>()));
             events.Add(New(e, "m_type", "SHOW_MESSAGE", "m_step", 1, "m_msg", "tut_lvl_1_2", "m_highlightList", new List<Vector2>()));
-            GameObject prefab = Blank("m_scriptPrefab", manager.transform);
-            prefab.SetActive(false);
-            Component c = prefab.AddComponent(script);
+            Component c = Part(manager.transform, "m_scriptPrefab", script, false);
             Field(script, "m_playerEventList").SetValue(c, events);
-            foreach (string f in new[] { "m_monsterEventList", "m_tileRefillEventList" }) Field(script, f).SetValue(c, Activator.CreateInstance(events.GetType()));
-            IList sets = ListOf(set);
-            sets.Add(New(set, "m_tutorialKey", "tut_lvl_1", "m_worldType", "MAIN_WORLD", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 0, "m_scriptPrefab", prefab));
-            return sets;
+            foreach (string f in new[] { "m_monsterEventList", "m_tileRefillEventList" }) Field(script, f).SetValue(c, ListOf(e));
+            return One(set, "m_tutorialKey", "tut_lvl_1", "m_worldType", "MAIN_WORLD", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 0, "m_scriptPrefab", c.gameObject);
         }
 
         // A plain object of the game's with the given field values (an enum's by name).
@@ -453,6 +447,7 @@ namespace Player
 
         static IList List(Component c, string field) { return Field(c.GetType(), field).GetValue(c) as IList; }
         static IList ListOf(Type t) { return (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t)); }
+        static IList One(Type t, params object[] fields) { IList l = ListOf(t); l.Add(New(t, fields)); return l; }
 
         // A lightning controller's data: where its bolt starts and how thick it is.
         static object[] Lightning() { return new object[] { "m_startPosList", new List<Vector2> { Vector2.zero }, "m_thickScale", new List<float> { 1f } }; }
