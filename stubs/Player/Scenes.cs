@@ -72,7 +72,7 @@ namespace Player
                 Root("PowerManager");
                 Counted(Asset(Root("LevelManager"), "m_monsterPrefab", "TileMonster"), "m_iconSprites", 3);
                 Component levelUp = Popup("LEVEL_UP", "PopupLevelUpUI");
-                foreach (int i in new[] { 1, 2, 3 }) Apart(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites", "m_digit" + i + "Sprites");
+                for (int i = 1; i <= 3; i++) Apart(Counted(levelUp, "m_digit" + i + "Sprites", i), "m_digit" + i + "Sprites", "m_digit" + i + "Sprites");
                 Root("BoardManager");
                 object slots = Total("POWER_INDEX");
                 Root("HUDManager", "m_powerSlotList", new object[] { slots, "m_showInfoDelay", 1f }, "m_powerHLs", slots);
