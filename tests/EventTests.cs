@@ -3,14 +3,6 @@ using Xunit;
 
 public class EventTests
 {
-    // A player past the tutorials that unlock the given places comes back to the main menu.
-    static void Unlock(Behind b, params string[] keys)
-    {
-        foreach (string k in keys) ParseManager.Instance.AddCompletedTutorial(k);
-        LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
-        b.Game.RunSeconds(6);
-    }
-
     static string Screen(Behind b) { return string.Join("\n", b.Game.Screen()); }
 
     static void OpenEventLevel(Behind b)
@@ -27,7 +19,7 @@ public class EventTests
         using (Behind b = new Behind())
         {
             b.NewGuest("Tester");
-            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            b.Unlock(Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
             Assert.True(Behind.Find<MainMenuController>().m_eventSpaceshipUI.gameObject.activeSelf);
             b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
             string map = Screen(b);
@@ -51,7 +43,7 @@ public class EventTests
         {
             b.NewGuest("Tester");
             ParseManager.Instance.SetStamina(-27, true);
-            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            b.Unlock(Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
             OpenEventLevel(b);
             b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 2");
             Assert.NotNull(Behind.Find<PopupStaminaUI>());
@@ -66,7 +58,7 @@ public class EventTests
         using (Behind b = new Behind())
         {
             b.NewGuest("Tester");
-            Unlock(b, Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
+            b.Unlock(Global.KEY_LEVEL_1, Global.KEY_SHOW_EVENT_LEVEL);
             ParseResult r = new ParseResult();
             b.Run(EventLevelManager.Instance, EventLevelManager.Instance.SendEventWinTicket(r, false, 0, 2));
             Assert.True(r.Success);
@@ -85,11 +77,11 @@ public class EventTests
         using (Behind b = new Behind())
         {
             b.NewGuest("Tester");
-            Unlock(b, Global.KEY_LEVEL_1);
+            b.Unlock(Global.KEY_LEVEL_1);
             b.Exec("tap MainMenuController.DailyPlanetButtonClicked", "wait 2");
             Assert.Contains("Complete more levels to unlock the Daily Planet.", Screen(b));
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
-            Unlock(b, Global.KEY_UNLOCK_SHOP);
+            b.Unlock(Global.KEY_UNLOCK_SHOP);
             b.Exec("tap MainMenuController.DailyPlanetButtonClicked", "wait 3");
             Assert.Equal(LEVEL_TYPE.DAILY, Singleton<GameSession>.Instance.GetLevelData().m_levelType);
             b.Exec("tap PopupLevelUI.CancelButtonClicked", "wait 2", "tap MainMenuController.ColorPlanetButtonClicked", "wait 2",
@@ -106,7 +98,7 @@ public class EventTests
         {
             b.NewGuest("Tester");
             ParseManager.Instance.SetAlienLevelInfo("alien_2", 1, 1);
-            Unlock(b, Global.KEY_LEVEL_1);
+            b.Unlock(Global.KEY_LEVEL_1);
             b.Exec("tap MainMenuController.ExpeditionButtonClicked", "wait 2");
             Assert.Contains("m_contentList0/m_buttonLabel: Preparing Short Expedition", Screen(b));
             b.Exec("tap CraftContentUI.ConfirmButtonClicked", "wait 2", "tap PopupExpeditionCraftUI.ChooseAlienButtonClicked", "wait 2");

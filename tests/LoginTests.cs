@@ -9,7 +9,6 @@ public class LoginTests
 {
     static void Shows(Behind b, string text) { Assert.Contains(b.Game.Screen(), l => l.EndsWith(": " + text)); }
 
-    static bool Shown<T>() where T : Component { T popup = Behind.Find<T>(); return popup != null && popup.gameObject.activeInHierarchy; }
 
     [Fact]
     public void LoginChecksLoadTheGameData()
@@ -152,9 +151,7 @@ public class LoginTests
         {
             b.NewGuest("Tester");
             Assert.Contains("Toast: Back button is temporary disabled", Log(b, "back", "wait 1"));
-            ParseManager.Instance.AddCompletedTutorial(Global.KEY_LEVEL_1);
-            LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
-            b.Game.RunSeconds(6);
+            b.Unlock(Global.KEY_LEVEL_1);
             MainMenuController menu = Behind.Find<MainMenuController>();
             b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "back", "wait 1");
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("SETTINGS"));
@@ -172,13 +169,13 @@ public class LoginTests
             b.Exec("wait 1");
             Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 8");
-            Assert.True(Shown<PopupNewMonsterUI>());
+            Assert.True(Behind.Shown<PopupNewMonsterUI>());
             b.Exec("back", "wait 2");
-            Assert.False(Shown<PopupNewMonsterUI>());
+            Assert.False(Behind.Shown<PopupNewMonsterUI>());
             b.Exec("back", "wait 1");
-            Assert.True(Shown<PopupPauseUI>());
+            Assert.True(Behind.Shown<PopupPauseUI>());
             b.Exec("back", "wait 1");
-            Assert.False(Shown<PopupPauseUI>());
+            Assert.False(Behind.Shown<PopupPauseUI>());
             Assert.False(Application.isQuitRequested);
         }
     }

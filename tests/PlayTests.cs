@@ -27,16 +27,10 @@ public class PlayTests
         return Behind.Find<BoardManager>();
     }
 
-    static bool Shown<T>() where T : Component
-    {
-        T popup = Behind.Find<T>();
-        return popup != null && popup.gameObject.activeInHierarchy;
-    }
-
     // Closes the new-monster popup, then swipes the given way, or toward the nearest monster.
     static void Swipe(Behind b, BoardManager board, string dir = null)
     {
-        if (Shown<PopupNewMonsterUI>()) b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
+        if (Behind.Shown<PopupNewMonsterUI>()) b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");
         b.Exec("swipe " + (dir ?? Toward(board)), "wait 3");
     }
 
@@ -58,13 +52,13 @@ public class PlayTests
     // Swipes toward the monsters, reviving when the alien falls, until the end popup shows the win.
     internal static void Win(Behind b, BoardManager board)
     {
-        for (int i = 0; i < 200 && !Shown<PopupEndGameUI>(); i++)
+        for (int i = 0; i < 200 && !Behind.Shown<PopupEndGameUI>(); i++)
         {
-            if (Shown<PopupReviveUI>()) b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
+            if (Behind.Shown<PopupReviveUI>()) b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
             else Swipe(b, board);
         }
         b.Exec("wait 1");
-        Assert.True(Shown<PopupEndGameUI>());
+        Assert.True(Behind.Shown<PopupEndGameUI>());
     }
 
     static string TurnAndPlace(BoardManager board)
@@ -103,7 +97,7 @@ public class PlayTests
             BoardManager board = StartLevel(b, 0);
             int gold = ParseManager.Instance.GetGold();
             Win(b, board);
-            for (int i = 0; i < 20 && !Shown<PopupLevelUpUI>(); i++) b.Exec("wait 0.5");
+            for (int i = 0; i < 20 && !Behind.Shown<PopupLevelUpUI>(); i++) b.Exec("wait 0.5");
             Assert.Contains("PopupManager/LEVEL_UP(Clone)/m_goldLabel: +" + Global.PlayerExpData.GetLevelUpGold(1), b.Game.Screen());
             Assert.Contains("PopupManager/END_GAME(Clone)/m_levelLabel: Lv 2", b.Game.Screen());
             Assert.Equal(1, ParseManager.Instance.GetPlayerLevelIndex());
@@ -149,7 +143,7 @@ public class PlayTests
         {
             b.NewGuest("Tester");
             b.Exec("tap MainMenuController.PlanetGateButtonClicked", "wait 1");
-            Assert.True(Shown<PopupSpeedRewardUI>());
+            Assert.True(Behind.Shown<PopupSpeedRewardUI>());
             Assert.Contains("PopupManager/SPEED_REWARD(Clone)/m_countLabel: 0 / " + Global.GameData.m_secondWorldUnlockCount, b.Game.Screen());
         }
     }
@@ -162,7 +156,7 @@ public class PlayTests
             BoardManager board = StartFirstLevel(b);
             Swipe(b, board);
             b.Exec("tap HUDManager.PauseButtonClicked", "wait 1");
-            Assert.True(Shown<PopupPauseUI>());
+            Assert.True(Behind.Shown<PopupPauseUI>());
             string before = TurnAndPlace(board);
             b.Exec("swipe " + Toward(board), "wait 3");
             Assert.Equal(before, TurnAndPlace(board));
@@ -182,18 +176,18 @@ public class PlayTests
             BoardManager board = StartFirstLevel(b);
             LEVEL_STATUS status = ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 0);
             // The alien stays at the top edge and never strikes; the monsters wear it down.
-            for (int i = 0; i < 40 && !Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
-            Assert.True(Shown<PopupReviveUI>());
+            for (int i = 0; i < 40 && !Behind.Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
+            Assert.True(Behind.Shown<PopupReviveUI>());
             int gems = ParseManager.Instance.GetGem();
             b.Exec("tap PopupReviveUI.ConfirmButtonClicked", "wait 5");
             Assert.Equal(gems - Global.GameData.REVIVE_PRICE, ParseManager.Instance.GetGem());
             Assert.Equal(GAME_STATE.GAMEPLAY, Behind.Find<GameManager>().GetGameState());
             Assert.False(board.m_alien.IsDied);
 
-            for (int i = 0; i < 40 && !Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
-            Assert.True(Shown<PopupReviveUI>());
+            for (int i = 0; i < 40 && !Behind.Shown<PopupReviveUI>(); i++) Swipe(b, board, "UP");
+            Assert.True(Behind.Shown<PopupReviveUI>());
             b.Exec("tap PopupReviveUI.CancelButtonClicked", "wait 1", "tap PopupMessageBox.ConfirmButtonClicked", "wait 3");
-            Assert.False(Shown<PopupEndGameUI>());
+            Assert.False(Behind.Shown<PopupEndGameUI>());
             Assert.True(Behind.Find<HUDManager>().m_gameOverInstruction.gameObject.activeInHierarchy);
             b.Exec("swipe UP", "wait 8"); // a touch leaves
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
