@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 
 namespace Parse
 {
@@ -111,21 +112,11 @@ namespace Parse
             return text != null ? ParseJson(text) : null;
         }
 
+        // The engine's Resources serves the same files as the game loads.
         private static string ReadText(string name)
         {
-            string dir = Path.Combine(Root, Path.GetDirectoryName(name));
-            if (!Directory.Exists(dir))
-            {
-                return null;
-            }
-            foreach (string file in Directory.GetFiles(dir, Path.GetFileName(name) + ".*"))
-            {
-                if (Path.GetFileNameWithoutExtension(file) == Path.GetFileName(name) && !file.EndsWith(".meta"))
-                {
-                    return File.ReadAllText(file);
-                }
-            }
-            return null;
+            TextAsset asset = Resources.Load<TextAsset>(name);
+            return asset != null ? asset.text : null;
         }
 
         internal static object ParseJson(string text)
