@@ -87,10 +87,15 @@ public class AchievementTests
         using (Behind b = new Behind())
         {
             b.NewGuest("Tester");
+            string cleared = "m_countLabel: {0}/" + Global.DailyMissionList.Count;
+            b.Exec("tap MainMenuController.AchievementButtonClicked", "wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(string.Format(cleared, 0)));
+            Behind.Find<PopupManager>().HidePopup(true, false);
             for (int i = 0; i < 3; i++) Singleton<SessionManager>.Instance.SetTotalLevelComplete(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL);
             Singleton<AchievementManager>.Instance.CheckAllAchievements();
             int gold = ParseManager.Instance.GetGold();
-            b.Exec("tap MainMenuController.AchievementButtonClicked", "wait 1");
+            b.Exec("wait 1", "tap MainMenuController.AchievementButtonClicked", "wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(string.Format(cleared, 1)));
             AchievementContentUI mission = Object.FindObjectsOfType<AchievementContentUI>().First(c => c.AchievementData != null && c.AchievementData.m_id == "d_level_complete");
             Assert.Equal(Language.Get("ui_claim", "Common"), mission.m_buttonLabel.text);
             b.Call(mission, "ClaimButtonClicked", new GameObject("ClaimButton").AddComponent<tk2dUIItem>());
