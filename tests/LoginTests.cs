@@ -215,4 +215,27 @@ public class LoginTests
             Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
         }
     }
+
+    // The credits list their titles and names; follow us gives each network's reward once and stays open between them.
+    [Fact]
+    public void CreditsAndFollowUs()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "tap PopupSettingUI.CreditButtonClicked", "wait 1");
+            foreach (string line in new[] { "Game Design", "Design Team", "Programming", "Server Team", "Thank you for playing!" }) Shows(b, line);
+            b.Exec("tap PopupCreditUI.CancelButtonClicked", "wait 1", "tap PopupSettingUI.CancelButtonClicked", "wait 1", "tap MainMenuController.FollowUsButtonClicked", "wait 1");
+            int gems = ParseManager.Instance.GetGem();
+            foreach (string network in new[] { "Facebook", "Twitter", "Facebook" })
+            {
+                b.Exec("tap PopupFollowUsUI." + network + "FollowButtonClicked");
+                b.Call(Behind.Find<PopupFollowUsUI>(), "OnApplicationPause", false);
+                b.Exec("wait 2");
+                if (Behind.Shown<PopupRewardUI>()) b.Exec("swipe UP", "wait 1");
+                Assert.True(Behind.Shown<PopupFollowUsUI>());
+            }
+            Assert.Equal(gems + Global.GameData.FOLLOW_FACEBOOK_REWARD + Global.GameData.FOLLOW_TWITTER_REWARD, ParseManager.Instance.GetGem());
+        }
+    }
 }

@@ -155,4 +155,27 @@ public class SocialTests
             Assert.Contains("PopupManager/GUILD(Clone)/m_memberLabel: 2/20", b.Game.Screen());
         }
     }
+
+    // Bob, with no guild, sees Alice's guild among the suggested ones on the guild tab only; the guild help shows its pages' words.
+    [Fact]
+    public void GuildSuggestedOnItsTabAndHelpPages()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Alice");
+            OpenGuild(b);
+            CreateGuild(b, "Nova", false);
+            b.Exec("back", "wait 1");
+            NewBob(b, "bob-help");
+            OpenGuild(b);
+            System.Predicate<string> suggested = l => l.Contains("m_guildScrollArea") && l.EndsWith("m_nameLabel: Nova");
+            Assert.Contains(b.Game.Screen(), suggested);
+            Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.SEARCH;
+            b.Exec("wait 2");
+            Assert.DoesNotContain(b.Game.Screen(), suggested);
+            b.Exec("tap PopupGuildUI.HelpButtonClicked", "wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_page0: " + Language.Get("guild_help_p1", "Help")));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_page4: " + Language.Get("guild_help_p5", "Help")));
+        }
+    }
 }

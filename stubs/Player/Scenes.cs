@@ -124,6 +124,7 @@ namespace Player
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
             SocialPopups();
+            InfoPopups();
         }
 
         // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
@@ -135,6 +136,8 @@ namespace Player
             if (guild == null || invite == null) return;
             Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
             Tabs(Apart(guild, "m_rewardCountLabel", "m_rewardCountLabelBar"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
+            // The suggested guilds, inside the view that the code shows and hides with them.
+            Get(guild, "m_guildScrollArea").transform.SetParent(((GameObject)Field(guild.GetType(), "m_createGuildView").GetValue(guild)).transform, false);
             Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
             GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
             Set(guild, "m_guildContentPrefab", row);
@@ -143,6 +146,31 @@ namespace Player
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
+        }
+
+        // What the credits, follow-us and guild help popups' prefabs hold: the credits' titles (Credits sheet) with their names and
+        // a footer, a row for each network's reward label, and the guild help's pages one under another in its scroll area,
+        // each a label that the game's localizer fills with its words (Help sheet).
+        static void InfoPopups()
+        {
+            Type wrapper = GameType("ListWrapper"), localize = GameType("UGUILocalizeM2H");
+            IList names = wrapper == null ? null : ListOf(wrapper);
+            foreach (string[] team in new[] { new[] { "Design Team" }, new[] { "Client Team", "Server Team" }, new[] { "Art Team" }, new[] { "Sound Team" }, new[] { "QA Team" } })
+                if (names != null) names.Add(New(wrapper, "List", team.ToList()));
+            Prefab("CREDITS", "PopupCreditUI", "m_titleList", new List<string> { "credit_design", "credit_programming", "credit_art", "credit_sound", "credit_qa" },
+                "m_nameList", names, "m_footerList", new List<string> { "credit_thanks" });
+            foreach (string label in new[] { "m_fbRewardLabel", "m_twitterRewardLabel", "m_instaRewardLabel", "m_youtubeRewardLabel" })
+                Apart(Popup("FOLLOW_US", "PopupFollowUsUI"), label, label + "Row");
+            tk2dUIScrollableArea area = (tk2dUIScrollableArea)Get(Popup("GUILD_HELP", "PopupGuildHelpUI"), "m_scrollArea");
+            if (area == null || localize == null) return;
+            for (int i = 0; i < 5; i++)
+            {
+                Component page = (Component)Fresh("m_page" + i, localize);
+                page.transform.SetParent(area.contentContainer.transform, false);
+                page.transform.localPosition = new Vector3(0, i * -100);
+                Set(page, "key", "guild_help_p" + (i + 1));
+            }
+            area.ContentLength = 5 * 100;
         }
 
         // A prefab's tab group, wired to call the popup's handler when the selected tab changes.

@@ -198,11 +198,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
     {
         get
         {
-            if (m_content == null)
-            {
-                m_content = new GameObject("contentContainer");
-                m_content.transform.SetParent(transform, false);
-            }
+            if (m_content == null) m_content = new GameObject("contentContainer", gameObject);
             return m_content;
         }
     }
