@@ -129,7 +129,7 @@ public class EventTests
             b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1");
             Assert.Contains("m_label: Tap the planet to see its levels.", Screen(b));
             MainMenuController menu = Behind.Find<MainMenuController>();
-            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetComponent<tk2dUIItem>());
+            Assert.True(menu.m_planets[0].GetButton().SimulateClick());
             b.Game.RunSeconds(2);
             Assert.Contains("m_label: Tap the first level.", Screen(b));
             UnityEngine.GameObject.FindWithTag("LevelBtn0").GetComponent<tk2dUIItem>().SimulateClick();

@@ -82,7 +82,7 @@ public class HiveTests
             Assert.True(ParseManager.Instance.GetGold() < 2000 && ParseManager.Instance.GetBoltSpark() < 5);
 
             PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
-            b.Call(popup, "RuneButtonDown", popup.m_runeContents[1].GetComponent<tk2dUIItem>());
+            Assert.True(popup.m_runeContents[1].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("tap PopupCardEvolveUI.ConfirmRuneButtonClicked", "wait 3");
             Assert.Contains(popup.m_runeContents[1].RuneData, Card.Runes);
 
@@ -90,12 +90,14 @@ public class HiveTests
             b.Exec("tap HiveMenuController.RuneButtonClicked", "wait 2");
             PopupCardRuneUI runes = Behind.Find<PopupCardRuneUI>();
             int slot = System.Array.FindIndex(Card.Runes, r => r != null);
-            b.Call(runes, "RuneContentButtonClicked", runes.m_runeContents[slot].GetComponent<tk2dUIItem>());
+            Assert.True(runes.m_runeContents[slot].GetComponent<tk2dUIItem>().SimulateClick());
             int gems = ParseManager.Instance.GetGem();
             b.Exec("wait 1", "tap PopupCardRuneUI.RerollButtonClicked", "wait 3");
             Assert.Equal(gems - Global.CardBalanceData.m_runeRerollCost, ParseManager.Instance.GetGem());
-            b.Call(runes, "RerollRuneContentButtonClicked", runes.m_rerollRuneContents[2].GetComponent<tk2dUIItem>());
-            b.Exec("wait 1", "tap PopupCardRuneReplaceUI.ConfirmButtonClicked", "wait 3");
+            Assert.True(runes.m_rerollRuneContents[2].GetComponent<tk2dUIItem>().SimulateClick());
+            b.Exec("wait 1");
+            Assert.True(Behind.Shown<PopupCardRuneReplaceUI>());
+            b.Exec("tap PopupCardRuneReplaceUI.ConfirmButtonClicked", "wait 3");
             Assert.Same(runes.m_rerollRuneContents[2].RuneData, Card.Runes[slot]);
         }
     }
@@ -109,7 +111,7 @@ public class HiveTests
             b.Exec("tap HiveMenuController.EnchantButtonClicked", "wait 2");
             PopupEnchantUI popup = Behind.Find<PopupEnchantUI>();
             EnchantContentUI content = System.Array.Find(popup.m_enchantContents, c => Card.HasCardStatType(GameUtils.GetStatTypeBySupremeType(c.m_supremeType)));
-            b.Call(popup, "EnchantButtonClicked", content.GetComponent<tk2dUIItem>());
+            Assert.True(content.GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("tap PopupEnchantUI.ConfirmButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough supreme sparks."));
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");

@@ -155,7 +155,7 @@ public class LoginTests
             MainMenuController menu = Behind.Find<MainMenuController>();
             b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "back", "wait 1");
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("SETTINGS"));
-            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            Assert.True(menu.m_planets[0].GetButton().SimulateClick());
             b.Exec("wait 1", "back", "wait 1");
             Assert.False(menu.m_levelBackButton.gameObject.activeSelf);
             b.Exec("tap MainMenuController.ExtraButtonClicked", "wait 1", "back", "wait 1");
@@ -165,7 +165,7 @@ public class LoginTests
             Assert.Contains("Dialog: Are you sure you want to quit? [Yes / No]", Log(b, "back", "wait 1"));
             PluginAgent.Instance.OnDialogBoxResult("0");
             menu = Behind.Find<MainMenuController>();
-            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            Assert.True(menu.m_planets[0].GetButton().SimulateClick());
             b.Exec("wait 1");
             Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 8");

@@ -21,11 +21,11 @@ public class MenuTests
         using (Behind b = new Behind())
         {
             MainMenuController menu = MainMenu(b);
-            b.Call(menu, "PlanetButtonClicked", menu.m_planets[1].GetButton());
+            Assert.True(menu.m_planets[1].GetButton().SimulateClick());
             Sees(b, "m_description: Complete the previous planet to unlock this one.");
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
 
-            b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+            Assert.True(menu.m_planets[0].GetButton().SimulateClick());
             b.Game.RunSeconds(1);
             Sees(b, "m_planetLabel: MERCURY OUTPOST");
             List<LevelButtonUI> levels = (List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList");
@@ -42,7 +42,7 @@ public class MenuTests
     static void OutOfStamina(Behind b)
     {
         MainMenuController menu = MainMenu(b);
-        b.Call(menu, "PlanetButtonClicked", menu.m_planets[0].GetButton());
+        Assert.True(menu.m_planets[0].GetButton().SimulateClick());
         b.Call(menu, "StartButtonClicked", ((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>());
         ParseManager.Instance.SetStamina(2 - ParseManager.Instance.GetStamina(), true);
         b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 1");

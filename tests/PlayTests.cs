@@ -17,7 +17,7 @@ public class PlayTests
     {
         if (pastTutorial) ParseManager.Instance.AddCompletedTutorial(Global.KEY_LEVEL_1);
         MainMenuController menu = Behind.Find<MainMenuController>();
-        b.Call(menu, "PlanetButtonClicked", ((PlanetUI[])Behind.Get(menu, "m_planets"))[0].GetButton());
+        Assert.True(menu.m_planets[0].GetButton().SimulateClick());
         b.Game.RunSeconds(1);
         Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[level].GetComponent<tk2dUIItem>().SimulateClick());
         b.Exec("wait 1");

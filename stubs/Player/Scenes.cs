@@ -99,6 +99,10 @@ namespace Player
                     "m_rerollRuneContents", Runes);
                 Prefab("CARD_RUNE_REPLACE", "PopupCardRuneReplaceUI", "m_defaultRuneContent", RuneParts, "m_newRuneContent", RuneParts);
                 Prefab("CARD_DISENCHANT", "PopupDisenchantUI", "m_previewCard", CardParts, "m_inventoryUI", new object[] { "m_sparkIcons", colors, "m_countLabels", colors });
+                Wired(Popup("CARD_ENCHANT", "PopupEnchantUI"), "m_enchantContents", "EnchantButtonClicked");
+                Wired(Popup("CARD_EVOLVE", "PopupCardEvolveUI"), "m_runeContents", "RuneButtonDown", true);
+                Wired(Popup("CARD_RUNE", "PopupCardRuneUI"), "m_runeContents", "RuneContentButtonClicked");
+                Wired(Popup("CARD_RUNE", "PopupCardRuneUI"), "m_rerollRuneContents", "RerollRuneContentButtonClicked");
             });
             Scene(6, "Evolve", () =>
             {
@@ -124,6 +128,9 @@ namespace Player
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
             SocialPopups();
+            Tabs(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_tabGroup", "OnAchievementTabButtonsToggle", "ACHIEVEMENT_MENU_VIEW_TYPE");
+            Tabs(Popup("MAILBOX", "PopupMailboxUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "MAILBOX_MENU_VIEW_TYPE");
+            Tabs(Popup("SHOP_ALL", "PopupShopUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
         }
 
         // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
@@ -133,9 +140,9 @@ namespace Player
         {
             Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
             if (guild == null || invite == null) return;
-            Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar"), "m_friendTabGroup", "OnFriendTabButtonsToggle");
-            Tabs(Apart(guild, "m_rewardCountLabel", "m_rewardCountLabelBar"), "m_guildTabGroup", "OnGuildTabButtonsToggle");
-            Tabs(invite, "m_tabGroup", "OnTabButtonsToggle");
+            Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar"), "m_friendTabGroup", "OnFriendTabButtonsToggle", "FRIEND_MENU_VIEW_TYPE");
+            Tabs(Apart(guild, "m_rewardCountLabel", "m_rewardCountLabelBar"), "m_guildTabGroup", "OnGuildTabButtonsToggle", "GUILD_MENU_VIEW_TYPE");
+            Tabs(invite, "m_tabGroup", "OnTabButtonsToggle", "GUILD_INVITE_VIEW");
             GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
             Set(guild, "m_guildContentPrefab", row);
             Set(invite, "m_guildContentPrefab", row);
@@ -145,12 +152,37 @@ namespace Player
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
         }
 
-        // A prefab's tab group, wired to call the popup's handler when the selected tab changes.
-        static void Tabs(Component popup, string field, string method)
+        // A prefab's tab group, wired to call the popup's handler when the selected tab changes, holding a toggle button (a sprite
+        // with its label) for each tab that the handler switches on: one for each value of its view enum, else two.
+        static void Tabs(Component popup, string field, string method, string views = null)
         {
+            if (popup == null) return;
             tk2dUIToggleButtonGroup group = (tk2dUIToggleButtonGroup)Get(popup, field);
             group.sendMessageTarget = popup.gameObject;
             group.SendMessageOnChangeMethodName = method;
+            tk2dUIToggleButton[] buttons = new tk2dUIToggleButton[views == null ? 2 : Names(views).Length];
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                buttons[i] = (tk2dUIToggleButton)Part(group.transform, "Tab" + i, typeof(tk2dUIToggleButton), true);
+                Held(buttons[i].gameObject, typeof(tk2dSprite));
+                Part(buttons[i].transform, "m_label", typeof(tk2dTextMesh), true);
+            }
+            group.AddNewToggleButtons(buttons);
+        }
+
+        // Items a player touches one of, held in the owner's list: each wired to call the owner's handler with itself.
+        static void Wired(Component owner, string field, string method, bool down = false)
+        {
+            IList items = owner == null ? null : List(owner, field);
+            for (int i = 0; items != null && i < items.Count; i++) Wire((Component)items[i], owner, method, down);
+        }
+
+        // An item as the scene wires it: its tk2dUIItem calls the target's handler with the item, on click (or on down).
+        static void Wire(Component c, Component target, string method, bool down = false)
+        {
+            tk2dUIItem item = (tk2dUIItem)Held(c.gameObject, typeof(tk2dUIItem));
+            item.sendMessageTarget = target.gameObject;
+            if (down) item.SendMessageOnDownMethodName = method; else item.SendMessageOnClickMethodName = method;
         }
 
         // A prefab's part that its code shows and hides through the part's parent (a label, a list's items), put in a parent of its own.
@@ -512,6 +544,7 @@ namespace Player
             {
                 Component planet = (Component)planets[i];
                 Set(planet, "m_zone", Enum.ToObject(zone, i));
+                Wire(planet, menu, "PlanetButtonClicked");
                 Set(planet, "m_nextPlanetList", harder);
                 Set(planet, "m_planetAuraList", harder);
                 IList next = List(planet, "m_nextPlanetList");
@@ -519,6 +552,7 @@ namespace Player
                 {
                     Set((Component)next[j], "m_zone", Enum.ToObject(zone, i));
                     Set((Component)next[j], "m_difficulty", Enum.ToObject(difficulty, j + 1));
+                    Wire((Component)next[j], menu, "PlanetButtonClicked");
                 }
             }
         }
