@@ -77,6 +77,20 @@ public class ShopTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_spiritLabel: " + ParseManager.Instance.GetSpirit()));
         }
     }
+
+    [Fact]
+    public void GuildTabShowsTheGuildItems()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            b.Exec("tap MainMenuController.ShopButtonClicked", "wait 1");
+            Assert.True(Behind.Find<PopupShopUI>().m_tabGroup.ToggleBtns[(int)SHOP_MENU_VIEW_TYPE.GUILD].uiItem.SimulateClick());
+            b.Exec("wait 1");
+            Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_guildRoot/m_contentGuildCurrencyPrefab(Clone)/m_titleLabel: EPIC POWER CARD", b.Game.Screen());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_currencyRoot"));
+        }
+    }
 }
 
 public class AchievementTests
@@ -100,6 +114,20 @@ public class AchievementTests
             Assert.Equal(Language.Get("ui_claimed", "Common"), mission.m_buttonLabel.text);
         }
     }
+
+    [Fact]
+    public void QuestsTabShowsTheQuests()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            b.Exec("tap MainMenuController.AchievementButtonClicked", "wait 1");
+            Assert.True(Behind.Find<PopupAchievementUI>().m_tabGroup.ToggleBtns[(int)ACHIEVEMENT_MENU_VIEW_TYPE.QUEST].uiItem.SimulateClick());
+            b.Exec("wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_questRoot/m_achievementContentPrefab(Clone)/m_contentLabel2: Complete 5 levels."));
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_dailyRoot"));
+        }
+    }
 }
 
 public class MailboxTests
@@ -116,8 +144,7 @@ public class MailboxTests
             int gem = ParseManager.Instance.GetGem();
             b.Exec("tap MainMenuController.MailButtonClicked", "wait 1");
             PopupMailboxUI box = Behind.Find<PopupMailboxUI>();
-            box.m_tabGroup.SelectedIndex = (int)MAILBOX_MENU_VIEW_TYPE.NOTICE;
-            b.Call(box, "OnFriendTabButtonsToggle", box.m_tabGroup);
+            Assert.True(box.m_tabGroup.ToggleBtns[(int)MAILBOX_MENU_VIEW_TYPE.NOTICE].uiItem.SimulateClick());
             b.Exec("wait 1");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_contentLabel2: A gift for you"));
             b.Call(Behind.Find<MailboxContentUI>(), "OpenButtonClicked", new GameObject("OpenButton").AddComponent<tk2dUIItem>());

@@ -27,7 +27,7 @@ public class SocialTests
 
     static void FriendTab(Behind b, FRIEND_MENU_VIEW_TYPE tab)
     {
-        Behind.Find<PopupFriendUI>().m_friendTabGroup.SelectedIndex = (int)tab;
+        Assert.True(Behind.Find<PopupFriendUI>().m_friendTabGroup.ToggleBtns[(int)tab].uiItem.SimulateClick());
         b.Exec("wait 2");
     }
 
@@ -106,7 +106,7 @@ public class SocialTests
             b.Exec("back", "wait 1");
             NewBob(b, "bob-guild");
             OpenGuild(b);
-            Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.SEARCH;
+            Assert.True(Behind.Find<PopupGuildUI>().m_guildTabGroup.ToggleBtns[(int)GUILD_MENU_VIEW_TYPE.SEARCH].uiItem.SimulateClick());
             b.Exec("wait 2", "type PopupGuildUI.m_searchInput Swarm", "tap PopupGuildUI.SearchButtonClicked", "wait 2");
             Click<GuildContentUI>(g => g.gameObject.activeInHierarchy && g.m_nameLabel.text == "Swarm");
             b.Exec("wait 2", "tap PopupGuildInfoUI.ConfirmButtonClicked", "wait 2", "back", "wait 1", "back", "wait 1", "back", "wait 1");
