@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Xunit;
 
 public class DataTests
@@ -35,5 +37,22 @@ public class DataTests
         Assert.Equal(LEVEL_TYPE.DAILY, FileUtils.LoadAllDataFromResources<LevelData>("LevelData/DAILY")[0].m_levelType);
         Assert.Equal(LEVEL_TYPE.COLOR, FileUtils.LoadAllDataFromResources<LevelData>("LevelData/COLOR")[0].m_levelType);
         Assert.NotEmpty(FileUtils.LoadAllDataFromResources<LevelData>("LevelData/ZONE_TEST"));
+    }
+
+    [Fact]
+    public void EachLanguageHasTheSheetsAndKeysOfEnglish()
+    {
+        Dictionary<string, Dictionary<string, string>> en = Sheets(LanguageCode.EN);
+        foreach (LanguageCode code in Enum.GetValues(typeof(LanguageCode)))
+        {
+            Dictionary<string, Dictionary<string, string>> sheets = Sheets(code);
+            Assert.Equal(en.Keys, sheets.Keys);
+            foreach (string sheet in en.Keys) Assert.Equal(en[sheet].Keys, sheets[sheet].Keys);
+        }
+    }
+
+    static Dictionary<string, Dictionary<string, string>> Sheets(LanguageCode code)
+    {
+        return JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(UnityEngine.Resources.Load<UnityEngine.TextAsset>("Language/" + code).text);
     }
 }

@@ -207,12 +207,32 @@ public class LoginTests
             b.Exec("wait 2");
             Assert.Equal(gems + Global.GameData.FOLLOW_TWITTER_REWARD, ParseManager.Instance.GetGem());
             Shows(b, "x" + Global.GameData.FOLLOW_TWITTER_REWARD);
-            b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "tap PopupFollowUsUI.CancelButtonClicked", "wait 1", "tap MainMenuController.SettingButtonClicked", "wait 1",
-                "tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.JPButtonClicked", "wait 3");
-            LanguageCode chosen = Language.CurrentLanguage();
-            Language.SwitchLanguage(LanguageCode.EN);
-            Assert.Equal(LanguageCode.JA, chosen);
+            b.Exec("tap PopupRewardUI.ConfirmButtonClicked", "wait 1", "tap PopupFollowUsUI.CancelButtonClicked", "wait 1");
+        }
+    }
+
+    [Fact]
+    public void ChosenLanguageShowsAfterTheRestartAndStays()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1", "tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.JPButtonClicked", "wait 3");
             Assert.Equal(SCENE_TYPE.LOGIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+            Assert.Contains("LoginMenuController/m_syncLabel: 初期化中...", b.Game.Screen());
+            Assert.Contains("PopupManager/MESSAGE_BOX(Clone)/m_titleLabel: お知らせ", b.Game.Screen());
+            b.NewGuest("Neo");
+            Shows(b, "ようこそ、司令官！エイリアンは最初のミッションの準備ができています。");
+            b.Exec("tap MainMenuController.SettingButtonClicked", "wait 1");
+            Assert.Contains("PopupManager/SETTINGS(Clone)/m_soundLabel: オン", b.Game.Screen());
+            b.Exec("tap PopupSettingUI.LanguageButtonClicked", "wait 1", "tap PopupLanguageUI.ENButtonClicked", "wait 3");
+            Shows(b, "Initializing...");
+            // A second start, as a new process: Language reads the saved choice again.
+            typeof(Language).GetField("m_sheets", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Player.Game again = new Player.Game(Application.persistentDataPath);
+            again.Start();
+            again.RunSeconds(5);
+            Assert.Contains("LoginMenuController/m_syncLabel: Initializing...", again.Screen());
         }
     }
 }
