@@ -161,4 +161,38 @@ public class EventTests
             Assert.True(ParseManager.Instance.IsTutorialCompleted(Global.KEY_LEVEL_1));
         }
     }
+
+    // The unlock tutorials as a new player meets them: zone 0's first level won opens the main menu's buttons; then, played on to
+    // zone 0's last level won (its progress as the win sets it) and player levels 5 and 10, the shop, social and the guild.
+    [Fact]
+    public void PlayingOnUnlocksTheMainButtonsShopSocialAndGuildWithTheirMessages()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Tester");
+            BoardManager board = PlayTests.StartLevel(b, 0, false);
+            b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2", "tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1", "swipe UP", "wait 3",
+                "tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1");
+            PlayTests.Win(b, board);
+            b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
+            Assert.Contains("TUTORIAL_CONTROL(Clone)/m_label: Mission complete!", Screen(b));
+            Assert.All(Behind.Find<MainMenuController>().m_mainButtons, x => Assert.True(x.gameObject.activeSelf));
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1", "tap MainMenuController.ShopsButtonClicked", "wait 2");
+            Assert.Contains("The shop unlocks as you progress.", Screen(b));
+
+            string[] messages = { "The shop is open!", "Social is open!", "Guilds are open!" };
+            string[] buttons = { "ShopsButtonClicked", "SocialButtonClicked", "GuildButtonClicked" };
+            for (int i = 0; i < 3; i++)
+            {
+                if (i == 0) ParseManager.Instance.SetLevelProgress(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 1, LEVEL_STATUS.COMPLETED);
+                else ParseManager.Instance.SetPlayerLevel(i * 5);
+                LoadingManager.Instance.LoadScene(SCENE_TYPE.MAIN_MENU_SCENE);
+                b.Game.RunSeconds(6);
+                Assert.Contains("TUTORIAL_CONTROL(Clone)/m_label: " + messages[i], Screen(b));
+                b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1", "tap MainMenuController." + buttons[i], "wait 3");
+                Assert.DoesNotContain("as you progress.", Screen(b));
+            }
+            Assert.True(Behind.Shown<PopupGuildUI>());
+        }
+    }
 }

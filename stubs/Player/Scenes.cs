@@ -56,6 +56,13 @@ namespace Player
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
                 Set(menu, "m_tutorialMenuManager", new object[] { "m_tutorialSets", FirstTutorial(menu) });
                 Set(menu, "m_dailyPlanet", new object[] { "m_unlockKey", "tut_unlock_shop" });
+                Unlocks("MainMenuController", new object[] { "tut_gain_card", MenuOrMap, "m_matchType", "BY_COMPLETED_LEVEL", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 0 },
+                    new object[] { "tut_unlock_shop", MenuOrMap, "m_matchType", "BY_COMPLETED_LEVEL", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 1 },
+                    new object[] { "tut_event_level", MenuOrMap, "m_matchKey", "tut_unlock_shop" },
+                    new object[] { "tut_unlock_social", MenuOrMap, "m_matchType", "BY_PLAYER_LEVEL", "m_levelIndex", 5 },
+                    new object[] { "tut_go_social", MenuOrMap, "m_matchKey", "tut_unlock_social" },
+                    new object[] { "tut_unlock_guild", MenuOrMap, "m_matchType", "BY_PLAYER_LEVEL", "m_levelIndex", 10 },
+                    new object[] { "tut_color_planet", "MAIN_MENU", "m_matchType", "BY_COMPLETED_LEVEL", "m_zone", "ZONE_3", "m_difficulty", "NORMAL", "m_levelIndex", 4 });
                 Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3);
                 Counted(Counted(Popup("EXPEDITION_CRAFT", "PopupExpeditionCraftUI"), "m_alienList", 3), "m_bonusAliens", 3);
                 Counted(Popup("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI"), "m_bonusAliens", 3, GameType("tk2dSprite"));
@@ -89,6 +96,8 @@ namespace Player
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
                     "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Prefab("PowerCard", "PowerCard", CardParts),
                     "m_lightningController", Lightning()));
+                Unlocks("HiveMenuController", new object[] { "tut_after_equip_card", "INVENTORY_MENU", "m_matchKey", "tut_gain_card" },
+                    new object[] { "tut_gain_spark", "INVENTORY_MENU", "m_matchKey", "tut_after_equip_card" });
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
                     "m_bonusContents", 3, "m_evolveContents", 2, "m_priceLabel", "Price");
                 object colors = Total("POWER_CARD_COLOR");
@@ -108,6 +117,8 @@ namespace Player
                     "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
                     "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
                     "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
+                Unlocks("EvolveMenuController", new object[] { "tut_hatch_alien", "EVOLVE_MENU", "m_matchType", "BY_RESOURCES", "m_itemType", "DNA_SET", "m_itemValue", 1 },
+                    new object[] { "tut_upgrade_alien", "EVOLVE_MENU, EVOLVE_UPGRADE_MENU", "m_matchKey", "tut_after_hatch" });
             });
             Scene(7, "CardMenu", () =>
             {
@@ -121,6 +132,7 @@ namespace Player
                 object n = packs == null ? null : (object)packs.Count;
                 Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
                     "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
+                Unlocks("CardShopMenuController", new object[] { "tut_buy_card", "CARD_MENU", "m_matchKey", "tut_gain_card" });
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
             SocialPopups();
@@ -385,6 +397,28 @@ namespace Player
             foreach (string f in new[] { "m_monsterEventList", "m_tileRefillEventList" }) Field(script, f).SetValue(c, ListOf(e));
             return One(set, "m_tutorialKey", "tut_lvl_1", "m_worldType", "MAIN_WORLD", "m_zone", "ZONE_0", "m_difficulty", "NORMAL", "m_levelIndex", 0, "m_scriptPrefab", c.gameObject);
         }
+
+        // Sets that unlock a place: each, once its match is met, shows one message (its key's words) in the given menu states, which
+        // completes its key. Each is { key, states, the match: another key (m_matchKey), or a match type with a completed level's zone,
+        // difficulty and index, a player level (m_levelIndex) or a count of DNA sets }; added to the scene controller's tutorial sets.
+        static void Unlocks(string controllerType, params object[][] sets)
+        {
+            Component controller = s_roots.Find(r => r.GetType().Name == controllerType);
+            Type e = GameType("TutorialMenuEvent"), set = GameType("TutorialMenuSet"), script = GameType("TutorialMenuScript");
+            if (controller == null || e == null || set == null || script == null) return;
+            if (Field(controller.GetType(), "m_tutorialMenuManager").GetValue(controller) as Component == null)
+                Set(controller, "m_tutorialMenuManager", new object[] { "m_tutorialSets", ListOf(set) });
+            IList list = List((Component)Field(controller.GetType(), "m_tutorialMenuManager").GetValue(controller), "m_tutorialSets");
+            foreach (object[] s in sets)
+            {
+                Component c = Part(controller.transform, (string)s[0], script, true);
+                Field(script, "m_eventList").SetValue(c, One(e, "m_type", "SHOW_MESSAGE", "m_triggerState", s[1], "m_step", 0, "m_msg", s[0]));
+                list.Add(New(set, new object[] { "m_tutorialKey", s[0], "m_menuScript", c }.Concat(s.Skip(2)).ToArray()));
+            }
+        }
+
+        // The main menu's planet view, or a planet's map where a player comes back to after a level.
+        const string MenuOrMap = "MAIN_MENU, MAIN_MAP_MENU";
 
         // A plain object of the game's with the given field values (an enum's by name).
         static object New(Type t, params object[] fields)
