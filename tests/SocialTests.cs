@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Parse;
 using UnityEngine;
 using Xunit;
@@ -153,6 +154,29 @@ public class SocialTests
             b.Exec("wait 2", "tap PopupGuildInfoUI.ConfirmButtonClicked", "wait 3");
             Assert.True(GuildManager.Instance.GetHasGuild());
             Assert.Contains("PopupManager/GUILD(Clone)/m_memberLabel: 2/20", b.Game.Screen());
+        }
+    }
+
+    // Alice's deck tab shows her cards and her guild card in the leader's slot; she picks another card as her guild card.
+    [Fact]
+    public void GuildDeckShowsCardsAndPicksGuildCard()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Alice");
+            List<PowerCardData> cards = new List<PowerCardData>();
+            for (int i = 0; i < 3; i++) cards.Add(PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, (POWER_CARD_COLOR)i, -1, 0));
+            b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(cards, 0, false, new ParseResult()));
+            OpenGuild(b);
+            CreateGuild(b, "Decks", false);
+            Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.DECK;
+            b.Exec("wait 3");
+            Assert.Equal(ParseManager.Instance.GetInventoryCardList().Count, System.Array.FindAll(Object.FindObjectsOfType<PowerCard>(), c => c.gameObject.activeInHierarchy).Length);
+            Assert.Equal("Alice", Behind.Find<PopupGuildUI>().m_deckSlots[0].m_nameLabel.text);
+            PowerCardData pick = ParseManager.Instance.GetInventoryCardList()[1];
+            Click<PowerCard>(c => c.gameObject.activeInHierarchy && c.PowerCardData == pick);
+            b.Exec("wait 2", "tap PopupPowerCardPreview.ConfirmButtonClicked", "wait 3");
+            Assert.Equal(pick.GetSerializedString(), GuildUtils.GetUserGuildCardData(GuildManager.Instance.User).GetSerializedString());
         }
     }
 }

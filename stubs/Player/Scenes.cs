@@ -140,6 +140,7 @@ namespace Player
             Set(guild, "m_guildContentPrefab", row);
             Set(invite, "m_guildContentPrefab", row);
             Counted(guild, "m_deckSlots", 10);
+            Set(guild, "m_guildCardPrefab", Prefab("PowerCard", "PowerCard", CardParts));
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
@@ -187,6 +188,7 @@ namespace Player
             Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
             Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
             Prefab("HELP", "PopupHelpUI", "m_pageObjs", 6);
+            Prefab("POWER_CARD_PREVIEW", "PopupPowerCardPreview", "m_card", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3, "m_statList", 4 });
             object colors = Total("POWER_CARD_COLOR");
             Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
                 "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
