@@ -179,4 +179,57 @@ public class SocialTests
             Assert.Equal(pick.GetSerializedString(), GuildUtils.GetUserGuildCardData(GuildManager.Instance.User).GetSerializedString());
         }
     }
+
+    // Puts the given values into a row of the server's store and saves it; a row found by a key's value.
+    static void Save(ParseObject row, params object[] values)
+    {
+        for (int i = 0; i + 1 < values.Length; i += 2) row[(string)values[i]] = values[i + 1];
+        row.SaveAsync().Wait();
+    }
+
+    static ParseObject Row(string className, string key, string value)
+    {
+        return ParseObject.GetQuery(className).WhereEqualTo(key, value).FirstOrDefaultAsync().Result;
+    }
+
+    // Alice's guild, in it since last week, is a kill short of its kill mission, and the server holds last week's chest tickets
+    // and ranking. She wins a level: the tier and contributions show, the ranking lists her guild and its own row, last week's
+    // tab opens, the mission's reward is bolt sparks, and the chest adds its DNA over the kinds.
+    [Fact]
+    public void GuildWinRankingTierContributionsMissionAndChest()
+    {
+        using (Behind b = new Behind())
+        {
+            b.NewGuest("Alice");
+            OpenGuild(b);
+            CreateGuild(b, "Aces", false);
+            b.Exec("back", "wait 1");
+            string guildId = GuildUtils.GetGuildId(GuildManager.Instance.Guild), me = ParseUser.CurrentUser.ObjectId, lastWeek = GuildManager.Instance.LastWeekId;
+            Save(Row("Guild", "objectId", guildId), "WeeklyKillCount", GuildManager.Instance.GetKillMissionRequirement() - 1);
+            Save(Row("GuildUser", "UserId", me), "JoinDate", System.DateTime.UtcNow.AddDays(-7));
+            Save(new ParseObject("GuildChestTicket"), "GuildId", guildId, "UserId", me, "PlayerName", "Alice", "WeekId", lastWeek, "Point", 300);
+            Save(new ParseObject("GuildLastRanking"), "WeekId", lastWeek, "Guilds", new List<object> { new Dictionary<string, object> { { "guildId", guildId }, { "totalScore", 900 } } });
+            PlayTests.Win(b, PlayTests.StartLevel(b, 0));
+            b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
+
+            OpenGuild(b);
+            Assert.Contains("PopupManager/GUILD(Clone)/m_tierExpLabel: 1/5", b.Game.Screen());
+            Assert.Contains(b.Game.Screen(), l => l.Contains("m_killContributionBar/m_progressLabel: ") && l.EndsWith("/1000"));
+
+            b.Exec("tap PopupGuildUI.RankingButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("GuildContent(Clone)/m_nameLabel: Aces"));
+            Assert.Contains("PopupManager/GUILD_RANKING(Clone)/m_myGuildContent/m_nameLabel: Aces", b.Game.Screen());
+            Behind.Find<PopupGuildRankingUI>().m_tabGroup.SelectedIndex = 1;
+            b.Exec("wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("GuildContent(Clone)/m_scoreLabel: 900"));
+            b.Exec("back", "wait 1", "tap PopupGuildUI.GuildRewardButtonClicked", "wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_msgLabel1: Bolt sparks from your guild"));
+            b.Exec("back", "wait 1");
+            Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.CHEST;
+            b.Exec("wait 2", "tap PopupGuildUI.ClaimChestButtonClicked", "wait 3");
+            int[] dna = ParseManager.Instance.GetDNA();
+            Assert.Equal(21, dna[0] + dna[1] + dna[2]);
+            Assert.True(System.Array.FindAll(dna, n => n > 0).Length > 1);
+        }
+    }
 }

@@ -49,7 +49,7 @@ namespace Parse
             DateTime monday = Monday(DateTime.UtcNow);
             return ToJson(new Dictionary<string, object>
             {
-                { "grace", monday.AddDays(6).AddHours(23) }, { "monday", monday }, { "sunday", monday.AddDays(7).AddSeconds(-1) }
+                { "grace", monday.AddMinutes(30) }, { "monday", monday }, { "sunday", monday.AddDays(7).AddSeconds(-1) }
             });
         }
 
@@ -536,7 +536,7 @@ namespace Parse
                 guild["Weekly" + kind + "Contributors"] = (long)contributors.Count;
                 ParseServer.Insert("GuildReward", new Dictionary<string, object>
                 {
-                    { "GuildId", guild["objectId"] }, { "RewardType", GameEnum("GUILD_REWARD_TYPE", kind == "Kill" ? "GEM" : "COIN") },
+                    { "GuildId", guild["objectId"] }, { "RewardType", GameEnum("GUILD_REWARD_TYPE", kind == "Kill" ? "BOLT_SPARK" : "COIN") },
                     { "Value", Convert.ToInt64(Constants()[kind + "MissionReward"]) }, { "ExtraValue", 0L },
                     { "ContributedList", contributors }, { "ClaimedList", new List<object>() },
                     { "ExpiryDate", Monday(DateTime.UtcNow).AddDays(14) }, { "PlayerName", string.Empty }, { "IAPId", string.Empty }
@@ -613,7 +613,10 @@ namespace Parse
             return "sent";
         }
 
-        // Opens last week's chest of the player's guild: its level from the week's card points, its rewards from the guild's rank.
+        private static readonly Random s_random = new Random(7);
+
+        // Opens last week's chest of the player's guild: its level from the week's card points, its rewards from the guild's rank;
+        // its DNA is spread over the kinds at random.
         private static object ClaimChest(IDictionary<string, object> p)
         {
             string userId = UserId();
@@ -652,7 +655,19 @@ namespace Parse
             List<object> rewards = (List<object>)c[ChestRewardsKey(LastRank(guild, lastWeekId))];
             Dictionary<string, object> reward = (Dictionary<string, object>)rewards[Math.Min(level, rewards.Count) - 1];
             Dictionary<string, object> user = UserRow();
-            long dna = Convert.ToInt64(reward["dna"]);
+            long[] dna = new long[3];
+            for (long i = Convert.ToInt64(reward["dna"]); i > 0; i--)
+            {
+                dna[s_random.Next(dna.Length)]++;
+            }
+            object owned;
+            string[] had = user.TryGetValue("DNA", out owned) && owned != null ? Convert.ToString(owned).Split(',') : new string[0];
+            long[] total = new long[dna.Length];
+            for (int i = 0; i < total.Length; i++)
+            {
+                total[i] = dna[i] + (i < had.Length && had[i].Length > 0 ? Convert.ToInt64(had[i]) : 0L);
+            }
+            user["DNA"] = string.Join(",", total);
             Give(user, "Gold", Convert.ToInt64(reward["gold"]));
             Give(user, "Gem", Convert.ToInt64(reward["gem"]));
             Give(user, "GuildCoin", Convert.ToInt64(reward["guildCoin"]));
@@ -660,7 +675,7 @@ namespace Parse
             return ToJson(new Dictionary<string, object>
             {
                 { "level", level }, { "gold", reward["gold"] }, { "gem", reward["gem"] }, { "guildCoin", reward["guildCoin"] },
-                { "dna_x", dna }, { "dna_y", 0L }, { "dna_z", 0L }
+                { "dna_x", dna[0] }, { "dna_y", dna[1] }, { "dna_z", dna[2] }
             });
         }
 

@@ -139,6 +139,10 @@ namespace Player
             GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
             Set(guild, "m_guildContentPrefab", row);
             Set(invite, "m_guildContentPrefab", row);
+            Component ranking = Popup("GUILD_RANKING", "PopupGuildRankingUI");
+            Set(ranking, "m_guildContentPrefab", row);
+            Apart(Get(ranking, "m_myGuildContent"), "m_friendCountLabel", "m_friendCountLabelBar");
+            Tabs(ranking, "m_tabGroup", "OnRankingTabToggle");
             Counted(guild, "m_deckSlots", 10);
             Set(guild, "m_guildCardPrefab", Prefab("PowerCard", "PowerCard", CardParts));
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
