@@ -161,7 +161,12 @@ namespace Player
             GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
             Set(guild, "m_guildContentPrefab", row);
             Set(invite, "m_guildContentPrefab", row);
+            Component ranking = Popup("GUILD_RANKING", "PopupGuildRankingUI");
+            Set(ranking, "m_guildContentPrefab", row);
+            Apart(Get(ranking, "m_myGuildContent"), "m_friendCountLabel", "m_friendCountLabelBar");
+            Tabs(ranking, "m_tabGroup", "OnRankingTabToggle");
             Counted(guild, "m_deckSlots", 10);
+            Set(guild, "m_guildCardPrefab", Prefab("PowerCard", "PowerCard", CardParts));
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
@@ -259,6 +264,7 @@ namespace Player
             Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
             Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
             Prefab("HELP", "PopupHelpUI", "m_pageObjs", 6);
+            Prefab("POWER_CARD_PREVIEW", "PopupPowerCardPreview", "m_card", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3, "m_statList", 4 });
             object colors = Total("POWER_CARD_COLOR");
             Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
                 "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
