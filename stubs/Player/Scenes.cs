@@ -142,7 +142,10 @@ namespace Player
             SocialPopups();
             Tabs(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_tabGroup", "OnAchievementTabButtonsToggle", "ACHIEVEMENT_MENU_VIEW_TYPE");
             Tabs(Popup("MAILBOX", "PopupMailboxUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "MAILBOX_MENU_VIEW_TYPE");
-            Tabs(Popup("SHOP_ALL", "PopupShopUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
+            Component shop = Popup("SHOP_ALL", "PopupShopUI");
+            Tabs(shop, "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
+            // The shop opens on its currency tab: the featured and guild lists wait, hidden, for theirs.
+            foreach (string f in new[] { "m_featuredRoot", "m_guildRoot" }) if (shop != null) ((GameObject)Field(shop.GetType(), f).GetValue(shop)).SetActive(false);
             InfoPopups();
         }
 
