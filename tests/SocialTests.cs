@@ -86,7 +86,7 @@ public class SocialTests
             int gems = ParseManager.Instance.GetGem();
             OpenGuild(b);
             CreateGuild(b, "Aliens", false);
-            Assert.Contains("PopupManager/GUILD(Clone)/m_nameLabel: Aliens", b.Game.Screen());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_nameLabel: Aliens", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Alice"));
             Assert.Equal(gems - (int)Global.GameData.GUILD_CREATE_COST, ParseManager.Instance.GetGem());
             Assert.True(GuildManager.Instance.GetHasGuild());
@@ -116,7 +116,7 @@ public class SocialTests
             OpenGuild(b);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildRequestPrefab(Clone)/m_nameLabel: Bob"));
             b.Exec("tap GuildRequestContentUI.AcceptButtonClicked", "wait 3");
-            Assert.Contains("PopupManager/GUILD(Clone)/m_memberLabel: 2/20", b.Game.Screen());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_memberLabel: 2/20", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Bob"));
             b.Exec("tap PopupGuildUI.ChatButtonClicked", "wait 2", "type PopupGuildChatUI.m_msgInput Hello Bob", "tap PopupGuildChatUI.SendButtonDown", "wait 3");
             Assert.Contains(b.Game.Screen(), l => l.Contains("m_msgPrefab(Clone)") && l.EndsWith("Alice</color>: Hello Bob"));
@@ -153,7 +153,7 @@ public class SocialTests
             Click<GuildContentUI>(g => g.gameObject.activeInHierarchy && g.m_nameLabel.text == "Comets" && g.GetComponentInParent<PopupGuildInviteUI>() != null);
             b.Exec("wait 2", "tap PopupGuildInfoUI.ConfirmButtonClicked", "wait 3");
             Assert.True(GuildManager.Instance.GetHasGuild());
-            Assert.Contains("PopupManager/GUILD(Clone)/m_memberLabel: 2/20", b.Game.Screen());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_memberLabel: 2/20", b.Game.Screen());
         }
     }
 
@@ -213,7 +213,7 @@ public class SocialTests
             b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
 
             OpenGuild(b);
-            Assert.Contains("PopupManager/GUILD(Clone)/m_tierExpLabel: 1/5", b.Game.Screen());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_tierExpLabel: 1/5", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.Contains("m_killContributionBar/m_progressLabel: ") && l.EndsWith("/1000"));
 
             b.Exec("tap PopupGuildUI.RankingButtonClicked", "wait 2");
@@ -233,7 +233,7 @@ public class SocialTests
         }
     }
 
-    // Bob, with no guild, sees Alice's guild among the suggested ones on the guild tab only; the guild help shows its pages' words.
+    // Bob, with no guild, sees Alice's guild among the suggested ones on the guild tab only, and no guild's own view; the guild help shows its pages' words.
     [Fact]
     public void GuildSuggestedOnItsTabAndHelpPages()
     {
@@ -247,6 +247,7 @@ public class SocialTests
             OpenGuild(b);
             System.Predicate<string> suggested = l => l.Contains("m_guildScrollArea") && l.EndsWith("m_nameLabel: Nova");
             Assert.Contains(b.Game.Screen(), suggested);
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_deckSlots") || l.EndsWith(": Nova") && !suggested(l));
             Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.SEARCH;
             b.Exec("wait 2");
             Assert.DoesNotContain(b.Game.Screen(), suggested);

@@ -144,8 +144,7 @@ namespace Player
             Tabs(Popup("MAILBOX", "PopupMailboxUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "MAILBOX_MENU_VIEW_TYPE");
             Component shop = Popup("SHOP_ALL", "PopupShopUI");
             Tabs(shop, "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
-            // The shop opens on its currency tab: the featured and guild lists wait, hidden, for theirs.
-            foreach (string f in new[] { "m_featuredRoot", "m_guildRoot" }) if (shop != null) ((GameObject)Field(shop.GetType(), f).GetValue(shop)).SetActive(false);
+            Hidden(shop, "m_featuredRoot", "m_guildRoot");
             InfoPopups();
         }
 
@@ -158,8 +157,6 @@ namespace Player
             if (guild == null || invite == null) return;
             Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar"), "m_friendTabGroup", "OnFriendTabButtonsToggle", "FRIEND_MENU_VIEW_TYPE");
             Tabs(Apart(guild, "m_rewardCountLabel", "m_rewardCountLabelBar"), "m_guildTabGroup", "OnGuildTabButtonsToggle", "GUILD_MENU_VIEW_TYPE");
-            // The suggested guilds, inside the view that the code shows and hides with them.
-            Get(guild, "m_guildScrollArea").transform.SetParent(((GameObject)Field(guild.GetType(), "m_createGuildView").GetValue(guild)).transform, false);
             Tabs(invite, "m_tabGroup", "OnTabButtonsToggle", "GUILD_INVITE_VIEW");
             GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
             Set(guild, "m_guildContentPrefab", row);
@@ -173,6 +170,27 @@ namespace Player
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
+            Views(guild, "m_deckInstructionLabel");
+            Hidden(guild, "m_searchView", "m_deckView", "m_chestView");
+        }
+
+        // A popup's parts listed under a view's header, after the view's own object, sit inside that view, which the code shows and
+        // hides with them (the suggested guilds in the create-guild view, the guild's labels in its own, the deck slots in the deck's),
+        // but for the given ones, which the code shows while their view is hidden.
+        static void Views(Component popup, params string[] apart)
+        {
+            Transform view = null;
+            foreach (FieldInfo f in popup.GetType().GetFields(All))
+            {
+                if (f.IsDefined(typeof(HeaderAttribute), false)) view = f.Name.EndsWith("View") ? ((GameObject)f.GetValue(popup)).transform : null;
+                else if (view != null && !apart.Contains(f.Name))
+                    foreach (object o in f.GetValue(popup) as IList ?? new[] { f.GetValue(popup) })
+                    {
+                        Transform t = o is GameObject ? ((GameObject)o).transform : o is Component ? ((Component)o).transform : null;
+                        while (t != null && t.parent != null && t.parent != popup.transform) t = t.parent;
+                        if (t != null && t.parent == popup.transform) t.SetParent(view, false);
+                    }
+            }
         }
 
         // What the credits, follow-us and guild help popups' prefabs hold: the credits' titles (Credits sheet) with their names and
@@ -198,6 +216,12 @@ namespace Player
                 Set(page, "key", "guild_help_p" + (i + 1));
             }
             area.ContentLength = 5 * 100;
+        }
+
+        // A prefab's parts that it holds hidden until the code shows them: a popup's views of the tabs it doesn't open on.
+        static void Hidden(Component c, params string[] fields)
+        {
+            foreach (string f in fields) if (c != null) ((GameObject)Field(c.GetType(), f).GetValue(c)).SetActive(false);
         }
 
         // A prefab's tab group, wired to call the popup's handler when the selected tab changes, holding a toggle button (a sprite
