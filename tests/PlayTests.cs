@@ -88,6 +88,18 @@ public class PlayTests
     }
 
     [Fact]
+    public void AWinnerOfTheFirstLevelWinsTheSecond()
+    {
+        using (Behind b = new Behind())
+        {
+            Win(b, StartFirstLevel(b));
+            b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
+            Win(b, StartLevel(b, 1));
+            Assert.NotEqual(LEVEL_STATUS.UNLOCKED, ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 1));
+        }
+    }
+
+    [Fact]
     public void AWinPastTheExpBarLevelsThePlayerUp()
     {
         using (Behind b = new Behind())

@@ -868,7 +868,7 @@ public partial class BoardManager : MonoBehaviour
 		int i = m_activePowerMonsterList.Count - 1;
 		if (m_activePowerMonsterList[i].IsActivePowerCharged)
 		{
-			m_activePowerMonsterList[i].ActivatingPower(true);
+			m_activePowerMonsterList[i].ActivatingPower(false);
 		}
 		m_activePowerMonsterList.RemoveAt(i);
 		SetBoardState(BOARD_STATE.MONSTER_ACTIVATE_POWER, true, true);
