@@ -131,7 +131,7 @@ namespace Player
                     "m_lefts", 3, "m_rights", 3, "m_backCardPlates", 4, "m_glowCardPlates", 4, "m_trackLights", 4);
                 if (plate != null) plate.gameObject.AddComponent<BoxCollider2D>();
                 Template(plate, "m_legendParticlePrefab", "LegendaryCardParticle", "m_particles", 2);
-                foreach (Component card in plate == null ? new Component[0] : List(plate, "m_cards")) CardDetail(card);
+                foreach (Component card in plate == null ? new Component[0] : List(plate, "m_cards")) With(card, CardDetailParts);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
                 Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
@@ -291,7 +291,7 @@ namespace Player
             Prefab("SHOP_NOTICE", "PopupShopNoticeUI", "m_rows", 6);
             Prefab("REWARD", "PopupRewardUI", "m_rewardRoots", 3);
             Prefab("HELP", "PopupHelpUI", "m_pageObjs", 6);
-            Prefab("POWER_CARD_PREVIEW", "PopupPowerCardPreview", "m_card", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3, "m_statList", 4 });
+            Prefab("POWER_CARD_PREVIEW", "PopupPowerCardPreview", "m_card", CardDetailParts);
             object colors = Total("POWER_CARD_COLOR");
             Prefab("SPARK_MENU", "PopupSparkUI", "m_smallSparkCountList", colors, "m_bigSparkCountList", colors,
                 "m_smallSparkEffectList", colors, "m_supremeSparkCountList", Total("SUPREME_SPARK_TYPE"));
@@ -449,16 +449,6 @@ namespace Player
             return v;
         }
 
-        // A power card's face (PowerCardDetail): its three rune icons, a line for each of its stats (one, and one a bonus stage),
-        // and its special power's label in a panel of its own.
-        static void CardDetail(Component card)
-        {
-            Type sprite = GameType("tk2dSprite");
-            if (sprite != null) Field(card.GetType(), "m_runeIcons").SetValue(card, Children(card, "m_runeIcons", sprite.MakeArrayType(), 3));
-            Set(card, "m_statList", 4);
-            Set(card, "m_specialLabel", "m_special");
-        }
-
         // A new player's first tutorial (tut_go_lvl_1): a welcome to tap through, then the first planet and its first level to tap.
         static IList FirstTutorial(Component menu)
         {
@@ -569,6 +559,9 @@ namespace Player
 
         // A power card as its prefab holds it (three rune icons, a line for each stat), a rune's three stats, and three runes.
         static readonly object[] CardParts = { "m_runeIcons", 3, "m_cardStatList", 4 };
+        // A power card's face (PowerCardDetail): its special power's label in a panel of its own, its three rune icons and a line for
+        // each of its stats (one, and one a bonus stage).
+        static readonly object[] CardDetailParts = { "m_specialLabel", "Special", "m_runeIcons", 3, "m_statList", 4 };
         static readonly object[] RuneParts = { "m_statIcons", 3, "m_statLabels", 3 };
         static readonly object[] Runes = { 3, "m_statIcons", 3, "m_statLabels", 3 };
 
