@@ -38,6 +38,37 @@ public class MenuTests
         }
     }
 
+    // With the main buttons unlocked, each main button's touch opens its sub-buttons (another's switches them, its own again hides them),
+    // and a sub-button's touch opens its place; the shop's button, still locked, answers with its message.
+    [Fact]
+    public void MainButtonsOpenTheirSubButtonsAndThoseTheirPlaces()
+    {
+        using (Behind b = new Behind())
+        {
+            MainMenu(b);
+            b.Unlock(Global.KEY_UNLOCK_MAIN_BUTTONS);
+            MainMenuController menu = Behind.Find<MainMenuController>();
+            System.Func<MAIN_MENU_SUB_TYPE, bool> touch = t => { bool done = menu.m_mainButtons[(int)t].GetComponent<tk2dUIItem>().SimulateClick(); b.Game.RunSeconds(1); return done; };
+            System.Func<UnityEngine.Transform[], bool> shown = l => System.Array.TrueForAll(l, x => x.gameObject.activeSelf);
+            Assert.True(touch(MAIN_MENU_SUB_TYPE.SHOP_BTN));
+            Sees(b, "m_description: The shop unlocks as you progress.");
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+
+            Assert.True(touch(MAIN_MENU_SUB_TYPE.EXTRA_BTN) && shown(menu.m_optionButtons));
+            Assert.True(touch(MAIN_MENU_SUB_TYPE.ALIEN_BTN) && shown(menu.m_alienButtons));
+            Assert.False(menu.m_optionButtons[0].gameObject.activeSelf || menu.m_optionButtons[0].GetComponent<tk2dUIItem>().SimulateClick());
+            Assert.True(touch(MAIN_MENU_SUB_TYPE.ALIEN_BTN) && !menu.m_alienButtons[0].gameObject.activeSelf);
+
+            Assert.True(touch(MAIN_MENU_SUB_TYPE.EXTRA_BTN) && menu.m_optionButtons[0].GetComponent<tk2dUIItem>().SimulateClick());
+            b.Game.RunSeconds(1);
+            Assert.True(Behind.Shown<PopupSettingUI>());
+            b.Exec("back", "wait 1");
+            Assert.True(touch(MAIN_MENU_SUB_TYPE.ALIEN_BTN) && menu.m_alienButtons[2].GetComponent<tk2dUIItem>().SimulateClick());
+            b.Game.RunSeconds(4);
+            Assert.Equal(SCENE_TYPE.CARD_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        }
+    }
+
     // Level 1's info with 2 stamina left, and its start button tapped: the stamina refill shows.
     static void OutOfStamina(Behind b)
     {

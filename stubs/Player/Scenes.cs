@@ -50,6 +50,7 @@ namespace Player
                 Component menu = Root("MainMenuController", "m_planets", Total("ZONE_TYPE"), "m_mainButtons", Total("MAIN_MENU_SUB_TYPE"), "m_expeditionTimers", 3,
                     "m_eventMapUI", false, "m_colorMapUI", false, "m_eventSpaceshipUI", false);
                 Planets(menu);
+                SubButtons(menu);
                 foreach (string back in new[] { "m_levelBackButton", "m_colorLevelBackButton", "m_eventLevelBackButton" }) Set(menu, back, false);
                 Template(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
@@ -643,6 +644,35 @@ namespace Player
                     Wire((Component)next[j], menu, "PlanetButtonClicked");
                 }
             }
+        }
+
+        // The main menu's buttons (by MAIN_MENU_SUB_TYPE) in a row, each wired to open its group of sub-buttons, which sit in a column
+        // above it, hidden until it shows them, each with its touch box and wired to the place it opens; the overlay behind them closes them.
+        static void SubButtons(Component menu)
+        {
+            IList main = menu == null ? null : List(menu, "m_mainButtons");
+            string[][] groups = { new[] { "m_alienButtons", "AlienButtonClicked", "HiveMenuButtonClicked", "EvolveButtonClicked", "CardButtonClicked", "GalleryButtonClicked" },
+                new[] { "m_friendButtons", "SocialButtonClicked", "FriendButtonClicked", "MailButtonClicked" },
+                new[] { "m_optionButtons", "ExtraButtonClicked", "SettingButtonClicked", "HelpButtonClicked", "FollowUsButtonClicked", "StoryButtonClicked",
+                    "GameServiceButtonClicked", "MoreGamesButtonClicked" },
+                new[] { "m_shopButtons", "ShopsButtonClicked", "ShopButtonClicked", "SparkButtonClicked" } };
+            for (int i = 0; main != null && i < main.Count; i++)
+            {
+                Component button = (Component)main[i];
+                button.transform.localPosition = new Vector3(-300 + i * 200, -550);
+                Wire(button, menu, groups[i][1]);
+                Set(menu, groups[i][0], groups[i].Length - 2);
+                IList subs = List(menu, groups[i][0]);
+                for (int j = 0; j < subs.Count; j++)
+                {
+                    Component sub = (Component)subs[j];
+                    sub.transform.localPosition = button.transform.localPosition + new Vector3(0, 150 + j * 120);
+                    sub.gameObject.AddComponent<BoxCollider2D>();
+                    sub.gameObject.SetActive(false);
+                    Wire(sub, menu, groups[i][j + 2]);
+                }
+            }
+            if (main != null) Wire(Get(menu, "m_subMenuOverlay"), menu, "SubMenuOverlayClicked");
         }
 
         // The card packs on sale, one a CARD_PLATE_TYPE: social_pack, small_pack... as in card_pack_balance.
