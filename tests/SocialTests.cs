@@ -192,20 +192,31 @@ public class SocialTests
         return ParseObject.GetQuery(className).WhereEqualTo(key, value).FirstOrDefaultAsync().Result;
     }
 
-    // Alice's guild, in it since last week, is a kill short of its kill mission, and the server holds last week's chest tickets
-    // and ranking. She wins a level: the tier and contributions show, the ranking lists her guild and its own row, last week's
-    // tab opens, the mission's reward is bolt sparks, and the chest adds its DNA over the kinds.
+    // Bob's guild completes its first mission and stays at tier 5. Alice's guild, in it since last week, is a kill short of its
+    // kill mission and a mission short of its first tier's 5, and the server holds last week's chest tickets and ranking. She
+    // wins a level: her guild moves up to tier 4 (25 members, the next frames and totems), the contributions show, the ranking
+    // lists both guilds and her own row, last week's tab opens, the mission's reward is bolt sparks, and the chest adds its DNA.
     [Fact]
     public void GuildWinRankingTierContributionsMissionAndChest()
     {
         using (Behind b = new Behind())
         {
             b.NewGuest("Alice");
+            string aliceSession = PlayerPrefs.GetString("SessionToken");
+            NewBob(b, "bob-tier");
+            OpenGuild(b);
+            CreateGuild(b, "Bees", false);
+            ParseGuildDictResult token = new ParseGuildDictResult();
+            b.Run(GuildManager.Instance, GuildManager.Instance.RequestGameToken(token));
+            b.Run(GuildManager.Instance, GuildManager.Instance.SendEndGameResult(new ParseGuildResult(), token.Result, GuildManager.Instance.GetKillMissionRequirement(), 0, 0));
+            b.Exec("back", "wait 1");
+            Account(b, "SignInAnonymousUser", aliceSession);
             OpenGuild(b);
             CreateGuild(b, "Aces", false);
             b.Exec("back", "wait 1");
             string guildId = GuildUtils.GetGuildId(GuildManager.Instance.Guild), me = ParseUser.CurrentUser.ObjectId, lastWeek = GuildManager.Instance.LastWeekId;
-            Save(Row("Guild", "objectId", guildId), "WeeklyKillCount", GuildManager.Instance.GetKillMissionRequirement() - 1);
+            Save(Row("Guild", "objectId", guildId), "WeeklyKillCount", GuildManager.Instance.GetKillMissionRequirement() - 1,
+                "KillRewardCount", GuildManager.Instance.GetTierRequirement(GuildManager.Instance.GetDefaultTier()) - 1);
             Save(Row("GuildUser", "UserId", me), "JoinDate", System.DateTime.UtcNow.AddDays(-7));
             Save(new ParseObject("GuildChestTicket"), "GuildId", guildId, "UserId", me, "PlayerName", "Alice", "WeekId", lastWeek, "Point", 300);
             Save(new ParseObject("GuildLastRanking"), "WeekId", lastWeek, "Guilds", new List<object> { new Dictionary<string, object> { { "guildId", guildId }, { "totalScore", 900 } } });
@@ -213,11 +224,22 @@ public class SocialTests
             b.Exec("tap PopupEndGameUI.ConfirmButtonClicked", "wait 8");
 
             OpenGuild(b);
-            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_tierExpLabel: 1/5", b.Game.Screen());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_tierExpLabel: 0/10", b.Game.Screen());
+            Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_memberLabel: 1/25", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.Contains("m_killContributionBar/m_progressLabel: ") && l.EndsWith("/1000"));
+            b.Exec("tap PopupGuildUI.MyGuildInfoButtonClicked", "wait 2");
+            Assert.Equal("ui_guild_tier_4", Behind.Find<PopupGuildInfoUI>().m_tierIcon.CurrentSprite.name);
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("GUILD_INFO(Clone)/m_memberCountLabel: 1/25"));
+            b.Exec("tap PopupGuildInfoUI.EditButtonClicked", "wait 2", "tap PopupGuildEditUI.EditAvatarButtonClicked", "wait 2");
+            List<string> locked = b.Game.Screen().FindAll(l => l.Contains("m_unlockTierLabel: "));
+            Assert.Equal(6 + 9, locked.Count);
+            Assert.All(locked, l => Assert.Matches("Tier [1-3]$", l));
+            b.Exec("back", "wait 1", "back", "wait 1", "back", "wait 1");
 
             b.Exec("tap PopupGuildUI.RankingButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("GuildContent(Clone)/m_nameLabel: Aces"));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("GuildContent(Clone)/m_nameLabel: Bees"));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("GuildContent(Clone)/m_memberCountLabel: 1/20"));
             Assert.Contains("PopupManager/GUILD_RANKING(Clone)/m_myGuildContent/m_nameLabel: Aces", b.Game.Screen());
             Behind.Find<PopupGuildRankingUI>().m_tabGroup.SelectedIndex = 1;
             b.Exec("wait 2");

@@ -542,6 +542,17 @@ namespace Parse
                     { "ExpiryDate", Monday(DateTime.UtcNow).AddDays(14) }, { "PlayerName", string.Empty }, { "IAPId", string.Empty }
                 });
             }
+            // The guild moves up a tier (down to 1, the best) each time its missions completed, less the requirements of the tiers
+            // passed, reach its tier's requirement, as GuildUtils.GetGuildTierExp and GuildManager.GetTierRequirement count them.
+            Dictionary<string, object> c = Constants();
+            List<object> requirements = (List<object>)c["TierRequirements"];
+            long exp = Convert.ToInt64(guild["KillRewardCount"]) + Convert.ToInt64(guild["CoinRewardCount"]), tier = Convert.ToInt64(c["DefaultTier"]);
+            for (int i = 0; tier > 1 && exp >= Convert.ToInt64(requirements[i]); i++)
+            {
+                exp -= Convert.ToInt64(requirements[i]);
+                tier--;
+            }
+            guild["Tier"] = tier;
         }
 
         private static object ClaimRewards(IDictionary<string, object> p)

@@ -150,7 +150,8 @@ namespace Player
 
         // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
         // own bars, tab groups wired to their handlers, the guild row, the deck's slots (a leader, 3 deputies, 6 warriors),
-        // the chest rewards' icons (guild coins, gold, gems, DNA) and the avatar picker's grids (12 frames, 18 totems).
+        // the chest rewards' icons (guild coins, gold, gems, DNA) and the avatar picker's grids: a column a tier, from DefaultTier 5
+        // down to 1 (GuildConstants.json), of NEXT_TIER_FRAME_COUNT frames (10 in all) and NEXT_TIER_ICON_COUNT totems (15 in all).
         static void SocialPopups()
         {
             Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
@@ -169,7 +170,7 @@ namespace Player
             Set(guild, "m_guildCardPrefab", Prefab("PowerCard", "PowerCard", CardParts));
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
-            Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(6, 2), "m_iconGrid", new Vector2(6, 3));
+            Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(5, 2), "m_iconGrid", new Vector2(5, 3));
             Views(guild, "m_deckInstructionLabel");
             Hidden(guild, "m_searchView", "m_deckView", "m_chestView");
         }
