@@ -73,6 +73,10 @@ public class HiveTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough big sparks."));
             Assert.False(Card.GetIsCardEvolved());
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+            // Before evolving the runes to choose from are hidden, and after it the evolve's requirements.
+            PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
+            Assert.False(popup.m_runeContents[1].GetComponent<tk2dUIItem>().SimulateClick());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_confirmButtonLabel"));
 
             ParseManager.Instance.SetBigColorSparks(new int[] { 50, 50, 50, 50, 50 });
             ParseManager.Instance.SetBoltSpark(5);
@@ -80,8 +84,7 @@ public class HiveTests
             Assert.True(Card.GetIsCardEvolved());
             Assert.True(ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.RED) < 50 && ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.BLUE) < 50);
             Assert.True(ParseManager.Instance.GetGold() < 2000 && ParseManager.Instance.GetBoltSpark() < 5);
-
-            PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("/m_reqIcons/"));
             Assert.True(popup.m_runeContents[1].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("tap PopupCardEvolveUI.ConfirmRuneButtonClicked", "wait 3");
             Assert.Contains(popup.m_runeContents[1].RuneData, Card.Runes);
@@ -93,6 +96,8 @@ public class HiveTests
             Assert.True(runes.m_runeContents[slot].GetComponent<tk2dUIItem>().SimulateClick());
             int gems = ParseManager.Instance.GetGem();
             b.Exec("wait 1", "tap PopupCardRuneUI.RerollButtonClicked", "wait 3");
+            Assert.False(runes.m_runeContents[slot].GetComponent<tk2dUIItem>().SimulateClick());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("/m_runeContents/"));
             Assert.Equal(gems - Global.CardBalanceData.m_runeRerollCost, ParseManager.Instance.GetGem());
             Assert.True(runes.m_rerollRuneContents[2].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("wait 1");

@@ -90,6 +90,8 @@ public class ShopTests
             b.Exec("wait 1");
             Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_guildRoot/m_contentGuildCurrencyPrefab(Clone)/m_titleLabel: EPIC POWER CARD", b.Game.Screen());
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_currencyRoot"));
+            Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_resourceToolbar/m_guildCoinBar/m_guildCoinLabel: 0", b.Game.Screen());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_goldLabel") || l.Contains("m_spiritLabel"));
         }
     }
 }
@@ -118,6 +120,7 @@ public class AchievementTests
             Assert.Equal(gold + 500, ParseManager.Instance.GetGold());
             Assert.Equal(ACHIEVEMENT_STATUS.CLAIMED, ParseManager.Instance.GetDailyMissionStatus("d_level_complete"));
             Assert.Equal(Language.Get("ui_claimed", "Common"), mission.m_buttonLabel.text);
+            Assert.Equal(Global.DailyMissionList.Count, b.Game.Screen().Count(l => l.Contains("/m_buttonLabel: ") || l.Contains("/m_progressLabel: ")));
         }
     }
 
@@ -130,7 +133,7 @@ public class AchievementTests
             b.Exec("tap MainMenuController.AchievementButtonClicked", "wait 1");
             Assert.True(Behind.Find<PopupAchievementUI>().m_tabGroup.ToggleBtns[(int)ACHIEVEMENT_MENU_VIEW_TYPE.QUEST].uiItem.SimulateClick());
             b.Exec("wait 1");
-            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_questRoot/m_achievementContentPrefab(Clone)/m_contentLabel2: Complete 5 levels."));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_questRoot/AchievementContent(Clone)/m_contentLabel2: Complete 5 levels."));
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_dailyRoot"));
         }
     }

@@ -92,10 +92,10 @@ namespace Player
             {
                 Menu();
                 object slots = Total("POWER_INDEX");
-                Slots(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
+                Slots(Toolbar(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
                     "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Prefab("PowerCard", "PowerCard", CardParts),
-                    "m_lightningController", Lightning()));
+                    "m_lightningController", Lightning())));
                 Unlocks("HiveMenuController", new object[] { "tut_after_equip_card", "INVENTORY_MENU", "m_matchKey", "tut_gain_card" },
                     new object[] { "tut_gain_spark", "INVENTORY_MENU", "m_matchKey", "tut_after_equip_card" });
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
@@ -112,15 +112,20 @@ namespace Player
                 Wired(Popup("CARD_EVOLVE", "PopupCardEvolveUI"), "m_runeContents", "RuneButtonDown", true);
                 Wired(Popup("CARD_RUNE", "PopupCardRuneUI"), "m_runeContents", "RuneContentButtonClicked");
                 Wired(Popup("CARD_RUNE", "PopupCardRuneUI"), "m_rerollRuneContents", "RerollRuneContentButtonClicked");
+                Inside(Inside(Popup("CARD_UPGRADE", "PopupUpgradeUI"), "m_nextLevelButton", "m_nextLevelLabel"), "m_evolveContentRoot", "m_evolveContents");
+                Inside(Inside(Popup("CARD_EVOLVE", "PopupCardEvolveUI"), "m_evolveContentRoot", "m_goldLabel", "m_reqIcons"), "m_runeContentRoot", "m_runeContents",
+                    "m_runeSelectSprite", "m_confirmButton", "m_confirmButtonLabel");
+                Inside(Inside(Inside(Popup("CARD_RUNE", "PopupCardRuneUI"), "m_rerollResultRoot", "m_rerollRuneContents"), "m_rerollContentRoot", "m_rerollResultRoot",
+                    "m_rerollDefaultContent", "m_rerollPriceLabel"), "m_runeContentRoot", "m_runeContents");
             });
             Scene(6, "Evolve", () =>
             {
                 Menu();
                 object dna = Total("ALIEN_DNA");
-                Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
+                Toolbar(Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
                     "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
                     "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
-                    "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna);
+                    "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna));
                 Unlocks("EvolveMenuController", new object[] { "tut_hatch_alien", "EVOLVE_MENU", "m_matchType", "BY_RESOURCES", "m_itemType", "DNA_SET", "m_itemValue", 1 },
                     new object[] { "tut_upgrade_alien", "EVOLVE_MENU, EVOLVE_UPGRADE_MENU", "m_matchKey", "tut_after_hatch" });
             });
@@ -134,17 +139,21 @@ namespace Player
                 foreach (Component card in plate == null ? new Component[0] : List(plate, "m_cards")) With(card, CardDetailParts);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
-                Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
-                    "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n);
+                Toolbar(Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
+                    "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n));
                 Unlocks("CardShopMenuController", new object[] { "tut_buy_card", "CARD_MENU", "m_matchKey", "tut_gain_card" });
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
             SocialPopups();
             Tabs(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_tabGroup", "OnAchievementTabButtonsToggle", "ACHIEVEMENT_MENU_VIEW_TYPE");
+            Set(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_achievementContentPrefab",
+                Inside(Inside(Popup("AchievementContent", "AchievementContentUI"), "m_button", "m_buttonLabel"), "m_progressBar", "m_progressLabel").gameObject);
             Tabs(Popup("MAILBOX", "PopupMailboxUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "MAILBOX_MENU_VIEW_TYPE");
             Component shop = Popup("SHOP_ALL", "PopupShopUI");
             Tabs(shop, "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
             Hidden(shop, "m_featuredRoot", "m_guildRoot");
+            foreach (Component bar in new[] { Get(shop, "m_resourceToolbar"), Popup("ResourceToolbar", "ResourceToolbar") })
+                foreach (string r in new[] { "m_gold", "m_gem", "m_spirit", "m_guildCoin" }) Inside(bar, r + "Bar", r + "Label");
             InfoPopups();
         }
 
@@ -184,13 +193,27 @@ namespace Player
             {
                 if (f.IsDefined(typeof(HeaderAttribute), false)) view = f.Name.EndsWith("View") ? ((GameObject)f.GetValue(popup)).transform : null;
                 else if (view != null && !apart.Contains(f.Name))
-                    foreach (object o in f.GetValue(popup) as IList ?? new[] { f.GetValue(popup) })
-                    {
-                        Transform t = o is GameObject ? ((GameObject)o).transform : o is Component ? ((Component)o).transform : null;
-                        while (t != null && t.parent != null && t.parent != popup.transform) t = t.parent;
-                        if (t != null && t.parent == popup.transform) t.SetParent(view, false);
-                    }
+                    foreach (object o in f.GetValue(popup) as IList ?? new[] { f.GetValue(popup) }) Into(popup, o, view);
             }
+        }
+
+        // A prefab's parts that its code shows and hides with another of its parts, which the prefab holds them in: a label in its
+        // bar or button, a view's items in their root.
+        static Component Inside(Component c, string parent, params string[] fields)
+        {
+            if (c == null) return null;
+            Transform p = Get(c, parent).transform;
+            foreach (string f in fields) foreach (object o in List(c, f) ?? new[] { Get(c, f) }) Into(c, o, p);
+            return c;
+        }
+
+        // A prefab's part, or the holder of a list's parts, moved from under the prefab into the given parent, unless already in it.
+        static void Into(Component c, object part, Transform parent)
+        {
+            Transform t = part is GameObject ? ((GameObject)part).transform : part is Component ? ((Component)part).transform : null;
+            while (t != null && t.parent != null && t.parent != c.transform) t = t.parent;
+            for (Transform x = parent; t != null && x != null; x = x.parent) if (x == t) return;
+            if (t != null && t.parent == c.transform) t.SetParent(parent, false);
         }
 
         // What the credits, follow-us and guild help popups' prefabs hold: the credits' titles (Credits sheet) with their names and
@@ -266,6 +289,13 @@ namespace Player
             p.SetParent(c.transform, false);
             foreach (Component e in items) e.transform.SetParent(p, false);
             return c;
+        }
+
+        // A menu's resource toolbar: a copy of the toolbar prefab, which holds each amount's label inside its bar, as the shop's does.
+        static Component Toolbar(Component menu)
+        {
+            if (menu != null) Set(menu, "m_resourceToolbar", UnityEngine.Object.Instantiate(Popup("ResourceToolbar", "ResourceToolbar"), menu.transform));
+            return menu;
         }
 
         static Color[] Palette() { return new[] { Color.white, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, new Color(1f, 0f, 1f) }; }
@@ -436,17 +466,18 @@ namespace Player
             return c;
         }
 
-        // A prefab's component field, made a blank child now if still empty (a prefab loaded in a scene's build is filled after it).
+        // A prefab's component field (an object field's transform), made a blank child now if still empty (a prefab loaded in a
+        // scene's build is filled after it).
         static Component Get(Component c, string field)
         {
             FieldInfo f = c == null ? null : Field(c.GetType(), field);
             if (f == null) return null;
-            Component v = f.GetValue(c) as Component;
-            if (v != null) return v;
-            v = (Component)Fresh(field, f.FieldType);
-            v.transform.SetParent(c.transform, false);
-            f.SetValue(c, v);
-            return v;
+            object v = f.GetValue(c);
+            if (v as UnityEngine.Object != null) return v as Component ?? ((GameObject)v).transform;
+            f.SetValue(c, v = Fresh(field, f.FieldType));
+            Component k = v as Component ?? ((GameObject)v).transform;
+            k.transform.SetParent(c.transform, false);
+            return k;
         }
 
         // A new player's first tutorial (tut_go_lvl_1): a welcome to tap through, then the first planet and its first level to tap.
