@@ -175,9 +175,10 @@ public class HiveTests
 
 public class AlienTests
 {
-    static EvolveMenuController OpenEvolve(Behind b)
+    static EvolveMenuController OpenEvolve(Behind b, int dna = 0)
     {
         b.NewGuest("Tester");
+        ParseManager.Instance.SetDNA(new int[] { dna, dna, dna });
         b.Exec("tap MainMenuController.EvolveButtonClicked", "wait 6");
         Assert.Equal(SCENE_TYPE.EVOLVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
         return Behind.Find<EvolveMenuController>();
@@ -207,13 +208,23 @@ public class AlienTests
     {
         using (Behind b = new Behind())
         {
-            OpenEvolve(b);
+            // One DNA short of the hatch's cost: no word of a hatch, and none; at its cost, the word, and the first hatch is free.
+            int cost = Global.AlienCollectionData.GetHatchDNACost(ALIEN_DNA.DNA_X);
+            OpenEvolve(b, cost - 1);
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("TUTORIAL_CONTROL"));
             b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough DNA."));
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+            ParseManager.Instance.SetDNA(Global.AlienCollectionData.GetHatchDNACosts());
+            ParseManager.Instance.SetGold(0);
+            LoadingManager.Instance.LoadScene(SCENE_TYPE.EVOLVE_MENU_SCENE);
+            b.Game.RunSeconds(6);
+            Assert.Contains("PopupManager/TUTORIAL_CONTROL(Clone)/m_label: " + Language.Get("tut_hatch_alien", "Tutorial"), b.Game.Screen());
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1", "tap EvolveMenuController.HatchButtonClicked", "wait 15");
+            Assert.Equal(new int[3], ParseManager.Instance.GetDNA());
+            Assert.Equal(0, ParseManager.Instance.GetGold());
 
             ParseManager.Instance.SetDNA(new int[] { 100, 100, 100 });
-            ParseManager.Instance.SetGold(0);
             b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GOLD_SHOP(Clone)/"));
             Assert.Equal(100, ParseManager.Instance.GetDNA()[0]);
@@ -226,7 +237,7 @@ public class AlienTests
             int hatched = 0;
             foreach (AlienData a in Global.AlienCollectionData.m_alienList)
                 hatched += ParseManager.Instance.GetAlienLevelInfo(a.m_alienId)[1];
-            Assert.Equal(2, hatched);
+            Assert.Equal(3, hatched);
         }
     }
 }

@@ -126,7 +126,7 @@ namespace Player
                     "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
                     "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
                     "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna));
-                Unlocks("EvolveMenuController", new object[] { "tut_hatch_alien", "EVOLVE_MENU", "m_matchType", "BY_RESOURCES", "m_itemType", "DNA_SET", "m_itemValue", 1 },
+                Unlocks("EvolveMenuController", new object[] { "tut_hatch_alien", "EVOLVE_MENU", "m_matchType", "BY_RESOURCES", "m_itemType", "DNA_SET", "m_itemValue", 10 },
                     new object[] { "tut_upgrade_alien", "EVOLVE_MENU, EVOLVE_UPGRADE_MENU", "m_matchKey", "tut_after_hatch" });
             });
             Scene(7, "CardMenu", () =>
@@ -514,7 +514,8 @@ namespace Player
 
         // Sets that unlock a place: each, once its match is met, shows one message (its key's words) in the given menu states, which
         // completes its key. Each is { key, states, the match: another key (m_matchKey), or a match type with a completed level's zone,
-        // difficulty and index, a player level (m_levelIndex) or a count of DNA sets }; added to the scene controller's tutorial sets.
+        // difficulty and index, a player level (m_levelIndex) or a count of DNA sets, one of each kind (a hatch takes 10: alien_data's
+        // m_hatchDNACosts) }; added to the scene controller's tutorial sets.
         static void Unlocks(string controllerType, params object[][] sets)
         {
             Component controller = s_roots.Find(r => r.GetType().Name == controllerType);
