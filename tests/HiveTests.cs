@@ -73,6 +73,10 @@ public class HiveTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough big sparks."));
             Assert.False(Card.GetIsCardEvolved());
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+            // Before evolving the runes to choose from are hidden, and after it the evolve's requirements.
+            PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
+            Assert.False(popup.m_runeContents[1].GetComponent<tk2dUIItem>().SimulateClick());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_confirmButtonLabel"));
 
             ParseManager.Instance.SetBigColorSparks(new int[] { 50, 50, 50, 50, 50 });
             ParseManager.Instance.SetBoltSpark(5);
@@ -80,8 +84,7 @@ public class HiveTests
             Assert.True(Card.GetIsCardEvolved());
             Assert.True(ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.RED) < 50 && ParseManager.Instance.GetBigColorSparks(POWER_CARD_COLOR.BLUE) < 50);
             Assert.True(ParseManager.Instance.GetGold() < 2000 && ParseManager.Instance.GetBoltSpark() < 5);
-
-            PopupCardEvolveUI popup = Behind.Find<PopupCardEvolveUI>();
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("/m_reqIcons/"));
             Assert.True(popup.m_runeContents[1].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("tap PopupCardEvolveUI.ConfirmRuneButtonClicked", "wait 3");
             Assert.Contains(popup.m_runeContents[1].RuneData, Card.Runes);
@@ -93,6 +96,8 @@ public class HiveTests
             Assert.True(runes.m_runeContents[slot].GetComponent<tk2dUIItem>().SimulateClick());
             int gems = ParseManager.Instance.GetGem();
             b.Exec("wait 1", "tap PopupCardRuneUI.RerollButtonClicked", "wait 3");
+            Assert.False(runes.m_runeContents[slot].GetComponent<tk2dUIItem>().SimulateClick());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("/m_runeContents/"));
             Assert.Equal(gems - Global.CardBalanceData.m_runeRerollCost, ParseManager.Instance.GetGem());
             Assert.True(runes.m_rerollRuneContents[2].GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("wait 1");
@@ -170,9 +175,10 @@ public class HiveTests
 
 public class AlienTests
 {
-    static EvolveMenuController OpenEvolve(Behind b)
+    static EvolveMenuController OpenEvolve(Behind b, int dna = 0)
     {
         b.NewGuest("Tester");
+        ParseManager.Instance.SetDNA(new int[] { dna, dna, dna });
         b.Exec("tap MainMenuController.EvolveButtonClicked", "wait 6");
         Assert.Equal(SCENE_TYPE.EVOLVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
         return Behind.Find<EvolveMenuController>();
@@ -194,6 +200,7 @@ public class AlienTests
             Assert.True(ParseManager.Instance.GetGold() < gold && ParseManager.Instance.GetGold() >= 0);
             Assert.True(ParseManager.Instance.GetSpirit() < spirits && ParseManager.Instance.GetSpirit() >= 0);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 2"));
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_spiritBar/m_spiritLabel: " + ParseManager.Instance.GetSpirit()));
         }
     }
 
@@ -202,13 +209,23 @@ public class AlienTests
     {
         using (Behind b = new Behind())
         {
-            OpenEvolve(b);
+            // One DNA short of the hatch's cost: no word of a hatch, and none; at its cost, the word, and the first hatch is free.
+            int cost = Global.AlienCollectionData.GetHatchDNACost(ALIEN_DNA.DNA_X);
+            OpenEvolve(b, cost - 1);
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("TUTORIAL_CONTROL"));
             b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough DNA."));
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+            ParseManager.Instance.SetDNA(Global.AlienCollectionData.GetHatchDNACosts());
+            ParseManager.Instance.SetGold(0);
+            LoadingManager.Instance.LoadScene(SCENE_TYPE.EVOLVE_MENU_SCENE);
+            b.Game.RunSeconds(6);
+            Assert.Contains("PopupManager/TUTORIAL_CONTROL(Clone)/m_label: " + Language.Get("tut_hatch_alien", "Tutorial"), b.Game.Screen());
+            b.Exec("tap PopupTutorialControlUI.OnMessageBoxClicked", "wait 1", "tap EvolveMenuController.HatchButtonClicked", "wait 15");
+            Assert.Equal(new int[3], ParseManager.Instance.GetDNA());
+            Assert.Equal(0, ParseManager.Instance.GetGold());
 
             ParseManager.Instance.SetDNA(new int[] { 100, 100, 100 });
-            ParseManager.Instance.SetGold(0);
             b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.StartsWith("PopupManager/GOLD_SHOP(Clone)/"));
             Assert.Equal(100, ParseManager.Instance.GetDNA()[0]);
@@ -221,7 +238,7 @@ public class AlienTests
             int hatched = 0;
             foreach (AlienData a in Global.AlienCollectionData.m_alienList)
                 hatched += ParseManager.Instance.GetAlienLevelInfo(a.m_alienId)[1];
-            Assert.Equal(2, hatched);
+            Assert.Equal(3, hatched);
         }
     }
 }
