@@ -201,6 +201,10 @@ public class AlienTests
             Assert.True(ParseManager.Instance.GetSpirit() < spirits && ParseManager.Instance.GetSpirit() >= 0);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 2"));
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_spiritBar/m_spiritLabel: " + ParseManager.Instance.GetSpirit()));
+            // The upgrade view hides the hatch's DNA, and back in the hatch view the upgrade's stats and costs are hidden.
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_dnaLabels"));
+            b.Exec("tap EvolveMenuController.BackButtonClicked", "wait 2");
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_nameLabel: Strike") || l.Contains("/Gold/m_goldLabel"));
         }
     }
 

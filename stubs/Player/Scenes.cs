@@ -123,10 +123,13 @@ namespace Player
             {
                 Menu();
                 object dna = Total("ALIEN_DNA");
-                Toolbar(Root("EvolveMenuController", "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
+                Component evolve = Toolbar(Root("EvolveMenuController", "m_incubatorRoot", 1, "m_evolveMenus", new object[] { 2, "m_upgradeEft", new object[] { "m_labels", 7, "m_particles", 7 }, "m_tubeLight", new object[] { "m_lights", 7 },
                     "m_alienSuit", new object[] { "m_wings", 2, "m_particles", 2 } },
                     "m_warpEffect", new object[] { "m_sprites", dna, "m_startDegrees", new float[] { 90, 210, 330 } }, "m_leftSlider", "LeftSlider", "m_rightSlider", "RightSlider",
                     "m_hatchGoldLabel", "HatchGold", "m_goldLabel", "Gold", "m_dnaIcons", dna, "m_dnaLabels", dna, "m_dnaSampleIcons", dna), "EVOLVE_MENU_SCENE");
+                Inside(Inside(Inside(Inside(evolve, "m_upgradeResourceRoot", "m_goldLabel", "m_sparkIcon", "m_sparkLabel"), "m_evolveRoot", "m_evolveMenus",
+                    "m_upgradeMaxRoot", "m_upgradeResourceRoot", "m_useButton", "m_useButtonLabel"), "m_incubatorRoot", "m_hatchGoldLabel", "m_hatchLabel",
+                    "m_dnaIcons", "m_dnaLabels"), "m_plateEquip", "m_plateEquipLabel", "m_plateEquipButton");
                 Unlocks("EvolveMenuController", new object[] { "tut_hatch_alien", "EVOLVE_MENU", "m_matchType", "BY_RESOURCES", "m_itemType", "DNA_SET", "m_itemValue", 10 },
                     new object[] { "tut_upgrade_alien", "EVOLVE_MENU, EVOLVE_UPGRADE_MENU", "m_matchKey", "tut_after_hatch" });
             });
@@ -204,7 +207,7 @@ namespace Player
         static Component Inside(Component c, string parent, params string[] fields)
         {
             if (c == null) return null;
-            Transform p = Get(c, parent).transform;
+            Transform p = ((List(c, parent)?[0] as Component) ?? Get(c, parent)).transform;
             foreach (string f in fields) foreach (object o in List(c, f) ?? new[] { Get(c, f) }) Into(c, o, p);
             return c;
         }
@@ -473,14 +476,15 @@ namespace Player
         }
 
         // A prefab's component field (an object field's transform), made a blank child now if still empty (a prefab loaded in a
-        // scene's build is filled after it).
+        // scene's build is filled after it); a scene root's is a part of the scene.
         static Component Get(Component c, string field)
         {
             FieldInfo f = c == null ? null : Field(c.GetType(), field);
             if (f == null) return null;
             object v = f.GetValue(c);
             if (v as UnityEngine.Object != null) return v as Component ?? ((GameObject)v).transform;
-            f.SetValue(c, v = Fresh(field, f.FieldType));
+            GameObject go = s_roots.Contains(c) ? Blank(field, c.transform) : null;
+            f.SetValue(c, v = go == null ? Fresh(field, f.FieldType) : f.FieldType == typeof(GameObject) ? go : (object)Held(go, f.FieldType));
             Component k = v as Component ?? ((GameObject)v).transform;
             k.transform.SetParent(c.transform, false);
             return k;
