@@ -201,7 +201,11 @@ public class PlayTests
             b.Exec("tap PopupReviveUI.CancelButtonClicked", "wait 1", "tap PopupMessageBox.ConfirmButtonClicked", "wait 3");
             Assert.False(Behind.Shown<PopupEndGameUI>());
             Assert.True(Behind.Find<HUDManager>().m_gameOverInstruction.gameObject.activeInHierarchy);
-            b.Exec("swipe UP", "wait 8"); // a touch leaves
+            ParseManager.Instance.SetPlayerLevel(3);
+            b.Exec("swipe UP"); // a touch leaves, through the loading screen's hint for a lost level
+            List<string> seen = new List<string>();
+            for (int i = 0; i < 8 * 30; i++) { b.Game.Step(); seen.AddRange(b.Game.Screen()); }
+            Assert.Contains(seen, l => l.EndsWith("m_hintLabel: " + Language.Get("hint_10", "Hint")));
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Equal(status, ParseManager.Instance.GetLevelStatus(ZONE_TYPE.ZONE_0, ZONE_DIFFICULTY_TYPE.NORMAL, 0));
         }

@@ -42,7 +42,9 @@ namespace Player
                 Root("SpriteCollectionCache");
                 Root("IntroMenuController");
             });
-            Scene(1, "Loading", () => { MainCamera(); Root("LoadingMenuController"); });
+            // The loading screen's hints: an icon for each of the Hint sheet's ten (hint_1...), the last one's words for a lost level.
+            Scene(1, "Loading", () => { MainCamera(); Root("LoadingMenuController", "m_hintUI", new object[] { "m_hintIconList",
+                Enumerable.Range(1, 10).Select(i => "hint_" + i).ToList(), "m_loseHintIndex", 9 }); });
             Scene(2, "Login", () => { Menu(); Root("LoginMenuController"); });
             Scene(3, "MainMenu", () =>
             {
