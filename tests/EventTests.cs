@@ -28,6 +28,9 @@ public class EventTests
             Assert.Contains("m_rewardProgressLabel: 0/2", map);
             EventMapContentUI[] ships = UnityEngine.Object.FindObjectsOfType<EventMapContentUI>();
             Assert.Equal(new[] { false, true }, ships.Select(s => s.m_lockedRoot.activeSelf));
+            b.Exec("tap EventMapUI.InfoButtonClicked", "wait 1");
+            Assert.DoesNotContain("m_rewardProgressLabel", Screen(b)); // the box's progress gives way to the reward info's
+            b.Exec("tap EventMapUI.CloseInfoButtonClicked", "wait 1");
             OpenEventLevel(b);
             Assert.Contains("LEVEL_INFO(Clone)/m_staminaLabel: 5", Screen(b));
             b.Exec("tap PopupLevelUI.ConfirmButtonClicked", "wait 6");

@@ -33,6 +33,7 @@ public class HiveTests
             b.Exec("wait 0.2", "tap HiveMenuController.CardDetailButtonUp", "wait 2");
             Assert.Equal(Card.m_collectedIndex, ParseManager.Instance.GetEquippedPowers()[0].m_collectedIndex);
             Assert.Same(Card, hive.m_powerSlots[0].PowerCardData);
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_cardDetail") || l.Contains("m_upgradeLabel")); // equipped, its details close
         }
     }
 

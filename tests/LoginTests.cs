@@ -79,6 +79,7 @@ public class LoginTests
                 "tap PopupMessageBox.ConfirmButtonClicked", "wait 2", "type LoginMenuController.m_nameInput Bad!",
                 "tap LoginMenuController.ConfirmNameButtonClicked", "wait 1");
             Shows(b, "This name is not allowed.");
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_loginGSLabel")); // the login options are hidden while naming
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1", "type LoginMenuController.m_nameInput Ab",
                 "tap LoginMenuController.ConfirmNameButtonClicked", "wait 3");
             Shows(b, "This name is too short.");

@@ -35,6 +35,9 @@ public class MenuTests
             b.Game.RunSeconds(1);
             Sees(b, "LEVEL_INFO(Clone)/m_levelLabel: Stage 1");
             Sees(b, "LEVEL_INFO(Clone)/m_staminaLabel: 5");
+            // Back from the map, its title and level buttons go with it.
+            b.Exec("tap PopupLevelUI.CancelButtonClicked", "wait 1", "tap MainMenuController.LevelBackButtonClicked", "wait 1");
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_planetLabel") || l.Contains("LevelButtonUI"));
         }
     }
 
@@ -138,6 +141,7 @@ public class MenuTests
             b.Exec("tap CardShopMenuController.SmallPackButtonClicked", "tap CardShopMenuController.SmallPackButtonClicked", "wait 3");
             Assert.Equal(30, ParseManager.Instance.GetGem());
             Assert.Equal(3, ParseManager.Instance.GetTotalCards());
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_packPrices")); // the packs slid away with the shop's items
 
             // Drag the plate down to open it; the three cards show, and are swiped away one by one.
             CardPlate plate = Behind.Find<CardPlate>();

@@ -86,6 +86,9 @@ public class ShopTests
             b.NewGuest("Tester");
             b.Exec("tap MainMenuController.ShopButtonClicked", "wait 1");
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_guildRoot"));
+            Assert.True(Behind.Find<PopupShopUI>().m_tabGroup.ToggleBtns[(int)SHOP_MENU_VIEW_TYPE.FEATURED].uiItem.SimulateClick());
+            b.Exec("wait 1");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_titleLabel: Alien Suit Bundle")); // a bundle without a purchase bonus shows too
             Assert.True(Behind.Find<PopupShopUI>().m_tabGroup.ToggleBtns[(int)SHOP_MENU_VIEW_TYPE.GUILD].uiItem.SimulateClick());
             b.Exec("wait 1");
             Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_guildRoot/m_contentGuildCurrencyPrefab(Clone)/m_titleLabel: EPIC POWER CARD", b.Game.Screen());

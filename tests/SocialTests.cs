@@ -43,6 +43,7 @@ public class SocialTests
             string bob = NewBob(b, "bob-friend").ObjectId;
             b.Exec("tap MainMenuController.FriendButtonClicked", "wait 2");
             FriendTab(b, FRIEND_MENU_VIEW_TYPE.INVITE);
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_contentLabelRight")); // no friend count above the invite
             b.Exec("type UserInfoUI.m_textInput " + aliceId, "tap UserInfoUI.InviteButtonClicked", "wait 2");
 
             Account(b, "SignInAnonymousUser", aliceSession);
@@ -115,6 +116,10 @@ public class SocialTests
             Account(b, "SignInAnonymousUser", aliceSession);
             OpenGuild(b);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildRequestPrefab(Clone)/m_nameLabel: Bob"));
+            Click<GuildRequestContentUI>(r => r.gameObject.activeInHierarchy);
+            b.Exec("wait 2");
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_guildRobotKilledLabel")); // an applicant has no guild stats
+            b.Exec("back", "wait 1");
             b.Exec("tap GuildRequestContentUI.AcceptButtonClicked", "wait 3");
             Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_memberLabel: 2/20", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Bob"));
@@ -234,6 +239,7 @@ public class SocialTests
             List<string> locked = b.Game.Screen().FindAll(l => l.Contains("m_unlockTierLabel: "));
             Assert.Equal(6 + 9, locked.Count);
             Assert.All(locked, l => Assert.Matches("Tier [1-3]$", l));
+            Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_gemCountLabel")); // an edit costs nothing
             b.Exec("back", "wait 1", "back", "wait 1", "back", "wait 1");
 
             b.Exec("tap PopupGuildUI.RankingButtonClicked", "wait 2");

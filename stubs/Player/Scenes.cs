@@ -43,7 +43,12 @@ namespace Player
                 Root("IntroMenuController");
             });
             Scene(1, "Loading", () => { MainCamera(); Root("LoadingMenuController"); });
-            Scene(2, "Login", () => { Menu(); Root("LoginMenuController"); });
+            Scene(2, "Login", () =>
+            {
+                Menu();
+                Hidden(Inside(Inside(Root("LoginMenuController"), "m_optionRoot", "m_loginGSIcon", "m_loginGSLabel"), "m_namingRoot", "m_portraitIcon", "m_nameInput"),
+                    "m_optionRoot", "m_namingRoot");
+            });
             Scene(3, "MainMenu", () =>
             {
                 Menu();
@@ -52,6 +57,9 @@ namespace Player
                 Planets(menu);
                 SubButtons(menu);
                 foreach (string back in new[] { "m_levelBackButton", "m_colorLevelBackButton", "m_eventLevelBackButton" }) Set(menu, back, false);
+                Inside(Inside(Inside(Inside(menu, "m_mapScrollable", "m_mapBg"), "m_levelBackButton", "m_planetLabel"), "m_colorLevelBackButton", "m_colorPlanetLabel"),
+                    "m_eventLevelBackButton", "m_eventPlanetLabel");
+                Inside(Get(menu, "m_eventMapUI"), "m_boxRoot", "m_rewardBox", "m_rewardProgressLabel", "m_rewardProgressBar");
                 Template(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
@@ -93,10 +101,10 @@ namespace Player
             {
                 Menu();
                 object slots = Total("POWER_INDEX");
-                Slots(Toolbar(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
+                Slots(Inside(Inside(Toolbar(Root("HiveMenuController", "m_powerSlots", slots, "m_slotIndicators", slots, "m_cardSelections", slots, "m_guildCardSelections", slots,
                     "m_cardBonusIcon", "CardBonus", "m_cardCountLabel", "CardCount", "m_pageIndicator", new object[] { "m_pageIndicators", 6, "m_selectedColors", new Color[6], "m_deselectedColors", new Color[6] },
                     "m_cardDetail", new object[] { "m_specialLabel", "Special", "m_runeIcons", 3 }, "m_cardPrefab", Prefab("PowerCard", "PowerCard", CardParts),
-                    "m_lightningController", Lightning())));
+                    "m_lightningController", Lightning())), "m_upgradeButton", "m_upgradeLabel"), "m_details", "m_cardDetail", "m_upgradeButton"));
                 Unlocks("HiveMenuController", new object[] { "tut_after_equip_card", "INVENTORY_MENU", "m_matchKey", "tut_gain_card" },
                     new object[] { "tut_gain_spark", "INVENTORY_MENU", "m_matchKey", "tut_after_equip_card" });
                 Prefab("CARD_UPGRADE", "PopupUpgradeUI", "m_previewCard", CardParts, "m_upgradeBars", 3, "m_upgradeBarDurations", new float[3],
@@ -143,8 +151,9 @@ namespace Player
                 foreach (Component card in plate == null ? new Component[0] : List(plate, "m_cards")) With(card, CardDetailParts);
                 List<string> packs = PackIds();
                 object n = packs == null ? null : (object)packs.Count;
-                Toolbar(Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
-                    "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n), "CARD_MENU_SCENE");
+                Inside(Toolbar(Root("CardShopMenuController", "m_cardPackIdList", packs, "m_packButtons", n, "m_packPriceIcons", n, "m_packPrices", n,
+                    "m_packBuyLabels", n, "m_packIcons", n, "m_highlights", n, "m_packCardCounts", n), "CARD_MENU_SCENE"), "m_shopItems", "m_packButtons",
+                    "m_packPriceIcons", "m_packPrices", "m_packBuyLabels", "m_packIcons", "m_highlights", "m_packCardCounts");
                 Unlocks("CardShopMenuController", new object[] { "tut_buy_card", "CARD_MENU", "m_matchKey", "tut_gain_card" });
             });
             Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
@@ -156,6 +165,7 @@ namespace Player
             Component shop = Popup("SHOP_ALL", "PopupShopUI");
             Tabs(shop, "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
             Hidden(shop, "m_featuredRoot", "m_guildRoot");
+            Set(shop, "m_contentFeaturedPrefab", Apart(Popup("ShopFeaturedContent", "ShopFeaturedContentUI"), "m_bonusLabel1", "m_bonusLabel1Bar").gameObject);
             foreach (Component bar in new[] { Get(shop, "m_resourceToolbar"), Popup("ResourceToolbar", "ResourceToolbar") })
                 foreach (string r in new[] { "m_gold", "m_gem", "m_spirit", "m_guildCoin" }) Inside(bar, r + "Bar", r + "Label");
             InfoPopups();
@@ -169,7 +179,7 @@ namespace Player
         {
             Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
             if (guild == null || invite == null) return;
-            Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar"), "m_friendTabGroup", "OnFriendTabButtonsToggle", "FRIEND_MENU_VIEW_TYPE");
+            Tabs(Apart(Popup("FRIEND", "PopupFriendUI"), "m_contentLabelLeft", "m_contentLabelLeftBar", "m_contentLabelRight"), "m_friendTabGroup", "OnFriendTabButtonsToggle", "FRIEND_MENU_VIEW_TYPE");
             Tabs(Apart(guild, "m_rewardCountLabel", "m_rewardCountLabelBar"), "m_guildTabGroup", "OnGuildTabButtonsToggle", "GUILD_MENU_VIEW_TYPE");
             Tabs(invite, "m_tabGroup", "OnTabButtonsToggle", "GUILD_INVITE_VIEW");
             GameObject row = Apart(Popup("GuildContent", "GuildContentUI"), "m_friendCountLabel", "m_friendCountLabelBar").gameObject;
@@ -185,6 +195,10 @@ namespace Player
                 Counted(Get(guild, f), "m_rewardIcons", 4);
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(5, 2), "m_iconGrid", new Vector2(5, 3));
             Views(guild, "m_deckInstructionLabel");
+            Inside(Popup("GUILD_EDIT", "PopupGuildEditUI"), "m_createButton", "m_gemCountLabel");
+            Inside(Inside(Inside(Popup("GUILD_USER_INFO", "PopupGuildUserInfoUI"), "m_guildStatRoot", "m_guildRobotKilledLabel", "m_guildCoinCollectedLabel",
+                "m_boltMissionCompletedLabel", "m_coinMissionCompletedLabel", "m_joinDateLabel"), "m_roleContent", "m_roleSelectLabel", "m_assignBtnLabel"),
+                "m_addFriendButton", "m_addFriendLabel");
             Hidden(guild, "m_searchView", "m_deckView", "m_chestView");
         }
 
@@ -285,14 +299,15 @@ namespace Player
             if (down) item.SendMessageOnDownMethodName = method; else item.SendMessageOnClickMethodName = method;
         }
 
-        // A prefab's part that its code shows and hides through the part's parent (a label, a list's items), put in a parent of its own.
-        static Component Apart(Component c, string field, string parent)
+        // A prefab's part that its code shows and hides through the part's parent (a label, a list's items), put in a parent of its own,
+        // with the given parts that the code shows in it (a bar's other label).
+        static Component Apart(Component c, string field, string parent, params string[] with)
         {
             IList items = c == null ? null : List(c, field) ?? new[] { Get(c, field) };
             if (items == null || items.Count == 0 || ((Component)items[0]).transform.parent != c.transform) return c;
             Transform p = ((GameObject)Fresh(parent, typeof(GameObject))).transform;
             p.SetParent(c.transform, false);
-            foreach (Component e in items) e.transform.SetParent(p, false);
+            foreach (Component e in items.Cast<Component>().Concat(with.Select(w => Get(c, w)))) e.transform.SetParent(p, false);
             return c;
         }
 
@@ -476,14 +491,14 @@ namespace Player
         }
 
         // A prefab's component field (an object field's transform), made a blank child now if still empty (a prefab loaded in a
-        // scene's build is filled after it); a scene root's is a part of the scene.
+        // scene's build is filled after it); a scene object's is a part of the scene.
         static Component Get(Component c, string field)
         {
             FieldInfo f = c == null ? null : Field(c.GetType(), field);
             if (f == null) return null;
             object v = f.GetValue(c);
             if (v as UnityEngine.Object != null) return v as Component ?? ((GameObject)v).transform;
-            GameObject go = s_roots.Contains(c) ? Blank(field, c.transform) : null;
+            GameObject go = s_roots.Exists(r => r.transform == c.transform.root) ? Blank(field, c.transform) : null;
             f.SetValue(c, v = go == null ? Fresh(field, f.FieldType) : f.FieldType == typeof(GameObject) ? go : (object)Held(go, f.FieldType));
             Component k = v as Component ?? ((GameObject)v).transform;
             k.transform.SetParent(c.transform, false);
