@@ -176,9 +176,11 @@ public class HiveTests
 
 public class AlienTests
 {
-    static EvolveMenuController OpenEvolve(Behind b, int dna = 0)
+    // A new guest on the evolve menu, with no DNA, or with a hatch's DNA of each kind less the given count.
+    static EvolveMenuController OpenEvolve(Behind b, int shortOfAHatch = -1)
     {
         b.NewGuest("Tester");
+        int dna = shortOfAHatch < 0 ? 0 : Global.AlienCollectionData.GetHatchDNACost(ALIEN_DNA.DNA_X) - shortOfAHatch;
         ParseManager.Instance.SetDNA(new int[] { dna, dna, dna });
         b.Exec("tap MainMenuController.EvolveButtonClicked", "wait 6");
         Assert.Equal(SCENE_TYPE.EVOLVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
@@ -215,8 +217,7 @@ public class AlienTests
         using (Behind b = new Behind())
         {
             // One DNA short of the hatch's cost: no word of a hatch, and none; at its cost, the word, and the first hatch is free.
-            int cost = Global.AlienCollectionData.GetHatchDNACost(ALIEN_DNA.DNA_X);
-            OpenEvolve(b, cost - 1);
+            OpenEvolve(b, 1);
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("TUTORIAL_CONTROL"));
             b.Exec("tap EvolveMenuController.HatchButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough DNA."));
