@@ -4,12 +4,12 @@ using Xunit;
 
 public class HiveTests
 {
-    // A new guest given one common red card (as a pack would), in the hive with the card's details open.
-    static HiveMenuController OpenCard(Behind b, int level = 0)
+    // A new guest given one common red card (as a pack would; at its evolve level if asked), in the hive with the card's details open.
+    static HiveMenuController OpenCard(Behind b, bool atEvolveLevel = false)
     {
         b.NewGuest("Tester");
         PowerCardData card = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, -1, 0);
-        card.m_level = level;
+        card.m_level = atEvolveLevel ? Global.CardBalanceData.m_evolveLevel - 1 : 0;
         b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { card }, 0, false, new ParseResult()));
         b.Exec("tap MainMenuController.HiveMenuButtonClicked", "wait 6");
         Assert.Equal(SCENE_TYPE.HIVE_MENU_SCENE, LoadingManager.Instance.LoadedScene);
@@ -69,7 +69,7 @@ public class HiveTests
     {
         using (Behind b = new Behind())
         {
-            OpenCard(b, Global.CardBalanceData.m_evolveLevel - 1);
+            OpenCard(b, true);
             b.Exec("tap HiveMenuController.UpgradeButtonClicked", "wait 2", "tap PopupCardEvolveUI.EvolveButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(": Not enough big sparks."));
             Assert.False(Card.GetIsCardEvolved());
