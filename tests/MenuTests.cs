@@ -183,7 +183,9 @@ public class MenuTests
             Assert.Equal(found, open.Length);
             Sees(b, "m_cardCountLabel: " + found + "/16");
 
-            b.Call(open[0], "OnClicked", open[0].m_button);
+            GallerySlot locked = System.Array.Find(UnityEngine.Object.FindObjectsOfType<GallerySlot>(), s => !s.m_collider.enabled);
+            Assert.False(locked.m_button.SimulateClick());
+            Assert.True(open[0].m_button.SimulateClick());
             b.Game.RunSeconds(1);
             Sees(b, "m_cardPreview/m_title: " + PowerFactory.GetPowerName(open[0].GetPowerIndex()));
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_title: pow_"));

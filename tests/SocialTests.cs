@@ -199,8 +199,8 @@ public class SocialTests
 
     // Bob's guild completes its first mission and stays at tier 5. Alice's guild, in it since last week, is a kill short of its
     // kill mission and a mission short of its first tier's 5, and the server holds last week's chest tickets and ranking. She
-    // wins a level: her guild moves up to tier 4 (25 members, the next frames and totems), the contributions show, the ranking
-    // lists both guilds and her own row, last week's tab opens, the mission's reward is bolt sparks, and the chest adds its DNA.
+    // wins a level: her guild moves up to tier 4 (25 members, the next frames and totems, which she can touch now), the contributions
+    // show, the ranking lists both guilds and her own row, last week's tab opens, the mission's reward is bolt sparks, and the chest adds its DNA.
     [Fact]
     public void GuildWinRankingTierContributionsMissionAndChest()
     {
@@ -218,7 +218,11 @@ public class SocialTests
             Account(b, "SignInAnonymousUser", aliceSession);
             OpenGuild(b);
             CreateGuild(b, "Aces", false);
-            b.Exec("back", "wait 1");
+            string[] avatar = { "tap PopupGuildUI.MyGuildInfoButtonClicked", "wait 2", "tap PopupGuildInfoUI.EditButtonClicked", "wait 2", "tap PopupGuildEditUI.EditAvatarButtonClicked", "wait 2" };
+            System.Func<int, bool> frame = i => Behind.Find<PopupGuildAvatarUI>().m_frameToggleGroup.ToggleBtns[i].uiItem.SimulateClick();
+            b.Exec(avatar);
+            Assert.False(frame(2)); // tier 4's first frame
+            b.Exec("back", "wait 1", "back", "wait 1", "back", "wait 1", "back", "wait 1");
             string guildId = GuildUtils.GetGuildId(GuildManager.Instance.Guild), me = ParseUser.CurrentUser.ObjectId, lastWeek = GuildManager.Instance.LastWeekId;
             Save(Row("Guild", "objectId", guildId), "WeeklyKillCount", GuildManager.Instance.GetKillMissionRequirement() - 1,
                 "KillRewardCount", GuildManager.Instance.GetTierRequirement(GuildManager.Instance.GetDefaultTier()) - 1);
@@ -239,6 +243,9 @@ public class SocialTests
             List<string> locked = b.Game.Screen().FindAll(l => l.Contains("m_unlockTierLabel: "));
             Assert.Equal(6 + 9, locked.Count);
             Assert.All(locked, l => Assert.Matches("Tier [1-3]$", l));
+            Assert.True(frame(2));
+            Assert.Equal(2, Behind.Find<PopupGuildAvatarUI>().m_frameToggleGroup.SelectedIndex);
+            Assert.False(frame(4));
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_gemCountLabel")); // an edit costs nothing
             b.Exec("back", "wait 1", "back", "wait 1", "back", "wait 1");
 
@@ -258,6 +265,16 @@ public class SocialTests
             int[] dna = ParseManager.Instance.GetDNA();
             Assert.Equal(21, dna[0] + dna[1] + dna[2]);
             Assert.True(System.Array.FindAll(dna, n => n > 0).Length > 1);
+
+            // Ten missions more, as its other members would complete them: the same avatar popup opens tier 3's frames and shows no tier on them.
+            Save(Row("Guild", "objectId", guildId), "Tier", 3, "KillRewardCount", 15);
+            b.Exec("back", "wait 1", "back", "wait 1");
+            OpenGuild(b);
+            b.Exec(avatar);
+            Assert.True(frame(4));
+            locked = b.Game.Screen().FindAll(l => l.Contains("m_unlockTierLabel: "));
+            Assert.Equal(4 + 6, locked.Count);
+            Assert.All(locked, l => Assert.Matches("Tier [12]$", l));
         }
     }
 

@@ -158,7 +158,13 @@ namespace Player
                     "m_packPriceIcons", "m_packPrices", "m_packBuyLabels", "m_packIcons", "m_highlights", "m_packCardCounts");
                 Unlocks("CardShopMenuController", new object[] { "tut_buy_card", "CARD_MENU", "m_matchKey", "tut_gain_card" });
             });
-            Scene(8, "Gallery", () => { Menu(); Root("GalleryMenuController"); });
+            Scene(8, "Gallery", () =>
+            {
+                Menu();
+                Component slot = Asset(Root("GalleryMenuController"), "m_gallerySlotPrefab", "GallerySlot");
+                Component button = Get(slot, "m_button");
+                if (slot != null) Wire(button, Touched(slot, button.gameObject), "OnClicked");
+            });
             SocialPopups();
             Tabs(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_tabGroup", "OnAchievementTabButtonsToggle", "ACHIEVEMENT_MENU_VIEW_TYPE");
             Set(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_achievementContentPrefab",
@@ -176,7 +182,8 @@ namespace Player
         // What the friend and guild popups' prefabs hold that their code relies on: labels it shows and hides through their
         // own bars, tab groups wired to their handlers, the guild row, the deck's slots (a leader, 3 deputies, 6 warriors),
         // the chest rewards' icons (guild coins, gold, gems, DNA) and the avatar picker's grids: a column a tier, from DefaultTier 5
-        // down to 1 (GuildConstants.json), of NEXT_TIER_FRAME_COUNT frames (10 in all) and NEXT_TIER_ICON_COUNT totems (15 in all).
+        // down to 1 (GuildConstants.json), of NEXT_TIER_FRAME_COUNT frames (10 in all) and NEXT_TIER_ICON_COUNT totems (15 in all),
+        // each touched through its own collider, with its tier's label in the overlay that hides it once open.
         static void SocialPopups()
         {
             Component guild = Popup("GUILD", "PopupGuildUI"), invite = Popup("GUILD_INVITE", "PopupGuildInviteUI");
@@ -196,6 +203,11 @@ namespace Player
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
             Prefab("GUILD_AVATAR", "PopupGuildAvatarUI", "m_frameGrid", new Vector2(5, 2), "m_iconGrid", new Vector2(5, 3));
+            foreach (string f in new[] { "m_framePrefab", "m_iconPrefab" })
+            {
+                Component unlock = Asset(Popup("GUILD_AVATAR", "PopupGuildAvatarUI"), f, "GuildAvatarUnlockUI");
+                Inside(Touched(unlock, unlock.gameObject), "m_overlay", "m_unlockTierLabel");
+            }
             Views(guild, "m_deckInstructionLabel");
             Inside(Popup("GUILD_EDIT", "PopupGuildEditUI"), "m_createButton", "m_gemCountLabel");
             Inside(Inside(Inside(Popup("GUILD_USER_INFO", "PopupGuildUserInfoUI"), "m_guildStatRoot", "m_guildRobotKilledLabel", "m_guildCoinCollectedLabel",
@@ -455,6 +467,13 @@ namespace Player
         {
             Type t = GameType(typeName);
             if (owner != null && t != null) Set(owner, field, Part(owner.transform, typeName, t, false, fields).gameObject);
+        }
+
+        // A prefab's item that its code turns on and off through its m_collider: the collider of the object that it is touched through.
+        static Component Touched(Component c, GameObject touched)
+        {
+            Set(c, "m_collider", Held(touched, typeof(BoxCollider2D)));
+            return c;
         }
 
         // A prefab that a root holds in a field and instantiates as it is, active: a prefab asset holding the type.
