@@ -9,7 +9,7 @@ public class EventTests
     {
         b.Exec("tap MainMenuController.EventPlanetButtonClicked", "wait 3");
         EventMapContentUI ship = Behind.Find<EventMapContentUI>();
-        b.Call(ship, "PlayButtonClicked", ship.GetComponent<tk2dUIItem>());
+        Assert.True(ship.m_unlockedRoot.GetComponent<tk2dUIItem>().SimulateClick());
         b.Game.RunSeconds(2);
     }
 

@@ -11,7 +11,7 @@ public class ShopTests
     {
         b.Exec("tap MainMenuController.ShopButtonClicked", "wait 1");
         ShopCurrencyContentUI item = Object.FindObjectsOfType<ShopCurrencyContentUI>().First(c => c.Data.m_identifier == identifier);
-        b.Call(item, "BuyButtonClicked", new GameObject("BuyButton").AddComponent<tk2dUIItem>());
+        Assert.True((item.m_buyGemButton.activeSelf ? item.m_buyGemButton : item.m_buyGoldButton).GetComponent<tk2dUIItem>().SimulateClick());
         b.Exec("wait 1");
     }
 
@@ -91,7 +91,7 @@ public class ShopTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_titleLabel: Alien Suit Bundle")); // a bundle without a purchase bonus shows too
             Assert.True(Behind.Find<PopupShopUI>().m_tabGroup.ToggleBtns[(int)SHOP_MENU_VIEW_TYPE.GUILD].uiItem.SimulateClick());
             b.Exec("wait 1");
-            Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_guildRoot/m_contentGuildCurrencyPrefab(Clone)/m_titleLabel: EPIC POWER CARD", b.Game.Screen());
+            Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_guildRoot/ShopCurrencyContent(Clone)/m_titleLabel: EPIC POWER CARD", b.Game.Screen());
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_currencyRoot"));
             Assert.Contains("PopupManager/SHOP_ALL(Clone)/m_resourceToolbar/m_guildCoinBar/m_guildCoinLabel: 0", b.Game.Screen());
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_goldLabel") || l.Contains("m_spiritLabel"));
@@ -118,7 +118,7 @@ public class AchievementTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith(string.Format(cleared, 1)));
             AchievementContentUI mission = Object.FindObjectsOfType<AchievementContentUI>().First(c => c.AchievementData != null && c.AchievementData.m_id == "d_level_complete");
             Assert.Equal(Language.Get("ui_claim", "Common"), mission.m_buttonLabel.text);
-            b.Call(mission, "ClaimButtonClicked", new GameObject("ClaimButton").AddComponent<tk2dUIItem>());
+            Assert.True(mission.m_button.SimulateClick());
             b.Exec("wait 2");
             Assert.Equal(gold + 500, ParseManager.Instance.GetGold());
             Assert.Equal(ACHIEVEMENT_STATUS.CLAIMED, ParseManager.Instance.GetDailyMissionStatus("d_level_complete"));
@@ -159,7 +159,7 @@ public class MailboxTests
             Assert.True(box.m_tabGroup.ToggleBtns[(int)MAILBOX_MENU_VIEW_TYPE.NOTICE].uiItem.SimulateClick());
             b.Exec("wait 1");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_contentLabel2: A gift for you"));
-            b.Call(Behind.Find<MailboxContentUI>(), "OpenButtonClicked", new GameObject("OpenButton").AddComponent<tk2dUIItem>());
+            Assert.True(Behind.Find<MailboxContentUI>().m_openButton.SimulateClick());
             b.Exec("wait 1");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_description: Thanks for playing!"));
             b.Exec("tap PopupNoticeBox.ConfirmButtonClicked", "wait 2");

@@ -61,7 +61,8 @@ namespace Player
                 foreach (string back in new[] { "m_levelBackButton", "m_colorLevelBackButton", "m_eventLevelBackButton" }) Set(menu, back, false);
                 Inside(Inside(Inside(Inside(menu, "m_mapScrollable", "m_mapBg"), "m_levelBackButton", "m_planetLabel"), "m_colorLevelBackButton", "m_colorPlanetLabel"),
                     "m_eventLevelBackButton", "m_eventPlanetLabel");
-                Inside(Get(menu, "m_eventMapUI"), "m_boxRoot", "m_rewardBox", "m_rewardProgressLabel", "m_rewardProgressBar");
+                Set(Inside(Get(menu, "m_eventMapUI"), "m_boxRoot", "m_rewardBox", "m_rewardProgressLabel", "m_rewardProgressBar"), "m_contentPrefab",
+                    Buttons(Popup("EventMapContent", "EventMapContentUI"), "m_unlockedRoot", "PlayButtonClicked").gameObject);
                 Template(menu, "m_levelButtonPrefab", "LevelButtonUI");
                 Component pages = Get(Counted(Popup("LEVEL_INFO", "PopupLevelUI"), "m_powerSlots", Total("POWER_INDEX")), "m_pageIndicator");
                 Counted(Counted(Counted(pages, "m_pageIndicators", 8, GameType("tk2dSprite")), "m_selectedColors", 8), "m_deselectedColors", 8);
@@ -168,12 +169,18 @@ namespace Player
             SocialPopups();
             Tabs(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_tabGroup", "OnAchievementTabButtonsToggle", "ACHIEVEMENT_MENU_VIEW_TYPE");
             Set(Popup("ACHIEVEMENT", "PopupAchievementUI"), "m_achievementContentPrefab",
-                Inside(Inside(Popup("AchievementContent", "AchievementContentUI"), "m_button", "m_buttonLabel"), "m_progressBar", "m_progressLabel").gameObject);
+                Buttons(Inside(Inside(Popup("AchievementContent", "AchievementContentUI"), "m_button", "m_buttonLabel"), "m_progressBar", "m_progressLabel"),
+                "m_button", "ClaimButtonClicked").gameObject);
+            Set(Popup("MAILBOX", "PopupMailboxUI"), "m_mailboxContentPrefab",
+                Buttons(Popup("MailboxContent", "MailboxContentUI"), "m_openButton", "OpenButtonClicked", "m_claimButton", "ClaimButtonClicked").gameObject);
             Tabs(Popup("MAILBOX", "PopupMailboxUI"), "m_tabGroup", "OnFriendTabButtonsToggle", "MAILBOX_MENU_VIEW_TYPE");
             Component shop = Popup("SHOP_ALL", "PopupShopUI");
             Tabs(shop, "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
             Hidden(shop, "m_featuredRoot", "m_guildRoot");
-            Set(shop, "m_contentFeaturedPrefab", Apart(Popup("ShopFeaturedContent", "ShopFeaturedContentUI"), "m_bonusLabel1", "m_bonusLabel1Bar").gameObject);
+            Set(shop, "m_contentFeaturedPrefab", Buttons(Apart(Popup("ShopFeaturedContent", "ShopFeaturedContentUI"), "m_bonusLabel1", "m_bonusLabel1Bar"),
+                "m_buyButton", "BuyButtonClicked").gameObject);
+            foreach (string f in new[] { "m_contentCurrencyPrefab", "m_contentGuildCurrencyPrefab" })
+                Set(shop, f, Buttons(Popup("ShopCurrencyContent", "ShopCurrencyContentUI"), "m_buyGemButton", "BuyButtonClicked", "m_buyGoldButton", "BuyButtonClicked").gameObject);
             foreach (Component bar in new[] { Get(shop, "m_resourceToolbar"), Popup("ResourceToolbar", "ResourceToolbar") })
                 foreach (string r in new[] { "m_gold", "m_gem", "m_spirit", "m_guildCoin" }) Inside(bar, r + "Bar", r + "Label");
             InfoPopups();
@@ -303,6 +310,13 @@ namespace Player
         {
             IList items = owner == null ? null : List(owner, field);
             for (int i = 0; items != null && i < items.Count; i++) Wire((Component)items[i], owner, method, down);
+        }
+
+        // A row's buttons, each wired to the row's own handler: field, method, ...
+        static Component Buttons(Component row, params string[] buttons)
+        {
+            for (int i = 0; row != null && i + 1 < buttons.Length; i += 2) Wire(Get(row, buttons[i]), row, buttons[i + 1]);
+            return row;
         }
 
         // An item as the scene wires it: its tk2dUIItem calls the target's handler with the item, on click (or on down).
