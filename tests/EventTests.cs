@@ -104,7 +104,8 @@ public class EventTests
             b.Unlock(Global.KEY_LEVEL_1);
             b.Exec("tap MainMenuController.ExpeditionButtonClicked", "wait 2");
             Assert.Contains("m_contentList0/m_buttonLabel: Preparing Short Expedition", Screen(b));
-            b.Exec("tap CraftContentUI.ConfirmButtonClicked", "wait 2", "tap PopupExpeditionCraftUI.ChooseAlienButtonClicked", "wait 2");
+            Assert.True(Behind.Find<PopupExpeditionUI>().m_contentList[0].m_button.SimulateClick());
+            b.Exec("wait 2", "tap PopupExpeditionCraftUI.ChooseAlienButtonClicked", "wait 2");
             foreach (string alien in new[] { "alien_1", "alien_2" })
             {
                 UnityEngine.Object.FindObjectsOfType<AlienSlot>().First(s => s.AlienData != null && s.AlienData.m_alienId == alien)

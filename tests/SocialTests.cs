@@ -49,11 +49,13 @@ public class SocialTests
             Account(b, "SignInAnonymousUser", aliceSession);
             FriendTab(b, FRIEND_MENU_VIEW_TYPE.RECEIVED);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_contentLabel1: Bob"));
-            b.Exec("tap FriendContentUI.AcceptButtonClicked", "wait 2");
+            Click<FriendContentUI>(f => f.gameObject.activeInHierarchy, f => f.m_acceptButton);
+            b.Exec("wait 2");
             FriendTab(b, FRIEND_MENU_VIEW_TYPE.FRIENDLIST);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_contentLabel1: Bob"));
             Assert.True(ParseManager.Instance.IsFriendWithUser(bob));
-            b.Exec("tap FriendContentUI.SpiritButtonClicked", "wait 2");
+            Click<FriendContentUI>(f => f.gameObject.activeInHierarchy, f => f.m_spiritButton);
+            b.Exec("wait 2");
             Assert.Contains(bob, ParseManager.Instance.GetGiftSentIdList());
         }
     }
@@ -72,9 +74,11 @@ public class SocialTests
         b.Exec("tap PopupGuildEditUI.CreateGuildButtonClicked", "wait 3", "back", "wait 1");
     }
 
-    static void Click<T>(System.Predicate<T> which) where T : Component
+    // Touches the item of the first T that matches, or the given button of it.
+    static void Click<T>(System.Predicate<T> which, System.Func<T, Component> button = null) where T : Component
     {
-        Assert.True(System.Array.Find(Object.FindObjectsOfType<T>(), which).GetComponent<tk2dUIItem>().SimulateClick());
+        T found = System.Array.Find(Object.FindObjectsOfType<T>(), which);
+        Assert.True((button == null ? found : button(found)).GetComponent<tk2dUIItem>().SimulateClick());
     }
 
     // A player with gems creates a guild from the main menu and sees it as their own, with them in it.
@@ -120,7 +124,8 @@ public class SocialTests
             b.Exec("wait 2");
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_guildRobotKilledLabel")); // an applicant has no guild stats
             b.Exec("back", "wait 1");
-            b.Exec("tap GuildRequestContentUI.AcceptButtonClicked", "wait 3");
+            Click<GuildRequestContentUI>(r => r.gameObject.activeInHierarchy, r => r.transform.Find("AcceptButton"));
+            b.Exec("wait 3");
             Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_memberLabel: 2/20", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Bob"));
             b.Exec("tap PopupGuildUI.ChatButtonClicked", "wait 2", "type PopupGuildChatUI.m_msgInput Hello Bob", "tap PopupGuildChatUI.SendButtonDown", "wait 3");
@@ -148,7 +153,9 @@ public class SocialTests
             ParseManager.Instance.AddFriend(bob);
             OpenGuild(b);
             CreateGuild(b, "Comets", false);
-            b.Exec("tap PopupGuildUI.InviteButtonClicked", "wait 3", "tap GuildFriendContentUI.InviteButtonClicked", "wait 2");
+            b.Exec("tap PopupGuildUI.InviteButtonClicked", "wait 3");
+            Click<GuildFriendContentUI>(f => f.gameObject.activeInHierarchy, f => f.m_inviteButton);
+            b.Exec("wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_friendContentPrefab(Clone)/m_inviteLabel: Invited"));
             b.Exec("back", "wait 1", "back", "wait 1");
 
@@ -162,7 +169,7 @@ public class SocialTests
         }
     }
 
-    // Alice's deck tab shows her cards and her guild card in the leader's slot; she picks another card as her guild card.
+    // Alice's deck tab shows her cards and her guild card in the leader's slot; she picks another card as her guild card, which touching her slot previews.
     [Fact]
     public void GuildDeckShowsCardsAndPicksGuildCard()
     {
@@ -182,6 +189,9 @@ public class SocialTests
             Click<PowerCard>(c => c.gameObject.activeInHierarchy && c.PowerCardData == pick);
             b.Exec("wait 2", "tap PopupPowerCardPreview.ConfirmButtonClicked", "wait 3");
             Assert.Equal(pick.GetSerializedString(), GuildUtils.GetUserGuildCardData(GuildManager.Instance.User).GetSerializedString());
+            Assert.True(Behind.Find<PopupGuildUI>().m_deckSlots[0].GetComponent<tk2dUIItem>().SimulateClick()); // the leader's slot shows it
+            b.Exec("wait 2");
+            Assert.Equal(pick.m_powerIndex, Behind.Find<PopupPowerCardPreview>().m_card.PowerCardData.m_powerIndex);
         }
     }
 
@@ -259,6 +269,9 @@ public class SocialTests
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("GuildContent(Clone)/m_scoreLabel: 900"));
             b.Exec("back", "wait 1", "tap PopupGuildUI.GuildRewardButtonClicked", "wait 2");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_msgLabel1: Bolt sparks from your guild"));
+            Click<GuildRewardContentUI>(r => r.gameObject.activeInHierarchy, r => r.transform.Find("ClaimButton"));
+            b.Exec("wait 3");
+            Assert.Empty(GuildManager.Instance.GuildRewardList);
             b.Exec("back", "wait 1");
             Behind.Find<PopupGuildUI>().m_guildTabGroup.SelectedIndex = (int)GUILD_MENU_VIEW_TYPE.CHEST;
             b.Exec("wait 2", "tap PopupGuildUI.ClaimChestButtonClicked", "wait 3");

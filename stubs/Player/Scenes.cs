@@ -75,7 +75,7 @@ namespace Player
                     new object[] { "tut_go_social", MenuOrMap, "m_matchKey", "tut_unlock_social" },
                     new object[] { "tut_unlock_guild", MenuOrMap, "m_matchType", "BY_PLAYER_LEVEL", "m_levelIndex", 10 },
                     new object[] { "tut_color_planet", "MAIN_MENU", "m_matchType", "BY_COMPLETED_LEVEL", "m_zone", "ZONE_3", "m_difficulty", "NORMAL", "m_levelIndex", 4 });
-                Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3);
+                foreach (Component row in List(Counted(Popup("EXPEDITION", "PopupExpeditionUI"), "m_contentList", 3), "m_contentList")) Buttons(row, "m_button", "ConfirmButtonClicked");
                 Counted(Counted(Popup("EXPEDITION_CRAFT", "PopupExpeditionCraftUI"), "m_alienList", 3), "m_bonusAliens", 3);
                 Counted(Popup("EXPEDITION_ASSIGN", "PopupExpeditionAssignUI"), "m_bonusAliens", 3, GameType("tk2dSprite"));
             });
@@ -205,7 +205,12 @@ namespace Player
             Set(ranking, "m_guildContentPrefab", row);
             Apart(Get(ranking, "m_myGuildContent"), "m_friendCountLabel", "m_friendCountLabelBar");
             Tabs(ranking, "m_tabGroup", "OnRankingTabToggle");
-            Counted(guild, "m_deckSlots", 10);
+            foreach (Component slot in List(Counted(guild, "m_deckSlots", 10), "m_deckSlots")) Wire(slot, slot, "GuildDeckSlotClicked");
+            Buttons(Asset(Popup("FRIEND", "PopupFriendUI"), "m_friendContentPrefab", "FriendContentUI"), "m_spiritButton", "SpiritButtonClicked",
+                "m_inviteButton", "InviteButtonClicked", "m_deleteButton", "DeleteButtonClicked", "m_acceptButton", "AcceptButtonClicked");
+            Buttons(Asset(invite, "m_friendContentPrefab", "GuildFriendContentUI"), "m_inviteButton", "InviteButtonClicked");
+            Buttons(Asset(guild, "m_guildRequestPrefab", "GuildRequestContentUI"), "AcceptButton", "AcceptButtonClicked", "RejectButton", "RejectButtonClicked");
+            Buttons(Asset(Popup("GUILD_REWARD", "PopupGuildRewardUI"), "m_rewardContentPrefab", "GuildRewardContentUI"), "ClaimButton", "ClaimButtonClicked");
             Set(guild, "m_guildCardPrefab", Prefab("PowerCard", "PowerCard", CardParts));
             foreach (string f in new[] { "m_currChestRewardContent", "m_nextChestRewardContent", "m_yourChestRewardContent" })
                 Counted(Get(guild, f), "m_rewardIcons", 4);
@@ -312,10 +317,19 @@ namespace Player
             for (int i = 0; items != null && i < items.Count; i++) Wire((Component)items[i], owner, method, down);
         }
 
-        // A row's buttons, each wired to the row's own handler: field, method, ...
+        // A row's buttons, each wired to the row's own handler: field, method, ...; a button that no field holds is a part of its own.
         static Component Buttons(Component row, params string[] buttons)
         {
-            for (int i = 0; row != null && i + 1 < buttons.Length; i += 2) Wire(Get(row, buttons[i]), row, buttons[i + 1]);
+            for (int i = 0; row != null && i + 1 < buttons.Length; i += 2)
+            {
+                Component button = Field(row.GetType(), buttons[i]) != null ? Get(row, buttons[i]) : row.transform.Find(buttons[i]);
+                if (button == null)
+                {
+                    button = (Component)Fresh(buttons[i], typeof(tk2dUIItem));
+                    button.transform.SetParent(row.transform, false);
+                }
+                Wire(button, row, buttons[i + 1]);
+            }
             return row;
         }
 
