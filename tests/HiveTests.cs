@@ -194,7 +194,7 @@ public class AlienTests
         {
             EvolveMenuController menu = OpenEvolve(b);
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_alienSlotPrefab(Clone)/m_levelLabel: Lv 1"));
-            b.Call(menu, "AlienSlotButtonClicked", Behind.Find<AlienSlot>().GetComponent<tk2dUIItem>());
+            Assert.True(Behind.Find<AlienSlot>().GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("wait 1", "tap EvolveMenuController.PlateUpgradeButtonClicked", "wait 1");
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_nameLabel: Strike"));
             int gold = ParseManager.Instance.GetGold(), spirits = ParseManager.Instance.GetSpirit();

@@ -31,7 +31,7 @@ public class MenuTests
             List<LevelButtonUI> levels = (List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList");
             Assert.Equal(new[] { LEVEL_STATUS.UNLOCKED, LEVEL_STATUS.LOCKED }, levels.FindAll(l => l.gameObject.activeSelf).ConvertAll(l => l.LevelStatus));
 
-            b.Call(menu, "StartButtonClicked", levels[0].GetComponent<tk2dUIItem>());
+            Assert.True(levels[0].GetComponent<tk2dUIItem>().SimulateClick());
             b.Game.RunSeconds(1);
             Sees(b, "LEVEL_INFO(Clone)/m_levelLabel: Stage 1");
             Sees(b, "LEVEL_INFO(Clone)/m_staminaLabel: 5");
@@ -77,7 +77,7 @@ public class MenuTests
     {
         MainMenuController menu = MainMenu(b);
         Assert.True(menu.m_planets[0].GetButton().SimulateClick());
-        b.Call(menu, "StartButtonClicked", ((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>());
+        Assert.True(((List<LevelButtonUI>)Behind.Get(menu, "m_levelButtonList"))[0].GetComponent<tk2dUIItem>().SimulateClick());
         ParseManager.Instance.SetStamina(2 - ParseManager.Instance.GetStamina(), true);
         b.Exec("wait 1", "tap PopupLevelUI.ConfirmButtonClicked", "wait 1");
         Sees(b, "STAMINA_REFILL(Clone)/m_priceLabel: 10");
