@@ -179,8 +179,9 @@ namespace Player
             Hidden(shop, "m_featuredRoot", "m_guildRoot");
             Set(shop, "m_contentFeaturedPrefab", Buttons(Apart(Popup("ShopFeaturedContent", "ShopFeaturedContentUI"), "m_bonusLabel1", "m_bonusLabel1Bar"),
                 "m_buyButton", "BuyButtonClicked").gameObject);
-            foreach (string f in new[] { "m_contentCurrencyPrefab", "m_contentGuildCurrencyPrefab" })
-                Set(shop, f, Buttons(Popup("ShopCurrencyContent", "ShopCurrencyContentUI"), "m_buyGemButton", "BuyButtonClicked", "m_buyGoldButton", "BuyButtonClicked").gameObject);
+            GameObject currency = Buttons(Popup("ShopCurrencyContent", "ShopCurrencyContentUI"), "m_buyGemButton", "BuyButtonClicked", "m_buyGoldButton", "BuyButtonClicked").gameObject;
+            Set(shop, "m_contentCurrencyPrefab", currency);
+            Set(shop, "m_contentGuildCurrencyPrefab", currency);
             foreach (Component bar in new[] { Get(shop, "m_resourceToolbar"), Popup("ResourceToolbar", "ResourceToolbar") })
                 foreach (string r in new[] { "m_gold", "m_gem", "m_spirit", "m_guildCoin" }) Inside(bar, r + "Bar", r + "Label");
             InfoPopups();
@@ -322,7 +323,7 @@ namespace Player
         {
             for (int i = 0; row != null && i + 1 < buttons.Length; i += 2)
             {
-                Component button = Field(row.GetType(), buttons[i]) != null ? Get(row, buttons[i]) : row.transform.Find(buttons[i]);
+                Component button = Get(row, buttons[i]) ?? row.transform.Find(buttons[i]);
                 if (button == null)
                 {
                     button = (Component)Fresh(buttons[i], typeof(tk2dUIItem));
