@@ -163,9 +163,14 @@ public class MenuTests
         {
             CardShop(b);
             b.Exec("tap CardShopMenuController.MediumPackButtonClicked", "tap CardShopMenuController.MediumPackButtonClicked", "wait 2");
-            Assert.IsType<PopupShopMini>(Behind.Find<PopupManager>().GetTopPopup());
+            PopupShopMini gemShop = Assert.IsType<PopupShopMini>(Behind.Find<PopupManager>().GetTopPopup());
             Assert.Equal(50, ParseManager.Instance.GetGem());
             Assert.Equal(0, ParseManager.Instance.GetTotalCards());
+            ShopCurrencyContentUI row = gemShop.GetComponentInChildren<ShopCurrencyContentUI>(); // its rows sell gems for real money
+            Assert.True((row.m_buyGemButton.activeSelf ? row.m_buyGemButton : row.m_buyGoldButton).GetComponent<tk2dUIItem>().SimulateClick());
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(50, ParseManager.Instance.GetGem());
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));
         }
     }
 

@@ -27,6 +27,25 @@ public class ShopTests
             Assert.Equal(gem - 10, ParseManager.Instance.GetGem());
             Assert.Equal(gold + 1000, ParseManager.Instance.GetGold());
             Assert.True(Behind.Find<PopupShopNoticeUI>().gameObject.activeInHierarchy);
+
+            // Two sparks from spirit spend the gold; a third opens the gold shop, whose rows sell gold for gems.
+            ParseManager.Instance.SetGold(2000);
+            ParseManager.Instance.SetGem(50);
+            for (int i = 0; i < 3; i++)
+                b.Exec("tap MainMenuController.SparkButtonClicked", "wait 1", "tap PopupSparkUI.SpiritButtonClicked", "wait 1",
+                    "tap PopupConvertSparkUI.ConfirmButtonClicked", "wait 3");
+            PopupShopMini mini = (PopupShopMini)Behind.Find<PopupManager>().GetTopPopup();
+            ShopCurrencyContentUI[] rows = mini.GetComponentsInChildren<ShopCurrencyContentUI>();
+            Assert.True(rows[1].m_buyGoldButton.GetComponent<tk2dUIItem>().SimulateClick()); // 20,000 coins for 150 gems
+            b.Exec("wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith(": " + Language.Get("msg_no_gems", "Message")));
+            Assert.Equal(50, ParseManager.Instance.GetGem());
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1");
+            Assert.True(rows[0].m_buyGoldButton.GetComponent<tk2dUIItem>().SimulateClick()); // 5,000 coins for 45 gems
+            b.Exec("wait 3");
+            Assert.Equal(5, ParseManager.Instance.GetGem());
+            Assert.Equal(5000, ParseManager.Instance.GetGold());
+            Assert.True(Behind.Find<PopupShopNoticeUI>().gameObject.activeInHierarchy);
         }
     }
 
@@ -38,6 +57,19 @@ public class ShopTests
             b.NewGuest("Tester");
             int gem = ParseManager.Instance.GetGem();
             Buy(b, "com.evmevan.alienpath.gem1");
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
+            Assert.Equal(gem, ParseManager.Instance.GetGem());
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));
+
+            // Past the second planet's first level, the main menu shows the promotions; the starter bundle's ends unpaid too.
+            ParseManager.Instance.SetLevelProgress(ZONE_TYPE.ZONE_1, ZONE_DIFFICULTY_TYPE.NORMAL, 0, LEVEL_STATUS.COMPLETED);
+            b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 1", "tap MainMenuController.GalleryButtonClicked", "wait 4",
+                "tap GalleryMenuController.BackButtonClicked", "wait 4");
+            PromotionItem starter = Object.FindObjectsOfType<PromotionItem>().First(p => p.PromotionData.m_promoId == "promo_starter");
+            Assert.True(starter.GetComponent<tk2dUIItem>().SimulateClick());
+            b.Exec("wait 2");
+            Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_titleLabel: Starter Bundle"));
+            Assert.True(Behind.Find<PopupShopPromotion>().GetComponentInChildren<ShopFeaturedContentUI>().m_buyButton.GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
             Assert.Equal(gem, ParseManager.Instance.GetGem());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));

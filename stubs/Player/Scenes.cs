@@ -177,11 +177,14 @@ namespace Player
             Component shop = Popup("SHOP_ALL", "PopupShopUI");
             Tabs(shop, "m_tabGroup", "OnFriendTabButtonsToggle", "SHOP_MENU_VIEW_TYPE");
             Hidden(shop, "m_featuredRoot", "m_guildRoot");
-            Set(shop, "m_contentFeaturedPrefab", Buttons(Apart(Popup("ShopFeaturedContent", "ShopFeaturedContentUI"), "m_bonusLabel1", "m_bonusLabel1Bar"),
-                "m_buyButton", "BuyButtonClicked").gameObject);
+            GameObject featured = Buttons(Apart(Popup("ShopFeaturedContent", "ShopFeaturedContentUI"), "m_bonusLabel1", "m_bonusLabel1Bar"),
+                "m_buyButton", "BuyButtonClicked").gameObject;
+            Set(shop, "m_contentFeaturedPrefab", featured);
+            Set(Popup("SHOP_PROMOTION", "PopupShopPromotion"), "m_contentPrefab", featured);
             GameObject currency = Buttons(Popup("ShopCurrencyContent", "ShopCurrencyContentUI"), "m_buyGemButton", "BuyButtonClicked", "m_buyGoldButton", "BuyButtonClicked").gameObject;
             Set(shop, "m_contentCurrencyPrefab", currency);
             Set(shop, "m_contentGuildCurrencyPrefab", currency);
+            foreach (string mini in new[] { "GOLD_SHOP", "GEM_SHOP" }) Set(Popup(mini, "PopupShopMini"), "m_currencyContentPrefab", currency);
             foreach (Component bar in new[] { Get(shop, "m_resourceToolbar"), Popup("ResourceToolbar", "ResourceToolbar") })
                 foreach (string r in new[] { "m_gold", "m_gem", "m_spirit", "m_guildCoin" }) Inside(bar, r + "Bar", r + "Label");
             InfoPopups();
