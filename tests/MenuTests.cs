@@ -166,8 +166,8 @@ public class MenuTests
             PopupShopMini gemShop = Assert.IsType<PopupShopMini>(Behind.Find<PopupManager>().GetTopPopup());
             Assert.Equal(50, ParseManager.Instance.GetGem());
             Assert.Equal(0, ParseManager.Instance.GetTotalCards());
-            ShopCurrencyContentUI row = gemShop.GetComponentInChildren<ShopCurrencyContentUI>(); // its rows sell gems for real money
-            Assert.True((row.m_buyGemButton.activeSelf ? row.m_buyGemButton : row.m_buyGoldButton).GetComponent<tk2dUIItem>().SimulateClick());
+            // Its rows sell gems for real money, through their gem buy button.
+            Assert.True(gemShop.GetComponentInChildren<ShopCurrencyContentUI>().m_buyGemButton.GetComponent<tk2dUIItem>().SimulateClick());
             b.Exec("tap PopupMessageBox.ConfirmButtonClicked", "wait 2");
             Assert.Equal(50, ParseManager.Instance.GetGem());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("Error 13: " + Language.Get("msg_iap_error", "Message")));
