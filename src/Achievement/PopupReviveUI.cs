@@ -98,6 +98,11 @@ public class PopupReviveUI : PopupUIBase {
 				m_isRevived = true;
 				m_manager.HidePopup(true, true);
 			}
+			else {
+				// restore gem
+				ParseManager.Instance.SetGem(Global.GameData.REVIVE_PRICE, true);
+				UpdateGemLabel();
+			}
 		}
 		else {
 			m_manager.ShowGemShop(Global.GameData.REVIVE_PRICE);
