@@ -40,8 +40,14 @@ public class AlienData {
         string finalDesc = Language.Get(m_alienId + "_desc", "Alien");
         if (m_hasPassive) {
             System.Collections.Generic.List<AlienPassiveValue> values = m_alienPassive.GetAlienPassiveValues();
-            for (int i = 0; i < values.Count; i++) {
-                finalDesc = finalDesc.Replace("_", values[i].GetValue().ToString());
+            for (int i = 0, pos = 0; i < values.Count; i++) {
+                string valueText = values[i].GetValue().ToString();
+                pos = finalDesc.IndexOf('_', pos);
+                if (pos < 0) {
+                    break;
+                }
+                finalDesc = finalDesc.Remove(pos, 1).Insert(pos, valueText);
+                pos += valueText.Length;
             }
         }
         return finalDesc;
