@@ -42,7 +42,7 @@ public class AppearTime {
         }
         //Same day
         else {
-            if (nowTime >= fromTime && nowTime <= toTime) {
+            if (now.DayOfWeek == m_fromDay && nowTime >= fromTime && nowTime <= toTime) {
                 isFromDateCorrect = true;
                 isToDateCorrect = true;
             }
