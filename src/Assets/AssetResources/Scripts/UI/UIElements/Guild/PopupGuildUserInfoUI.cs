@@ -268,7 +268,7 @@ public class PopupGuildUserInfoUI : PopupUIBase {
 			m_firstPlayDateLabel.text = m_user.CreatedAt.Value.ToLocalTime().ToString("d");
 
 			TimeSpan t = TimeSpan.FromMinutes(ParseUtils.GetUserTotalPlayTime(m_user));
-			m_totalPlayTimeLabel.text = t.Hours.ToString() + "H " + t.Minutes.ToString("00") + "M";
+			m_totalPlayTimeLabel.text = ((long)t.TotalHours).ToString() + "H " + t.Minutes.ToString("00") + "M";
 
 		} else {
 			m_lastActiveLabel.text = "-";
