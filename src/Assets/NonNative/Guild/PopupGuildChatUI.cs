@@ -76,6 +76,7 @@ public class PopupGuildChatUI : PopupUIBase
 
 		m_lastText = null;
 		m_totalMsgHeight = 0.0f;
+		m_fetchTime = 0.0f;
 
 		MoveChatRoom(false);
 
