@@ -3932,6 +3932,7 @@ public class ParseManager : MonoBehaviour
 					break;
 				case SHOP_ITEM_TYPE.POWER_CARD:
 					ShopItemPowerCard powerCardData = (ShopItemPowerCard)shopItem;
+					List<PowerCardData> itemCards = new List<PowerCardData>();
 					if (powerCardData.IsSingleRarity)
 					{
 						for (int i2 = 0; i2 < (int)powerCardData.Value; i2++)
@@ -3950,15 +3951,16 @@ public class ParseManager : MonoBehaviour
 							
 							Debug.Log(newCard.m_rarity + " | " + newCard.m_color + " | " + newCard.m_powerIndex + " | Cheat: " + IsCheater);
 							
-							data.m_powerCardList.Add( newCard );
+							itemCards.Add( newCard );
 						}
 					}
 					else
 					{
 						CardPackData packData = Global.CardPackCollectionData.GetCardPackData(powerCardData.CardPackId);
-						data.m_powerCardList = PowerCardFactory.CreateNewPowerCardsByPack(packData, -1, -1);
+						itemCards = PowerCardFactory.CreateNewPowerCardsByPack(packData, -1, -1);
 					}
-					AddCardsToInventory(data.m_powerCardList);
+					AddCardsToInventory(itemCards);
+					data.m_powerCardList.AddRange(itemCards);
 					break;
 				case SHOP_ITEM_TYPE.BIG_SPARK:
 					int[] bigSparks2 = new int[(int)POWER_CARD_COLOR.TOTAL];
