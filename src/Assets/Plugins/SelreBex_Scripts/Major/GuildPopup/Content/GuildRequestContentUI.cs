@@ -25,7 +25,7 @@ public class GuildRequestContentUI : UIBase {
 		m_levelLabel.text = "Lv." + GuildUtils.GetUserLevel(guildUser);
 		m_playerIcon.SetSprite(GuildUtils.GetUserAlienSpriteName(guildUser));
 
-		bool hasPowerSuit = GuildUtils.GetUserHasAlienPowerSuit(obj);
+		bool hasPowerSuit = GuildUtils.GetUserHasAlienPowerSuit(guildUser);
 
 		for(int i=0;i<m_wings.Length;i++) {
 			m_wings[i].gameObject.SetActive(hasPowerSuit);
