@@ -46,7 +46,7 @@ public class LevelManager :  MonoBehaviour {
 
     public LevelMonsterData GetLevelMonsterData(int monsterId)
     {
-        List<LevelMonsterData> levelMonsterList = GetLevelMonsterDataList();
+        List<LevelMonsterData> levelMonsterList = m_levelData.m_monsterLists[m_currentWave];
         for (int i = 0; i < levelMonsterList.Count; ++i)
         {
             if (levelMonsterList[i].m_monsterIndex == monsterId)
