@@ -188,7 +188,15 @@ public class PowerSlot : UIBase
         m_powerIcon.color = Color.gray;
         m_powerColor.color = Color.gray;
 
-        m_showInfoCoroutine = StartCoroutine(ShowInfoCoroutine(true, m_showInfoDelay));
+        if (m_showInfoDelay > 0f)
+        {
+            m_showInfoCoroutine = StartCoroutine(ShowInfoCoroutine(true, m_showInfoDelay));
+        }
+        else
+        {
+            m_showInfoCoroutine = null;
+            StartCoroutine(ShowInfoCoroutine(true, m_showInfoDelay));
+        }
 
         AudioManager.Instance.PlaySoundEffect(Audio.BTN_CLICK);
         if (PowerSlotButtonDownCallback != null)
@@ -264,7 +272,7 @@ public class PowerSlot : UIBase
             m_isManualDown = true;
             ButtonDown(m_uiItem);
 
-            if(activatePower)
+            if(activatePower && m_showInfoCoroutine != null)
             {
                 StopCoroutine(m_showInfoCoroutine);
                 m_showInfoCoroutine = null;
