@@ -241,6 +241,11 @@ public class EventMapUI : UIBaseController {
                 popupReward.SetRewardItem(notice);
                 m_popupManager.ShowTouchPopup(popupReward);
             }
+            else {
+                m_isAnimating = false;
+                m_popupManager.HideProgressUI();
+                Debug.LogError("Failed to save user after claiming reward box");
+            }
         }
         else {
 
@@ -265,6 +270,10 @@ public class EventMapUI : UIBaseController {
                 GameSession.Instance.SetIsSelfUnload(true);
                 GameSession.Instance.SetIsGoldPack(true);
                 LoadingManager.Instance.LoadCardMenuSceneAdditive();
+            }
+            else {
+                m_boxRoot.gameObject.SetActive(false);
+                InitEventMapUI(false);
             }
 
             popup.PopupUIAboutToHideCallback -= PopupRewardAboutToHideCallback;
