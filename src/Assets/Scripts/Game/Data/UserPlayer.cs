@@ -695,6 +695,8 @@ public class UserPlayer : Singleton<UserPlayer>
 		if( m_comparisonPowers != null )
 		{
 			m_compareBonusStat.Reset();
+			AlienPassiveBonusStat savedBonusStat = m_bonusStat;
+			m_bonusStat = m_compareBonusStat;
 			
 			UpdateAlienPassive(false);
 			
@@ -720,6 +722,7 @@ public class UserPlayer : Singleton<UserPlayer>
 
 			statPercent.Add(colorStat);
 			statPercent.Add(lastStat);
+			m_bonusStat = savedBonusStat;
 
 			stat.ApplyPercentage (statPercent);
 		}
