@@ -396,7 +396,7 @@ public class EffectManager : MonoBehaviour
         bullet.transform.DOLocalMove( targetPos, duration ).SetEase( Ease.Linear ).OnComplete(
             ()=>
             {
-                OnTweenFinished( bullet.transform );
+                bullet.transform.DOKill( false );
             });
         StartCoroutine( RefillEffect( bullet, duration ) );
     }
@@ -488,7 +488,7 @@ public class EffectManager : MonoBehaviour
         bullet.transform.DOLocalMove( targetPos, duration ).SetEase( Ease.Linear ).OnComplete(
             ()=>
             {
-                OnTweenFinished( bullet.transform );
+                bullet.transform.DOKill( false );
             });
         StartCoroutine( RefillEffect( bullet, duration ) );
     }
