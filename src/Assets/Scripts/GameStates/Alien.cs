@@ -41,6 +41,7 @@ public class Alien : TileUnit {
 
 	// Alien Power Skill
 	private AlienPowerAtt m_alienPower;
+	private int m_doubleDamageValue;
 
 	// Alien Power Sheel
 	protected POWER_SHELL_TYPE m_powerShell;
@@ -543,7 +544,8 @@ public class Alien : TileUnit {
 			break;
 
 		case ALIEN_POWER_TYPE.DOUBLE_DAMAGE:
-			m_damage *= 2;
+			m_doubleDamageValue = m_damage;
+			m_damage += m_doubleDamageValue;
 			UpdateAttackLabel();
 			break;
 
@@ -609,7 +611,8 @@ public class Alien : TileUnit {
 	public void ClearAlienPower( bool animated ) {
 		if( m_alienPower != null ) {
 			if( m_alienPower.m_alienPowerType == ALIEN_POWER_TYPE.DOUBLE_DAMAGE ) {
-				m_damage /= 2;
+				m_damage -= m_doubleDamageValue;
+				m_doubleDamageValue = 0;
 				UpdateAttackLabel();
 			}
 
