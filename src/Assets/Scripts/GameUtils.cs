@@ -247,7 +247,7 @@ public static class GameUtils
                 ++x;
                 --y;
 
-                if (x >= GameUtils.BOARD_WIDTH || y < 0)
+                if (x >= GameUtils.BOARD_WIDTH || y < 0 || x > startX + maxRange)
                 {
                     break;
                 }
@@ -270,7 +270,7 @@ public static class GameUtils
                 --x;
                 --y;
 
-                if (x < 0 || y < 0)
+                if (x < 0 || y < 0 || x < startX - maxRange)
                 {
                     break;
                 }
