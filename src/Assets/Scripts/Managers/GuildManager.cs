@@ -2672,7 +2672,7 @@ public class GuildManager : MonoBehaviour
     {
         Dictionary<string, object> dict = new Dictionary<string, object>();
         dict.Add("UserId", userId);
-        dict.Add("CardIndex", card.m_collectedIndex);
+        dict.Add("CardIndex", card != null ? (object)card.m_collectedIndex : null);
 
         var task = ParseCloud.CallFunctionAsync<string>("assignGuildCard", dict);
 
@@ -2693,7 +2693,7 @@ public class GuildManager : MonoBehaviour
         {
             if (m_user != null)
             {
-                m_user.SetUserGuildCardData(card.GetSerializedString());
+                m_user.SetUserGuildCardData(card != null ? card.GetSerializedString() : null);
             }
 
             Debug.Log(task.Result);
