@@ -363,7 +363,7 @@ public class PowerManager : MonoBehaviour {
 		List<Vector2> newList = new List<Vector2>();
 		if (att.m_range.m_isRandom) {
 			int count = 0;
-			while (newList.Count < att.m_range.m_randomRange ) {
+			while (newList.Count < att.m_range.m_randomRange && target.m_gridList.Count > 0) {
 				count++;
 				if(count>1000){
 					Debug.LogWarning("Infinite loop occured!");
@@ -431,7 +431,7 @@ public class PowerManager : MonoBehaviour {
 		List<Vector2> newList = new List<Vector2>();
 		if (att.m_range.m_isRandom) {
 			int count = 0;
-			while (newList.Count < att.m_range.m_randomRange ) {
+			while (newList.Count < att.m_range.m_randomRange && target.m_gridList.Count > 0) {
 				count++;
 				if(count>1000){
 					Debug.LogWarning("Infinite loop occured!");
@@ -484,7 +484,9 @@ public class PowerManager : MonoBehaviour {
 			}
 		} else {
 			if (m_boardManager.IsAvailablePortalPair()) {
-				StartCoroutine(m_boardManager.SpawnPortalCoroutine(newList[0], newList[1], powerDelay));
+				if (newList.Count >= 2) {
+					StartCoroutine(m_boardManager.SpawnPortalCoroutine(newList[0], newList[1], powerDelay));
+				}
 			} else {
 				Debug.LogWarning("Reach MAX Portal Count on board!");
 			}
