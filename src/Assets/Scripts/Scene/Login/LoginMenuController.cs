@@ -155,6 +155,7 @@ public class LoginMenuController : UIBaseController {
 			}
 		}
 		else {
+			SetInfoLabel(Language.Get("sys_error", "System"), true);
 			yield break;
 		}
 
@@ -170,6 +171,9 @@ public class LoginMenuController : UIBaseController {
 
 		ParseResult r = new ParseResult();
 		yield return StartCoroutine(SyncPublicData(r));
+		if(!r.Success) {
+			yield break;
+		}
 		r.Reset();
 		yield return StartCoroutine(SyncGuildData(r));
 		r.Reset();
@@ -723,6 +727,7 @@ public class LoginMenuController : UIBaseController {
 				StartCoroutine(StartGame(false));
 			}
 			else {
+				HideProgressUI();
 				SwitchState(LOGIN_MENU_STATE.NAMING);
 			}
 			m_popupManager.HidePopup(true, true);
