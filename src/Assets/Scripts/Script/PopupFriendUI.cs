@@ -497,6 +497,7 @@ public class PopupFriendUI : PopupUIBase
 	private IEnumerator SendAllSpiritCoroutine()
 	{
 		List<ParseObject> sendList = new List<ParseObject>(FriendManager.Instance.TotalFriends);
+		List<ParseUser> sentUsers = new List<ParseUser>(FriendManager.Instance.TotalFriends);
 		List<object> giftSentList = ParseManager.Instance.GetGiftSentIdList();
 		List<string> giftSentIdList = new List<string>(giftSentList.Count);
 		
@@ -515,7 +516,7 @@ public class PopupFriendUI : PopupUIBase
 				ParseObject giftObject = ParseUtils.CreateGiftRequest(FriendManager.Instance.FriendList[i], item);
 				sendList.Add(giftObject);
 
-				ParseManager.Instance.AddGiftSentUser(FriendManager.Instance.FriendList[i]);
+				sentUsers.Add(FriendManager.Instance.FriendList[i]);
 			}
 		}
 
@@ -525,6 +526,17 @@ public class PopupFriendUI : PopupUIBase
 			
 			ParseResult sr = new ParseResult();
 			StartCoroutine(ParseManager.Instance.SaveAllObjects(sr, sendList, true));
+			while(!sr.IsCompleted)
+				yield return null;
+
+			if(!sr.Success)
+			{
+				HideProgressUI();
+				yield break;
+			}
+
+			for(int i=0;i<sentUsers.Count;i++)
+				ParseManager.Instance.AddGiftSentUser(sentUsers[i]);
 			Singleton<SessionManager>.Instance.SetTotalSpiritSent(sendList.Count);
 			
 			// EVENT ACHIEVEMENTS //
