@@ -402,6 +402,10 @@ public class PopupLevelUI : PopupUIBase
 	
 	IEnumerator ConfirmButtonCoroutine()
 	{
+		if(m_levelData == null){
+			yield break;
+		}
+		
 		if(ParseManager.Instance.GetStamina() >= m_staminaCost){
 			
 			m_manager.ShowProgressUI();
