@@ -65,7 +65,7 @@ public class TutorialMenuManager : MonoBehaviour
 
     public void HideMenuTutorial()
     {
-        if (m_tutorialMenuSet == null)
+        if (m_popup == null)
         {
             return;
         }
@@ -201,7 +201,7 @@ public class TutorialMenuManager : MonoBehaviour
         }
 
         // Tutorial exists, and no popup?
-        if (m_tutorialMenuSet != null && m_popup == null)
+        if ((m_tutorialMenuSet != null || m_unlockingSets != null) && m_popup == null)
         {
             m_popup = (PopupTutorialControlUI)m_popupManager.GetPopup(POPUP_TYPE.TUTORIAL_CONTROL);
             m_popup.PopupTutorialControlCallback += PopupTutorialControlCallback;
@@ -235,6 +235,7 @@ public class TutorialMenuManager : MonoBehaviour
                     m_eventQueue = queue;
                     ShowNextEvent();
                     ParseManager.Instance.AddCompletedTutorial(m_unlockingSets[i].m_tutorialKey);
+                    return true;
                 }
             }
         }
@@ -311,7 +312,7 @@ public class TutorialMenuManager : MonoBehaviour
                     }
                     // replace message if event tutorial
                     string key = m_event.m_msg;
-                    if(m_tutorialMenuSet.m_isEventTutorial == true) {
+                    if(m_tutorialMenuSet != null && m_tutorialMenuSet.m_isEventTutorial == true) {
 						key = string.Format("{0}_{1}", key, EventLevelManager.Instance.GetEventId());
 					}
 
