@@ -240,6 +240,9 @@ public class AchievementContentUI : UIBase
 		}
 
 		m_controller.HideProgressUI();
+
+		m_data.SetAchievementStatus(newStatus);
+		m_data.SetAchievementLevel(m_data.GetAchievementLevel()+1);
 		
 		if (r.Success)
 		{
@@ -258,13 +261,14 @@ public class AchievementContentUI : UIBase
 			}
 			
 
-			m_data.SetAchievementStatus(newStatus);
-			m_data.SetAchievementLevel(m_data.GetAchievementLevel()+1);
-			
 			if (OnAchievementClaimedCallback != null)
 			{
 				OnAchievementClaimedCallback(this, notice);
 			}
+		}
+		else
+		{
+			SetContentUIObject(m_data);
 		}
 	}
 }
