@@ -62,7 +62,7 @@ public class HoverEffect : MonoBehaviour {
 			z *= -1;
 		}
 
-		Vector3 rot = m_trans.localEulerAngles;
+		Vector3 rot = Vector3.zero;
 		rot.z = z;
 		m_rotTweener = m_trans.DOLocalRotate(rot, m_rotDurationPerStep * Mathf.Abs(z)).SetRelative().
 			SetEase(Ease.InOutSine).OnComplete(()=>OnRotationTweenerCompleted());
