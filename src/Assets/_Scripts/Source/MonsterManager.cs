@@ -387,7 +387,10 @@ public class MonsterManager : MonoBehaviour
             {
                 TileMonster monsterB = GetOtherMonster(monsterA);
 
-                StartCoroutine(MonsterAttackMonsterCallbackCoroutine(monsterA, monsterB, 0, i == (m_monsterList.Count - 1)));
+                if (monsterB != null)
+                {
+                    StartCoroutine(MonsterAttackMonsterCallbackCoroutine(monsterA, monsterB, 0, i == (m_monsterList.Count - 1)));
+                }
             }
         }
     }
@@ -1366,6 +1369,11 @@ public class MonsterManager : MonoBehaviour
             {                
                 indexOfMonsters.Add(i);
             }
+        }
+
+        if (indexOfMonsters.Count == 0)
+        {
+            return null;
         }
 
         int rand = Random.Range(0, indexOfMonsters.Count);
