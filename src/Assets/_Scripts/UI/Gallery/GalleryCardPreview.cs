@@ -62,7 +62,10 @@ public class GalleryCardPreview : MonoBehaviour
 
     public void HidePreview()
     {
-        m_alphaTweener.Pause();
+        if (m_alphaTweener != null)
+        {
+            m_alphaTweener.Pause();
+        }
         m_cardPreviewAdditive.gameObject.SetActive(false);
 
         m_collider.enabled = false;
