@@ -59,7 +59,7 @@ public class PowerCardData : System.IComparable<PowerCardData>
 		this.m_color = data.m_color;
 		this.m_rarity = data.m_rarity;
 		this.m_cardState = data.m_cardState;
-		this.m_statList = new List<CardStatData>(data.m_statList);
+		this.m_statList = data.m_statList.ConvertAll(s => new CardStatData(s));
 		this.m_cardIndex = data.m_cardIndex;
 
 		this.m_collectedIndex = data.m_collectedIndex;
@@ -67,6 +67,7 @@ public class PowerCardData : System.IComparable<PowerCardData>
 		this.m_cardPassiveIndex = data.m_cardPassiveIndex;
 		this.m_cardPassiveValue = data.m_cardPassiveValue;
 		this.m_cardPassive = data.m_cardPassive;
+		this.m_runes = data.m_runes != null ? (RuneData[])data.m_runes.Clone() : null;
 
 		this.m_imbueSparks = new int[data.m_imbueSparks.Length];
 		for(int i=0; i<data.m_imbueSparks.Length; i++)
