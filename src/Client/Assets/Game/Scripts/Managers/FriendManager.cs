@@ -43,7 +43,7 @@ public class FriendManager : MonoBehaviour {
     }
 
     private void Awake() {
-        if (m_instance == null) {
+        if (m_instance == null || m_instance == this) {
             m_instance = this;
 
             m_friendList = new List<ParseUser>();
