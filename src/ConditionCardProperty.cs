@@ -52,18 +52,18 @@ public class ConditionCardProperty : ConditionBase {
                 POWER_CARD_RARITY sameRarity = Singleton<UserPlayer>.Instance.GetPowerCardsMatchingRarity();
                 if (sameRarity != POWER_CARD_RARITY.TOTAL) {
                     if (m_rarity != POWER_CARD_RARITY.TOTAL) {
-                        success = (sameRarity == m_rarity);
+                        success &= (sameRarity == m_rarity);
                     }
                 } else {
                     success = false;
                 }
             } else {
-                success = Singleton<UserPlayer>.Instance.IsPowerCardsDifferentRarity();
+                success &= Singleton<UserPlayer>.Instance.IsPowerCardsDifferentRarity();
             }
         }
 
         if (m_voidCardOnly) {
-            success = Singleton<UserPlayer>.Instance.IsPowerCardsVoid();
+            success &= Singleton<UserPlayer>.Instance.IsPowerCardsVoid();
         }
         return success;
     }
