@@ -31,7 +31,13 @@ public class AlienCollectionData {
 
     public List<AlienData> GetRandomAlienDataList(int count, List<object> filterIdList) {
         List<AlienData> rewardIdList = new List<AlienData>(count);
-        while (rewardIdList.Count < count) {
+        int available = 0;
+        for (int j = 0; j < m_alienList.Count; j++) {
+            if (m_alienList.IndexOf(m_alienList[j]) == j && (filterIdList == null || !filterIdList.Contains(m_alienList[j].m_alienId))) {
+                available++;
+            }
+        }
+        while (rewardIdList.Count < count && rewardIdList.Count < available) {
             int index = Random.Range(0, m_alienList.Count);
             if (rewardIdList.IndexOf(m_alienList[index]) < 0) {
                 bool bToAdd = true;
