@@ -24,6 +24,8 @@ public static class PowerFactory
 
         if (index >= 0) {
             newPower = GetPower (index);
+            if (newPower == null)
+                return null;
             newPower.m_powerAtt.SetPowerSource (newPower);
 
             newPower.SetManaCost (newPower.m_powerInfo.m_manaCost);
@@ -40,8 +42,9 @@ public static class PowerFactory
 
     public static PowerInfo GetPowerInfo (int index)
     {
-        if (index >= 0)
-            return GetPower (index).m_powerInfo;
+        Power power = (index >= 0) ? GetPower (index) : null;
+        if (power != null)
+            return power.m_powerInfo;
 
         return null;
     }
