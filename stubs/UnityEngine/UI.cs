@@ -18,6 +18,7 @@ namespace UnityEngine.UI
         public Text() { text = ""; fontSize = 14; }
     }
     public class Image : Graphic { public Sprite sprite { get; set; } }
+    public class RawImage : Graphic { public Texture texture { get; set; } }
     public class Button : MonoBehaviour { public bool interactable { get; set; } public Button() { interactable = true; } }
     public class InputField : MonoBehaviour
     {
