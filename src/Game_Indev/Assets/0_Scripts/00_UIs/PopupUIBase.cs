@@ -39,9 +39,9 @@ public abstract class PopupUIBase : UIBase {
 		Renderer[] comps = GetComponentsInChildren<Renderer>( true );
 		for( int i = 0; i < comps.Length; i++ ) {
 			comps[ i ].sortingLayerName = name;
-			if( i < canvasComps.Length ) {
-				canvasComps[ i ].sortingLayerName = name;
-			}
+		}
+		for( int i = 0; i < canvasComps.Length; i++ ) {
+			canvasComps[ i ].sortingLayerName = name;
 		}
 	}
 
