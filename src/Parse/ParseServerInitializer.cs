@@ -91,7 +91,8 @@ public class ParseServerInitializer : MonoBehaviour
 	public string _GetStatusURL()
 	{
 		// The status file is served from this machine's streaming assets.
-		return "file://" + Application.streamingAssetsPath + "/" + (GetIsProductionServer() ? PRODUCTION_STATUS_FILE : INTERNAL_STATUS_FILE);
+		string path = Application.streamingAssetsPath + "/" + (GetIsProductionServer() ? PRODUCTION_STATUS_FILE : INTERNAL_STATUS_FILE);
+		return path.Contains("://") ? path : "file://" + path;
 	}
 
 	// Empty for a release build; a tag such as "DEV" otherwise.
