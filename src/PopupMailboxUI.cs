@@ -221,6 +221,7 @@ public class PopupMailboxUI : PopupUIBase
         // sort out the spirit stuff
         ShopItem reward = new ShopItem(SHOP_ITEM_TYPE.SPIRIT, 0);
         int totalSpiritRequest = 0;
+        List<ParseObject> claimedGifts = new List<ParseObject>();
         for (int a = 0; a < FriendManager.Instance.GiftList.Count; a++)
         {
             ShopItem item = ParseUtils.GetGiftItem(FriendManager.Instance.GiftList[a]);
@@ -230,6 +231,7 @@ public class PopupMailboxUI : PopupUIBase
 
                 if (isNPC == false)
                 {
+                    claimedGifts.Add(FriendManager.Instance.GiftList[a]);
                     ParseUser user = ParseUtils.GetSender(FriendManager.Instance.GiftList[a]);
                     if (user != null)
                     {
@@ -257,7 +259,7 @@ public class PopupMailboxUI : PopupUIBase
         // call delete API
         ParseResult rS = new ParseResult();
         StartCoroutine(ParseManager.Instance.DeleteAllObjects(rS, 
-            FriendManager.Instance.GiftList, false));
+            claimedGifts, false));
         Singleton<SessionManager>.Instance.SetTotalSpiritReceived(totalSpiritRequest);
 
         // save on cloud
@@ -272,7 +274,7 @@ public class PopupMailboxUI : PopupUIBase
 
         if (r.Success == true)
         {
-            FriendManager.Instance.GiftList.Clear();
+            FriendManager.Instance.GiftList.RemoveAll(g => claimedGifts.Contains(g));
             Singleton<NotificationManager>.Instance.NotiftySocialUpdate(
                 FriendManager.Instance.GetFriendReceivedCount(),
                 FriendManager.Instance.GetGiftCount(),
