@@ -577,8 +577,8 @@ public class TileMonster : TileUnit, System.IComparable<TileMonster>
         }
 
         SetStat(hp, atk);
-        SetMonsterType(type);
         UpdateSprite();
+        SetMonsterType(type);
 	}
 
     public void SetMonsterAnim(string clip)
@@ -630,7 +630,7 @@ public class TileMonster : TileUnit, System.IComparable<TileMonster>
     {
         if (m_passivePower != null)
         {
-            if (m_weaponBlockers != null)
+            while (m_weaponBlockers != null)
             {
                 RemoveWeaponBlocker(animated: false);
             }
