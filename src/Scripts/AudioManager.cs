@@ -208,7 +208,7 @@ public class AudioManager : MonoBehaviour {
         {
             DOTween.Complete(m_bgm);
 
-            DOTween.To(() => m_bgm.volume, x => m_bgm.volume = x, _volume, _time).SetEase(Ease.Linear);
+            DOTween.To(() => m_bgm.volume, x => m_bgm.volume = x, _volume, _time).SetTarget(m_bgm).SetEase(Ease.Linear);
         }
         else
         {
@@ -225,7 +225,7 @@ public class AudioManager : MonoBehaviour {
         {
             DOTween.Complete(m_bgm);
 
-            DOTween.To(() => m_bgm.volume, x => m_bgm.volume = x, _volume, _time).SetEase(Ease.Linear);
+            DOTween.To(() => m_bgm.volume, x => m_bgm.volume = x, _volume, _time).SetTarget(m_bgm).SetEase(Ease.Linear);
         }
         else
         {
@@ -276,7 +276,8 @@ public class AudioManager : MonoBehaviour {
             {
                 m_loopSoundClipList[_loopAudioId].volume = _vol;
                 m_loopSoundClipList[_loopAudioId].Play();
-                m_loopList.Add(_loopAudioId);
+                if (!m_loopList.Contains(_loopAudioId))
+                    m_loopList.Add(_loopAudioId);
             }
         }
         catch
@@ -290,8 +291,8 @@ public class AudioManager : MonoBehaviour {
         if (m_sfxOnOff)
         {
             m_loopSoundClipList[_loopAudioId].Stop();
-            m_loopList.Remove(_loopAudioId);
         }
+        m_loopList.Remove(_loopAudioId);
     }
 
     public void StopAllLoopSound()
@@ -500,7 +501,7 @@ public class AudioManager : MonoBehaviour {
             DOTween.Kill(source);
         }
 
-        DOTween.To(() => source.volume, x => source.volume = x, 1f, _inTime).SetEase(Ease.Linear).SetUpdate(true).timeScale = 1f;
+        DOTween.To(() => source.volume, x => source.volume = x, 1f, _inTime).SetTarget(source).SetEase(Ease.Linear).SetUpdate(true).timeScale = 1f;
     }
 
 	private void fadeAudioOut(AudioSource source, float _outTime)
@@ -512,7 +513,7 @@ public class AudioManager : MonoBehaviour {
 
         if (source.isPlaying && source.volume > 0f)
         {
-			DOTween.To(()=> source.volume, x=> source.volume = x, 0f, _outTime).SetEase(Ease.Linear).OnComplete(()=>onAudioFadeOut(source)).SetUpdate(true).timeScale = 1f;
+			DOTween.To(()=> source.volume, x=> source.volume = x, 0f, _outTime).SetTarget(source).SetEase(Ease.Linear).OnComplete(()=>onAudioFadeOut(source)).SetUpdate(true).timeScale = 1f;
         }    
 	}
 

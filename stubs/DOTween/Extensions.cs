@@ -15,6 +15,7 @@ namespace DG.Tweening
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.m_loopType = loopType; return t.SetLoops(loops); }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.m_independentUpdate = isIndependentUpdate; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t.m_id = id; return t; }
+        public static T SetTarget<T>(this T t, object target) where T : Tween { t.m_target = target; return t; }
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { t.m_relative = isRelative; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { t.m_autoKill = autoKillOnCompletion; return t; }
         public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween { t.m_speedBased = isSpeedBased; return t; }
