@@ -35,7 +35,7 @@ public class ZoneManager : MonoBehaviour
 
     void Awake()
     {
-        if (m_instance == null) {
+        if (m_instance == null || m_instance == this) {
             //If I am the first instance, make me the Singleton
             m_instance = this;
 
@@ -96,6 +96,9 @@ public class ZoneManager : MonoBehaviour
     public IEnumerator InitZoneManager(ParseQueryResults r = null)
     {
         if (ParseManager.Instance.GetIsOnline()) {
+            if (r == null) {
+                r = new ParseQueryResults();
+            }
             StartCoroutine(ParseManager.Instance.QueryZoneData(r));
             while (!r.IsCompleted) {
                 yield return null;
