@@ -47,7 +47,7 @@ public abstract class MonoSingleton <T> : MonoBehaviour where T : MonoSingleton<
 		}
 		else if (m_Instance != this)
 		{
-			Destroy(m_Instance.gameObject);
+			Destroy(gameObject);
 		}
 	}
 
