@@ -377,6 +377,11 @@ public class PopupCardRuneUI : PopupUIBase
                     });
             }
         }
+        else
+        {
+            // restore the gems when the save did not go through
+            ParseManager.Instance.SetGem(Global.CardBalanceData.m_runeRerollCost, true);
+        }
     }
 
     private void OnRuneContentShow()
