@@ -1160,14 +1160,14 @@ public class PopupManager : MonoBehaviour
 		if (!m_popupStack.Contains(popup))
 		{
 			m_popupStack.Push(popup);
+
+	        if (showBlocker)
+	            ShowPopupBlocker(errorPopup);
 		}
 		else
 		{
 			Debug.Log("Duplicated Popup: " + popup.PopupUIType);
 		}
-
-        if (showBlocker)
-            ShowPopupBlocker(errorPopup);
 
 		Vector3 targetPos = popup.transform.localPosition;
 
@@ -1197,6 +1197,7 @@ public class PopupManager : MonoBehaviour
 		{
 			targetPos.y = popup.m_defaultPos.y; 
 			popup.transform.localPosition = targetPos;
+			TransitionInDidFinish(popup);
 		}
 	}
 
@@ -1217,6 +1218,7 @@ public class PopupManager : MonoBehaviour
                 PopupUIAboutToExitCallback(popup);
             }
 
+            m_isTouchPopup = false;
             m_touchInput.gameObject.SetActive(false);
 
             if (animated)
@@ -1251,6 +1253,8 @@ public class PopupManager : MonoBehaviour
 	/// </summary>
 	private void ShowPopupBlocker(bool isErrorPopup = false)
 	{	
+		if (m_blockerPool.Count == 0)
+			InitPopupBlockers(1);
 		tk2dSprite blocker = m_blockerPool.Pop();
 		Vector3 pos = blocker.transform.localPosition;
 
@@ -1422,6 +1426,9 @@ public class PopupManager : MonoBehaviour
 
 		if (hideAfterSec > 0)
 			yield return new WaitForSeconds(hideAfterSec);
+
+		while (m_popupStack.Contains(popup) && GetTopPopup() != popup)
+			yield return null;
 
 		if (m_popupStack.Contains(popup))
 		{
