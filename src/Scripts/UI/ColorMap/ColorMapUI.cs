@@ -249,6 +249,9 @@ public class ColorMapUI : UIBaseController
     private IEnumerator RefreshMapsCoroutine()
     {
         int cost = GetRefreshCost();
+        bool completed = ParseManager.Instance.IsColorPlanetCompleted();
+        System.DateTime completedDate;
+        ParseManager.Instance.GetLastCompletedColorPlanetDate(out completedDate);
         ParseManager.Instance.SetGem(-cost, true);
         ParseManager.Instance.ResetColorPlanetCompletion();
 
@@ -271,6 +274,12 @@ public class ColorMapUI : UIBaseController
 
 			TimeManager.Instance.GetColorMapTimer().Reset(false);
             SetColorMapUIView(true);
+        }
+        else
+        {
+            ParseManager.Instance.SetGem(cost, true);
+            ParseManager.Instance.SetIsColorPlanetCompleted(completed, completedDate);
+            UpdateRefreshCost();
         }
     }
 
