@@ -357,6 +357,17 @@ public class FriendContentUI : UIBase
 		ParseObject gift = ParseUtils.CreateGiftRequest(m_user, item);
 		Debug.Log("Creating new gift");
 		StartCoroutine(ParseManager.Instance.SendRequest(r, gift));
+
+		while (!r.IsCompleted)
+		{
+			yield return null;
+		}
+
+		if (!r.Success)
+		{
+			m_controller.HideProgressUI();
+			yield break;
+		}
 		
 		ParseManager.Instance.AddGiftSentUser(m_user);
 
@@ -364,6 +375,7 @@ public class FriendContentUI : UIBase
 		Singleton<AchievementManager>.Instance.CheckAchievementsByType(ACHIEVEMENT_TYPE.SPIRIT);
 		Singleton<AchievementManager>.Instance.CheckAchievementsByType(ACHIEVEMENT_TYPE.ALL_DAILY_MISSION_COMPLETE);
 
+		r.IsCompleted = false;
 		StartCoroutine(ParseManager.Instance.SaveUser(r));
 
 		while (!r.IsCompleted)
