@@ -205,6 +205,7 @@ public class PopupShopNoticeUI : PopupUIBase
             RewardIcon icon = GetNextRewardIcon(rowIndex);
             icon.transform.localPosition = pos;
             icon.SetBoltSparkIcon(data.m_boltSparks);
+            pos.x += m_itemXGap;
         }
 
         // Spirit
