@@ -383,12 +383,12 @@ public class FBManager : MonoBehaviour
                 IDictionary<string, object> dict = result.ResultDictionary;
 
                 // Get User data from response
-                string name = dict["name"] as string;
-                string firstName = dict["first_name"] as string;
-                string lastName = dict["last_name"] as string;
-                string email = dict["email"] as string;
-                string locale = dict["locale"] as string;
-                string gender = dict["gender"] as string;
+                string name = dict.ContainsKey("name") ? dict["name"] as string : null;
+                string firstName = dict.ContainsKey("first_name") ? dict["first_name"] as string : null;
+                string lastName = dict.ContainsKey("last_name") ? dict["last_name"] as string : null;
+                string email = dict.ContainsKey("email") ? dict["email"] as string : null;
+                string locale = dict.ContainsKey("locale") ? dict["locale"] as string : null;
+                string gender = dict.ContainsKey("gender") ? dict["gender"] as string : null;
 
                 mFBUser = new FBUser(string.Empty, name, firstName, lastName, email, gender, locale);
 
