@@ -59,7 +59,7 @@ public class AudioManager : MonoBehaviour {
 
 
     private void Awake() {
-        if (m_instance == null)	{
+        if (m_instance == null || m_instance == this)	{
             m_instance = this;
             init();
 

@@ -74,7 +74,7 @@ public class ParseManager : MonoBehaviour
 	
 	void Awake()
 	{
-		if (m_instance == null)
+		if (m_instance == null || m_instance == this)
 		{
             Application.targetFrameRate = 60;
             Screen.sleepTimeout = SleepTimeout.NeverSleep;

@@ -125,7 +125,7 @@ public class GuildManager : MonoBehaviour
 
     protected void Awake()
     {
-        if (m_instance == null)
+        if (m_instance == null || m_instance == this)
         {
             m_instance = this;
 

@@ -44,7 +44,7 @@ public class LoadingManager : MonoBehaviour
 	
     void Awake()
     {
-        if (m_instance == null)
+        if (m_instance == null || m_instance == this)
         {
             m_instance = this;
             m_isProgressing = false;
