@@ -71,6 +71,15 @@ public class EventTests
             b.Exec("tap EventMapUI.ClaimButtonClicked", "wait 5");
             Assert.Equal(60, ParseManager.Instance.GetGem());
             Assert.Equal(3000, ParseManager.Instance.GetGold());
+            Assert.True(Behind.Shown<PopupRewardUI>());
+            // Back closes the reward (no cards in it), the map is drawn again and a second back leaves it;
+            // the next popup then waits for its own buttons, not for any touch.
+            b.Exec("back", "wait 2");
+            Assert.False(Behind.Find<EventMapUI>().IsAnimating);
+            b.Exec("back", "wait 2", "tap MainMenuController.SettingButtonClicked", "wait 2");
+            Assert.False(Behind.Find<EventMapUI>() != null && Behind.Find<EventMapUI>().gameObject.activeInHierarchy);
+            Assert.True(Behind.Shown<PopupSettingUI>());
+            Assert.False(Behind.Shown<TouchInputUI>());
         }
     }
 

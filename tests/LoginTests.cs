@@ -117,6 +117,25 @@ public class LoginTests
             Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
             Assert.Equal("Ace", ParseManager.Instance.GetPlayerName());
         }
+        // Registered and left before naming: logging in again asks for the name, with nothing in front of it.
+        using (Behind b = new Behind())
+        {
+            b.PassLoginChecks();
+            b.Exec("tap LoginMenuController.TouchToStartClicked", "tap LoginMenuController.ParseButtonClicked", "wait 1",
+                "tap PopupLoginUI.RegisterButtonClicked", "wait 1", "type PopupRegisterUI.m_emailInput bo@mail.com",
+                "type PopupRegisterUI.m_pwdInput secret", "type PopupRegisterUI.m_pwd2Input secret",
+                "tap PopupRegisterUI.ConfirmButtonClicked", "wait 2");
+        }
+        using (Behind b = new Behind())
+        {
+            b.PassLoginChecks();
+            b.Exec("tap LoginMenuController.TouchToStartClicked", "tap LoginMenuController.ParseButtonClicked", "wait 1",
+                "type PopupLoginUI.m_emailInput bo@mail.com", "type PopupLoginUI.m_pwdInput secret",
+                "tap PopupLoginUI.ConfirmButtonClicked", "wait 2");
+            Assert.False(LoadingManager.Instance.IsProgressing);
+            b.Exec("type LoginMenuController.m_nameInput Bob", "tap LoginMenuController.ConfirmNameButtonClicked", "wait 8");
+            Assert.Equal(SCENE_TYPE.MAIN_MENU_SCENE, LoadingManager.Instance.LoadedScene);
+        }
     }
 
     [Fact]

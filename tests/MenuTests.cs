@@ -191,6 +191,9 @@ public class MenuTests
             GallerySlot locked = System.Array.Find(UnityEngine.Object.FindObjectsOfType<GallerySlot>(), s => !s.m_collider.enabled);
             Assert.False(locked.m_button.SimulateClick());
             Assert.True(open[0].m_button.SimulateClick());
+            b.Exec("back", "wait 1"); // back before the preview has slid in
+            Assert.False(Behind.Find<GalleryCardPreview>().IsPreviewActive());
+            Assert.True(open[0].m_button.SimulateClick());
             b.Game.RunSeconds(1);
             Sees(b, "m_cardPreview/m_title: " + PowerFactory.GetPowerName(open[0].GetPowerIndex()));
             Assert.DoesNotContain(b.Game.Screen(), l => l.Contains("m_title: pow_"));

@@ -192,6 +192,14 @@ public class SocialTests
             Assert.True(Behind.Find<PopupGuildUI>().m_deckSlots[0].GetComponent<tk2dUIItem>().SimulateClick()); // the leader's slot shows it
             b.Exec("wait 2");
             Assert.Equal(pick.m_powerIndex, Behind.Find<PopupPowerCardPreview>().m_card.PowerCardData.m_powerIndex);
+            // Disenchanting the guild card in the hive takes it off the guild too.
+            b.Exec("back", "wait 1", "back", "wait 2", "tap MainMenuController.HiveMenuButtonClicked", "wait 6");
+            ParseManager.Instance.AddCompletedTutorial(Global.KEY_UNLOCK_SHOP);
+            Click<PowerCard>(c => c.gameObject.activeInHierarchy && c.PowerCardData == pick);
+            b.Exec("wait 1", "tap HiveMenuController.DisenchantButtonClicked", "wait 2", "tap PopupDisenchantUI.ConfirmButtonClicked", "wait 5");
+            Assert.DoesNotContain(ParseManager.Instance.GetInventoryCardList(), c => c.m_collectedIndex == pick.m_collectedIndex);
+            Assert.Null(GuildUtils.GetUserGuildCardData(GuildManager.Instance.User));
+            Assert.False(LoadingManager.Instance.IsProgressing);
         }
     }
 
