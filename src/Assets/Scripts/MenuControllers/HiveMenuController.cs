@@ -664,10 +664,10 @@ public class HiveMenuController : UIBaseController
 		
 		if (!m_selectedCardData.GetIsMaxLevel() && !m_selectedCardData.GetIsGuildCard())
 		{
-			int smallReq, bigReq, goldReq;
-			PowerCardFactory.GetLevelUpResources(m_selectedCardData.m_rarity, (int)m_selectedCardData.m_level, out smallReq, out bigReq, out goldReq);
+			int goldReq, smallReq, bigReq;
+			PowerCardFactory.GetLevelUpResources(m_selectedCardData.m_rarity, (int)m_selectedCardData.m_level, out goldReq, out smallReq, out bigReq);
 				
-			if (smallCount[(int)m_selectedCardData.m_color] >= bigReq && bigCount[(int)m_selectedCardData.m_color] >= goldReq)
+			if (smallCount[(int)m_selectedCardData.m_color] >= smallReq && bigCount[(int)m_selectedCardData.m_color] >= bigReq)
 			{
 				hasUpgradeRequirement = true;
 			}
@@ -929,10 +929,10 @@ public class HiveMenuController : UIBaseController
 			
 			if (!card.IsMaxLevel)
 			{
-				int smallReq, bigReq, goldReq;
-				PowerCardFactory.GetLevelUpResources(card.Rarity, card.LevelIndex, out smallReq, out bigReq, out goldReq);
+				int goldReq, smallReq, bigReq;
+				PowerCardFactory.GetLevelUpResources(card.Rarity, card.LevelIndex, out goldReq, out smallReq, out bigReq);
 				
-				if (smallCount[(int)card.PowerColor] >= bigReq && bigCount[(int)card.PowerColor] >= goldReq)
+				if (smallCount[(int)card.PowerColor] >= smallReq && bigCount[(int)card.PowerColor] >= bigReq)
 				{
 					canUpgrade = true;
 				}
