@@ -1,4 +1,4 @@
-// The start: a console program that plays Unity's part (DESIGN.md, "The start"): registers the scenes, loads build index 0 and runs typed commands.
+// The start: a console program that plays Unity's part: registers the scenes, loads build index 0 and runs typed commands.
 using System;
 using System.IO;
 

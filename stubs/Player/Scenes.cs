@@ -18,7 +18,7 @@ namespace Player
         static int s_parts;
         static int s_assets;
 
-        // Game types are found by name at run time, so the Player builds while parts of the game don't yet.
+        // Game types are found by name at run time; a type that is not in the build is left out, with a warning.
         // Roots wake in the order they are built: the managers before the controller that looks them up.
         public static void Register()
         {

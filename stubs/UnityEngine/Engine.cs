@@ -408,7 +408,7 @@ namespace UnityEngine
                     if (Serialized(f)) yield return f;
         }
 
-        // Fills the serialized fields still null as an empty scene would (DESIGN.md, "Scene and prefab data").
+        // Fills the serialized fields still null as an empty scene would.
         internal static void Fill(Component c)
         {
             if (c.m_destroyed) return;
