@@ -150,7 +150,7 @@ public class HiveTests
 
             ParseManager.Instance.SetGem(50);
             b.Exec("tap PopupExpandUI.ConfirmButtonClicked", "wait 2");
-            Assert.Equal(50 - (int)Global.GameData.INVENTORY_CAP_PRICE, ParseManager.Instance.GetGem());
+            Assert.Equal(50 - Global.GameData.INVENTORY_CAP_PRICE, ParseManager.Instance.GetGem());
             Assert.False(Singleton<UserPlayer>.Instance.IsInventoryExceedsLimit());
         }
     }

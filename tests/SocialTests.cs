@@ -93,7 +93,7 @@ public class SocialTests
             CreateGuild(b, "Aliens", false);
             Assert.Contains("PopupManager/GUILD(Clone)/m_myGuildView/m_nameLabel: Aliens", b.Game.Screen());
             Assert.Contains(b.Game.Screen(), l => l.EndsWith("m_guildUserContentPrefab(Clone)/m_nameLabel: Alice"));
-            Assert.Equal(gems - (int)Global.GameData.GUILD_CREATE_COST, ParseManager.Instance.GetGem());
+            Assert.Equal(gems - Global.GameData.GUILD_CREATE_COST, ParseManager.Instance.GetGem());
             Assert.True(GuildManager.Instance.GetHasGuild());
         }
     }

@@ -630,7 +630,7 @@ namespace Player
         // While a prefab is given its data, its parts are assets kept with it instead.
         static GameObject Blank(string name, Transform parent)
         {
-            GameObject go = s_prefab != null ? Resources.Load<GameObject>(s_prefab + "/" + s_parts++) : (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
+            GameObject go = s_prefab != null ? Resources.Load<GameObject>(s_prefab + "/" + s_parts++) : UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name));
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
