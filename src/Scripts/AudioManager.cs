@@ -338,7 +338,7 @@ public class AudioManager : MonoBehaviour {
 	}
 
 	//Should be called if the bgm state changes from "stop" to "play"
-	public void PlayBGM(bool _animate = true, float _intTime = 0.6f)
+	public void PlayBGM(bool _animate = true, float _inTime = 0.6f)
 	{
 		if (!m_bgmOnOff)
 			return;
@@ -349,7 +349,7 @@ public class AudioManager : MonoBehaviour {
         if (_animate)
         {
             m_bgm.volume = 0f;
-            fadeMusicIn(_intTime);
+            fadeMusicIn(_inTime);
         }
         else
         {

@@ -124,11 +124,11 @@ public partial class BoardManager : MonoBehaviour
 						// Transform mimic
 						TileMonster newMonster = (TileMonster)GetTileFromTileManager(TILE_TYPE.MONSTER);
 
-						int atk;
 						int hp;
-						m_levelManager.CalculateMonsterStat(lifeCoreData, out atk, out hp);
+						int atk;
+						m_levelManager.CalculateMonsterStat(lifeCoreData, out hp, out atk);
 
-						m_monsterManager.AssignMonsterProperties(ref newMonster, lifeCoreData, atk, hp, true);
+						m_monsterManager.AssignMonsterProperties(ref newMonster, lifeCoreData, hp, atk, true);
 
 						int x = m_tileMimicList[i].X;
 						int y = m_tileMimicList[i].Y;

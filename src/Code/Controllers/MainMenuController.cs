@@ -442,13 +442,13 @@ public class MainMenuController : UIBaseController
 				m_planetLabel.text = ZoneManager.GetZoneTitle(WORLD_TYPE.MAIN_WORLD, planet.m_zone, planet.m_difficulty).ToUpper();
 				ZoneManager.Instance.SetZone(planet.m_zone, planet.m_difficulty);
 				
-				bool updateMold = false;
+				bool updateMaterial = false;
 				if(planet.m_zone != m_lastLoadedZone || planet.m_difficulty != m_lastLoadedType)
 				{
-					updateMold = true;
+					updateMaterial = true;
 				}
 				
-				SetMapVisible(true, m_fadeInMap, updateMold);
+				SetMapVisible(true, m_fadeInMap, updateMaterial);
 				UpdateLevelButtonsUI(planet.m_zone, planet.m_difficulty);
 				m_lastLoadedZone = planet.m_zone;
 				m_lastLoadedType = planet.m_difficulty;

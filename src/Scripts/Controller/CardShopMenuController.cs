@@ -262,19 +262,19 @@ public class CardShopMenuController : UIBaseController
 			string cardPackId = GetCardPackId(type);
 			CardPackData pack = Global.CardPackCollectionData.GetCardPackData(cardPackId);
 			int price = pack.m_price;
-			int ownedPrice = 0;
+			int ownedCurrency = 0;
 			bool isSpirit = pack.m_currency == CARD_PACK_CURRENCY.SPIRIT;
 
 			if(pack.m_currency == CARD_PACK_CURRENCY.SPIRIT)
 			{
-				ownedPrice = ParseManager.Instance.GetSpirit();
+				ownedCurrency = ParseManager.Instance.GetSpirit();
 			}
 			else
 			{
-				ownedPrice = ParseManager.Instance.GetGem();
+				ownedCurrency = ParseManager.Instance.GetGem();
 			}
 
-			if(ownedPrice >= price) //price == 0 can also buy
+			if(ownedCurrency >= price) //price == 0 can also buy
 			{
 				ShowProgressUI();
 

@@ -521,12 +521,12 @@ public partial class BoardManager : MonoBehaviour
     {
 		float animationDelay = 0.22f;
 
-		Vector2 toPos = GameUtils.GetTilePosition(x, y + 3, tile.Size);
-		Vector2 fromPos = GameUtils.GetTilePosition(x, y, tile.Size);
+		Vector2 fromPos = GameUtils.GetTilePosition(x, y + 3, tile.Size);
+		Vector2 toPos = GameUtils.GetTilePosition(x, y, tile.Size);
 
-		tile.transform.localPosition = toPos;
+		tile.transform.localPosition = fromPos;
 		tile.transform.localScale = new Vector3(0.15f, 2.0f, 1.0f);
-		tile.transform.DOLocalMove(fromPos, animationDelay);
+		tile.transform.DOLocalMove(toPos, animationDelay);
 		tile.transform.DOScale(Vector3.one, animationDelay * 0.5f).SetDelay(animationDelay * 0.5f);
 
 		animationDelay += 0.05f;

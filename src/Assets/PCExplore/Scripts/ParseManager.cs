@@ -794,8 +794,8 @@ public class ParseManager : MonoBehaviour
 		}
 		else
 		{
-			string dnaStr = PlayerPrefs.GetString("SupremeSparks", string.Empty);
-			return ParseUtils.ConvertToIntArray(dnaStr, ',');
+			string supremeSparksStr = PlayerPrefs.GetString("SupremeSparks", string.Empty);
+			return ParseUtils.ConvertToIntArray(supremeSparksStr, ',');
 		}
 	}
 	
@@ -813,8 +813,8 @@ public class ParseManager : MonoBehaviour
 		}
 		else
 		{
-			string dnaStr = PlayerPrefs.GetString("SmallSparks", string.Empty);
-			return ParseUtils.ConvertToIntArray(dnaStr, ',');
+			string smallSparksStr = PlayerPrefs.GetString("SmallSparks", string.Empty);
+			return ParseUtils.ConvertToIntArray(smallSparksStr, ',');
 		}
 	}
 
@@ -832,8 +832,8 @@ public class ParseManager : MonoBehaviour
 		}
 		else
 		{
-			string dnaStr = PlayerPrefs.GetString("BigSparks", string.Empty);
-			return ParseUtils.ConvertToIntArray(dnaStr, ',');
+			string bigSparksStr = PlayerPrefs.GetString("BigSparks", string.Empty);
+			return ParseUtils.ConvertToIntArray(bigSparksStr, ',');
 		}
 	}	
 	

@@ -2088,16 +2088,16 @@ public class GuildManager : MonoBehaviour
             m_receivedInvitationList.Clear();
             List<string> guildIds = new List<string>();
 
-            foreach (var guild in task.Result)
+            foreach (var invite in task.Result)
             {
-                string guildId = guild.GetGuildInviteGuildId();
+                string guildId = invite.GetGuildInviteGuildId();
 
                 if (myGuildId != guildId)
                 {
                     if (guildIds.IndexOf(guildId) < 0)
                     {
                         guildIds.Add(guildId);
-                        m_receivedInvitationList.Add(guild);
+                        m_receivedInvitationList.Add(invite);
                     }
                 }
             }

@@ -188,16 +188,16 @@ public partial class BoardManager : MonoBehaviour {
 
 	public void DashMonster(TileMonster monster) {
 		// Move Dash Direction to either Left, Right, Up or Down
-		int toBottom = GameUtils.BOARD_HEIGHT - monster.Y - 1;
-		int toTop = GameUtils.BOARD_WIDTH - monster.X - 1;
-		int maxHeightLocation = Mathf.Max(toBottom, monster.Y);
-		int maxWidthLocation = Mathf.Max(toTop, monster.X);
+		int toTop = GameUtils.BOARD_HEIGHT - monster.Y - 1;
+		int toRight = GameUtils.BOARD_WIDTH - monster.X - 1;
+		int maxHeightLocation = Mathf.Max(toTop, monster.Y);
+		int maxWidthLocation = Mathf.Max(toRight, monster.X);
 		DIRECTION dashDirection = GetDirectionFacingAlien(monster.X, monster.Y, monster.Size);
 		if (dashDirection == DIRECTION.TOTAL) {
 			int heightOrWidth = Random.Range(0, 2);
 			if(heightOrWidth == 0) {
 				if (maxHeightLocation == monster.Y) {
-					if(maxHeightLocation != toBottom) {
+					if(maxHeightLocation != toTop) {
 						dashDirection = DIRECTION.DOWN;
 					} else {
 						int upOrDown = Random.Range(0, 2);
@@ -212,7 +212,7 @@ public partial class BoardManager : MonoBehaviour {
 				}
 			} else {
 				if (maxWidthLocation == monster.X) {
-					if(maxWidthLocation != toTop) {
+					if(maxWidthLocation != toRight) {
 						dashDirection = DIRECTION.LEFT;
 					} else {
 						int leftOrRight = Random.Range(0, 2);

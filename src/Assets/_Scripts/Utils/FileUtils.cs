@@ -144,10 +144,10 @@ public static class FileUtils
     /// </summary>
     public static string TrimFileExtension(string filename)
     {
-        int length = filename.LastIndexOf(".");
-        if (length > 0)
+        int dotIndex = filename.LastIndexOf(".");
+        if (dotIndex > 0)
         {
-            string fileOnly = filename.Substring(0, length);
+            string fileOnly = filename.Substring(0, dotIndex);
             return fileOnly;
         }
         else

@@ -65,13 +65,13 @@ public class PopupEndGameUI : PopupUIBase
         m_rewardPool = new Stack<RewardIcon>(30);
         for(int i = 0; i < 30; ++i)
         {
-            GameObject gemUI = (GameObject)Instantiate(m_rewardPrefab, Vector3.zero, Quaternion.identity);
-            gemUI.transform.parent = m_itemRoot;
-            RewardIcon iconUI = gemUI.GetComponent<RewardIcon>();
+            GameObject rewardObj = (GameObject)Instantiate(m_rewardPrefab, Vector3.zero, Quaternion.identity);
+            rewardObj.transform.parent = m_itemRoot;
+            RewardIcon iconUI = rewardObj.GetComponent<RewardIcon>();
 
             m_rewardPool.Push(iconUI);
 
-            gemUI.SetActive(false);
+            rewardObj.SetActive(false);
         }
 
         m_defaultAdsBtnPos = m_adsButton.transform.localPosition;
@@ -423,22 +423,22 @@ public class PopupEndGameUI : PopupUIBase
 
     private void LevelUpCallback()
     {
-        int prevLevelUpExp = Global.PlayerExpData.GetMaxStamina((m_playerLevel - 1));
+        int prevMaxStamina = Global.PlayerExpData.GetMaxStamina((m_playerLevel - 1));
 
         ++m_playerLevel;
 
         UpdatePlayerLevelLabel();
         AudioManager.Instance.PlaySoundEffect(Audio.LEVEL_UP);
 
-        int curLevelUpExp = Global.PlayerExpData.GetMaxStamina((m_playerLevel - 1));
+        int curMaxStamina = Global.PlayerExpData.GetMaxStamina((m_playerLevel - 1));
 
         m_levelSeq.Pause();
 
         PopupLevelUpUI popup = (PopupLevelUpUI)m_manager.GetPopup(POPUP_TYPE.LEVEL_UP);
         popup.SetLevelUpUI(
             m_playerLevel,
-            prevLevelUpExp,
-            curLevelUpExp,
+            prevMaxStamina,
+            curMaxStamina,
             Global.PlayerExpData.GetLevelUpGold(ParseManager.Instance.GetPlayerLevelIndex()));
 
         if(!m_hasLeveledUp)

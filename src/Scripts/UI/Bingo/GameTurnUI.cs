@@ -208,8 +208,8 @@ public class GameTurnUI : MonoBehaviour
         Rect clipRect = m_plate.ClipRect;
         clipRect.height = 0f;
 
-        float tweenDelay = 1f;
-        DOTween.To(()=>m_plate.ClipRect, x=>m_plate.ClipRect = x, clipRect, tweenDelay).SetEase(Ease.Linear).OnComplete(()=> {
+        float tweenDuration = 1f;
+        DOTween.To(()=>m_plate.ClipRect, x=>m_plate.ClipRect = x, clipRect, tweenDuration).SetEase(Ease.Linear).OnComplete(()=> {
             OnPlateRevealed();
         });
 
@@ -222,8 +222,8 @@ public class GameTurnUI : MonoBehaviour
         Rect clipRect = m_plate.ClipRect;
         clipRect.height = 1f;
 
-        float tweenDelay = 1f;
-        DOTween.To(()=>m_plate.ClipRect, x=>m_plate.ClipRect = x, clipRect, tweenDelay).SetEase(Ease.Linear).OnComplete(()=> {
+        float tweenDuration = 1f;
+        DOTween.To(()=>m_plate.ClipRect, x=>m_plate.ClipRect = x, clipRect, tweenDuration).SetEase(Ease.Linear).OnComplete(()=> {
             OnPlateClosed();
         });
 

@@ -60,9 +60,9 @@ public class PopupLevelUI : PopupUIBase
 		
 		m_defaultRewardPosY = m_rewardContent.transform.localPosition.y;
 		
-		bool isEventTutDone = ParseManager.Instance.IsTutorialCompleted(Global.KEY_AFTER_USE_CARD);
-		m_nextPageButton.gameObject.SetActive(isEventTutDone);
-		m_prevPageButton.gameObject.SetActive(isEventTutDone);
+		bool isUseCardTutDone = ParseManager.Instance.IsTutorialCompleted(Global.KEY_AFTER_USE_CARD);
+		m_nextPageButton.gameObject.SetActive(isUseCardTutDone);
+		m_prevPageButton.gameObject.SetActive(isUseCardTutDone);
 		
 		m_guildDeckOverlay.OnGuildDeckRefreshCallback += GuildDeckCountdownTimerCallback;
 	}

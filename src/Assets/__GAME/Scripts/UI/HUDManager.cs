@@ -221,18 +221,18 @@ public class HUDManager : UIBase {
         }
     }
 
-    public void InitPowerButtons(PowerCardData[] m_equipPowers) {
+    public void InitPowerButtons(PowerCardData[] equipPowers) {
 
         //for checking powerslot
         UIUtils.UpdatePowerSlotsLockState(m_powerSlotList, ParseManager.Instance.GetEquippedIndex());
 
-        if (null != m_equipPowers) {
+        if (null != equipPowers) {
 
-            for (int i = 0; i < m_equipPowers.Length; ++i) {
-                if (null == m_equipPowers[i]) {
+            for (int i = 0; i < equipPowers.Length; ++i) {
+                if (null == equipPowers[i]) {
                     m_powerSlotList[i].SetEnabled(false);
                 }
-                m_powerSlotList[i].SetPowerCardData(m_equipPowers[i]);
+                m_powerSlotList[i].SetPowerCardData(equipPowers[i]);
             }
         } else {
             //Reset all power slots

@@ -111,7 +111,7 @@ public class PopupTutorialControlUI : PopupUIBase {
 		m_inputUI.gameObject.SetActive( enabled );
 	}
 
-	public void SetMessageLabel( string msg, bool shopTapIcon, bool isTop ) {
+	public void SetMessageLabel( string msg, bool showTapIcon, bool isTop ) {
 		Vector3 pos = m_msgBox.transform.localPosition;
 		if( isTop ) {
 			pos.y = m_msgTopPosY;
@@ -119,7 +119,7 @@ public class PopupTutorialControlUI : PopupUIBase {
 		else {
 			pos.y = m_msgBtmPosY;
 		}
-		SetMessageLabel( msg, shopTapIcon, (Vector2)pos );
+		SetMessageLabel( msg, showTapIcon, (Vector2)pos );
 	}
 
 	public void SetMessageLabel( string msg, bool showTapIcon, Vector2 pos ) {
@@ -157,10 +157,10 @@ public class PopupTutorialControlUI : PopupUIBase {
 		}
 	}
 
-	public void SetHighlightHUD( HUD_TYPE m_hud, string msg, bool indiUp, bool isTop, bool showOverlay ) {
-		Vector2 pos = TutorialManager.Instance.GetHUDPosition( m_hud );
+	public void SetHighlightHUD( HUD_TYPE hudType, string msg, bool indiUp, bool isTop, bool showOverlay ) {
+		Vector2 pos = TutorialManager.Instance.GetHUDPosition( hudType );
 		ShowIndicator( pos, indiUp );
-		if( m_hud != HUD_TYPE.TURN_EXP && m_hud != HUD_TYPE.MANA ) {
+		if( hudType != HUD_TYPE.TURN_EXP && hudType != HUD_TYPE.MANA ) {
 			if( showOverlay ) {
 				m_overlay.gameObject.SetActive( true );
 				m_masking.gameObject.SetActive( true );
@@ -169,12 +169,12 @@ public class PopupTutorialControlUI : PopupUIBase {
 			newPos.x = pos.x;
 			newPos.y = pos.y;
 			m_masking.transform.position = newPos;
-			m_masking.size = TutorialManager.Instance.GetHUDMaskingDimension( m_hud );
+			m_masking.size = TutorialManager.Instance.GetHUDMaskingDimension( hudType );
 			m_masking.Build();
 		}
 		else {
 			Vector3 lPos = Vector3.zero;
-			if( m_hud == HUD_TYPE.TURN_EXP ) {
+			if( hudType == HUD_TYPE.TURN_EXP ) {
 				lPos = new Vector3( 0f, 388f, 0f );
 			}
 			else {

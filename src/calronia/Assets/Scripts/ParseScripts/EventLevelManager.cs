@@ -251,19 +251,19 @@ public class EventLevelManager : MonoBehaviour
         var param = new Dictionary<string, object>();
         param.Add("Value", encryptedText);
 
-        Task<string> clicked = ParseCloud.CallFunctionAsync<string>("sendEventTicket", param);
+        Task<string> callTask = ParseCloud.CallFunctionAsync<string>("sendEventTicket", param);
 
-        while (!clicked.IsCompleted)
+        while (!callTask.IsCompleted)
         {
             yield return null;
         }
 
         r.IsCompleted = true;
-        r.Success = !clicked.IsFaulted;
+        r.Success = !callTask.IsFaulted;
 
         if (!r.Success)
         {
-            r.Exception = clicked.Exception;
+            r.Exception = callTask.Exception;
         }
         else
         {
@@ -282,19 +282,19 @@ public class EventLevelManager : MonoBehaviour
         var param = new Dictionary<string, object>();
         param.Add("Value", encryptedText);
 
-        Task<string> clicked = ParseCloud.CallFunctionAsync<string>("claimEventReward", param);
+        Task<string> callTask = ParseCloud.CallFunctionAsync<string>("claimEventReward", param);
 
-        while (!clicked.IsCompleted)
+        while (!callTask.IsCompleted)
         {
             yield return null;
         }
 
         r.IsCompleted = true;
-        r.Success = !clicked.IsFaulted;
+        r.Success = !callTask.IsFaulted;
 
         if (!r.Success)
         {
-            r.Exception = clicked.Exception;
+            r.Exception = callTask.Exception;
         }
     }
 
@@ -368,10 +368,10 @@ public class EventLevelManager : MonoBehaviour
     {
         if (m_eventTicket != null)
         {
-            int val = EventLevelUtils.GetEventTicketPoint(m_eventTicket);
-            int val2 = m_eventData.GetPreviousTicketRequiredCount(GetEventRewardLevel());
+            int ticketPoints = EventLevelUtils.GetEventTicketPoint(m_eventTicket);
+            int previousRequiredCount = m_eventData.GetPreviousTicketRequiredCount(GetEventRewardLevel());
 
-            return val - val2;
+            return ticketPoints - previousRequiredCount;
         }
         else {
             return 0;
