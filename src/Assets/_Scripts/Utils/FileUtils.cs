@@ -45,7 +45,7 @@ public static class FileUtils
     }
 
     /// <summary>
-    /// Use newsoft to derserialize a piece(quest, loot, etc.) of data from a JSON string.
+    /// Use Newtonsoft to deserialize a piece(quest, loot, etc.) of data from a JSON string.
     /// </summary>
     public static T ParseDataFromJSON<T>(string json)
     {
@@ -55,7 +55,7 @@ public static class FileUtils
 
 
     /// <summary>
-    /// Use newsoft to derserialize a list of data from a JSON string.
+    /// Use Newtonsoft to deserialize a list of data from a JSON string.
     /// </summary>
     public static List<T> ParseDataListFromJSON<T>(string json)
     {
