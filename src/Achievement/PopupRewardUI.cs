@@ -68,31 +68,31 @@ public class PopupRewardUI : PopupUIBase {
 		m_rewardIcons.Clear(); // list - reuse
 
 		if(data.m_gem > 0) {
-			RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+			RewardIcon icon = GetNextRewardIcon();
 			icon.SetGemIcon(data.m_gem);
 			m_rewardIcons.Add(icon);
 		}
 
 		if(data.m_gold > 0) {
-			RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+			RewardIcon icon = GetNextRewardIcon();
 			icon.SetGoldIcon(data.m_gold);
 			m_rewardIcons.Add(icon);
 		}
 
 		if(data.m_spirit > 0) {
-			RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+			RewardIcon icon = GetNextRewardIcon();
 			icon.SetSpiritIcon(data.m_spirit);
 			m_rewardIcons.Add(icon);
 		}
 
 		if(data.m_boltSparks > 0) {
-			RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+			RewardIcon icon = GetNextRewardIcon();
 			icon.SetBoltSparkIcon(data.m_boltSparks);
 			m_rewardIcons.Add(icon);
 		}
 
 		if(data.m_guildCoin > 0) {
-			RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+			RewardIcon icon = GetNextRewardIcon();
 			icon.SetGuildCoinIcon(data.m_guildCoin);
 			m_rewardIcons.Add(icon);
 		}
@@ -100,7 +100,7 @@ public class PopupRewardUI : PopupUIBase {
 		if(data.m_supremeSparks != null) {
 			for(int i = 0; i < data.m_supremeSparks.Length; ++i) {
 				if(data.m_supremeSparks[i] > 0) {
-					RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+					RewardIcon icon = GetNextRewardIcon();
 					icon.SetSupremeSparkIcon(data.m_supremeSparks[i], (SUPREME_SPARK_TYPE)i);
 					m_rewardIcons.Add(icon);
 				}
@@ -110,7 +110,7 @@ public class PopupRewardUI : PopupUIBase {
 		if(data.m_bigSparks != null) {
 			for(int i = 0; i < data.m_bigSparks.Length; ++i) {
 				if(data.m_bigSparks[i] > 0) {
-					RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+					RewardIcon icon = GetNextRewardIcon();
 					icon.SetBigSparkIcon(data.m_bigSparks[i], (POWER_CARD_COLOR)i);
 					m_rewardIcons.Add(icon);
 				}
@@ -120,7 +120,7 @@ public class PopupRewardUI : PopupUIBase {
 		if(data.m_smallSparks != null) {
 			for(int i = 0; i < data.m_smallSparks.Length; ++i) {
 				if(data.m_smallSparks[i] > 0) {
-					RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+					RewardIcon icon = GetNextRewardIcon();
 					icon.SetSmallSparkIcon(data.m_smallSparks[i], (POWER_CARD_COLOR)i);
 					m_rewardIcons.Add(icon);
 				}
@@ -130,7 +130,7 @@ public class PopupRewardUI : PopupUIBase {
 		if(data.m_dna != null) {
 			for(int i = 0; i < data.m_dna.Length; ++i) {
 				if(data.m_dna[i] > 0) {
-					RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+					RewardIcon icon = GetNextRewardIcon();
 					icon.SetDNAIcon(data.m_dna[i], (ALIEN_DNA)i);
 					m_rewardIcons.Add(icon);
 				}
@@ -138,7 +138,7 @@ public class PopupRewardUI : PopupUIBase {
 		}
 
 		if(data.m_powerCardList != null && data.m_powerCardList.Count > 0) {
-			RewardIcon icon = (RewardIcon)GetNextRewardIcon();
+			RewardIcon icon = GetNextRewardIcon();
 			if(data.m_powerCardList.Count > 1) {
 				icon.SetPowerCardIcon(1, false); // call multiple
 			}
@@ -181,7 +181,7 @@ public class PopupRewardUI : PopupUIBase {
 			return icon;
 		}
 		else {
-			RewardIcon icon = (RewardIcon)CreateNewRewardIconInstance();
+			RewardIcon icon = CreateNewRewardIconInstance();
 			icon.SetSpriteLayer(m_baseSprite.SortingLayerName);
 			m_iconPool.Push(icon);
 
@@ -193,7 +193,7 @@ public class PopupRewardUI : PopupUIBase {
 		GameObject rewardIconObj = (GameObject)Instantiate(m_rewardIconPrefab, Vector3.zero, Quaternion.identity);
 		rewardIconObj.transform.parent = this.transform;
 		
-		RewardIcon icon = (RewardIcon)rewardIconObj.GetComponent<RewardIcon>();
+		RewardIcon icon = rewardIconObj.GetComponent<RewardIcon>();
 		rewardIconObj.gameObject.SetActive(false);
 
 		return icon;

@@ -71,7 +71,7 @@ public partial class BoardManager : MonoBehaviour
 						}
 						else
 						{
-							DestroyTile((Tile)m_tileMimicList[i], DESTROYED_EFFECT_TYPE.NONE);
+							DestroyTile(m_tileMimicList[i], DESTROYED_EFFECT_TYPE.NONE);
 							newTile = SpawnNewTile(x, y, interactTile.TileType, interactTile.TileTag);
 						}
 					}
@@ -110,7 +110,7 @@ public partial class BoardManager : MonoBehaviour
 
 						if (failed)
 						{
-							DestroyTile((Tile)m_tileMimicList[i], DESTROYED_EFFECT_TYPE.NONE);
+							DestroyTile(m_tileMimicList[i], DESTROYED_EFFECT_TYPE.NONE);
 							newTile = SpawnNewTile(x, y, TILE_TYPE.TILE);
 						}
 					}
@@ -133,8 +133,8 @@ public partial class BoardManager : MonoBehaviour
 						int x = m_tileMimicList[i].X;
 						int y = m_tileMimicList[i].Y;
 
-						DestroyTile((Tile)m_tileMimicList[i], DESTROYED_EFFECT_TYPE.NONE);
-						PlaceTile((Tile)newMonster, x, y, true);
+						DestroyTile(m_tileMimicList[i], DESTROYED_EFFECT_TYPE.NONE);
+						PlaceTile(newMonster, x, y, true);
 
 						if (!isNonCoreLifecoreMonster)
 						{

@@ -60,7 +60,7 @@ public class WallManager : MonoBehaviour
 			GameObject newWall = (GameObject)Instantiate(m_wallBouncePrefab, Vector2.zero, Quaternion.identity);
 			
 			newWall.transform.parent = m_tileRoot;
-			wall = (WallBounce)newWall.GetComponent<WallBounce>();
+			wall = newWall.GetComponent<WallBounce>();
 			wall.SetIndex(index);
 			wall.SetSize(GameUtils.BOARD_WIDTH, GameUtils.BOARD_HEIGHT);
 			wall.SetWallDirection(dir);
@@ -86,7 +86,7 @@ public class WallManager : MonoBehaviour
 			GameObject newWall = (GameObject)Instantiate(m_wallPortalPrefab, Vector2.zero, Quaternion.identity);
 			
 			newWall.transform.parent = m_tileRoot;
-			wall = (WallPortal)newWall.GetComponent<WallPortal>();
+			wall = newWall.GetComponent<WallPortal>();
 			wall.SetIndex(index);
 			wall.SetWallDirection(dir);
 			wall.SetIsPortalUsed(false);

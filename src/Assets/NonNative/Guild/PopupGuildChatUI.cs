@@ -130,12 +130,12 @@ public class PopupGuildChatUI : PopupUIBase
 		
 		if(m_msgPool.Count > 0)
 		{
-			text = (UI.Text)m_msgPool.Pop();
+			text = m_msgPool.Pop();
 			text.gameObject.SetActive(true);
 		}
 		else if(m_msgQueue.Count == 200)
 		{
-			text = (UI.Text)m_msgQueue.Dequeue();
+			text = m_msgQueue.Dequeue();
 			
 			prevMsgOffsetY = text.preferredHeight + MSG_OFFSET_Y;
 			

@@ -265,8 +265,8 @@ public class ParseManager : MonoBehaviour
 				//Zone 1.1		
 				{
 					int[] levelProgress = GetLevelProgresses(ZONE_TYPE.ZONE_1, ZONE_DIFFICULTY_TYPE.NORMAL);
-					levelProgress[(int)0] = (int)LEVEL_STATUS.BEST_COMPLETED;
-					levelProgress[(int)1] = (int)LEVEL_STATUS.BEST_COMPLETED;
+					levelProgress[0] = (int)LEVEL_STATUS.BEST_COMPLETED;
+					levelProgress[1] = (int)LEVEL_STATUS.BEST_COMPLETED;
 					
 					SetLevelProgress(ZONE_TYPE.ZONE_1, ZONE_DIFFICULTY_TYPE.NORMAL, levelProgress);
 				}

@@ -255,7 +255,7 @@ public partial class BoardManager: MonoBehaviour
 				{
 					if (percent)
 					{
-						totalValue = Mathf.CeilToInt((float)(m_alien.MaxHealth * (totalValue / 100f)));
+						totalValue = Mathf.CeilToInt(m_alien.MaxHealth * (totalValue / 100f));
 					}
 					
 					m_alien.Heal(totalValue, true);

@@ -123,7 +123,7 @@ public class PopupGuildUI : PopupUIBase
 			var obj               = (GameObject)Instantiate(m_guildContentPrefab, Vector3.zero, Quaternion.identity);
 			obj.transform.parent  = m_guildScrollArea.contentContainer.transform;
 			obj.transform.localPosition = GetScrollerContentPosition(i);	
-			var uiItem            = (tk2dUIItem)obj.GetComponent<tk2dUIItem> ();
+			var uiItem            = obj.GetComponent<tk2dUIItem> ();
 			uiItem.OnClickUIItem  += OnGuildContentClicked;
 			var content           = obj.GetComponent<GuildContentUI> ();
 			m_guildContentList.Add(content);
@@ -136,7 +136,7 @@ public class PopupGuildUI : PopupUIBase
 			var obj               = (GameObject)Instantiate(m_guildRequestPrefab, Vector3.zero, Quaternion.identity);
 			obj.transform.parent  = m_memberScrollArea.contentContainer.transform;
 			obj.transform.localPosition = GetScrollerContentPosition(i, m_scrollContentInitialOffsetY);
-			var uiItem            = (tk2dUIItem)obj.GetComponent<tk2dUIItem> ();
+			var uiItem            = obj.GetComponent<tk2dUIItem> ();
 			uiItem.OnClickUIItem  += OnGuildRequestContentClicked;
 			var content           = obj.GetComponent<GuildRequestContentUI> ();
 			content.OnAcceptRequestCallback += OnAcceptRequestCallback;
@@ -151,7 +151,7 @@ public class PopupGuildUI : PopupUIBase
 			var obj               = (GameObject)Instantiate(m_guildUserContentPrefab, Vector3.zero, Quaternion.identity);
 			obj.transform.parent  = m_memberScrollArea.contentContainer.transform;
 			obj.transform.localPosition = GetScrollerContentPosition(i, m_scrollContentInitialOffsetY);
-			var uiItem            = (tk2dUIItem)obj.GetComponent<tk2dUIItem> ();
+			var uiItem            = obj.GetComponent<tk2dUIItem> ();
 			uiItem.OnClickUIItem  += OnGuildUserContentClicked;
 			var content           = obj.GetComponent<GuildUserContentUI> ();
 			m_userContentList.Add(content);
@@ -163,7 +163,7 @@ public class PopupGuildUI : PopupUIBase
 			var obj               = (GameObject)Instantiate(m_guildContentPrefab, Vector3.zero, Quaternion.identity);
 			obj.transform.parent  = m_friendScrollArea.contentContainer.transform;
 			obj.transform.localPosition = GetScrollerContentPosition(i, 0.0f);	
-			var uiItem            = (tk2dUIItem)obj.GetComponent<tk2dUIItem> ();
+			var uiItem            = obj.GetComponent<tk2dUIItem> ();
 			uiItem.OnClickUIItem  += OnGuildContentClicked;
 			var content           = obj.GetComponent<GuildContentUI> ();
 			m_friendGuildContentList.Add(content);
@@ -176,12 +176,12 @@ public class PopupGuildUI : PopupUIBase
 		{
 			var obj               = (GameObject)Instantiate (m_guildCardPrefab, Vector3.zero, Quaternion.identity);
 			obj.transform.parent  = m_deckScrollRoot;
-			var item              = (tk2dUIItem)obj.GetComponent<tk2dUIItem>();
+			var item              = obj.GetComponent<tk2dUIItem>();
 			item.OnDownUIItem     += OnMyCardDown;
 			item.OnUpUIItem       += OnMyCardUp;
 			item.OnClickUIItem    += OnMyCardClicked;
 
-			var card              = (PowerCard)obj.GetComponent<PowerCard>();
+			var card              = obj.GetComponent<PowerCard>();
 			m_guildCardList.Add(card);
 		}
 

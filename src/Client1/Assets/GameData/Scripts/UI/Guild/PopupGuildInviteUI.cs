@@ -60,7 +60,7 @@ public class PopupGuildInviteUI : PopupUIBase
             guildRow.transform.localPosition = friendRow.transform.localPosition;
             tk2dUIItem guildItem = guildRow.GetComponent<tk2dUIItem>();
             guildItem.OnClickUIItem += OnGuildContentClicked;
-            GuildContentUI content = (GuildContentUI)guildRow.GetComponent<GuildContentUI>();
+            GuildContentUI content = guildRow.GetComponent<GuildContentUI>();
             m_guildContentList.Add(content);
             guildRow.SetActive(false);
         }

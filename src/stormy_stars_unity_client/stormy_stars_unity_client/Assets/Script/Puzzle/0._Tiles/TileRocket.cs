@@ -32,7 +32,7 @@ public class TileRocket : Tile
 	{
 		base.SetSpriteFacing(facing);
 		Vector3 euler = m_sprite.transform.localEulerAngles;
-		euler.z = (float)GameUtils.GetEulerAngleByDirection(facing);
+		euler.z = GameUtils.GetEulerAngleByDirection(facing);
 		m_sprite.transform.localEulerAngles = euler;
 	}
 
