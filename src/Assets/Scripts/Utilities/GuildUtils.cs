@@ -49,8 +49,7 @@ public static class GuildUtils {
 	public static PowerCardData GetUserGuildCardData(this ParseObject obj){
 		string data = Convert.ToString (obj ["GuildCard"]);
 		if (!string.IsNullOrEmpty (data)) {
-			PowerCardData ret = new PowerCardData (data);
-			return ret;
+			return new PowerCardData (data);
 		}
 		return null;
 	}

@@ -987,8 +987,7 @@ public partial class BoardManager : MonoBehaviour
     public Tile ModifyTile(Vector2 grid, TILE_TYPE type, int tag = -1)
     {
         DestroyTile(GetTile(grid), DESTROYED_EFFECT_TYPE.NONE);
-        Tile tile = SpawnNewTile((int)grid.x, (int)grid.y, type, tag);
-        return tile;
+        return SpawnNewTile((int)grid.x, (int)grid.y, type, tag);
     }
 
     public IEnumerator ModifyTileCoroutine(Vector2 grid, TILE_TYPE type, int tag, float duration, bool isMorphing)

@@ -129,8 +129,7 @@ public class AlienSlot : MonoBehaviour, System.IComparable<AlienSlot>
 		}
 		else
 		{
-			Color white = Color.white;
-			m_sprite.color = white;
+			m_sprite.color = Color.white;
 			m_alienSprite.color = Color.white;
 		}
 	}
