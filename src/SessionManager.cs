@@ -752,7 +752,7 @@ public class SessionManager : Singleton<SessionManager> {
 
 	public bool GetIsLevelCompleted(int level, ZONE_TYPE zone, ZONE_DIFFICULTY_TYPE type) {
 		int prev = (int)ParseManager.Instance.GetLevelStatus(zone, type, level-1);
-		if (prev >= 2) {
+		if (prev >= (int)LEVEL_STATUS.COMPLETED) {
 			return true;
 		}
 		return false;

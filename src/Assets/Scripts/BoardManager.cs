@@ -951,8 +951,8 @@ public partial class BoardManager : MonoBehaviour
 	{
 		Vector3 boardCoor = inputPos - m_tileRoot.transform.position;
 
-        int x = Mathf.RoundToInt((boardCoor.x / 82.0f));
-        int y = Mathf.RoundToInt((boardCoor.y / 82.0f));
+        int x = Mathf.RoundToInt((boardCoor.x / GameUtils.TILE_SIZE));
+        int y = Mathf.RoundToInt((boardCoor.y / GameUtils.TILE_SIZE));
 
 		return (x == m_alien.X && y == m_alien.Y);
 	}

@@ -37,7 +37,7 @@ public class PopupGuildChatUI : PopupUIBase
 	protected override void Awake()
 	{
 		base.Awake();
-		m_msgQueue = new Queue<UI.Text>(200);
+		m_msgQueue = new Queue<UI.Text>(GuildManager.MAX_MSG_COUNT);
 		m_msgPool = new Stack<UI.Text>();
 
 		m_msgCooldownEndDate = TimeManager.Instance.GetLocalDate();
@@ -133,7 +133,7 @@ public class PopupGuildChatUI : PopupUIBase
 			text = m_msgPool.Pop();
 			text.gameObject.SetActive(true);
 		}
-		else if(m_msgQueue.Count == 200)
+		else if(m_msgQueue.Count == GuildManager.MAX_MSG_COUNT)
 		{
 			text = m_msgQueue.Dequeue();
 			
@@ -177,7 +177,7 @@ public class PopupGuildChatUI : PopupUIBase
 		else
 		{
 			string localizeCode = string.Empty;
-			Color textColor = new Color(BTN_SCALE_DURATION, 0.64f, 0.79f);
+			Color textColor = new Color(0.2f, 0.64f, 0.79f);
 			
 			switch(noticeType)
 			{
@@ -284,14 +284,14 @@ public class PopupGuildChatUI : PopupUIBase
 		{
 			m_manager.ShowProgressUI();
 			var qr = new ParseQueryResults();
-			StartCoroutine(GuildManager.Instance.QueryFirstGuildMessages(qr, GuildUtils.GetGuildId(GuildManager.Instance.Guild), 200));
+			StartCoroutine(GuildManager.Instance.QueryFirstGuildMessages(qr, GuildUtils.GetGuildId(GuildManager.Instance.Guild), GuildManager.MAX_MSG_COUNT));
 			while(!qr.IsCompleted)
 				yield return null;
 			m_manager.HideProgressUI();
 
 			if(qr.Success)
 			{
-				var msgList = new List<ParseObject>(200);
+				var msgList = new List<ParseObject>(GuildManager.MAX_MSG_COUNT);
 				foreach(var obj in qr.Results)
 				{
 					msgList.Add(obj);

@@ -175,7 +175,7 @@ public class PopupGuildEditUI : PopupUIBase
 		{	
 			if(FileUtils.IsNameValid(m_nameInput.Text))
 			{
-				if(m_nameInput.Text.Length >= 3)
+				if(m_nameInput.Text.Length >= UIUtils.MIN_NAME_LENGTH)
 				{	
 					StartCoroutine (CreateGuildCoroutine());
 				}

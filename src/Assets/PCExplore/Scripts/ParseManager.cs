@@ -429,7 +429,7 @@ public class ParseManager : MonoBehaviour
 			SetDataDict(dataDict);
 			
 			//Force to unlock Unit: GUILD
-			if ((GetPlayerLevelIndex() + 1) >= 10)
+			if ((GetPlayerLevelIndex() + 1) >= Global.UNLOCK_GUILD_LEVEL)
 			{
 				AddCompletedTutorial (Global.KEY_UNLOCK_GUILD);
 			}

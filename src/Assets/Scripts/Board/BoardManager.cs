@@ -242,7 +242,7 @@ public partial class BoardManager : MonoBehaviour
 							int dir = (int)GameUtils.GetMoveDirection(movingTile.m_moveX, movingTile.m_moveY);
 
 							int wallLength = movingTile.m_targetObject.X;
-							if (dir == 3 || dir == 1)
+							if (dir == (int)DIRECTION.LEFT || dir == (int)DIRECTION.RIGHT)
 							{
 								wallLength = movingTile.m_targetObject.Y;
 							}

@@ -466,7 +466,7 @@ public class EffectManager : MonoBehaviour
         angles.z = GameUtils.GetEulerAngleByDirection( dir ) + 90;
         eft.transform.localEulerAngles = angles;
         Vector2 newDimensions = eft.dimensions;
-        newDimensions.x = steps * 82 + 10;//give sprite some more pixel to avoid missing gap
+        newDimensions.x = steps * GameUtils.TILE_SIZE + 10;//give sprite some more pixel to avoid missing gap
         eft.dimensions = newDimensions;
         eft.transform.localPosition = fromPos;
 
@@ -1511,8 +1511,8 @@ public class EffectManager : MonoBehaviour
         tk2dSlicedSprite eft = GetMimicFlash();
         eft.SortingOrder = m_defaultSortingOrder;
         Vector2 dimension = eft.dimensions;
-        dimension.x = 82f * 2;
-        dimension.y = 82f;
+        dimension.x = GameUtils.TILE_SIZE * 2;
+        dimension.y = GameUtils.TILE_SIZE;
         eft.dimensions = dimension;
         eft.color = new Color( 0.16f, 0.69f, 1f );
 
@@ -1525,7 +1525,7 @@ public class EffectManager : MonoBehaviour
         // set position
         DIRECTION moveOppositeDir = GameUtils.GetOppositeDirection( dir );
         Vector2 oppositeDirMove = GameUtils.GetMoveFromDirection( moveOppositeDir );
-        Vector2 offsetFromCenter = new Vector2( oppositeDirMove.x * 82f * 0.5f, oppositeDirMove.y * 82f * 0.5f );
+        Vector2 offsetFromCenter = new Vector2( oppositeDirMove.x * GameUtils.TILE_SIZE * 0.5f, oppositeDirMove.y * GameUtils.TILE_SIZE * 0.5f );
         Vector2 mimicFlashPos = tilePos;
         mimicFlashPos += offsetFromCenter;
         eft.transform.localPosition = mimicFlashPos;
@@ -1547,7 +1547,7 @@ public class EffectManager : MonoBehaviour
         // move effect
         Vector2 startPos = tilePos;
         Vector2 endOffset = GameUtils.GetMoveFromDirection( dir );
-        Vector2 endPos = new Vector2( endOffset.x * 82f, endOffset.y * 82f );
+        Vector2 endPos = new Vector2( endOffset.x * GameUtils.TILE_SIZE, endOffset.y * GameUtils.TILE_SIZE );
         startPos += endPos;
         clone.transform.localPosition = startPos;
 

@@ -125,11 +125,11 @@ public class PathEffect : MonoBehaviour
 					if(s != null){
 						Tile t = m_boardManager.GetTile( targetPivot);
 						Vector3 pos = t.transform.position;
-						Vector3 addPos = -GameUtils.GetMoveFromDirection( targetDir ) * 82 * 0.5f;
+						Vector3 addPos = -GameUtils.GetMoveFromDirection( targetDir ) * GameUtils.TILE_SIZE * 0.5f;
 						s.transform.position = pos + addPos;
 						
 						Vector2 dim = s.dimensions;
-						dim.y = pathTileCount * 82;
+						dim.y = pathTileCount * GameUtils.TILE_SIZE;
 						s.dimensions = dim;
 						
 						float z = GameUtils.GetEulerAngleByDirection( targetDir );
