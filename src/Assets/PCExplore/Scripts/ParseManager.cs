@@ -4022,8 +4022,8 @@ public class ParseManager : MonoBehaviour
 					SetDNA(dnaZ, true);
 					break;
 				case SHOP_ITEM_TYPE.DNA_SINGLE:
-					int pick = UnityEngine.Random.Range(0, 3);
-					int[] dnaRand = new int[3];
+					int pick = UnityEngine.Random.Range(0, (int)ALIEN_DNA.TOTAL);
+					int[] dnaRand = new int[(int)ALIEN_DNA.TOTAL];
 					dnaRand[pick] = (int)shopItem.Value;
 					data.AddDNA(dnaRand);
 					SetDNA(dnaRand, true);

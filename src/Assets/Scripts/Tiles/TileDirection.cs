@@ -33,7 +33,7 @@ public class TileDirection : Tile {
 	}
 	
 	public void SetRandomDirection() {
-		SetDirection((DIRECTION)Random.Range(0, 4));
+		SetDirection((DIRECTION)Random.Range(0, (int)DIRECTION.TOTAL));
 	}
 	
 	public override void SetIsDisabled(bool value) {

@@ -188,7 +188,7 @@ public class PopupConvertSparkUI : PopupUIBase
                 {
                     result = new ParseResult();
 
-                    m_convertedSupreme = (SUPREME_SPARK_TYPE)UnityEngine.Random.Range(0, 7);
+                    m_convertedSupreme = (SUPREME_SPARK_TYPE)UnityEngine.Random.Range(0, (int)SUPREME_SPARK_TYPE.TOTAL);
                     ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_BIG_TO_SUPREME_PRICE, true);
                     ParseManager.Instance.SetBigColorSparks(-(int)Global.GameData.CONVERT_TO_SUPREME, m_sparkColor, true);
                     ParseManager.Instance.SetSupremeSparks(1, m_convertedSupreme, true);
@@ -216,7 +216,7 @@ public class PopupConvertSparkUI : PopupUIBase
                 {
                     result = new ParseResult();
 
-                    m_convertedSmallSpark = (POWER_CARD_COLOR)UnityEngine.Random.Range(0, 5);
+                    m_convertedSmallSpark = (POWER_CARD_COLOR)UnityEngine.Random.Range(0, (int)POWER_CARD_COLOR.TOTAL);
                     ParseManager.Instance.SetSmallColorSparks(1, m_convertedSmallSpark, true);
                     ParseManager.Instance.SetGold(-(int)Global.GameData.CONVERT_SPIRIT_TO_SPARKS_PRICE, true);
                     ParseManager.Instance.SetSpirit(-(int)Global.GameData.CONVERT_SPIRIT_TO_SPARKS, true);

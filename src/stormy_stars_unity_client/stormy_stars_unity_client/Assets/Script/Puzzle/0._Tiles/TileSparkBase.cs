@@ -27,7 +27,7 @@ public abstract class TileSparkBase : Tile
 
 	public override void InitTileProperties(BoardManager boardManager, int tag, bool tagBool)
 	{
-		SetSparkColor((POWER_CARD_COLOR)Random.Range(0, 5));
+		SetSparkColor((POWER_CARD_COLOR)Random.Range(0, (int)POWER_CARD_COLOR.TOTAL));
 	}
 
 	public override void PlayDeadAnimation (DESTROYED_EFFECT_TYPE type)

@@ -34,7 +34,7 @@ public class TileSupremeSpark : Tile
 
 	public override void InitTileProperties(BoardManager boardManager, int tag, bool tagBool)
 	{
-		SetSupremeType((SUPREME_SPARK_TYPE)Random.Range(0, 7));
+		SetSupremeType((SUPREME_SPARK_TYPE)Random.Range(0, (int)SUPREME_SPARK_TYPE.TOTAL));
 	}
 
 	public override void UpdateSprite()
