@@ -26,7 +26,8 @@ public class UGUILocalizeM2H : MonoBehaviour
 	public void Localize()
 	{
 		Text label = GetComponent<Text>();
-		Texture tex = GetComponent<RawImage>() != null ? GetComponent<RawImage>().texture : null;
+		RawImage image = GetComponent<RawImage>();
+		Texture tex = image != null ? image.texture : null;
 		string value = string.IsNullOrEmpty( key ) ? string.Empty : (!string.IsNullOrEmpty(sheet) ? Language.Get(key, sheet) : Language.Get(key));
 		if (label != null) 
 		{
