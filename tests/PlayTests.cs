@@ -125,8 +125,13 @@ public class PlayTests
         {
             b.NewGuest("Tester");
             PowerCardData meteor = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, 0, 0);
-            b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { meteor }, 0, false, new ParseResult()));
-            ParseManager.Instance.SetEquippedPowers(new[] { ParseManager.Instance.GetInventoryCardList()[0], null, null });
+            // A second meteor whose passive makes it cheaper keeps its own cost, not the first one's.
+            PowerCardData cheaper = PowerCardFactory.CreateNewPowerCardData(POWER_CARD_RARITY.COMMON, POWER_CARD_COLOR.RED, 0, 0);
+            cheaper.m_cardPassiveIndex = 4;
+            cheaper.m_cardPassiveValue = 3;
+            b.Run(ParseManager.Instance, ParseManager.Instance.GainPowerCards(new List<PowerCardData> { meteor, cheaper }, 0, false, new ParseResult()));
+            List<PowerCardData> cards = ParseManager.Instance.GetInventoryCardList();
+            ParseManager.Instance.SetEquippedPowers(new[] { cards[0], cards[1], null });
             BoardManager board = StartLevel(b, 0);
             Assert.Contains("PopupManager/NEW_MONSTER_INFO(Clone)/m_nameLabel: Freezer", b.Game.Screen());
             b.Exec("tap PopupNewMonsterUI.CancelButtonClicked", "wait 2");

@@ -23,7 +23,7 @@ public static class PowerFactory
         Power newPower = null;
 
         if (index >= 0) {
-            newPower = GetPower (index);
+            newPower = FileUtils.ParseDataFromJSON<Power> (FileUtils.ConvertToJSON (GetPower (index)));
             if (newPower == null)
                 return null;
             newPower.m_powerAtt.SetPowerSource (newPower);
