@@ -373,7 +373,8 @@ public class FriendManager : MonoBehaviour {
             if (deletedFriend > 0 || newFriend > 0) {
                 Debug.Log("NEW FRIENDS: " + newFriend + " | REJECTED: " + rejected + " | DELETED: " + deletedFriend);
                 ParseResult result = new ParseResult();
-                yield return StartCoroutine(ParseManager.Instance.SaveUser(result));
+                StartCoroutine(ParseManager.Instance.SaveUser(result));
+                while (!result.IsCompleted) { yield return null; }
             } else {
                 Debug.Log("No new friend accepted request");
             }
