@@ -203,7 +203,7 @@ public abstract class AchievementBase : IComparable<AchievementBase>
 					}
 					else
 					{
-						return 1;
+						return a.GetSortingIndex() > b.GetSortingIndex() ? 1 : 0;
 					}
 				}
 			}
